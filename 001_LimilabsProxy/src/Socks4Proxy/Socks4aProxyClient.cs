@@ -1,0 +1,26 @@
+using System.Net.Sockets;
+using Limilabs.Proxy.Socks4Proxy.Constants;
+
+namespace Limilabs.Proxy.Socks4Proxy
+{
+    /// <summary>
+    /// Differs from SOCKS4 only in the request. The destination name is sent unresolved, so no
+    /// local DNS lookup happens.
+    /// </summary>
+    internal class Socks4aProxyClient : Socks4ProxyClient
+    {
+        public Socks4aProxyClient(AddressFamily addressFamily, string proxyHost) : base(addressFamily, proxyHost)
+        {
+        }
+
+        public Socks4aProxyClient(AddressFamily addressFamily, string proxyHost, int proxyPort) : base(addressFamily, proxyHost, proxyPort)
+        {
+        }
+
+        internal override void SendCommand(NetworkStream stream, Socks4Cmd command, string destinationHost, int destinationPort, string userId)
+        {
+            var request = new Socks4aCommandRequest(command, destinationHost, destinationPort, userId);
+            request.Write(stream);
+        }
+    }
+}

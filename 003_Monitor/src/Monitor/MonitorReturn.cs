@@ -1,0 +1,173 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Monitor
+{
+    /// <summary>
+    /// Result object carrying messages and named values; HasError and HasWarning are set as
+    /// messages are added.
+    /// </summary>
+    public class clsReturn
+    {
+        public List<clsMessage> Messages = new List<clsMessage>();
+        public List<clsValue> Values = new List<clsValue>();
+        public Boolean HasError;
+        public Boolean HasWarning;
+
+        /// <summary>
+        /// Despite the name, this keeps overwriting, so it returns the last "W" message, or empty
+        /// when there is none.
+        /// </summary>
+        public string FirstWarningMessage()
+        {
+            string MessageTexto = string.Empty;
+            foreach (clsMessage Message in this.Messages)
+            {
+                if (Message.Type.ToUpper() == "W")
+                {
+                    MessageTexto = Message.Message;
+                }
+            }
+            return MessageTexto;
+        }
+        /// <summary>
+        /// Returns the last "E" message for the same reason, or empty when none exists.
+        /// </summary>
+        public string FirstErrorMessage()
+        {
+            string MessageTexto = string.Empty;
+            foreach (clsMessage Message in this.Messages)
+            {
+                if (Message.Type.ToUpper() == "E")
+                {
+                    MessageTexto = Message.Message;
+                }
+            }
+            return MessageTexto;
+        }
+        /// <summary>
+        /// Never returns null; an empty message stands in when the list is empty.
+        /// </summary>
+        public clsMessage FirstclsMessage()
+        {
+            clsMessage Message = Messages.FirstOrDefault();
+            if (Message == null) Message = new clsMessage("", "", "");
+
+            return Message;
+        }
+
+        /// <summary>
+        /// Insert throws if pPosition is outside 0..Count.
+        /// </summary>
+        public void AddMessage(Int32 pPosition, clsMessage pclsMessage)
+        {
+            Messages.Insert(pPosition, pclsMessage);
+
+            // Type is uppercased, so "e" and "w" count too; a null Type throws.
+            if (pclsMessage.Type.ToUpper() == "E") HasError = true;
+            if (pclsMessage.Type.ToUpper() == "W") HasWarning = true;
+        }
+        public void AddMessage(clsMessage pclsMessage)
+        {
+            Messages.Add(pclsMessage);
+
+            if (pclsMessage.Type.ToUpper() == "E") HasError = true;
+            if (pclsMessage.Type.ToUpper() == "W") HasWarning = true;
+
+        }
+        public void AddRange(List<clsMessage> pMessageList)
+        {
+            if (pMessageList == null) return;
+            foreach (clsMessage pMessage in pMessageList)
+            {
+                AddMessage(pMessage);
+            }
+        }
+        public void AddRange(List<clsValue> pValueList)
+        {
+            if (pValueList == null) return;
+            foreach (clsValue pValue in pValueList)
+            {
+                AddValue(pValue);
+            }
+        }
+        /// <summary>
+        /// HasWarning is left as it was even though all messages are removed.
+        /// </summary>
+        public void ClearMessages()
+        {
+            Messages.Clear();
+            HasError = false;
+        }
+
+        /// <summary>
+        /// Values with no name are dropped silently, since lookups go by name.
+        /// </summary>
+        public void AddValue(clsValue pclsValue)
+        {
+            if (pclsValue == null) return;
+            if (pclsValue.Name == null) return;
+            Values.Add(pclsValue);
+        }
+        public void ClearValues()
+        {
+            Values.Clear();
+        }
+        /// <summary>
+        /// Returns the first match, so duplicates by name are shadowed; a missing name gives empty,
+        /// not null.
+        /// </summary>
+        public string GetValue(string pField)
+        {
+            clsValue Value = Values.FirstOrDefault(r => r.Name == pField);
+            if (Value != null) return Value.Value;
+            return string.Empty;
+        }
+        public Object GetObject(string pField)
+        {
+            clsValue Value = Values.FirstOrDefault(r => r.Name == pField);
+            if (Value != null) return Value.ObjDoc;
+            return null;
+        }
+    }
+
+    /// <summary>
+    /// Type is expected to be "E" or "W" for the flags in clsReturn to react.
+    /// </summary>
+    public class clsMessage
+    {
+        public String Type;
+        public String Message;
+        public String Number;
+        public Exception TExpection;
+
+        public clsMessage(String pType, String pNumber, String pMessage,Exception pException = null)
+        {
+            Type = pType;
+            Message = pMessage;
+            Number = pNumber;
+            TExpection = pException;
+        }
+    }
+    /// <summary>
+    /// Holds either a text Value or an object ObjDoc, depending on the constructor used.
+    /// </summary>
+    public class clsValue
+    {
+        public string Name;
+        public string Value;
+        public Object ObjDoc;
+
+        public clsValue(string pName, string pValue)
+        {
+            Name = pName;
+            Value = pValue;
+        }
+        public clsValue(string pName, Object pObjDoc)
+        {
+            Name = pName;
+            ObjDoc = pObjDoc;
+        }
+    }
+}

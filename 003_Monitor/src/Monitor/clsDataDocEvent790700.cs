@@ -1,0 +1,82 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+
+namespace Monitor
+{
+    public class clsDataDocEvent790700 : clsAbsDataAccess
+    {
+        /// <summary>
+        /// Never returns null. When no document matches, the result is an empty DocEvent790700.
+        /// </summary>
+        public DocEvent790700 funcGetItemByKey(ObjDocView pObjDocView)
+        {
+            DocEvent790700 varDocument = new DocEvent790700();
+
+            try
+            {
+                //Carregando na Document
+                var strWhere = $" Filial = '{pObjDocView.FiliaKey?.Replace("'", "''")}' and " +
+                               $" Chave = '{pObjDocView.DocmtKey?.Replace("'", "''")}'";
+
+                // The same Filial and Chave filter is reused for the event query below, so
+                // Event790700 must have those columns.
+                var varReturnObjects = funcGetByFilter<Document>(strWhere, "", 0, 0).Result;
+                var varDocument_ = varReturnObjects.FirstOrDefault();
+                if (varDocument_ == null) { return varDocument; }
+
+                // Copies the document fields first; the event fields are layered on afterwards.
+                varDocument = (DocEvent790700)funcCopy<Document, DocEvent790700>(varDocument_);
+
+                //Carregando na Event
+                if (!string.IsNullOrEmpty(pObjDocView.EventKey))
+                {
+                    var varReturnObjects2 = funcGetByFilter<Event790700>(strWhere, "", 0, 0).Result;
+                    var varEvent790700 = varReturnObjects2.FirstOrDefault();
+                    // A missing event still returns the document part.
+                    if (varEvent790700 == null) { return varDocument; }
+
+                    varDocument.TpEvento = varEvent790700.tpEvento;
+                    varDocument.nSeqEvento = varEvent790700.nSeqEvento;
+                    varDocument.nDue = varEvent790700.nDue;
+                    varDocument.nItem = varEvent790700.nItem;
+                    varDocument.nItemDue = varEvent790700.nItemDue;
+                    varDocument.qItem = varEvent790700.qItem;
+                    varDocument.dtEmbarque = varEvent790700.dtEmbarque;
+                    varDocument.hrEmbarque = varEvent790700.hrEmbarque;
+                    varDocument.dtAverbacao = varEvent790700.dtAverbacao;
+                    varDocument.hrAverbacao = varEvent790700.hrAverbacao;
+                    varDocument.motAlteracao = varEvent790700.motAlteracao;                    
+                }
+
+                return varDocument;
+
+            }
+            catch { throw; }
+
+
+        }
+        public async Task<List<DocEvent790700>> funcGetListByFullSqlAsync(string pFullSql)
+        {
+            try
+            {                
+                var varReturnObjects = await funcGetByFullSqlAsync<DocEvent790700>(pFullSql);
+                return varReturnObjects;
+            }
+            catch { throw; }
+        }
+        public int funcUpdateDoc(DocEvent790700 pObject)
+        {
+            try
+            {
+                // Only fields shared with Document are copied, so event fields are not saved.
+                var objDocument = (Document)funcCopy<DocEvent790700, Document>(pObject);
+                var intResult = funcUpdateByObject(typeof(Document), objDocument, ""); 
+                                
+                return intResult;                
+            }
+            catch { throw; }
+        }
+    }
+}

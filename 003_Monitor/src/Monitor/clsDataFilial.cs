@@ -1,0 +1,122 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+
+namespace Monitor
+{
+    public class clsDataFilial : clsAbsDataAccess
+    {
+        public Filial funcGetItemByKey(string pCNPJ)
+        {
+            try
+            {
+                var varFilter = "Cnpj = '" + pCNPJ?.Replace("'", "''") + "'";
+                // Ordering by name only matters when more than one row shares the CNPJ; the first
+                // row in that order is returned.
+                var varOrder = "Nome";
+                return base.funcGetByFilter<Filial>(varFilter, varOrder).Result.FirstOrDefault();
+            }
+            catch
+            {
+                throw;
+            }
+        }
+        public List<Filial> funcGetList()
+        {
+            try
+            {
+                var varFilter = "";
+                return base.funcGetByFilter<Filial>(varFilter, "").Result;
+            }
+            catch
+            {
+                throw;
+            }
+        }
+        public List<Filial> funcGetListByCertifType(string pCertType)
+        {
+            try
+            {
+                // Values are embedded in the filter with single quotes doubled.
+                string sqlFilter = $"CertifType = '{pCertType?.Replace("'", "''")}'";
+                return base.funcGetByFilter<Filial>(sqlFilter, "").Result;
+            }
+            catch
+            {
+                throw;
+            }
+        }
+        public int funcInsert(Filial pObject)
+        {
+            try
+            {
+                return base.funcInsertByObject(typeof(Filial), pObject);
+            }
+            catch
+            {
+                throw;
+            }
+        }
+        public int funcUpdate(Filial pObject)
+        {
+            try
+            {
+                return base.funcUpdateByObject(typeof(Filial), pObject);
+            }
+            catch
+            {
+                throw;
+            }
+        }
+        public int funcDelete(Filial pObject)
+        {
+            try
+            {
+                return base.funcDeleteByObject(typeof(Filial), pObject);
+            }
+            catch
+            {
+                throw;
+            }
+        }
+        public async Task<long> funcGetTotalAsync()
+        {
+            try
+            {
+                return await base.funcGetTotalAsync(typeof(Filial), "", "");
+            }
+            catch
+            {
+                throw;
+            }
+        }
+        public async Task<long> funcGetTotalByCnpjSubStrAsync(int pStart, int pEnd)
+        {
+            try
+            {
+                // pStart and pEnd are passed straight to substr as start position and length, e.g.
+                // substr(CNPJ,1,8) takes the first eight characters; this text goes in the third
+                // argument, not the filter.
+                var strSql = " substr(CNPJ," + pStart + "," + pEnd + ") ";
+                return await base.funcGetTotalAsync(typeof(Filial), "", strSql);
+            }
+            catch
+            {
+                throw;
+            }
+        }
+        public async Task<long> funcGetTotalByCertifTypeAsync(string pCertType)
+        {
+            try
+            {
+                // This condition is passed as the filter, unlike the substr text above.
+                var strSql = $"CertifType = '{pCertType?.Replace("'", "''")}'";
+                return await base.funcGetTotalAsync(typeof(Filial), strSql, "");
+            }
+            catch
+            {
+                throw;
+            }
+        }
+    }
+}

@@ -1,0 +1,131 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Monitor
+{
+    /// <summary>
+    /// Reads and writes Code/Value settings. These include counters stored as text.
+    /// </summary>
+    public class clsDataParameter : clsAbsDataAccess
+    {
+        #region "Atributos"
+
+        /// <summary>
+        /// Cache used only when funcGet is called with pBuffer true. It stays empty until
+        /// funcBufferData has run.
+        /// </summary>
+        private List<Parameter> varParamList = new List<Parameter>();
+        #endregion
+
+        #region "Métodos"
+
+        public void funcBufferData()
+        {
+            // The list is loaded through a new instance, and then only this instance's cache is
+            // replaced.
+            varParamList = new clsDataParameter().funcGetList();
+        }
+
+        /// <summary>
+        /// Rotorna um parametro baseado no CODE.
+        /// </summary>
+        /// <param name="pCode"></param>
+        /// <returns></returns>
+        public string funcGet(string pCode, bool pBuffer = false)
+        {
+            try
+            {
+                Parameter _Param = new Parameter();
+
+                if (pBuffer)
+                {
+                    // A cached entry whose Code is null makes this Equals call throw.
+                    _Param = varParamList.Where(r => r.Code.Equals(pCode)).FirstOrDefault();
+                }
+                else
+                {
+                    string _Where = "Code = '" + (pCode == null ? null : pCode.Replace("'", "''")) + "'";
+                    _Param = funcGetByFilter<Parameter>(_Where).Result.FirstOrDefault();
+                }
+                // A missing parameter is returned as an empty string, never as null.
+                if (_Param == null)
+                {
+                    return String.Empty;
+                }
+                return _Param.Value;
+            }
+            catch { throw; }
+        }
+
+        /// <summary>
+        /// Rotorna a lista de parametros.
+        /// </summary>
+        /// <returns></returns>
+        public List<Parameter> funcGetList()
+        {
+            try
+            {
+                return funcGetByFilter<Parameter>().Result;
+            }
+            catch { throw; }
+        }
+
+        /// <summary>
+        /// Adiciona +1 ao contador.
+        /// </summary>
+        /// <param name="pCode"></param>
+        public bool funcAddCounter(string pCode)
+        {
+            try
+            {
+                string _Valor = funcGet(pCode);
+                try
+                {
+                    // Text that is empty or not numeric falls into the catch and restarts the
+                    // counter at 1. For example, "41" becomes "42".
+                    _Valor = (Convert.ToInt64(_Valor) + 1).ToString();
+                }
+                catch
+                {
+                    _Valor = "1";
+                }
+                // The read and the write are separate steps. Two concurrent callers can read the
+                // same value, and one increment is then lost.
+                funcSet(pCode, _Valor);
+                return true;
+                
+            }
+            catch { return true; }
+        }
+
+        /// <summary>
+        /// Atualiza um parametro.
+        /// Caso não exista o parametro, o mesmo será incluído.
+        /// </summary>
+        /// <param name="pCode"></param>
+        /// <param name="pValue"></param>
+        /// <returns></returns>
+        public bool funcSet(string pCode, string pValue)
+        {
+            try
+            {
+                Parameter _Param = new Parameter() { Code = pCode, Value = pValue };
+                try
+                {   //Caso não tenha atualizado nenhum registro é porque não existe ainda ...
+                    // Update first, then insert. An update that affects zero rows means the code
+                    // does not exist yet.
+                    if (funcUpdateByObject(typeof(Parameter), _Param) == 0)
+                    {
+                        funcInsertByObject(typeof(Parameter), _Param);
+                    }
+                    return true;
+                }
+                catch (Exception) { return true; }
+
+            }
+            catch { return true; }
+        }
+        #endregion
+    }
+}

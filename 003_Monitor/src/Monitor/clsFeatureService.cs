@@ -1,0 +1,290 @@
+using Monitor.Properties;
+using System;
+using System.Drawing;
+using System.Windows.Forms;
+
+namespace Monitor
+{
+    /// <summary>
+    /// Resolves feature IDs to their licence state, icon and colour for tree views and choice
+    /// lists.
+    /// </summary>
+    public class clsFeatureService
+    {
+
+        private clsDataFeature varclsDataFeature = new clsDataFeature();
+
+        public string consSupportPriority = "MON-FUNC-100";
+        public string consFeatSelectiveSearch = "MON-FUNC-105";
+        public string consSearchInteligent = "MON-FUNC-110";
+        public string consEventInBatch = "MON-FUNC-120";
+        public string consFilterDocCanc = "MON-FUNC-130";
+        public string consShowAllDocsKey = "MON-FUNC-140";
+        public string consGroupByFilialKey = "MON-FUNC-150";
+        public string consGroupByModelKey = "MON-FUNC-160";
+        public string consGroupByNatOperKey = "MON-FUNC-170";
+        public string consGroupByCFOP = "MON-FUNC-180";
+        public string consGroupByTpDocKey = "MON-FUNC-190";
+        public string consReportDocCanc = "MON-FUNC-200";
+        public string consReportDocCCe = "MON-FUNC-210";
+        public string consReportDocRetTercr = "MON-FUNC-220";
+        public string consReportDocRetPropr = "MON-FUNC-230";
+        public string consReportDocReject = "MON-FUNC-240";
+        public string consReportDocConf = "MON-FUNC-250";
+        public string consReportDocNFePendCTe = "MON-FUNC-260";
+        public string consReportDocNFePendCLC = "MON-FUNC-270";
+        public string consReportDocNFePendSND = "MON-FUNC-280";
+        public string consReportDocCTeError = "MON-FUNC-290";
+        public string consReportDocNFeRptInCTe = "MON-FUNC-300";
+        public string consReportDocPrtSrv = "MON-FUNC-310";
+        public string consReportDocNFeAverConf = "MON-FUNC-320";
+
+
+        /*INTEG*/
+        public string consFeatIntegEventFilter = "MON-FUNC-500";
+
+
+        public Color funcGetTotalColor(string pExtId)
+        {
+
+            // Only these two reports show totals in blue; every other ID, known or not, gets red.
+            if (pExtId.Equals(consReportDocConf))
+            {
+                return Color.Blue;
+            }
+
+            if (pExtId.Equals(consReportDocNFeAverConf))
+            {
+                return Color.Blue;
+            }
+
+            return Color.Red;
+        }
+
+        private Feature _BufferFeature;
+        /// <summary>
+        /// Returns null when the feature is unknown; the node Tag holds the raw feature type string
+        /// that funcGetColor later reads.
+        /// </summary>
+        public TreeNode funcGetNode(string pExtId)
+        {            
+            clsFeatStatus varclsFeatStatus = funcGet(pExtId);
+
+            if (varclsFeatStatus == null)
+            {
+                return null;
+            }
+            else
+            {
+                return new TreeNode()
+                {
+                    Text = varclsFeatStatus.ftDescTecn,
+                    Name = varclsFeatStatus.ftNodeKey,
+                    Tag = varclsFeatStatus.ftFeatType,
+                    ImageIndex = varclsFeatStatus.ftIcon,
+                    SelectedImageIndex = varclsFeatStatus.ftIcon,
+                    ForeColor = varclsFeatStatus.ftForeColor
+                };
+            }
+        }
+
+        /// <summary>
+        /// Locked nodes take the caller's colour; others keep their own ForeColor; a missing node
+        /// or Tag gives black.
+        /// </summary>
+        public Color funcGetColor(TreeNode pTreeNode, Color pColor)
+        {
+            if (pTreeNode == null) return Color.Black;
+
+            if (pTreeNode.Tag == null) return Color.Black;
+
+            // A Tag that is not a string throws InvalidCastException here.
+            string varTag = (string)pTreeNode.Tag;
+
+            if (varTag == null) return Color.Black;
+
+            // Matches any type containing "LOCK", not only an exact value.
+            if (varTag.Contains("LOCK") == true)
+            {
+                return pColor;
+            }
+
+            return pTreeNode.ForeColor;
+        }
+
+        public clsObjectType funcGetObjType(string pExtId)
+        {
+            clsFeatStatus varclsFeatStatus = funcGet(pExtId);
+
+            if (varclsFeatStatus == null)
+            {
+                return null;
+            }
+
+            // Locked features are left out of selection lists by returning null, the same as
+            // unknown ones.
+            if (varclsFeatStatus.ftStatus.Equals(enFeatStatus.ftLocked) )
+            {
+                return null;
+            }
+
+            return new clsObjectType()
+            {
+                Name = varclsFeatStatus.ftDescTecn,
+                Value = varclsFeatStatus.ftNodeKey
+            };
+
+        } 
+
+        /// <summary>
+        /// The buffer holds only the last feature found, so repeated lookups of one ID skip the
+        /// data layer.
+        /// </summary>
+        public clsFeatStatus funcGet(string pExtId)
+        {
+            clsFeatStatus varclsFeatStatus = new clsFeatStatus();
+
+            Feature varFeature = new Feature();
+
+            if (_BufferFeature == null)
+            {
+                varFeature = varclsDataFeature.funcGetItemByExtId(pExtId);
+            }
+            else
+            {
+                // The buffer is compared by FeatId while lookups go by ext ID, so a hit depends on
+                // those two fields matching.
+                if (_BufferFeature.FeatId.Equals(pExtId))
+                {
+                    varFeature = _BufferFeature;
+                }
+                else
+                {
+                    varFeature = varclsDataFeature.funcGetItemByExtId(pExtId);
+                }
+            }
+
+            if (varFeature == null)
+            {
+                return null;
+            }
+
+            // The buffered instance is the one changed below, so a trial switch to "TRIAL"
+            // persists in the buffer.
+            _BufferFeature = varFeature;
+
+            Software varSoftware = new clsDataSoftware().funcGetItemByKey(varFeature.SoftId);
+
+            clsSoftwareService varclsSoftwareService = new clsSoftwareService();
+
+            // An active trial overrides the stored type, so even locked features show as paid
+            // during the trial.
+            if(varclsSoftwareService.funcIsTrialActivated(varSoftware))
+            {
+                varFeature.FeatType = "TRIAL";
+            }
+
+            varclsFeatStatus.ftNodeKey = varFeature.FeatExtId;
+            varclsFeatStatus.ftDescFunc = varFeature.FeatDescFunc;
+            varclsFeatStatus.ftDescTecn = varFeature.FeatDescTecn;
+            varclsFeatStatus.ftLongText = varFeature.FeatLongText;
+            varclsFeatStatus.ftFeatType = varFeature.FeatType;
+
+            // FeatType must not be null or Equals throws; any value other than FREE, PAYED or
+            // TRIAL falls through to locked.
+            if (varFeature.FeatType.Equals("FREE"))
+            {
+                varclsFeatStatus.ftStatus = enFeatStatus.ftFree;
+                varclsFeatStatus.ftIcon = clsFunction.icon_free;
+                varclsFeatStatus.ftBitmpag = Resources.image_free;
+                varclsFeatStatus.ftForeColor = Color.Black;
+            }
+            else if (varFeature.FeatType.Equals("PAYED"))
+            {
+                varclsFeatStatus.ftStatus = enFeatStatus.ftPayed;
+                varclsFeatStatus.ftIcon = clsFunction.icon_payed;
+                varclsFeatStatus.ftBitmpag = Resources.image_payed;
+                varclsFeatStatus.ftForeColor = Color.Black;
+            }
+            else if (varFeature.FeatType.Equals("TRIAL"))
+            {
+                // Trial is shown with the paid status and icon; only ftFeatType keeps "TRIAL".
+                varclsFeatStatus.ftStatus = enFeatStatus.ftPayed;
+                varclsFeatStatus.ftIcon = clsFunction.icon_payed;
+                varclsFeatStatus.ftBitmpag = Resources.image_payed;
+                varclsFeatStatus.ftForeColor = Color.Black;
+            }
+            else
+            {
+                varclsFeatStatus.ftStatus = enFeatStatus.ftLocked;
+                varclsFeatStatus.ftIcon = clsFunction.icon_locked;
+                varclsFeatStatus.ftBitmpag = Resources.image_locked;
+                varclsFeatStatus.ftForeColor = Color.Gray;
+            }
+
+            return varclsFeatStatus;
+        }
+
+    }
+
+    /// <summary>
+    /// Display-ready state of one feature as built by funcGet.
+    /// </summary>
+    public class clsFeatStatus
+    {
+        public string ftNodeKey
+        {
+            get;
+            set;
+        }
+        public int ftIcon
+        {
+            get;
+            set;
+        }
+        public Bitmap ftBitmpag
+        {
+            get;
+            set;
+        }
+        public enFeatStatus ftStatus
+        {
+            get;
+            set;
+        }
+        public string ftFeatType
+        {
+            get;
+            set;
+        }
+        public string ftDescFunc
+        {
+            get;
+            set;
+        }
+        public string ftDescTecn
+        {
+            get;
+            set;
+        }
+        public string ftLongText
+        {
+            get;
+            set;
+        }
+        public Color ftForeColor
+        {
+            get;
+            set;
+        }
+        /// <summary>
+        /// Release no Modo Trial
+        /// </summary>
+        public bool ftReleasedForTrial
+        {
+            get;
+            set;
+        }
+
+    }
+}

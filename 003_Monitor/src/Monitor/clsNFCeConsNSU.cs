@@ -1,0 +1,30 @@
+using NFe.Utils;
+
+namespace Monitor
+{
+    /// <summary>
+    /// Holds the branch and sequence number for an NFCe query. No request logic is present in this
+    /// class.
+    /// </summary>
+    public class clsNFCeConsNSU : clsAbsWebService, intNSUScan
+    {
+        #region "Propriedades"
+
+        private string _NSUNumber
+        {
+            get;
+            set;
+        }
+
+        #endregion
+
+        #region "Construtores"
+        public clsNFCeConsNSU(Filial pFilial, string pNSUNumber)
+        {
+            _Filial = pFilial;
+            _NSUNumber = pNSUNumber;
+        }
+        #endregion
+
+    }
+}

@@ -1,0 +1,26 @@
+using System.Net.Http;
+
+namespace Monitor
+{
+    /// <summary>
+    /// Scans for NFCe documents and raises EventStatusProcess to report progress.
+    /// </summary>
+    public class clsNFCeDistribuicao : Monitor.clsAbsWebService, intDocScan
+    {
+        public clsNFCeDistribuicao(Filial pFilial)
+        {
+            this._Filial = pFilial;
+        }
+        protected virtual void OnEventStatusProcess(EventStatusProcessEventArgs e)
+        {
+            // The handler is copied to a local first, so a subscriber that leaves between the null
+            // check and the call cannot cause a null call.
+            var raiseEvent = EventStatusProcess;
+            if (raiseEvent != null)
+            {
+                raiseEvent(this, e);
+            }
+        }
+        public event EventStatusProcessHandler EventStatusProcess;
+    }
+}

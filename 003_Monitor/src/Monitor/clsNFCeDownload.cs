@@ -1,0 +1,15 @@
+namespace Monitor
+{
+    /// <summary>
+    /// Downloads NFCe files for one Filial and Event.
+    /// </summary>
+    public class clsNFCeDownload : Monitor.clsAbsWebService, intDocEvent
+    {
+        private Event _Event { get; set; }
+        public clsNFCeDownload(Monitor.Filial pFilial, Monitor.Event pEvent)
+        {
+            this._Filial = pFilial;
+            this._Event = pEvent;
+        }
+    }
+}

@@ -1,0 +1,47 @@
+using System;
+using System.Reflection;
+
+namespace Monitor
+{
+    /// <summary>
+    /// Status shown by a form for a running task, with up to three reflected actions and their
+    /// argument arrays.
+    /// </summary>
+    public class clsTaskStatus
+    {
+        public bool Show = false;
+        public bool Progress = false;
+        public System.Drawing.Image Image = null;
+        public String Message01 = "";
+        public String Message02 = "";
+        public Boolean Error = false;
+        public String ButtonText = "";
+        public System.Windows.Forms.LinkLabelLinkClickedEventHandler Event;
+        public MethodInfo Action01;
+        public Object[] Paramt01;
+        public MethodInfo Action02;
+        public Object[] Paramt02;
+        public MethodInfo Action03;
+        public Object[] Paramt03;
+        public clsReturn Return;
+
+        public clsTaskStatus()
+        {
+        }
+
+        public clsTaskStatus(bool pShow)
+        {
+            Show = pShow;
+        }
+
+        /// <summary>
+        /// Message-only constructor turns on both the display and the progress indicator.
+        /// </summary>
+        public clsTaskStatus(String pMessage01)
+        {
+            Show = true;
+            Progress = true;
+            Message01 = pMessage01;
+        }
+    }
+}

@@ -1,0 +1,52 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Threading.Tasks;
+
+namespace Monitor
+{
+    public interface intDatabase
+    {
+        /// <summary>
+        /// Opening and closing are asynchronous and report their outcome through clsReturn rather
+        /// than by throwing.
+        /// </summary>
+        Task<clsReturn> funcOpenAsync();
+        Task<clsReturn> funcCloseAsync();
+
+        bool funcIsDbaExist();
+        string funcGetCreationDate();
+
+        string funcGetDbaType();
+        string funcGetDbaName();
+
+        /// <summary>
+        /// Returns a size in megabytes, not bytes, as a double, so fractional sizes are kept.
+        /// </summary>
+        double funcGetFileSizeInMegaBytes();
+        Task<MemoryStream> funcGetBinaryAsync(string pDocName);
+        /// <summary>
+        /// Binary content is keyed by document name; the returned int is the database call's
+        /// result.
+        /// </summary>
+        Task<int> funcPutBinaryAsync(string pDocName, MemoryStream pMemoryStream);
+
+        Task<clsReturn> funcGetTablesAsync();
+        Task<clsReturn> funcCreateDataBaseAsync();
+        Task<clsReturn> funcDeleteDataBaseAsync();
+
+        /// <summary>
+        /// The pHardInit flag chooses between two initialisation modes.
+        /// </summary>
+        Task<clsReturn> funcInitializeAsync(bool pHardInit);
+
+        Task<IEnumerable<T>> funcQueryAsync<T>(string pStringSql);
+        Task<object> funcEscalarAsync(string pStringSql);
+        /// <summary>
+        /// Parameters come as a list of clsObjectType, not as an anonymous object as in
+        /// funcExecuteAsync.
+        /// </summary>
+        Task<int> funcExecuteNonQueryAsync(List<clsObjectType> pParamList,string pStringSql);
+        Task<int> funcExecuteAsync(string pStringSql, object pObjectList);
+
+    }
+}

@@ -1,0 +1,12 @@
+using System.Threading.Tasks;
+
+namespace Monitor
+{
+    /// <summary>
+    /// Contract for a single asynchronous scan step, returning clsReturn.
+    /// </summary>
+    public interface intNSUScan
+    {
+        Task<clsReturn> funcExecuteAsync();
+    }
+}
