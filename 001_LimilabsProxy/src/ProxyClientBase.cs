@@ -9,7 +9,7 @@ namespace Limilabs.Proxy
     /// Owns the socket to the proxy until a connect succeeds. After that the socket belongs to the
     /// caller and this instance holds none.
     /// </summary>
-    internal abstract class ProxyClientBase
+    internal abstract class ProxyClientBase : IDisposable
     {
         private Socket _socket;
         private readonly string _proxyHost;

@@ -1,7 +1,6 @@
 using System.Reflection;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using CTe.Classes;
 
 namespace Monitor
 {

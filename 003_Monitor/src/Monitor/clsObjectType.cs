@@ -1,4 +1,3 @@
-using DFe.Classes.Entidades;
 using System;
 
 namespace Monitor
