@@ -71,6 +71,70 @@ namespace Monitor
 
         }
         /// <summary>
+        /// Writes under the same path, in the machine's keys when pLocalMachine is set and in the
+        /// user's otherwise.
+        /// </summary>
+        public static bool funcSetRegisterValue(string pParameter, string pValue, bool pLocalMachine)
+        {
+            if (!pLocalMachine)
+            {
+                return funcSetRegisterValue(pParameter, pValue);
+            }
+            try
+            {
+                Registry.LocalMachine.CreateSubKey(funcGetRegisterPath()).SetValue(pParameter, pValue);
+                return true;
+            }
+            catch
+            {
+                return false;
+            }
+        }
+        /// <summary>
+        /// The support profile: set in this user's registry profile as "X".
+        /// </summary>
+        public static bool IsAdmin
+        {
+            get { return funcGetRegisterValue("IsAdmin") == "X"; }
+        }
+        /// <summary>
+        /// Flags are stored as "X" (or "true", "1", "S", "SIM"); anything else, empty included, is
+        /// false.
+        /// </summary>
+        public static bool funcConvStrToBool(string pValue)
+        {
+            switch ((pValue ?? string.Empty).Trim().ToUpper())
+            {
+                case "X":
+                case "TRUE":
+                case "1":
+                case "S":
+                case "SIM":
+                    return true;
+                default:
+                    return false;
+            }
+        }
+        /// <summary>
+        /// The value, or pDefault when it is null or empty.
+        /// </summary>
+        public static string funcGetValue(string pValue, string pDefault = "")
+        {
+            return string.IsNullOrEmpty(pValue) ? pDefault : pValue;
+        }
+        /// <summary>
+        /// The exception's message followed by those of its inner exceptions, joined by " - ".
+        /// </summary>
+        public static string funcGetExceptionMessage(Exception pException)
+        {
+            List<string> varMessages = new List<string>();
+            for (Exception varException = pException; varException != null; varException = varException.InnerException)
+            {
+                varMessages.Add(varException.Message);
+            }
+            return string.Join(" - ", varMessages);
+        }
+        /// <summary>
         /// With company "C" and title "T" this gives Software\C\T\SLFProfile; with no company it
         /// gives Software\T\SLFProfile.
         /// </summary>

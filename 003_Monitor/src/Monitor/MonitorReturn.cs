@@ -14,6 +14,10 @@ namespace Monitor
         public List<clsValue> Values = new List<clsValue>();
         public Boolean HasError;
         public Boolean HasWarning;
+        /// <summary>
+        /// Set by an action that ran to its end.
+        /// </summary>
+        public Boolean ActionDone;
 
         /// <summary>
         /// Despite the name, this keeps overwriting, so it returns the last "W" message, or empty
@@ -75,6 +79,13 @@ namespace Monitor
             if (pclsMessage.Type.ToUpper() == "E") HasError = true;
             if (pclsMessage.Type.ToUpper() == "W") HasWarning = true;
 
+        }
+        /// <summary>
+        /// Adds the exception as an error message carrying its text.
+        /// </summary>
+        public void AddException(Exception pException)
+        {
+            AddMessage(new clsMessage("E", "9999", pException.Message, pException));
         }
         public void AddRange(List<clsMessage> pMessageList)
         {

@@ -47,6 +47,15 @@ namespace Monitor {
             }
         }
         
+        /// <summary>
+        ///   The database script (SqlScript.xml) that creates and upgrades the tables.
+        /// </summary>
+        internal static string SqlScript {
+            get {
+                return ResourceManager.GetString("SqlScript", resourceCulture);
+            }
+        }
+        
         internal static System.Drawing.Bitmap apartment_fill_24x24 {
             get {
                 object obj = ResourceManager.GetObject("apartment_fill_24x24", resourceCulture);

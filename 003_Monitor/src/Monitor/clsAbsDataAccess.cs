@@ -178,7 +178,7 @@ namespace Monitor
         /// With a Group By the scalar is the count of the first group only, not the number of
         /// groups. A null result gives 0.
         /// </summary>
-        protected async Task<long> funcGetTotalAsync(Type pObjType, string pFilter, string pGroupBy)
+        protected async Task<long> funcGetTotalAsync(Type pObjType, string pFilter, string pGroupBy = "")
         {
             try
             {

@@ -77,12 +77,12 @@ namespace Monitor
             return _SqlLiteFilePath;
         }
 
-        public async Task<clsReturn> funcInitializeAsync(bool pHardInit)
+        public async Task<clsReturn> funcInitializeAsync(bool pHardInit, bool pKeepGoing = false)
         {
             clsReturn varclsReturnFunc = new clsReturn();
             try
             {
-                varclsReturnFunc = await funcExecuteScriptAsync(pHardInit);
+                varclsReturnFunc = await funcExecuteScriptAsync(pHardInit, pKeepGoing);
             }
             catch (Exception ex)
             {
@@ -181,7 +181,7 @@ namespace Monitor
         /// Unless pHardInit is set, an existing saved script file means the schema was already set
         /// up, so nothing runs.
         /// </summary>
-        protected async Task<clsReturn> funcExecuteScriptAsync(bool pHardInit)
+        protected async Task<clsReturn> funcExecuteScriptAsync(bool pHardInit, bool pKeepGoing = false)
         {
             clsReturn varclsReturnFunc = new clsReturn();
             clsXmlHelper varclsXmlHelper = new clsXmlHelper();
@@ -201,7 +201,7 @@ namespace Monitor
                 XmlDocument varDocument = new XmlDocument();
                 varDocument.PreserveWhitespace = true;
                 // PreserveWhitespace keeps the SQL text in each record unchanged.
-                varDocument.LoadXml(Monitor.Properties.Resources.SqlScript);
+                varDocument.LoadXml(Monitor.Resources.SqlScript);
 
                 XmlNodeList varXmlNodeList = varDocument.GetElementsByTagName("record");
                 foreach (XmlNode varXmlNode in varXmlNodeList)
@@ -265,7 +265,11 @@ namespace Monitor
                         }
                         catch (Exception ex)
                         {
-                            throw new Exception("Error in SQL Checker [ " + varSqlComand + " ]", ex);
+                            if (!pKeepGoing)
+                                throw new Exception("Error in SQL Checker [ " + varSqlComand + " ]", ex);
+                            varclsReturnFunc.AddMessage(new clsMessage("E", "9999", "Error in SQL Checker [ " + varSqlComand + " ]", ex));
+                            varCheckOK = false;
+                            break;
                         }
                     }
 
@@ -282,7 +286,9 @@ namespace Monitor
                             }
                             catch (Exception ex)
                             {
-                                throw new Exception("Error in SQL Script [ " + varSqlScriptr + " ]", ex);
+                                if (!pKeepGoing)
+                                    throw new Exception("Error in SQL Script [ " + varSqlScriptr + " ]", ex);
+                                varclsReturnFunc.AddMessage(new clsMessage("E", "9999", "Error in SQL Script [ " + varSqlScriptr + " ]", ex));
                             }
                         }
                     }

@@ -48,10 +48,14 @@ namespace Monitor
             string _sql = String.Empty;
             clsDataConfig obj = new clsDataConfig();
 
-            Type destTypes = Type.GetType("Monitor." + pObjName);
+            // Servers may give the table names in lower case.
+            Type destTypes = Type.GetType("Monitor." + pObjName, false, true);
             if (destTypes == null) return string.Empty;
 
             _sql = obj.funcGetInsertSql(destTypes);
+
+            if (pDbaType.Equals("SQLLITE"))
+            { _sql = _sql.Replace("INSERT INTO", "INSERT OR IGNORE INTO"); }
 
             if (!pDbaType.Equals("POSTGRESQL"))
             { _sql = _sql.Replace("INSERT INTO", "INSERT IGNORE INTO"); }

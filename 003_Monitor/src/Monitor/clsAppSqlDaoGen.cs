@@ -98,6 +98,10 @@ namespace Monitor
         public string DbaCreate { get; set; }
         public string DbaFileStore { get; set; }
         public string DbaFileFolder { get; set; }
+        public string MauticUpdater { get; set; }
+        public string BackupActive { get; set; }
+        public string ParallelThreads { get; set; }
+        public string DbaService { get; set; }
     }
 
     public class Tag
@@ -171,5 +175,31 @@ namespace Monitor
         public string GetNFeAndEvent { get; set; }
         public string GetCTeAndEvent { get; set; }
         public string GetMDFeAndEvent { get; set; }
+        public string DisableAutoScan { get; set; }
+        public string NSUNFSe { get; set; }
+        public string LastScanNFSe { get; set; }
+        public string LastScanNFeOut { get; set; }
+        public string LastScanNFCeOut { get; set; }
+        public string LastScanCTeOut { get; set; }
+        public string LastScanCFeOut { get; set; }
+        public string NFeInFirstScan { get; set; }
+        public string NFeInLastScan { get; set; }
+        public string CTeInFirstScan { get; set; }
+        public string CTeInLastScan { get; set; }
+        public string MDFeInFirstScan { get; set; }
+        public string MDFeInLastScan { get; set; }
+        public string NFSeInFirstScan { get; set; }
+        public string NFSeInLastScan { get; set; }
+        public string NFeOutFirstScan { get; set; }
+        public string NFeOutLastScan { get; set; }
+        public string NFCeOutFirstScan { get; set; }
+        public string NFCeOutLastScan { get; set; }
+        public string CTeOutFirstScan { get; set; }
+        public string CTeOutLastScan { get; set; }
+        public string CFeOutFirstScan { get; set; }
+        public string CFeOutLastScan { get; set; }
+        public string ScanNFeFault { get; set; }
+        public string ScanMDFeFault { get; set; }
+        public string ScanNFSeFault { get; set; }
     }
 }

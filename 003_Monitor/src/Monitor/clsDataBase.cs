@@ -210,7 +210,7 @@ namespace Monitor
 
                 // Steps run in the order their records appear in the bundled script, so a later
                 // step can rely on tables or columns added by an earlier one in the same pass.
-                doc.LoadXml(Monitor.Properties.Resources.SqlScript);
+                doc.LoadXml(Monitor.Resources.SqlScript);
 
                 // Pega todos os record do SQLScript
                 foreach (XmlNode nd in doc.GetElementsByTagName("record"))

@@ -145,7 +145,7 @@ namespace Monitor
         }
         public async Task<clsReturn> funcGetTablesAsync()
         {
-            var strSql = $"SELECT TABLE_NAME FROM Information_Schema.Tables where TABLE_SCHEMA = '{_DbaName.Replace("'", "''")}' AND Table_Type = 'BASE TABLE'";
+            var strSql = $"SELECT TABLE_NAME AS name FROM Information_Schema.Tables where TABLE_SCHEMA = '{_DbaName.Replace("'", "''")}' AND Table_Type = 'BASE TABLE'";
             clsReturn varclsReturnFunc = await funcGetTablesAsync(strSql);
             return varclsReturnFunc;
         }
@@ -268,5 +268,54 @@ namespace Monitor
             }
         }
         
+        //------------------------------------------------------------------------------
+        public async Task<bool> funcIsDbaExistAsync()
+        {
+            return funcIsDbaExist();
+        }
+        //------------------------------------------------------------------------------
+        public bool funcIsLocalDba()
+        {
+            return false;
+        }
+        //------------------------------------------------------------------------------
+        public bool funcHasIgnoreDuplic()
+        {
+            return true;
+        }
+        //------------------------------------------------------------------------------
+        public void funcClearAllPools()
+        {
+            MySqlConnection.ClearAllPools();
+        }
+        //------------------------------------------------------------------------------
+        public async Task<clsReturn> funcDatabaseShrinkAsync(bool pReindex)
+        {
+            clsReturn varclsReturnFunc = new clsReturn();
+
+            try
+            {
+                List<string> varTableList = (List<string>)(await funcGetTablesAsync()).GetObject("Object") ?? new List<string>();
+                foreach (string varTableName in varTableList)
+                {
+                    await funcExecuteNonQueryAsync($"OPTIMIZE TABLE {varTableName};");
+                    if (pReindex)
+                    {
+                        await funcExecuteNonQueryAsync($"ANALYZE TABLE {varTableName};");
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                varclsReturnFunc.AddMessage(new clsMessage("E", "9999", "Erro ao compactar o banco de dados. Mensagem : " + ex.Message, ex));
+            }
+
+            return varclsReturnFunc;
+        }
+        //------------------------------------------------------------------------------
+        public void Dispose()
+        {
+            _Connection?.Close();
+        }
     }
 }

@@ -153,7 +153,7 @@ namespace Monitor
         public async Task<clsReturn> funcGetTablesAsync()
         {
             // Filters on the schema named like the database, not on the database itself.
-            var strSql = $"SELECT TABLE_NAME FROM Information_Schema.Tables where TABLE_SCHEMA = '{_DbaName.Replace("'", "''")}' AND Table_Type = 'BASE TABLE'";
+            var strSql = $"SELECT TABLE_NAME AS name FROM Information_Schema.Tables where TABLE_SCHEMA = 'public' AND TABLE_CATALOG = '{_DbaName.Replace("'", "''")}' AND Table_Type = 'BASE TABLE'";
             clsReturn varclsReturnFunc = await funcGetTablesAsync(strSql);
             return varclsReturnFunc;
         }
@@ -284,6 +284,51 @@ namespace Monitor
                     return varSqlCommand.ExecuteNonQueryAsync().Result;
                 }
             }
+        }
+        //------------------------------------------------------------------------------
+        public async Task<bool> funcIsDbaExistAsync()
+        {
+            return funcIsDbaExist();
+        }
+        //------------------------------------------------------------------------------
+        public bool funcIsLocalDba()
+        {
+            return false;
+        }
+        //------------------------------------------------------------------------------
+        public bool funcHasIgnoreDuplic()
+        {
+            return true;
+        }
+        //------------------------------------------------------------------------------
+        public void funcClearAllPools()
+        {
+            NpgsqlConnection.ClearAllPools();
+        }
+        //------------------------------------------------------------------------------
+        public async Task<clsReturn> funcDatabaseShrinkAsync(bool pReindex)
+        {
+            clsReturn varclsReturnFunc = new clsReturn();
+
+            try
+            {
+                await funcExecuteNonQueryAsync("VACUUM;");
+                if (pReindex)
+                {
+                    await funcExecuteNonQueryAsync($"REINDEX DATABASE {_DbaName};");
+                }
+            }
+            catch (Exception ex)
+            {
+                varclsReturnFunc.AddMessage(new clsMessage("E", "9999", "Erro ao compactar o banco de dados. Mensagem : " + ex.Message, ex));
+            }
+
+            return varclsReturnFunc;
+        }
+        //------------------------------------------------------------------------------
+        public void Dispose()
+        {
+            _Connection?.Close();
         }
     }
 }

@@ -50,7 +50,7 @@ namespace Monitor
             }
             catch (Exception ex)
             {
-                string varMessage = "Erro ao fechar o banco de dados MySql. Mensagem : " + ex.Message;
+                string varMessage = "Erro ao fechar o banco de dados SqlLite. Mensagem : " + ex.Message;
                 varclsReturnFunc.AddMessage(new clsMessage("E", "9999", varMessage, ex));
             }
 
@@ -129,6 +129,53 @@ namespace Monitor
             return varclsReturnFunc;
         }
         //------------------------------------------------------------------------------
+        public async Task<clsReturn> funcDeleteDataBaseAsync()
+        {
+            clsReturn varclsReturnFunc = new clsReturn();
+
+            try
+            {
+                _Connection?.Close();
+                _Connection = null;
+                SQLiteConnection.ClearAllPools();
+
+                File.Delete(new clsFileManager().funcGetDataBaseName());
+            }
+            catch (Exception ex)
+            {
+                string varMessage = "Erro ao excluir o banco de dados SqlLite. Mensagem : " + ex.Message;
+                varclsReturnFunc.AddMessage(new clsMessage("E", "9999", varMessage, ex));
+            }
+
+            return varclsReturnFunc;
+        }
+        //------------------------------------------------------------------------------
+        public async Task<int> funcPutBinaryAsync(string pDocName, MemoryStream pMemoryStream)
+        {
+            lock (varObjLock)
+            {
+                SQLiteCommand varCommand = new SQLiteCommand("INSERT OR IGNORE INTO DocBinary (DocName, Content) VALUES ( @DocName, @Content )", SingleConnection);
+                varCommand.Parameters.AddWithValue("@DocName", pDocName.ToLower());
+                varCommand.Parameters.AddWithValue("@Content", pMemoryStream.ToArray());
+                return varCommand.ExecuteNonQuery();
+            }
+        }
+        //------------------------------------------------------------------------------
+        public async Task<MemoryStream> funcGetBinaryAsync(string pDocName)
+        {
+            MemoryStream varReturnMemoryStream = new MemoryStream();
+            lock (varObjLock)
+            {
+                SQLiteCommand varCommand = new SQLiteCommand("SELECT Content FROM DocBinary WHERE DocName = @DocName", SingleConnection);
+                varCommand.Parameters.AddWithValue("@DocName", pDocName.ToLower());
+                if (varCommand.ExecuteScalar() is byte[] varContent)
+                {
+                    varReturnMemoryStream.Write(varContent, 0, varContent.Length);
+                }
+            }
+            return varReturnMemoryStream;
+        }
+        //------------------------------------------------------------------------------
         private clsReturn funcOpenDataBase()
         {
             clsReturn varclsReturnFunc = new clsReturn();
@@ -140,7 +187,18 @@ namespace Monitor
                 string varPassword = _ConString + "; Password=" + _DataBasePwd + ";";
                 _Connection = new SQLiteConnection(varPassword);
 
-                _Connection.Open();
+                try
+                {
+                    _Connection.Open();
+                }
+                catch (EntryPointNotFoundException)
+                {
+                    // This SQLite build has no encryption codec (as on Linux), so the file is
+                    // opened, and kept, without a password.
+                    _Connection = new SQLiteConnection(_ConString);
+                    _Connection.Open();
+                    return varclsReturnFunc;
+                }
 
                 // Verifica se o banco está criptografado se não estiver, criptografa.
                 if (!funcTestCon(_Connection))
@@ -153,7 +211,7 @@ namespace Monitor
             }
             catch (Exception ex)
             {
-                string varMessage = "Erro ao abrir o banco de dados MySql. Mensagem : " + ex.Message;
+                string varMessage = "Erro ao abrir o banco de dados SqlLite. Mensagem : " + ex.Message;
                 varclsReturnFunc.AddMessage(new clsMessage("E", "9999", varMessage, ex));
             }
 
@@ -277,6 +335,51 @@ namespace Monitor
 
                 return varCommand.ExecuteNonQueryAsync().Result;
             }
+        }
+        //------------------------------------------------------------------------------
+        public async Task<bool> funcIsDbaExistAsync()
+        {
+            return funcIsDbaExist();
+        }
+        //------------------------------------------------------------------------------
+        public bool funcIsLocalDba()
+        {
+            return true;
+        }
+        //------------------------------------------------------------------------------
+        public bool funcHasIgnoreDuplic()
+        {
+            return true;
+        }
+        //------------------------------------------------------------------------------
+        public void funcClearAllPools()
+        {
+            SQLiteConnection.ClearAllPools();
+        }
+        //------------------------------------------------------------------------------
+        public async Task<clsReturn> funcDatabaseShrinkAsync(bool pReindex)
+        {
+            clsReturn varclsReturnFunc = new clsReturn();
+
+            try
+            {
+                await funcExecuteNonQueryAsync("VACUUM;");
+                if (pReindex)
+                {
+                    await funcExecuteNonQueryAsync("REINDEX;");
+                }
+            }
+            catch (Exception ex)
+            {
+                varclsReturnFunc.AddMessage(new clsMessage("E", "9999", "Erro ao compactar o banco de dados. Mensagem : " + ex.Message, ex));
+            }
+
+            return varclsReturnFunc;
+        }
+        //------------------------------------------------------------------------------
+        public void Dispose()
+        {
+            _Connection?.Close();
         }
     }
 }

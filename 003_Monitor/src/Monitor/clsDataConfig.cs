@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading.Tasks;
 
 namespace Monitor
 {
@@ -43,6 +44,19 @@ namespace Monitor
                 varCurrent.DbaType = "SQLLITE";
 
             return varCurrent;
+        }
+
+        /// <summary>
+        /// The row of this machine; the id is the caller's form of the same key and may be empty.
+        /// </summary>
+        public async Task<Configuration> funcGetItemByKeyAsync(string pID = "")
+        {
+            return funcGetItemByKey();
+        }
+
+        public async Task<int> funcUpdateAsync(Configuration pObject)
+        {
+            return funcUpdate(pObject);
         }
 
         #region Base Methods

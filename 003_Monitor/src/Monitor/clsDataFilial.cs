@@ -21,6 +21,27 @@ namespace Monitor
                 throw;
             }
         }
+        /// <summary>
+        /// The companies as shown on screen; kept for every instance until funcResetBufferAsync.
+        /// </summary>
+        private static List<FilialView> _Buffer;
+
+        public async Task<List<FilialView>> funcGetListAsync(bool pBuffer)
+        {
+            if (pBuffer && _Buffer != null)
+            {
+                return _Buffer;
+            }
+            _Buffer = funcGetList().Select(r => (FilialView)funcCopy<Filial, FilialView>(r)).ToList();
+            _Buffer.ForEach(r => { r.CNPJView = r.CNPJ; r.NomeView = r.Nome; });
+            return _Buffer;
+        }
+
+        public async Task funcResetBufferAsync()
+        {
+            _Buffer = null;
+        }
+
         public List<Filial> funcGetList()
         {
             try

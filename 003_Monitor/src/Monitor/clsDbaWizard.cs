@@ -4,9 +4,6 @@ using System.Windows.Forms;
 using System.IO;
 using System.Linq;
 
-using util.fiscal.io;
-using data.fiscal.io;
-using srv.fiscal.io;
 
 namespace Monitor
 {

@@ -49,8 +49,8 @@ namespace Monitor {
                 if (varDbaFileStore.Equals("FOLDER")) {
                     // The target is a subfolder named after the source folder inside the
                     // configured folder, e.g. source "C:\X\Nfe" becomes "<DbaFileFolder>\Nfe"
-                    // before funcFixEmail is applied.
-                    varDbaFileFolder = clsFunction.funcFixEmail(varDbaFileFolder + "\\" + varFolderItem.Name);
+                    // before the path is fixed.
+                    varDbaFileFolder = clsFunction.funcFixFilePath(varDbaFileFolder + "\\" + varFolderItem.Name);
 
                     // A failure to create the target folder is only recorded; the file copies
                     // below still run.
@@ -150,7 +150,7 @@ namespace Monitor {
             return await Task.Run(() => {
                 var varclsReturn = new clsReturn();
                 try {
-                    var varDbaFileName = clsFunction.funcFixEmail(pDbaFileFolder + "\\" + pFileIem.Name);
+                    var varDbaFileName = clsFunction.funcFixFilePath(pDbaFileFolder + "\\" + pFileIem.Name);
 
                     if (!File.Exists(varDbaFileName)) {
                         File.Copy(pFileIem.FullName, varDbaFileName, true);

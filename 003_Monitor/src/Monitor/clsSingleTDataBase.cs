@@ -23,52 +23,62 @@ namespace Monitor
             // controle de segurança em threads
             if (_Instance == null)
             {
-                clsRijndaelSimple Encript = new clsRijndaelSimple();
-
-                // identifica qual banco de dados está ativo. criar classe toda nova.
-                string DbaType = clsFunction.funcGetRegisterValue("DbaType");
-                if (string.IsNullOrEmpty(DbaType))
-                {
-                    // No saved type defaults to SQLite; the type is upper-cased before it is
-                    // passed to the factory.
-                    DbaType = "SQLLITE";
-                }
-                DbaType = DbaType.ToUpper();
-
-                string DbaName = clsFunction.funcGetRegisterValue("DbaName");
-                if (string.IsNullOrEmpty(DbaName))
-                {
-                    DbaName = "SQLLITE";
-                }
-
-                // Funcao chamada no primeiro processo, ou apos abertura de app
-                string StringConnection = clsFunction.funcGetRegisterValue("DbaConStr");
-                if (string.IsNullOrEmpty(StringConnection))
-                {
-                    StringConnection = "";
-                }
-
-                // Descriptografa a chave salva
-                if (!String.IsNullOrEmpty(StringConnection))
-                {
-                    // The registry holds the connection string encrypted; an empty one is passed
-                    // on without decrypting.
-                    StringConnection = Encript.funcDecrypt(StringConnection);
-                }
+                intDatabase varNewInstance = funcNewInstance();
 
                 lock (syncRoot)
                 {
                     if (_Instance == null)
                     {
-                        // criacao de objeto Nova vrs
-                        clsDatabaseFactory DatabaseFactory = new clsDatabaseFactory();
-
-                        // instancia objeto
-                        _Instance = DatabaseFactory.funcGetClass(DbaType, StringConnection, DbaName);
+                        _Instance = varNewInstance;
                     }
                 }
             }
             return _Instance;
+        }
+
+        /// <summary>
+        /// A new database object, not shared, built from the registry settings.
+        /// </summary>
+        public static intDatabase funcNewInstance()
+        {
+            clsRijndaelSimple Encript = new clsRijndaelSimple();
+
+            // identifica qual banco de dados está ativo. criar classe toda nova.
+            string DbaType = clsFunction.funcGetRegisterValue("DbaType");
+            if (string.IsNullOrEmpty(DbaType))
+            {
+                // No saved type defaults to SQLite; the type is upper-cased before it is
+                // passed to the factory.
+                DbaType = "SQLLITE";
+            }
+            DbaType = DbaType.ToUpper();
+
+            string DbaName = clsFunction.funcGetRegisterValue("DbaName");
+            if (string.IsNullOrEmpty(DbaName))
+            {
+                DbaName = "SQLLITE";
+            }
+
+            // Funcao chamada no primeiro processo, ou apos abertura de app
+            string StringConnection = clsFunction.funcGetRegisterValue("DbaConStr");
+            if (string.IsNullOrEmpty(StringConnection))
+            {
+                StringConnection = "";
+            }
+
+            // Descriptografa a chave salva
+            if (!String.IsNullOrEmpty(StringConnection))
+            {
+                // The registry holds the connection string encrypted; an empty one is passed
+                // on without decrypting.
+                StringConnection = Encript.funcDecrypt(StringConnection);
+            }
+
+            // criacao de objeto Nova vrs
+            clsDbaFactory DatabaseFactory = new clsDbaFactory();
+
+            // instancia objeto
+            return DatabaseFactory.funcGetClass(DbaType, StringConnection, DbaName);
         }
 
         /// <summary>
@@ -81,7 +91,7 @@ namespace Monitor
             {
                 try
                 {
-                    _Instance.funcCloseAsync();
+                    _Instance?.funcCloseAsync();
                 }
                 catch (Exception)
                 {

@@ -1,10 +1,11 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
 
 namespace Monitor
 {
-    public interface intDatabase
+    public interface intDatabase : IDisposable
     {
         /// <summary>
         /// Opening and closing are asynchronous and report their outcome through clsReturn rather
@@ -14,6 +15,20 @@ namespace Monitor
         Task<clsReturn> funcCloseAsync();
 
         bool funcIsDbaExist();
+        Task<bool> funcIsDbaExistAsync();
+
+        /// <summary>
+        /// True for the database kept in a file on this machine.
+        /// </summary>
+        bool funcIsLocalDba();
+
+        /// <summary>
+        /// True when an insert can skip rows whose key already exists.
+        /// </summary>
+        bool funcHasIgnoreDuplic();
+
+        void funcClearAllPools();
+        Task<clsReturn> funcDatabaseShrinkAsync(bool pReindex);
         string funcGetCreationDate();
 
         string funcGetDbaType();
@@ -37,7 +52,9 @@ namespace Monitor
         /// <summary>
         /// The pHardInit flag chooses between two initialisation modes.
         /// </summary>
-        Task<clsReturn> funcInitializeAsync(bool pHardInit);
+        /// With pKeepGoing a failing script record is reported and the rest of the script still
+        /// runs.
+        Task<clsReturn> funcInitializeAsync(bool pHardInit, bool pKeepGoing = false);
 
         Task<IEnumerable<T>> funcQueryAsync<T>(string pStringSql);
         Task<object> funcEscalarAsync(string pStringSql);

@@ -1,0 +1,125 @@
+using System;
+using System.Threading.Tasks;
+
+namespace Monitor
+{
+    /// <summary>
+    /// Schedules the program's own background work as TaskAction rows, which the task runner
+    /// picks up when they are due: the migration of a large table or folder, and the daily
+    /// backups of a local database.
+    /// </summary>
+    public class clsTaskScheduler
+    {
+        private const string consActionMigration = "MIGRATION";
+        private const string consActionBackup = "BACKUP";
+        private const string consBackupLocalDba = "LOCAL-DBA";
+        private const string consBackupUserData = "USER-DATA";
+
+        /// <summary>
+        /// pType is TABLE or FOLDER and pName the table or the folder path; the task runs once,
+        /// at the runner's next pass, and the result carries a warning that says so.
+        /// </summary>
+        public async Task<clsReturn> funcCreateTaskToMigrationAsync(string pType, string pName)
+        {
+            clsReturn varclsReturnFunc = new clsReturn();
+            try
+            {
+                funcSave(new TaskAction
+                {
+                    Action = consActionMigration,
+                    DocType = pType,
+                    DocKey = pName,
+                    Channel = string.Empty,
+                    NextRun = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:sszzz"),
+                    Times = "3"
+                });
+                varclsReturnFunc.AddMessage(new clsMessage("W", "0001", "Volume grande: a migração de [ " + pName + " ] foi agendada e será feita em segundo plano."));
+            }
+            catch (Exception ex)
+            {
+                varclsReturnFunc.AddException(ex);
+            }
+            return varclsReturnFunc;
+        }
+
+        public async Task<clsReturn> funcAddTaskToBackupLocalDbaAsync()
+        {
+            return funcAddDailyBackup(consBackupLocalDba);
+        }
+
+        public async Task<clsReturn> funcAddTaskToBackupUserDataAsync()
+        {
+            return funcAddDailyBackup(consBackupUserData);
+        }
+
+        public async Task<clsReturn> funcDeleteTaskToBackupLocalDbaAsync()
+        {
+            return funcDeleteBackup(consBackupLocalDba);
+        }
+
+        public async Task<clsReturn> funcDeleteTaskToBackupUserDataAsync()
+        {
+            return funcDeleteBackup(consBackupUserData);
+        }
+
+        /// <summary>
+        /// A backup runs every day (1440 minutes), the first time at the next runner pass.
+        /// </summary>
+        private clsReturn funcAddDailyBackup(string pBackup)
+        {
+            clsReturn varclsReturnFunc = new clsReturn();
+            try
+            {
+                funcSave(new TaskAction
+                {
+                    Action = consActionBackup,
+                    DocType = pBackup,
+                    DocKey = string.Empty,
+                    Channel = string.Empty,
+                    NextRun = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:sszzz"),
+                    Frequency = "1440"
+                });
+            }
+            catch (Exception ex)
+            {
+                varclsReturnFunc.AddException(ex);
+            }
+            return varclsReturnFunc;
+        }
+
+        private clsReturn funcDeleteBackup(string pBackup)
+        {
+            clsReturn varclsReturnFunc = new clsReturn();
+            try
+            {
+                clsDataTaskAction varclsDataTaskAction = new clsDataTaskAction();
+                TaskAction varTaskAction = varclsDataTaskAction.funcGetItemByKey(consActionBackup, pBackup, string.Empty, string.Empty);
+                if (varTaskAction != null)
+                {
+                    varclsDataTaskAction.funcDelete(varTaskAction);
+                }
+            }
+            catch (Exception ex)
+            {
+                varclsReturnFunc.AddException(ex);
+            }
+            return varclsReturnFunc;
+        }
+
+        /// <summary>
+        /// A task that already exists is scheduled again instead of added twice.
+        /// </summary>
+        private void funcSave(TaskAction pTaskAction)
+        {
+            clsDataTaskAction varclsDataTaskAction = new clsDataTaskAction();
+            if (varclsDataTaskAction.funcGetItemByKey(pTaskAction.Action, pTaskAction.DocType, pTaskAction.DocKey, pTaskAction.Channel) == null)
+            {
+                varclsDataTaskAction.funcInsert(pTaskAction);
+            }
+            else
+            {
+                varclsDataTaskAction.funcUpdate(pTaskAction);
+            }
+        }
+    }
+}
