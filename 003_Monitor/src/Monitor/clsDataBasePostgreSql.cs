@@ -198,7 +198,7 @@ namespace Monitor
                     // Sent explicitly as bytea. ON CONFLICT DO NOTHING returns 0 for an existing
                     // name and leaves the stored content untouched.
                     sqlCommand.Parameters.AddWithValue("@Content", NpgsqlDbType.Bytea, pMemoryStream.ToArray());
-                    varReturn = sqlCommand.ExecuteNonQueryAsync().Result;
+                    varReturn = sqlCommand.ExecuteNonQuery();
                 }
                 catch (Exception) { throw; }
             }
@@ -241,16 +241,17 @@ namespace Monitor
             lock (varObjLock)
             {
                 NpgsqlCommand varSqlCommand = new NpgsqlCommand(pStringSql, SingleConnection);
-                // .Result inside the lock, since await is not allowed inside a lock block; the
+                // The synchronous call inside the lock, since await is not allowed inside a lock
+                // block (blocking on Npgsql's real async I/O hangs a thread with a UI context); the
                 // method then completes synchronously.
-                return varSqlCommand.ExecuteScalarAsync().Result;
+                return varSqlCommand.ExecuteScalar();
             }
         }
         public override async Task<IEnumerable<T>> funcQueryAsync<T>(string pStringSql)
         {
             lock (varObjLock)
             {
-                return SingleConnection.QueryAsync<T>(pStringSql).Result;
+                return SingleConnection.Query<T>(pStringSql);
             }
         }
         public override async Task<int> funcExecuteNonQueryAsync(string pStringSql)
@@ -258,14 +259,14 @@ namespace Monitor
             lock (varObjLock)
             {
                 NpgsqlCommand varSqlCommand = new NpgsqlCommand(pStringSql, SingleConnection);
-                return varSqlCommand.ExecuteNonQueryAsync().Result;
+                return varSqlCommand.ExecuteNonQuery();
             }
         }
         public override async Task<int> funcExecuteAsync(string pStringSql, object pObjectList)
         {
             lock (varObjLock)
             {
-                return SingleConnection.ExecuteAsync(pStringSql, pObjectList).Result;
+                return SingleConnection.Execute(pStringSql, pObjectList);
             }
         }
         public override async Task<int> funcExecuteNonQueryAsync(List<clsObjectType> pParamList, string pStringSql)
@@ -281,7 +282,7 @@ namespace Monitor
                         varSqlCommand.Parameters.AddWithValue(varclsObjectType.Name, varclsObjectType.Object);
 
                     }
-                    return varSqlCommand.ExecuteNonQueryAsync().Result;
+                    return varSqlCommand.ExecuteNonQuery();
                 }
             }
         }
