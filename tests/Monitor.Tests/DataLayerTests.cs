@@ -117,5 +117,24 @@ namespace Monitor.Tests
             Assert.Equal(file, new clsDataDocBinary().funcGetInLocal(file));
             Assert.Equal("<nfeProc><xNome>São Paulo</xNome></nfeProc>", File.ReadAllText(file));
         }
-    }
+    
+        [Theory]
+        [InlineData("FOLDER")]
+        [InlineData("")]
+        public void CompanyFolderGoesWhereDbaFileStoreSays(string fileStore)
+        {
+            var database = TestDatabase.Use("SQLLITE");
+            var store = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            new clsDataConfig().funcInsert(new Configuration { ID = clsFingerPrint.Value(), DbaFileStore = fileStore, DbaFileFolder = store });
+            var companyFolder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), "11222333000181");
+            Directory.CreateDirectory(companyFolder);
+            File.WriteAllText(Path.Combine(companyFolder, "nota.xml"), "<nfeProc/>");
+
+            var result = new clsFolderMigration().funcCopyFolderAsync(0, companyFolder, database).Result;
+
+            Assert.False(result.HasError, result.FirstErrorMessage());
+            Assert.Equal(fileStore == "FOLDER", File.Exists(Path.Combine(store, "11222333000181", "nota.xml")));
+            Assert.Equal(fileStore != "FOLDER", new clsDataDocBinary().funcIsExist("nota.xml"));
+        }
+}
 }

@@ -47,6 +47,11 @@ namespace Monitor.Tests
             using (var varServer = new clsDbaFactory().funcGetClass(pDbaType, ConnectionString(pDbaType, ""), pDbaName))
             {
                 varServer.funcClearAllPools();
+                if (pDbaType == "POSTGRESQL")
+                {
+                    // Connections the program leaves open (a migration's destination) would keep the drop from running.
+                    varServer.funcEscalarAsync($"SELECT COUNT(pg_terminate_backend(pid)) FROM pg_stat_activity WHERE datname = '{pDbaName}' AND pid <> pg_backend_pid()").Wait();
+                }
                 Check(varServer.funcDeleteDataBaseAsync().Result);
             }
         }
