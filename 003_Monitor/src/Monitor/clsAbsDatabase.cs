@@ -65,6 +65,22 @@ namespace Monitor
 
             return varclsReturnFunc;
         }
+        public abstract bool funcIsDbaExist();
+
+        public async Task<bool> funcIsDbaExistAsync()
+        {
+            return funcIsDbaExist();
+        }
+
+        /// <summary>
+        /// True for the engines whose insert can skip rows whose key already exists (the forms
+        /// clsAbsMigration.funcGetInsertSql writes).
+        /// </summary>
+        public bool funcHasIgnoreDuplic()
+        {
+            return _DbaType.Equals("SQLLITE") || _DbaType.Equals("MYSQL") || _DbaType.Equals("POSTGRESQL");
+        }
+
         public abstract Task<object> funcEscalarAsync(string pStringSql);
         public abstract Task<IEnumerable<T>> funcQueryAsync<T>(string pStringSql);
         public abstract Task<int> funcExecuteNonQueryAsync(string pStringSql);

@@ -129,7 +129,7 @@ namespace Monitor
 
             return varclsReturnFunc;
         }
-        public bool funcIsDbaExist()
+        public override bool funcIsDbaExist()
         {
             try
             {
@@ -287,19 +287,9 @@ namespace Monitor
             }
         }
         //------------------------------------------------------------------------------
-        public async Task<bool> funcIsDbaExistAsync()
-        {
-            return funcIsDbaExist();
-        }
-        //------------------------------------------------------------------------------
         public bool funcIsLocalDba()
         {
             return false;
-        }
-        //------------------------------------------------------------------------------
-        public bool funcHasIgnoreDuplic()
-        {
-            return true;
         }
         //------------------------------------------------------------------------------
         public void funcClearAllPools()

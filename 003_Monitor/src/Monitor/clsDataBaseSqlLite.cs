@@ -218,7 +218,7 @@ namespace Monitor
             return varclsReturnFunc;
         }
         //------------------------------------------------------------------------------        
-        public bool funcIsDbaExist()
+        public override bool funcIsDbaExist()
         {
             try
             {
@@ -337,17 +337,7 @@ namespace Monitor
             }
         }
         //------------------------------------------------------------------------------
-        public async Task<bool> funcIsDbaExistAsync()
-        {
-            return funcIsDbaExist();
-        }
-        //------------------------------------------------------------------------------
         public bool funcIsLocalDba()
-        {
-            return true;
-        }
-        //------------------------------------------------------------------------------
-        public bool funcHasIgnoreDuplic()
         {
             return true;
         }

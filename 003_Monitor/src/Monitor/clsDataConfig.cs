@@ -47,11 +47,15 @@ namespace Monitor
         }
 
         /// <summary>
-        /// The row of this machine; the id is the caller's form of the same key and may be empty.
+        /// The row of this machine, or with pID the row of that id (null when there is none).
         /// </summary>
         public async Task<Configuration> funcGetItemByKeyAsync(string pID = "")
         {
-            return funcGetItemByKey();
+            if (String.IsNullOrEmpty(pID))
+            {
+                return funcGetItemByKey();
+            }
+            return (await funcGetByFilter<Configuration>()).FirstOrDefault(r => r.ID == pID);
         }
 
         public async Task<int> funcUpdateAsync(Configuration pObject)
