@@ -2,7 +2,6 @@ using data.zalsaria;
 using FastReport.Table;
 using manager.zalsaria;
 using plugin.zalsaria;
-using PdfiumViewer;
 using screen.zalsaria;
 using srv.zalsaria;
 using System;

@@ -1,5 +1,4 @@
 using data.fiscal.io;
-using ManagedIrbt;
 using screen.fiscal.io;
 using manager.fiscal.io;
 using Monitor.CustomControls;
