@@ -123,6 +123,73 @@ namespace Monitor
             return string.IsNullOrEmpty(pValue) ? pDefault : pValue;
         }
         /// <summary>
+        /// The number in the text, or 0 when it is empty or not a whole number.
+        /// </summary>
+        public static int funcConvStrToInt(string pValue)
+        {
+            return int.TryParse((pValue ?? string.Empty).Trim(), out int varValue) ? varValue : 0;
+        }
+        /// <summary>
+        /// The last pLength characters, or the whole text when it is shorter.
+        /// </summary>
+        public static string funcRigth(string pValue, int pLength)
+        {
+            pValue = pValue ?? string.Empty;
+            return pValue.Length <= pLength ? pValue : pValue.Substring(pValue.Length - pLength);
+        }
+        /// <summary>
+        /// Parts of a 44-digit access key: the issuer's CNPJ (positions 7 to 20) and the model
+        /// (positions 21 and 22). A shorter key gives an empty text.
+        /// </summary>
+        public static string funcGetCnpj(string pDocKey)
+        {
+            return pDocKey != null && pDocKey.Length >= 20 ? pDocKey.Substring(6, 14) : string.Empty;
+        }
+        public static string funcGetDFeModel(string pDocKey)
+        {
+            return pDocKey != null && pDocKey.Length >= 22 ? pDocKey.Substring(20, 2) : string.Empty;
+        }
+        public static bool funcIsNFe(string pModel) { return pModel == "55"; }
+        public static bool funcIsNFCe(string pModel) { return pModel == "65"; }
+        /// <summary>CT-e is model 57; the CT-e for other services (CT-e OS) is 67.</summary>
+        public static bool funcIsCTe(string pModel) { return pModel == "57" || pModel == "67"; }
+        public static bool funcIsMDFe(string pModel) { return pModel == "58"; }
+        /// <summary>
+        /// Where the XML files are kept: "FOLDER" for the company folder, anything else for the
+        /// database.
+        /// </summary>
+        public static string funcGetDbaFileStore(Configuration pConfig)
+        {
+            return funcGetValue(pConfig?.DbaFileStore);
+        }
+        /// <summary>
+        /// The text without accents, and with only letters, digits, spaces and . , - / kept.
+        /// </summary>
+        public static string funcClearSpecialCaracter(string pValue)
+        {
+            string varNormal = (pValue ?? string.Empty).Normalize(System.Text.NormalizationForm.FormD);
+            System.Text.StringBuilder varText = new System.Text.StringBuilder();
+            foreach (char varChar in varNormal)
+            {
+                if (char.IsLetterOrDigit(varChar) || " .,-/".IndexOf(varChar) >= 0)
+                {
+                    varText.Append(varChar);
+                }
+            }
+            return varText.ToString().Normalize(System.Text.NormalizationForm.FormC);
+        }
+        /// <summary>
+        /// Line breaks become single spaces.
+        /// </summary>
+        public static string funcClearBreakLine(string pValue)
+        {
+            return (pValue ?? string.Empty).Replace("\r\n", " ").Replace("\n", " ").Replace("\r", " ");
+        }
+        public static bool funcIsValidEmail(string pEmail)
+        {
+            return !string.IsNullOrEmpty(pEmail) && System.Text.RegularExpressions.Regex.IsMatch(pEmail, @"^[^@\s]+@[^@\s]+\.[^@\s]+$");
+        }
+        /// <summary>
         /// The exception's message followed by those of its inner exceptions, joined by " - ".
         /// </summary>
         public static string funcGetExceptionMessage(Exception pException)

@@ -4,11 +4,7 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Net.Security;
 
-using Proxy;
 
-using MDFe.Classes;
-using DFe.Utils;
-using CTe.Classes.Servicos.Tipos;
 
 namespace Monitor
 {

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Windows.Forms;
 
-using util.fiscal.io;
-using data.fiscal.io;
 
 namespace Monitor
 {

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using System.Xml;
-using DFe.Utils;
-using MDFe.Classes.Retorno;
 
 namespace Monitor
 {

@@ -1,4 +1,3 @@
-using NFe.Utils;
 
 namespace Monitor
 {
@@ -24,6 +23,9 @@ namespace Monitor
             _Filial = pFilial;
             _NSUNumber = pNSUNumber;
         }
+
+        /// <summary>The NF-e distribution numbers NFC-e documents in the same NSU sequence.</summary>
+        public System.Threading.Tasks.Task<clsReturn> funcExecuteAsync() => new clsNFeConsNSU(_Filial, _NSUNumber).funcExecuteAsync();
         #endregion
 
     }

@@ -11,6 +11,17 @@ namespace Monitor
         {
             this._Filial = pFilial;
         }
+
+        /// <summary>
+        /// The NF-e distribution serves NFC-e documents too; its progress is raised as this
+        /// class's own.
+        /// </summary>
+        public System.Threading.Tasks.Task<clsReturn> funcExecuteAsync()
+        {
+            clsNFeDistribuicao varclsDistribuicao = new clsNFeDistribuicao(this._Filial);
+            varclsDistribuicao.EventStatusProcess += (sender, e) => this.OnEventStatusProcess(e);
+            return varclsDistribuicao.funcExecuteAsync();
+        }
         protected virtual void OnEventStatusProcess(EventStatusProcessEventArgs e)
         {
             // The handler is copied to a local first, so a subscriber that leaves between the null

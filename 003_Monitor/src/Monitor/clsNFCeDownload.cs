@@ -11,5 +11,8 @@ namespace Monitor
             this._Filial = pFilial;
             this._Event = pEvent;
         }
+
+        /// <summary>The NF-e distribution also serves NFC-e keys.</summary>
+        public System.Threading.Tasks.Task<clsReturn> funcExecuteAsync() => new clsNFeDownload(this._Filial, this._Event).funcExecuteAsync();
     }
 }

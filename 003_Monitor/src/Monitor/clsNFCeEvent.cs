@@ -11,5 +11,8 @@ namespace Monitor
             this._Filial = pFilial;
             this._Event = pEvent;
         }
+
+        /// <summary>NFC-e events take the NF-e event layout and service.</summary>
+        public System.Threading.Tasks.Task<clsReturn> funcExecuteAsync() => new clsNFeEvent(this._Filial, this._Event).funcExecuteAsync();
     }
 }

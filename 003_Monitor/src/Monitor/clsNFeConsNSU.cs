@@ -1,4 +1,3 @@
-using NFe.Utils;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

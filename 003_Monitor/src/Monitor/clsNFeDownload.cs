@@ -1,8 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using System.Xml;
-using Monitor.Core.Entities;
-using Monitor.Core.Utilities;
 
 namespace Monitor
 {

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Xml;
-using Monitor.Core.Entities;
-using Monitor.Core.Utilities;
 
 
 namespace Monitor

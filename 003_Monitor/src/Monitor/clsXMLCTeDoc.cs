@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Dapper;
-using NFe.Classes.Informacoes.Identificacao.Tipos;
 using Npgsql;
 
 namespace Monitor
@@ -25,6 +24,11 @@ namespace Monitor
             _clsConfig = pclsConfig;
             _Reload = pReload;
         }
+        public clsReturn funcSaveDocKey(string pRootKey, Document pDocData, Channel pclsChannel)
+        {
+            return new clsReturn();
+        }
+
         public clsReturn funcSaveXmlObj(System.Xml.XmlDocument pXmlObject, Channel pclsChannel, string pNSUGov, bool pRetObject = false)
         {
             clsReturn clsReturn = new clsReturn();

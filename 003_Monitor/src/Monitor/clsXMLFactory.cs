@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Xml;
-using NFe.Utils;
 
 namespace Monitor
 {
@@ -37,7 +36,7 @@ namespace Monitor
         /// <summary>
         /// Returns null when the XML matches none of the known kinds.
         /// </summary>
-        public intXmlObject funcGetClass(Filial pclsFilial, Configuration pclsConfig, XmlDocument pXmlDocument, bool pReload)
+        public intXmlObject funcGetClass(Filial pclsFilial, Configuration pclsConfig, XmlDocument pXmlDocument, bool pReload = false)
         {
             switch (funcCheckXMLType(pXmlDocument))
             {

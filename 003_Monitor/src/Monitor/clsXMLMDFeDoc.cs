@@ -2,7 +2,6 @@ using System;
 using System.Reflection;
 using System.Windows.Forms;
 using System.Xml;
-using DFe.Utils;
 
 namespace Monitor
 {
@@ -18,6 +17,11 @@ namespace Monitor
             _clsFilial = pFilial;
             _clsConfig = pclsConfig;
             _Reload = pReload;
+        }
+
+        public clsReturn funcSaveDocKey(string pRootKey, Document pDocData, Channel pclsChannel)
+        {
+            return new clsReturn();
         }
 
         public clsReturn funcSaveXmlObj(XmlDocument pXmlObject, Channel pclsChannel, string pNSUGov, bool pRetObject = false)

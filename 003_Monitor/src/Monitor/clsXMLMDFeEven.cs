@@ -1,8 +1,4 @@
 using FluentFTP;
-using Monitor.Core.Entities;
-using Monitor.Core.Utilities;
-using Monitor.Mail;
-using Monitor.Tasks;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -21,6 +17,11 @@ namespace Monitor
             _clsFilial = pFilial;
             _clsConfig = pclsConfig;
             _Reload = pReload;
+        }
+
+        public clsReturn funcSaveDocKey(string pRootKey, Document pDocData, Channel pclsChannel)
+        {
+            throw new NotSupportedException();
         }
 
         /// <summary>

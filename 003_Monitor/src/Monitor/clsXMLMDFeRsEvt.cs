@@ -1,5 +1,3 @@
-using Monitor.Core.Entities;
-using Monitor.Core.Utilities;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -18,6 +16,11 @@ namespace Monitor
             _clsFilial = pFilial;
             _clsConfig = pclsConfig;
             _Reload = pReload;
+        }
+
+        public clsReturn funcSaveDocKey(string pRootKey, Document pDocData, Channel pclsChannel)
+        {
+            throw new NotSupportedException();
         }
 
         /// <summary>

@@ -4,8 +4,6 @@ using System.Xml;
 using System.Reflection;
 using System.Collections.Generic;
 using System.Net.Http;
-using NFe.Classes;
-using DFe.Utils;
 
 namespace Monitor
 {
@@ -26,6 +24,11 @@ namespace Monitor
             clsReturn varclsReturnFunc = new clsReturn();
             return varclsReturnFunc;
         }
+        public clsReturn funcSaveDocKey(string pRootKey, Document pDocData, Channel pclsChannel)
+        {
+            return new clsReturn();
+        }
+
         /// <summary>
         /// Returns warning 888 when no company matches. It returns empty when the channel check
         /// rejects the document. Otherwise it adds an outbound or inbound counter value.

@@ -27,6 +27,11 @@ namespace Monitor
 
         #region Métodos públicos
 
+        public clsReturn funcSaveDocKey(string pRootKey, Document pDocData, Channel pclsChannel)
+        {
+            return new clsReturn();
+        }
+
         /// <summary>
         /// Salvars the XML object.
         /// </summary>

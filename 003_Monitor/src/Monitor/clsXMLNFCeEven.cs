@@ -27,6 +27,11 @@ namespace Monitor
 
         #region Métodos públicos
 
+        public clsReturn funcSaveDocKey(string pRootKey, Document pDocData, Channel pclsChannel)
+        {
+            throw new NotSupportedException();
+        }
+
         /// <summary>
         /// Salvars the XML object.
         /// </summary>

@@ -41,6 +41,11 @@ namespace Monitor
         /// <param name="pDocData">The p document data.</param>
         /// <param name="pclsChannel">The p clas channel.</param>
         /// <returns>Object de retorno padrão do Monitor.</returns>
+        public clsReturn funcSaveXmlObj(System.Xml.XmlDocument pXmlObject, Channel pclsChannel, string pNSUGov, bool pRetObject = false)
+        {
+            throw new NotSupportedException();
+        }
+
         public clsReturn funcSaveDocKey(string pRootKey, Document pDocData, Channel pclsChannel)
         {
             var clsReturn = new clsReturn();

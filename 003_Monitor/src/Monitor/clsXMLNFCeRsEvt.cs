@@ -18,6 +18,11 @@ namespace Monitor
             this._Reload = pReload;
         }
 
+        public clsReturn funcSaveDocKey(string pRootKey, Document pDocData, Channel pclsChannel)
+        {
+            throw new NotSupportedException();
+        }
+
         /// <summary>
         /// Returns an empty result with a "W"/"888" message when no registered branch matches. On
         /// success it adds an NFCeEventOut or NFCeEventInb counter, plus the event itself when

@@ -1,5 +1,4 @@
 using FluentFTP;
-using NFe.Utils;
 using System;
 using System.Data.SqlTypes;
 using System.Xml;

@@ -1,0 +1,82 @@
+using System.Collections.Generic;
+
+namespace Monitor
+{
+    /// <summary>
+    /// The SEFAZ status (cStat) and event (tpEvento) codes the services and XML classes check,
+    /// with the status descriptions.
+    /// </summary>
+    public class clsDFeCodes
+    {
+        private static readonly Dictionary<string, string> _StatusDesc = new Dictionary<string, string>
+        {
+            { "100", "Autorizado o uso da {0}" },
+            { "101", "Cancelamento de {0} homologado" },
+            { "110", "Uso Denegado" },
+            { "128", "Lote de Evento Processado" },
+            { "135", "Evento registrado e vinculado a {0}" },
+            { "136", "Evento registrado, mas não vinculado a {0}" },
+            { "137", "Nenhum documento localizado" },
+            { "138", "Documento localizado" },
+            { "150", "Autorizado o uso da {0}, autorização fora de prazo" },
+            { "151", "Cancelamento de {0} homologado fora de prazo" },
+            { "155", "Cancelamento homologado fora de prazo" },
+            { "217", "Rejeição: {0} não consta na base de dados da SEFAZ" },
+            { "301", "Uso Denegado: Irregularidade fiscal do emitente" },
+            { "302", "Uso Denegado: Irregularidade fiscal do destinatário" },
+            { "656", "Rejeição: Consumo Indevido" },
+        };
+
+        public string GetCancelEvent() => "110111";
+        public string GetCCeEvent() => "110110";
+        public string GetNFeConfirm() => "210200";
+        public string GetNFeAcknow() => "210210";
+        public string GetNFeDisagree() => "210220";
+        public string GetNFeUnknow() => "210240";
+        public string GetCTeSrvDisagree() => "610110";
+        public string GetNFeAverbConfirm() => "790700";
+
+        /// <summary>Events that cancel the document itself.</summary>
+        public bool IsDocCancel(string pTpEvento) => pTpEvento == GetCancelEvent();
+
+        /// <summary>Events that cancel an earlier event of the document.</summary>
+        public bool IsEventCancel(string pTpEvento) => pTpEvento == "110001" || pTpEvento == "610111";
+
+        public bool IsNFeAverbConfirm(string pTpEvento) => pTpEvento == GetNFeAverbConfirm();
+
+        /// <summary>Distribution answered: documents found, or none after the NSU asked.</summary>
+        public bool IsStatusOKDFeDist(string pStat) => pStat == "137" || pStat == "138";
+
+        /// <summary>A document was found for the NSU or key asked.</summary>
+        public bool IsStatusOKDownload(string pStat) => pStat == "138";
+
+        /// <summary>The protocol query found the document: authorised, cancelled or denied.</summary>
+        public bool IsStatusOKConsProt(string pStat) => pStat == "100" || pStat == "150" || pStat == "110" || pStat == "301" || pStat == "302" || IsStatusCancel(pStat);
+
+        public bool IsStatusCancel(string pStat) => pStat == "101" || pStat == "151" || pStat == "155";
+
+        public bool IsStatusOKBatch(string pStat) => pStat == "128";
+
+        public bool IsStatusOKEvent(string pStat) => pStat == "135" || pStat == "136" || pStat == "155";
+
+        public string GetStatusDesc(string pModel, string pStat)
+        {
+            if (pStat == null || !_StatusDesc.TryGetValue(pStat, out string varDesc))
+            {
+                return string.Empty;
+            }
+            return string.Format(varDesc, funcGetDocName(pModel));
+        }
+
+        private static string funcGetDocName(string pModel)
+        {
+            switch (pModel)
+            {
+                case "57": case "67": return "CT-e";
+                case "58": return "MDF-e";
+                case "65": return "NFC-e";
+                default: return "NF-e";
+            }
+        }
+    }
+}
