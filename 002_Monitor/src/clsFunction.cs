@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Microsoft.Win32;
 
 namespace Monitor
@@ -154,6 +155,79 @@ namespace Monitor
         /// <summary>CT-e is model 57; the CT-e for other services (CT-e OS) is 67.</summary>
         public static bool funcIsCTe(string pModel) { return pModel == "57" || pModel == "67"; }
         public static bool funcIsMDFe(string pModel) { return pModel == "58"; }
+        /// <summary>
+        /// The document type of a model: NFe, NFCe, CTe or MDFe; any other model as given.
+        /// </summary>
+        public static string funcGetDocType(string pModel)
+        {
+            if (funcIsNFe(pModel)) { return "NFe"; }
+            if (funcIsNFCe(pModel)) { return "NFCe"; }
+            if (funcIsCTe(pModel)) { return "CTe"; }
+            if (funcIsMDFe(pModel)) { return "MDFe"; }
+            return funcGetValue(pModel);
+        }
+        /// <summary>
+        /// A CNPJ as 00.000.000/0000-00 and a CPF as 000.000.000-00; anything else as given.
+        /// </summary>
+        public static string funcFormatDoc(string pDocument)
+        {
+            pDocument = funcGetValue(pDocument);
+            if (pDocument.Length == 14)
+            {
+                return long.Parse(pDocument).ToString(@"00\.000\.000\/0000\-00");
+            }
+            if (pDocument.Length == 11)
+            {
+                return long.Parse(pDocument).ToString(@"000\.000\.000\-00");
+            }
+            return pDocument;
+        }
+        /// <summary>
+        /// A document of the branch made from what its access key holds: state, year and month,
+        /// issuer, model, series and number.
+        /// </summary>
+        public static Document funcGetDataFromKey(Filial pFilial, string pDocKey)
+        {
+            return new Document
+            {
+                Filial = pFilial.CNPJ,
+                Chave = pDocKey,
+                cUF = pDocKey.Substring(0, 2),
+                Ano = "20" + pDocKey.Substring(2, 2),
+                Mes = pDocKey.Substring(4, 2),
+                EmitID = funcGetCnpj(pDocKey),
+                Model = funcGetDFeModel(pDocKey),
+                Serie = pDocKey.Substring(22, 3),
+                Num = pDocKey.Substring(25, 9),
+            };
+        }
+        /// <summary>
+        /// The branch with a certificate to sign with: when its stored one can't be used, the
+        /// certificate in the stores with the branch's CNPJ or CPF that expires last is chosen and
+        /// saved on the branch. pReload reads the stores again first; without a match the branch
+        /// is returned unchanged, for the caller to tell the user.
+        /// </summary>
+        public static Filial funcSetCertificate(System.Windows.Forms.IWin32Window pOwner, Filial pFilial, bool pIncludeExpired, bool pReload)
+        {
+            clsSingleCertificates varCertificates = clsSingleCertificates.Instance;
+            if (!pReload && varCertificates.funcGetItem(pFilial, pIncludeExpired, false) != null)
+            {
+                return pFilial;
+            }
+
+            Certificate varCertificate = varCertificates.funcGetList(pReload, pIncludeExpired, true)
+                .Where(r => r.CNPJ == pFilial.CNPJ || r.CPF == pFilial.CNPJ)
+                .OrderByDescending(r => r.CertificadoInfo.NotAfter)
+                .FirstOrDefault();
+            if (varCertificate != null && varCertificate.SerialNumber != pFilial.Certificado)
+            {
+                pFilial.Certificado = varCertificate.SerialNumber;
+                pFilial.StoreName = varCertificate.StoreName;
+                pFilial.StoreLocation = varCertificate.StoreLocation;
+                new clsDataFilial().funcUpdate(pFilial);
+            }
+            return pFilial;
+        }
         /// <summary>
         /// Where the XML files are kept: "FOLDER" for the company folder, anything else for the
         /// database.

@@ -405,7 +405,7 @@ namespace Monitor
 
                 // Recupera a Class intXmlObject de acordo com tipo do Documento selecionado pelo Usuario.
                 intXmlObject varclsDoc = varclsXmlFactory.funcGetClass(null, varclsConfig, varXmlDocument, false);
-                if (varXmlDocument == null)
+                if (varclsDoc == null)
                 {
                     funcShowInvalidContent(pFileName);
 

@@ -175,8 +175,12 @@ namespace Monitor
                 throw new InvalidOperationException("Certificado digital da empresa " + _Filial?.CNPJ + " não encontrado.");
             }
 
-            XmlElement varElement = pParent.SelectSingleNode("*[local-name()='" + pTag + "']") as XmlElement;
-            SignedXml varSignedXml = new SignedXml(pParent.OwnerDocument) { SigningKey = varCertificate.PrivateKey };
+            // Signed as a document of its own, read from its text: the namespace it is sent in
+            // then holds, and the SOAP envelope's declarations stay out of the signed form.
+            XmlDocument varDocument = new XmlDocument { PreserveWhitespace = true };
+            varDocument.LoadXml(pParent.OuterXml);
+            XmlElement varElement = varDocument.DocumentElement.SelectSingleNode("*[local-name()='" + pTag + "']") as XmlElement;
+            SignedXml varSignedXml = new SignedXml(varDocument) { SigningKey = varCertificate.PrivateKey };
             varSignedXml.SignedInfo.SignatureMethod = SignedXml.XmlDsigRSASHA1Url;
 
             Reference varReference = new Reference("#" + varElement.GetAttribute(pIdAttribute)) { DigestMethod = SignedXml.XmlDsigSHA1Url };

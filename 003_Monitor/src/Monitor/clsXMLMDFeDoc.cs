@@ -147,7 +147,7 @@ namespace Monitor
             if (string.IsNullOrEmpty(varWork)) { varWork = _clsHelper.Get(pXmlDocument, "ide", "dEmi", clsXmlHelper.enReturn.InnerTXT); }
             varDocument.DtEmi = _clsHelper.funcGetData(varWork);
             varDocument.HrEmi = _clsHelper.funcGetHora(varWork);
-            varDocument.TpDoc = _clsHelper.Get(pXmlDocument, "ide", "Modal", clsXmlHelper.enReturn.InnerTXT);
+            varDocument.TpDoc = _clsHelper.Get(pXmlDocument, "ide", "modal", clsXmlHelper.enReturn.InnerTXT);
             varDocument.Num = _clsHelper.Get(pXmlDocument, "ide", "nMDF", clsXmlHelper.enReturn.InnerTXT);
             varDocument.Serie = _clsHelper.Get(pXmlDocument, "ide", "serie", clsXmlHelper.enReturn.InnerTXT);
             varDocument.cUF = _clsHelper.Get(pXmlDocument, "ide", "cUF", clsXmlHelper.enReturn.InnerTXT);
