@@ -14,8 +14,9 @@ namespace Monitor
         public static string funcFixFilePath(string FilePath)
         {
             // Each Replace is one left-to-right pass, so three backslashes become two and four
-            // become two; the second pass reduces those to one. A null path throws here.
-            return FilePath.Replace(@"\\", @"\").Replace(@"\\", @"\").Replace(@"\", @"\");
+            // become two; the second pass reduces those to one. The last one gives the separator of
+            // the system the program runs on. A null path throws here.
+            return FilePath.Replace(@"\\", @"\").Replace(@"\\", @"\").Replace('\\', System.IO.Path.DirectorySeparatorChar);
         }
         public static string funcGetRegisterValue(string pParameter)
         {
@@ -229,6 +230,20 @@ namespace Monitor
             return pFilial;
         }
         /// <summary>
+        /// Expands the dynamic folder names of a path: #CNPJ# the company, #EMITENTE# the issuer and
+        /// #MODELO# the type of the document whose file is pFilePath (its name starts with the access
+        /// key), #ANO#, #MES# and #DIA# the date of the transfer.
+        /// </summary>
+        public static string funcDynamicValue(string pPath, string pFilePath, string pFilialId)
+        {
+            string varKey = System.IO.Path.GetFileNameWithoutExtension(pFilePath ?? string.Empty);
+            varKey = varKey.Length >= 44 ? varKey.Substring(0, 44) : string.Empty;
+            DateTime varNow = DateTime.Now;
+            return funcGetValue(pPath).Replace("#CNPJ#", funcGetValue(pFilialId)).Replace("#EMITENTE#", funcGetCnpj(varKey))
+                .Replace("#MODELO#", funcGetDocType(funcGetDFeModel(varKey))).Replace("#ANO#", varNow.ToString("yyyy"))
+                .Replace("#MES#", varNow.ToString("MM")).Replace("#DIA#", varNow.ToString("dd"));
+        }
+        /// <summary>
         /// Where the XML files are kept: "FOLDER" for the company folder, anything else for the
         /// database.
         /// </summary>
@@ -258,6 +273,13 @@ namespace Monitor
         public static string funcClearBreakLine(string pValue)
         {
             return (pValue ?? string.Empty).Replace("\r\n", " ").Replace("\n", " ").Replace("\r", " ");
+        }
+        /// <summary>
+        /// The address without spaces and in lower case; applying it twice gives the same.
+        /// </summary>
+        public static string funcFixEmail(string pEmail)
+        {
+            return funcGetValue(pEmail).Replace(" ", string.Empty).ToLowerInvariant();
         }
         public static bool funcIsValidEmail(string pEmail)
         {

@@ -1,5 +1,4 @@
 using FluentFTP;
-using Limilabs.FTP.Client;
 using MySql.Data.MySqlClient;
 using System.Threading;
 

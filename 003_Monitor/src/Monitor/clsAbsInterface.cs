@@ -28,7 +28,7 @@ namespace Monitor
         {
             bool varResult = false;
             string varFileName = pFileName.ToUpper();
-            if (clsFunction.funcIsCompact(varFileName))
+            if (clsCompress.funcIsCompact(varFileName))
             {
                 var varArchive = ArchiveFactory.Open(pStream);
                 varArchive.ExtractAllEntries();

@@ -11,6 +11,9 @@ namespace Monitor
     /// </summary>
     public class clsEmailImap : clsAbsEmail, intEmailType
     {
+        /// <summary>Receiving protocols send nothing; SMTP sends.</summary>
+        public bool funcSendFile(string pFilePath) => throw new NotSupportedException();
+
         private static Imap varInClient;
 
         public clsEmailImap(Configuration pclsConfig, Channel pclsChannel, clsTraceService pclsTraceService)

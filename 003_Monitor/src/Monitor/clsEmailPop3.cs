@@ -13,6 +13,9 @@ namespace Monitor
     /// </summary>
     public class clsEmailPop3 : clsAbsEmail, intEmailType
     {
+        /// <summary>Receiving protocols send nothing; SMTP sends.</summary>
+        public bool funcSendFile(string pFilePath) => throw new NotSupportedException();
+
         /// <summary>
         /// Static and shared: funcCloseConnection closes whatever client the last funcGetConnection
         /// call created, even if that was another instance.

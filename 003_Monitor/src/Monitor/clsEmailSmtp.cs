@@ -10,6 +10,11 @@ namespace Monitor
     /// </summary>
     public class clsEmailSmtp : clsAbsEmail, intEmailType
     {
+        /// <summary>SMTP only sends; IMAP and POP3 read, delete and move.</summary>
+        public System.Collections.Generic.List<clsMailInfo> funcGetMailList() => throw new System.NotSupportedException();
+        public bool funcDeleteEmail(clsMailInfo pclsMailInfo) => throw new System.NotSupportedException();
+        public bool funcMoveEmail(clsMailInfo pclsMailInfo, string pFolderDestination) => throw new System.NotSupportedException();
+
         /// <summary>
         /// Static, so one SMTP session is shared by every instance and every channel in the
         /// process. A later channel reuses a session opened with another channel's server while it

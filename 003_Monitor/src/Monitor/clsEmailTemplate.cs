@@ -1,4 +1,3 @@
-using Monitor.Properties;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;

@@ -1,4 +1,3 @@
-using MonitorAdm;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Collections.Generic;
 using System.IO;
 using Renci.SshNet;
@@ -182,7 +183,8 @@ namespace Monitor
                 varclsTracer.funcTrace(varclsChannel, "Integração via Ftp", "-> Início de Processamento : funcGetFileList");
                 varclsTracer.funcTrace(varclsChannel, "Integração via Ftp", "-> Listando arquivos do diretório :" + pFtpDirectory);
                 var varLstItens = varFtpClient.ListDirectory(pFtpDirectory);
-                foreach (var varFile in varLstItens)
+                // Only files: the listing also holds ".", ".." and the folders, such as Processados
+                foreach (var varFile in varLstItens.Where(r => r.IsRegularFile))
                 {
                     varLstFiles.Add(varFile.Name);
                 }

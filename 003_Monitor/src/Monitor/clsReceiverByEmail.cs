@@ -1,5 +1,4 @@
 using Limilabs.Mail.MIME;
-using Monitor.Integrations.Email.Service;
 using System;
 using System.Collections.Generic;
 

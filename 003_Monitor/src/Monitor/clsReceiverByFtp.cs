@@ -1,4 +1,3 @@
-using Monitor.Integrations.Ftp.Factory;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,4 +1,3 @@
-using Monitor.Integrations.Email.Service;
 using System;
 
 namespace Monitor

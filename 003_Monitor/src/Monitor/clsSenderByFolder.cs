@@ -94,7 +94,7 @@ namespace Monitor
                 // Replaces // with a backslash before the placeholders are expanded.
                 strdestinyreturn = strdestinyreturn.Replace("//", @"\");
                 strdestinyreturn = clsFunction.funcDynamicValue(strdestinyreturn, pFilePath, pFilialId);
-                if (Directory.Exists(strdestinyreturn)) { return strdestinyreturn; }
+                if (Directory.Exists(clsFunction.funcFixFilePath(strdestinyreturn))) { return strdestinyreturn; }
 
                 // Empty segments are skipped, so a UNC path beginning with two backslashes is
                 // rebuilt as a relative path. Each level is created from left to right.
@@ -107,9 +107,9 @@ namespace Monitor
                         if (string.IsNullOrEmpty(strdestinyrev)) { strdestinyrev = item + @"\"; }
                         else { strdestinyrev = strdestinyrev + item + @"\"; }
 
-                        if (!Directory.Exists(strdestinyrev))
+                        if (!Directory.Exists(clsFunction.funcFixFilePath(strdestinyrev)))
                         {
-                            Directory.CreateDirectory(strdestinyrev);
+                            Directory.CreateDirectory(clsFunction.funcFixFilePath(strdestinyrev));
                         }
                     }
                 }

@@ -1,4 +1,3 @@
-using Monitor.Integrations.Ftp.Factory;
 using System;
 
 namespace Monitor

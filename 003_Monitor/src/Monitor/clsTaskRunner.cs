@@ -1,5 +1,3 @@
-using Monitor.Batch;
-using Monitor.BatchPortal;
 using System;
 using System.Collections.Generic;
 

@@ -24,6 +24,11 @@ namespace Monitor
             }
         }
 
+        public void funcTrace(Channel pclsChannel, _clsConstant.enumCategory pCategory, string pMessage)
+        {
+            funcTrace(pclsChannel, pCategory.ToString(), pMessage);
+        }
+
         public void funcTrace(string pTracerId, string pSource, string pMessage)
         {
             try

@@ -1,0 +1,173 @@
+using System;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using Xunit;
+
+namespace Monitor.Tests
+{
+    /// <summary>
+    /// XML in and out through the channels: a folder, and FTP and SFTP on the loopback servers of
+    /// tests/servers.sh (login monitor/monitor, home /home/monitor).
+    /// </summary>
+    public class ChannelTests
+    {
+        private const string KeyNFeIn = "35261111222333000181550010000045211482159379";
+        private const string KeyCTe = "35261134567890000130570010000102331604172831";
+
+        private static Channel NewChannel(string pType, string pProposal)
+        {
+            var varChannel = new Channel
+            {
+                ID = Guid.NewGuid().ToString("N").Substring(0, 10), Description = pType + " " + pProposal, Proposal = pProposal, TypeInt = pType,
+                Folder_ActionIn = "DELE", Ftp_Server = "127.0.0.1", Ftp_UserId = "monitor", Ftp_Password = "monitor",
+                NFeDoc = "X", NFeDist = "X", NFeEvt = "X", CTeDoc = "X", CTeDocTom = "X", CTeDocTer = "X", CTeEvt = "X", DocIn = "X", DocOut = "X", ForAllCompanies = "X",
+            };
+            new clsDataChannel().funcInsert(varChannel);
+            return varChannel;
+        }
+
+        private static intInterfaceType Interface(Channel pChannel, string pInterface) =>
+            new clsInterfaceFactory().funcGetClass(new clsDataConfig().funcGetItemByKey(), pChannel, new clsTraceService(), pInterface);
+
+        /// <summary>File 01 as it is, and the CT-e of file 04 inside a zip.</summary>
+        private static string[] InboundFiles(string pFolder)
+        {
+            Directory.CreateDirectory(pFolder);
+            string varXml = Path.Combine(pFolder, "nfe.xml");
+            File.Copy(Path.Combine(TestCompany.DataFolder, "01-nfe-recebida.xml"), varXml, true);
+            string varZip = Path.Combine(pFolder, "cte.zip");
+            using (var varArchive = ZipFile.Open(varZip, ZipArchiveMode.Create))
+            {
+                varArchive.CreateEntryFromFile(Path.Combine(TestCompany.DataFolder, "04-cte.xml"), "04-cte.xml");
+            }
+            return new[] { varXml, varZip };
+        }
+
+        private static string TempFolder() => Path.Combine(Path.GetTempPath(), "monitor-channel-" + Guid.NewGuid().ToString("N"));
+
+        private static Document Doc(string pKey) => new clsDataDoc().funcGetItemByKey(TestCompany.Cnpj, pKey);
+
+        [Fact]
+        public void FolderReceivesXmlAndSendsToDynamicFolders()
+        {
+            TestDatabase.Use("SQLLITE");
+            TestCompany.Create(false);
+            string varIn = TempFolder();
+            string[] varFiles = InboundFiles(varIn);
+
+            Channel varReceiver = NewChannel("FOLDER", "RECEIV");
+            varReceiver.Folder_FolderIn = varIn;
+            clsReturn varReturn = Interface(varReceiver, "PASTA-ENTRADA").funcExecute(string.Empty, TestCompany.Cnpj);
+            Assert.False(varReturn.HasError, varReturn.FirstErrorMessage());
+            Assert.Equal("X", Doc(KeyNFeIn).HasXml);
+            Assert.False(File.Exists(varFiles[0]));
+            // The folder channel reads XML files only
+            Assert.True(File.Exists(varFiles[1]));
+
+            Channel varSender = NewChannel("FOLDER", "SENDER");
+            string varOut = TempFolder();
+            varSender.Folder_FolderOut = Path.Combine(varOut, "#CNPJ#", "#MODELO#");
+            string varFile = Path.Combine(varIn, KeyNFeIn + ".xml");
+            File.Copy(Path.Combine(TestCompany.DataFolder, "01-nfe-recebida.xml"), varFile);
+            varReturn = Interface(varSender, "PASTA-SAIDA").funcExecute(varFile, TestCompany.Cnpj);
+            Assert.False(varReturn.HasError, varReturn.FirstErrorMessage());
+            Assert.True(File.Exists(Path.Combine(varOut, TestCompany.Cnpj, "NFe", KeyNFeIn + ".xml")));
+
+            Directory.Delete(varIn, true);
+            Directory.Delete(varOut, true);
+        }
+
+        [Theory]
+        [InlineData("FTP", 21, "/in-ftp", "/out-ftp")]
+        [InlineData("SSH", 22, "/home/monitor/in-sftp", "/home/monitor/out-sftp")]
+        public void FtpAndSftpReceiveAndSendXml(string pProtocol, int pPort, string pFolderIn, string pFolderOut)
+        {
+            TestDatabase.Use("SQLLITE");
+            TestCompany.Create(false);
+            string varRun = "-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            pFolderIn += varRun;
+            pFolderOut += varRun;
+            Channel varSender = NewChannel("FTP", "SENDER");
+            varSender.Ftp_Protocol = pProtocol;
+            varSender.Ftp_Port = pPort.ToString();
+
+            // The sender puts the inbound files where the receiver reads them, in a folder it makes
+            string varLocal = TempFolder();
+            varSender.Ftp_FolderOut = pFolderIn + "/#CNPJ#";
+            pFolderIn += "/" + TestCompany.Cnpj;
+            // FTP and SFTP take XML files (zip files come in e-mail attachments)
+            foreach (string varFile in InboundFiles(varLocal).Take(1))
+            {
+                clsReturn varSent = Interface(varSender, "FTP-SAIDA").funcExecute(varFile, TestCompany.Cnpj);
+                Assert.False(varSent.HasError, varSent.FirstErrorMessage());
+            }
+
+            Channel varReceiver = NewChannel("FTP", "RECEIV");
+            varReceiver.Ftp_Protocol = pProtocol;
+            varReceiver.Ftp_Port = pPort.ToString();
+            varReceiver.Ftp_FolderIn = pFolderIn;
+            clsReturn varReturn = Interface(varReceiver, "FTP-ENTRADA").funcExecute(string.Empty, TestCompany.Cnpj);
+            Assert.False(varReturn.HasError, varReturn.FirstErrorMessage() + varReturn.FirstclsMessage()?.TExpection);
+            Assert.Equal("X", Doc(KeyNFeIn).HasXml);
+
+            var varFtp = new clsFtpFactory().funcGetClass(new clsDataConfig().funcGetItemByKey(), varReceiver, new clsTraceService());
+            Assert.Empty(varFtp.funcGetFileList(pFolderIn).Where(f => f.EndsWith(".xml") || f.EndsWith(".zip")));
+
+            // Dynamic folder names on the server
+            varSender.Ftp_FolderOut = pFolderOut + "/#CNPJ#";
+            string varKeyFile = Path.Combine(varLocal, KeyNFeIn + ".xml");
+            File.Copy(Path.Combine(TestCompany.DataFolder, "01-nfe-recebida.xml"), varKeyFile);
+            varReturn = Interface(varSender, "FTP-SAIDA").funcExecute(varKeyFile, TestCompany.Cnpj);
+            Assert.False(varReturn.HasError, varReturn.FirstErrorMessage() + varReturn.FirstclsMessage()?.TExpection);
+            Assert.Contains(varFtp.funcGetFileList(pFolderOut + "/" + TestCompany.Cnpj), f => f.Contains(KeyNFeIn));
+
+            // A wrong password gives the server's refusal (once the open connection is closed)
+            varFtp.funcDisconnect();
+            varReceiver.Ftp_Password = "wrong";
+            Assert.ThrowsAny<Exception>(() => new clsFtpFactory().funcGetClass(new clsDataConfig().funcGetItemByKey(), varReceiver, new clsTraceService()).funcTestConnection());
+            Directory.Delete(varLocal, true);
+        }
+
+        [Theory]
+        [InlineData("IMAP", "143")]
+        [InlineData("POP3", "110")]
+        public void EmailSendsXmlAndReceivesAttachmentsAlsoZipped(string pProtocol, string pPort)
+        {
+            TestDatabase.Use("SQLLITE");
+            TestCompany.Create(false);
+            Channel varSender = NewChannel("EMAIL", "SENDER");
+            varSender.Email_Protocol = "SMTP";
+            varSender.Email_ServerOut = "127.0.0.1";
+            varSender.Email_PortOut = "25";
+            varSender.Email_UserId = "monitor@localhost";
+            varSender.Email_Password = "monitor";
+            varSender.Email_MailBox = "monitor@localhost";
+
+            string varLocal = TempFolder();
+            foreach (string varFile in InboundFiles(varLocal))
+            {
+                clsReturn varSent = Interface(varSender, "EMAIL-SAIDA").funcExecute(varFile, TestCompany.Cnpj);
+                Assert.False(varSent.HasError, varSent.FirstErrorMessage() + varSent.FirstclsMessage()?.TExpection);
+            }
+            System.Threading.Thread.Sleep(2000); // local delivery into the mailbox
+
+            Channel varReceiver = NewChannel("EMAIL", "RECEIV");
+            varReceiver.Email_Protocol = pProtocol;
+            varReceiver.Email_ServerIn = "127.0.0.1";
+            varReceiver.Email_PortIn = pPort;
+            varReceiver.Email_UserId = "monitor";
+            varReceiver.Email_Password = "monitor";
+            varReceiver.Email_MailBox = "INBOX";
+            varReceiver.Email_ActionIn = "DELE";
+            clsReturn varReturn = Interface(varReceiver, "EMAIL-ENTRADA").funcExecute(string.Empty, TestCompany.Cnpj);
+            Assert.False(varReturn.HasError, varReturn.FirstErrorMessage() + varReturn.FirstclsMessage()?.TExpection);
+            Assert.Equal("X", Doc(KeyNFeIn).HasXml);
+            Assert.Equal("X", Doc(KeyCTe).HasXml);
+
+            // The messages were deleted as the channel says
+            Assert.Empty(new clsEmailFactory().funcGetClass(new clsDataConfig().funcGetItemByKey(), varReceiver, new clsTraceService()).funcGetMailList());
+            Directory.Delete(varLocal, true);
+        }
+    }
+}
