@@ -132,6 +132,21 @@ namespace Monitor
             return int.TryParse((pValue ?? string.Empty).Trim(), out int varValue) ? varValue : 0;
         }
         /// <summary>
+        /// A flag as it is stored: "X" for true, empty for false.
+        /// </summary>
+        public static string funcConvBoolToStr(bool pValue)
+        {
+            return pValue ? "X" : string.Empty;
+        }
+        /// <summary>
+        /// The date and time in the text (as written with "yyyy-MM-ddTHH:mm:sszzz"), or
+        /// DateTime.MinValue when it is empty or no date.
+        /// </summary>
+        public static DateTime funcGetDateTime(string pValue)
+        {
+            return DateTime.TryParse(pValue, out DateTime varValue) ? varValue : DateTime.MinValue;
+        }
+        /// <summary>
         /// The last pLength characters, or the whole text when it is shorter.
         /// </summary>
         public static string funcRigth(string pValue, int pLength)
@@ -284,6 +299,52 @@ namespace Monitor
         public static bool funcIsValidEmail(string pEmail)
         {
             return !string.IsNullOrEmpty(pEmail) && System.Text.RegularExpressions.Regex.IsMatch(pEmail, @"^[^@\s]+@[^@\s]+\.[^@\s]+$");
+        }
+        /// <summary>
+        /// The vendor's catalogue id of this program, the one the installation record names.
+        /// </summary>
+        public static string funcGetSoftExtId()
+        {
+            return "MON-DFE";
+        }
+        /// <summary>
+        /// This machine's IPv4 address on its network (the first interface that is up and not
+        /// loopback), or empty when it has none.
+        /// </summary>
+        public static string funcGetExternalIp()
+        {
+            return System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces()
+                .Where(r => r.OperationalStatus == System.Net.NetworkInformation.OperationalStatus.Up && r.NetworkInterfaceType != System.Net.NetworkInformation.NetworkInterfaceType.Loopback)
+                .SelectMany(r => r.GetIPProperties().UnicastAddresses)
+                .Where(r => r.Address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork)
+                .Select(r => r.Address.ToString()).FirstOrDefault() ?? string.Empty;
+        }
+        /// <summary>
+        /// The file name at the end of a URI path, unescaped.
+        /// </summary>
+        public static string funcGetFileFromUri(string pUriPath)
+        {
+            return System.IO.Path.GetFileName(Uri.UnescapeDataString(funcGetValue(pUriPath)));
+        }
+        /// <summary>
+        /// The user and company of this installation, one per line, for support messages.
+        /// </summary>
+        public static string funcGetStrAppUserData()
+        {
+            Configuration varConfig = new clsDataConfig().funcGetItemByKey();
+            return "User = " + varConfig.UserName + Environment.NewLine +
+                   "E-mail = " + varConfig.UserEmail + Environment.NewLine +
+                   "Company = " + varConfig.UserCompany + Environment.NewLine;
+        }
+        /// <summary>
+        /// The program's version and the machine it runs on, one per line, for support messages.
+        /// </summary>
+        public static string funcGetStrAppSystemData()
+        {
+            return Environment.NewLine + "Version = " + System.Reflection.Assembly.GetExecutingAssembly().GetName().Version + Environment.NewLine +
+                   "Machine = " + Environment.MachineName + Environment.NewLine +
+                   "System = " + Environment.OSVersion + Environment.NewLine +
+                   "Database = " + new clsDbaFactory().funcGetDbaType() + Environment.NewLine;
         }
         /// <summary>
         /// The exception's message followed by those of its inner exceptions, joined by " - ".

@@ -21,6 +21,14 @@ namespace Monitor
         protected const string consMonPassword = "<CLIENT_SECRET>";
 
         /// <summary>
+        /// Base addresses of the API's private and public services: the "ApiUrl" and
+        /// "ApiUrlPublic" settings of the registry, so a run can point them at a stand-in; without
+        /// them, the vendor's server.
+        /// </summary>
+        protected static string consApiURL => clsFunction.funcGetValue(clsFunction.funcGetRegisterValue("ApiUrl"), consApiServer + "/");
+        protected static string consUrlBasePublic => clsFunction.funcGetValue(clsFunction.funcGetRegisterValue("ApiUrlPublic"), consApiServer + "/");
+
+        /// <summary>
         /// Usa a diretiva da classe clsValidadeCertificatePolicy
         /// </summary>
         public clsFiscalApi()

@@ -109,9 +109,7 @@ namespace Monitor
                     {
                         item.StartPosit = varStartPosit;
                     }
-                    // The key read here is "KeepTask", while both batch methods store their flag
-                    // as "varKeepTask", so varKeepTask stays empty after these calls.
-                    varKeepTask = clsRtn.GetValue("KeepTask");
+                    varKeepTask = clsRtn.GetValue("varKeepTask");
                 }
                 else if (item.Action.Equals("LOAD_XML_001") && item.DocType.Equals("2018-09-05"))
                 {
@@ -121,7 +119,7 @@ namespace Monitor
                     {
                         item.StartPosit = varStartPosit;
                     }
-                    varKeepTask = clsRtn.GetValue("KeepTask");
+                    varKeepTask = clsRtn.GetValue("varKeepTask");
                 }
                 else if (item.Action.Equals("MIGRATION") && item.DocType.Equals("TABLE"))
                 {
@@ -235,10 +233,9 @@ namespace Monitor
                     }
                     else
                     {
-                        // Counter and Times are compared as strings, so the order is by
-                        // characters, not numbers: "10" sorts before "3", and a limit of "10" is
-                        // already reached at "2".
-                        if (item.Counter.CompareTo(item.Times) >= 0)
+                        // Counter and Times are compared as numbers: a limit of "10" is reached
+                        // at the tenth run.
+                        if (clsFunction.funcConvStrToInt(item.Counter) >= clsFunction.funcConvStrToInt(item.Times))
                         {
                             item.NextRun = string.Empty;
                             item.Finished = "X";
@@ -286,8 +283,8 @@ namespace Monitor
         {
             clsReturn clsRtn = new clsReturn();
 
-            string varOriDbaStr = clsFunction.funcGetDbaStrCon("SQLLITE", _clsConfig);
-            clsDatabaseFactory clsOriDatFac = new clsDatabaseFactory();
+            string varOriDbaStr = clsDataGeral.funcGetDbaStrCon("SQLLITE", _clsConfig);
+            clsDbaFactory clsOriDatFac = new clsDbaFactory();
 
             var clsOriDatBas = clsOriDatFac.funcGetClass("SQLLITE", varOriDbaStr, _clsConfig.DbaName);
             // .Result blocks this thread until the async open ends; a fault surfaces as
@@ -318,8 +315,8 @@ namespace Monitor
         {
             clsReturn clsRtn = new clsReturn();
 
-            string varOriDbaStr = clsFunction.funcGetDbaStrCon("SQLLITE", _clsConfig);
-            clsDatabaseFactory clsOriDatFac = new clsDatabaseFactory();
+            string varOriDbaStr = clsDataGeral.funcGetDbaStrCon("SQLLITE", _clsConfig);
+            clsDbaFactory clsOriDatFac = new clsDbaFactory();
             intDatabase clsOriDatBas = clsOriDatFac.funcGetClass("SQLLITE", varOriDbaStr, _clsConfig.DbaName);
             clsReturn clsCkOriOpen = clsOriDatBas.funcOpenAsync().Result;
             if (clsCkOriOpen.HasError)
@@ -573,7 +570,7 @@ namespace Monitor
                     return clsRtn;
                 }
 
-                string varPathList = clsFunction.funcFixEmail(clsFilMgr.funcGetFolderPath(clsTmpFil.CNPJ, true));
+                string varPathList = clsFunction.funcFixFilePath(clsFilMgr.funcGetFolderPath(clsTmpFil.CNPJ, true));
                 var varFileList = System.IO.Directory.GetFiles(varPathList, "*.xml");
                 foreach (var varFilePath in varFileList)
                 {

@@ -1,7 +1,5 @@
 using System;
 using System.Windows.Forms;
-using data.fiscal.io;
-using util.fiscal.io;
 using System.Diagnostics;
 using System.Threading.Tasks;
 
@@ -31,8 +29,10 @@ namespace Monitor
                 // Builds a fresh Channel from the form, so the test uses unsaved values and leaves
                 // varclsChannel unchanged.
                 Channel varclsTempData = funcGetFormData(new Channel());
-                var varclsFtpClient = new srv.fiscal.io.ftp.clsFtpFactory().funcGetClass(varclsConfig, varclsTempData, varclsTracer);
-                varclsReturnFunc = await varclsFtpClient.funcTestConnectionAsync();
+                var varclsFtpClient = new clsFtpFactory().funcGetClass(varclsConfig, varclsTempData, varclsTracer);
+                varclsFtpClient.funcDisconnect(); // the client is shared: log in afresh with the values on screen
+                if (await Task.Run(() => varclsFtpClient.funcTestConnection()) == false)
+                    varclsReturnFunc.AddMessage(new clsMessage("E", "999", "O teste de conexão falhou. Por favor, revise os parâmetros cadastrados para conexão."));
                 if (varclsReturnFunc.HasError == false)
                 {
                     // Only the folder matching the proposal is checked: the input folder for
@@ -43,7 +43,7 @@ namespace Monitor
                         {
                             // Only an exception from the directory test counts as failure, through
                             // the catch below.
-                            await varclsFtpClient.funcTestDirectoryAsync(varclsTempData.Ftp_FolderIn);
+                            await Task.Run(() => varclsFtpClient.funcTestDirectory(varclsTempData.Ftp_FolderIn));
                             varMensagem += Environment.NewLine + @"--> Diretório de Entrada existe e com as permissões necessárias !!!";
                         }
                     }
@@ -51,7 +51,7 @@ namespace Monitor
                     {
                         if (String.IsNullOrEmpty(varclsTempData.Ftp_FolderOut) == false)
                         {
-                            await varclsFtpClient.funcTestDirectoryAsync(varclsTempData.Ftp_FolderOut);
+                            await Task.Run(() => varclsFtpClient.funcTestDirectory(varclsTempData.Ftp_FolderOut));
                             varMensagem += Environment.NewLine + @"--> Diretório de Saída existe e com as permissões necessárias !!!";
                         }
                     }
@@ -62,7 +62,7 @@ namespace Monitor
                 // Every exception in the test, whether from the connection or a directory, ends up
                 // as this one code 999 message with the exception attached.
                 varclsReturnFunc.AddMessage(new clsMessage("E", "999",
-                    "O teste de conexão falhou. Por favor, revise os parâmetros cadastrados para conexão.", ex, ""));
+                    "O teste de conexão falhou. Por favor, revise os parâmetros cadastrados para conexão.", ex));
             }
             finally
             {
@@ -372,12 +372,12 @@ namespace Monitor
 
             // If the feature is locked, this unchecks the box, and the re-raised event clears the
             // dependent options.
-            await funCheckBoxFeatureAsync(this.ckDocInXmlJurVal, srv.fiscal.io.clsFeatureService.consFeatXmlJuridicValidation);
+            await funCheckBoxFeatureAsync(this.ckDocInXmlJurVal, clsFeatureService.consFeatXmlJuridicValidation);
         }
 
         private async void picDocInXmlJurValLocker_Click(object sender, EventArgs e)
         {
-            await funcPicFeatureCheckAsync(srv.fiscal.io.clsFeatureService.consFeatXmlJuridicValidation);
+            await funcPicFeatureCheckAsync(clsFeatureService.consFeatXmlJuridicValidation);
         }
 
         private async void ckFolder_SubDirIn_CheckedChanged(object sender, EventArgs e)
@@ -421,12 +421,12 @@ namespace Monitor
                 return;
             }
 
-            await funCheckBoxFeatureAsync(ckDocOutOnlyValid, srv.fiscal.io.clsFeatureService.consFeatXmlJuridicValidation);
+            await funCheckBoxFeatureAsync(ckDocOutOnlyValid, clsFeatureService.consFeatXmlJuridicValidation);
         }
 
         private async void picDocOutXmlValidLocker_Click(object sender, EventArgs e)
         {
-            await funcPicFeatureCheckAsync(srv.fiscal.io.clsFeatureService.consFeatXmlJuridicValidation);
+            await funcPicFeatureCheckAsync(clsFeatureService.consFeatXmlJuridicValidation);
         }
 
         private async void ckDocInNoValDown_CheckedChanged(object sender, EventArgs e)
@@ -443,10 +443,10 @@ namespace Monitor
 
             // Two gates in order: the feature lock first, then the balance confirmation for
             // consMetDowQuerySpec. Declining the second also unchecks the option.
-            await funCheckBoxFeatureAsync(this.ckDocInNoValDown, srv.fiscal.io.clsFeatureService.consDownAutoSemMan);
+            await funCheckBoxFeatureAsync(this.ckDocInNoValDown, clsFeatureService.consDownAutoSemMan);
 
             var varclsBalanceController = new clsBalanceManager();
-            if (await varclsBalanceController.funcConfirmConfigAsync(srv.fiscal.io.clsBalanceService.consMetDowQuerySpec) == false)
+            if (await varclsBalanceController.funcConfirmConfigAsync(clsBalanceService.consMetDowQuerySpec) == false)
             {
                 this.ckDocInNoValDown.Checked = false;
             }
@@ -454,7 +454,7 @@ namespace Monitor
 
         private async void picDocInNoValDownLocker_Click(object sender, EventArgs e)
         {
-            await funcPicFeatureCheckAsync(srv.fiscal.io.clsFeatureService.consDownAutoSemMan);
+            await funcPicFeatureCheckAsync(clsFeatureService.consDownAutoSemMan);
         }
 
         private async void ckDocInValdQuery_CheckedChanged(object sender, EventArgs e)
@@ -470,10 +470,10 @@ namespace Monitor
             }
 
             // Same two-step gate as ckDocInNoValDown, with the consStatusDFeWhSec feature.
-            await funCheckBoxFeatureAsync(this.ckDocInValdQuery, srv.fiscal.io.clsFeatureService.consStatusDFeWhSec);
+            await funCheckBoxFeatureAsync(this.ckDocInValdQuery, clsFeatureService.consStatusDFeWhSec);
 
             var varclsBalanceController = new clsBalanceManager();
-            if (await varclsBalanceController.funcConfirmConfigAsync(srv.fiscal.io.clsBalanceService.consMetDowQuerySpec) == false)
+            if (await varclsBalanceController.funcConfirmConfigAsync(clsBalanceService.consMetDowQuerySpec) == false)
             {
                 this.ckDocInValdQuery.Checked = false;
             }
@@ -481,12 +481,12 @@ namespace Monitor
 
         private async void picDocInValdQueryLocker_Click(object sender, EventArgs e)
         {
-            await funcPicFeatureCheckAsync(srv.fiscal.io.clsFeatureService.consStatusDFeWhSec);
+            await funcPicFeatureCheckAsync(clsFeatureService.consStatusDFeWhSec);
         }
 
         private async void picEventFilterLocker_Click(object sender, EventArgs e)
         {
-            await funcPicFeatureCheckAsync(srv.fiscal.io.clsFeatureService.consFeatIntegEventFilter);
+            await funcPicFeatureCheckAsync(clsFeatureService.consFeatIntegEventFilter);
         }
 
         /// <summary>
@@ -563,7 +563,7 @@ namespace Monitor
 
         private async void txEventFilter_KeyPress(object sender, KeyPressEventArgs e)
         {
-            string varFeatExtId = srv.fiscal.io.clsFeatureService.consFeatIntegEventFilter;
+            string varFeatExtId = clsFeatureService.consFeatIntegEventFilter;
 
             await new clsDataParameter().funcAddCounterAsync(varFeatExtId + "-CLICKS", false);
 
@@ -679,7 +679,7 @@ namespace Monitor
             var varTagCode = cbDocInTagValue.SelectedValue;
 
             await funcLoadTagListAsync(cbDocInTagValue);
-            this.cbDocInTagValue.SelectedValue = clsFunction.funcGetValue(varTagCode);
+            this.cbDocInTagValue.SelectedValue = clsFunction.funcGetValue(varTagCode as string);
         }
 
         private async Task<bool> funcLoadTagListAsync(ComboBox pComboBox)
@@ -725,7 +725,7 @@ namespace Monitor
 
         private void fncOpenDbaWizard()
         {
-            data.fiscal.io.intDatabase varIntDatabase = new clsDbaFactory().funcGetClass();
+            intDatabase varIntDatabase = new clsDbaFactory().funcGetClass();
 
             // The first Form is only a placeholder. A local database opens the database selection;
             // otherwise the proxy tab of the configuration opens.
@@ -751,7 +751,7 @@ namespace Monitor
 
         private void lkbFolder_DynOut_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
-            frmDynFolder varfrmDynFolder = new frmDynFolder(txFolder_FolderOut.Text, srv.fiscal.io.enExportScreen.FolderOut);
+            frmDynFolder varfrmDynFolder = new frmDynFolder(txFolder_FolderOut.Text, enExportScreen.FolderOut);
             // Cancel keeps the current path. Otherwise the dynamic folder's DFeFolder replaces the
             // text.
             if (varfrmDynFolder.ShowDialog().Equals(DialogResult.Cancel))
@@ -759,20 +759,20 @@ namespace Monitor
                 return;
             }
 
-            srv.fiscal.io.clsExportData varclsExportData = varfrmDynFolder.funcGetData();
+            clsExportData varclsExportData = varfrmDynFolder.funcGetData();
             this.txFolder_FolderOut.Text = varclsExportData.DFeFolder;
 
         }
 
         private void lkbFtp_DynOut_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
-            frmDynFolder varfrmDynFolder = new frmDynFolder(txFtp_FolderOut.Text, srv.fiscal.io.enExportScreen.FtpOut);
+            frmDynFolder varfrmDynFolder = new frmDynFolder(txFtp_FolderOut.Text, enExportScreen.FtpOut);
             if (varfrmDynFolder.ShowDialog().Equals(DialogResult.Cancel))
             {
                 return;
             }
 
-            srv.fiscal.io.clsExportData varclsExportData = varfrmDynFolder.funcGetData();
+            clsExportData varclsExportData = varfrmDynFolder.funcGetData();
             this.txFtp_FolderOut.Text = varclsExportData.DFeFolder;
         }
 

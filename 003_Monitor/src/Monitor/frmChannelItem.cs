@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using srv.fiscal.io;
-using util.fiscal.io;
-using data.fiscal.io;
 using System.Windows.Forms;
 
 namespace Monitor {
@@ -13,7 +10,7 @@ namespace Monitor {
         private clsSoftwareService varclsSoftwareService = new clsSoftwareService();
         private clsWorkProcService varclsWorkProcSrv = new clsWorkProcService();
         private Configuration varclsConfig;
-        private data.fiscal.io.Channel varclsChannel;
+        private Channel varclsChannel;
         private bool varLoaded;
         private IContainer components;
         private Button btCancelar;
@@ -240,10 +237,10 @@ namespace Monitor {
         /// Without a channel, the form edits a new empty Channel. Otherwise it edits the instance
         /// passed in.
         /// </summary>
-        public frmChannelItem(data.fiscal.io.Channel pclsChannel = null) {
+        public frmChannelItem(Channel pclsChannel = null) {
             InitializeComponent();
             if (pclsChannel == null) {
-                this.varclsChannel = new data.fiscal.io.Channel();
+                this.varclsChannel = new Channel();
             } else {
                 this.varclsChannel = pclsChannel;
             }

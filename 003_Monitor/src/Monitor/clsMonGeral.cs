@@ -1,0 +1,38 @@
+using System.Collections.Generic;
+
+namespace Monitor
+{
+    /// <summary>
+    /// Lists shared by the screens.
+    /// </summary>
+    public static partial class clsMonGeral
+    {
+        /// <summary>
+        /// What a channel is for: RECEIV reads XML into the program, SENDER writes it out.
+        /// </summary>
+        public static List<clsObjectType> funcGetChannelProposalList()
+        {
+            return new List<clsObjectType>
+            {
+                new clsObjectType { Value = "RECEIV", Name = "Recebimento (entrada de XML)" },
+                new clsObjectType { Value = "SENDER", Name = "Envio (saída de XML)" }
+            };
+        }
+
+        /// <summary>
+        /// How a channel moves the files; the values clsInterfaceFactory and the receivers and
+        /// senders test.
+        /// </summary>
+        public static List<clsObjectType> funcGetChannelTypeList()
+        {
+            return new List<clsObjectType>
+            {
+                new clsObjectType { Value = "FOLDER", Name = "Pasta" },
+                new clsObjectType { Value = "FTP", Name = "FTP / SFTP" },
+                new clsObjectType { Value = "EMAIL", Name = "E-mail" },
+                new clsObjectType { Value = "SOCKET", Name = "Socket" },
+                new clsObjectType { Value = "API", Name = "API Web" }
+            };
+        }
+    }
+}

@@ -1,0 +1,74 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Xml;
+using Xunit;
+
+namespace Monitor.Tests
+{
+    /// <summary>
+    /// The task runner: TaskAction rows that are due run once each, failed ones are tried again up
+    /// to their limit, and finished ones are closed.
+    /// </summary>
+    public class TaskRunnerTests
+    {
+        private const string KeyNFeIn = "35261111222333000181550010000045211482159379";
+
+        private static void Run() =>
+            new clsTaskRunner(new clsDataConfig().funcGetItemByKey(), new clsTraceService()).funcExecute();
+
+        [Fact]
+        public void ImportedDocumentIsSentThroughTheSenderChannelByItsTask()
+        {
+            TestDatabase.Use("SQLLITE");
+            Filial varFilial = TestCompany.Create(false);
+            string varOut = Path.Combine(Path.GetTempPath(), "monitor-runner-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(varOut);
+            new clsDataChannel().funcInsert(new Channel
+            {
+                ID = "OUT", Description = "Saída", Proposal = "SENDER", TypeInt = "FOLDER", Folder_FolderOut = varOut,
+                NFeDoc = "X", DocIn = "X", DocOut = "X", ForAllCompanies = "X",
+            });
+
+            XmlDocument varXml = clsXmlHandler.funcGetFile(Path.Combine(TestCompany.DataFolder, "01-nfe-recebida.xml"));
+            new clsXmlFactory().funcGetClass(varFilial, new clsDataConfig().funcGetItemByKey(), varXml, false).funcSaveXmlObj(varXml, null, string.Empty, true);
+            TaskAction varTask = new clsDataTaskAction().funcGetPendentList().Single(r => r.Action == "INTEGRAÇÃO");
+            Assert.Equal("OUT", varTask.Channel);
+
+            Run();
+
+            Assert.Single(Directory.GetFiles(varOut), f => Path.GetFileName(f).StartsWith(KeyNFeIn));
+            Assert.Empty(new clsDataTaskAction().funcGetPendentList().Where(r => r.Action == "INTEGRAÇÃO"));
+            Directory.Delete(varOut, true);
+        }
+
+        [Fact]
+        public void FailedTaskIsTriedAgainUntilItsLimitThenClosed()
+        {
+            TestDatabase.Use("SQLLITE");
+            TestCompany.Create(false);
+            var varData = new clsDataTaskAction();
+            // Without a certificate the NSU query fails each time
+            varData.funcInsert(new TaskAction
+            {
+                Action = "CONSULTA-NSU-FALTANTE", DocType = "NFe", DocKey = "2", Filial = TestCompany.Cnpj,
+                NextRun = DateTime.Now.AddMinutes(-1).ToString("yyyy-MM-ddTHH:mm:sszzz"), Times = "2", NextAction = "FINISH",
+            });
+
+            Run();
+            TaskAction varTask = varData.funcGetItemByKey("CONSULTA-NSU-FALTANTE", "NFe", "2", "");
+            Assert.Equal(new[] { "1", "" }, new[] { varTask.Counter, varTask.Finished ?? "" });
+            Assert.Contains("Certificado", varTask.Message);
+
+            // Not due yet: nothing runs
+            Run();
+            Assert.Equal("1", varData.funcGetItemByKey("CONSULTA-NSU-FALTANTE", "NFe", "2", "").Counter);
+
+            varTask.NextRun = DateTime.Now.AddMinutes(-1).ToString("yyyy-MM-ddTHH:mm:sszzz");
+            varData.funcUpdate(varTask);
+            Run();
+            varTask = varData.funcGetItemByKey("CONSULTA-NSU-FALTANTE", "NFe", "2", "");
+            Assert.Equal(new[] { "2", "X" }, new[] { varTask.Counter, varTask.Finished });
+        }
+    }
+}
