@@ -78,6 +78,13 @@ ssh-keygen -A >/dev/null
 serve 'SFTP (sshd)' 22 $changed 'service ssh start' 'service ssh restart'
 
 changed=0
+# STARTTLS on SMTP with a self-signed certificate for localhost, which Mono is told to trust
+if [ ! -f /etc/postfix/monitor-smtp.pem ]; then
+  openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj /CN=localhost -addext subjectAltName=DNS:localhost \
+    -keyout /etc/postfix/monitor-smtp.key -out /etc/postfix/monitor-smtp.pem >/dev/null 2>&1
+  changed=1
+fi
+cert-sync --quiet --user /etc/postfix/monitor-smtp.pem >/dev/null
 put /etc/postfix/main.cf <<'CONF' && changed=1
 compatibility_level = 3.6
 myhostname = localhost
@@ -101,6 +108,9 @@ append_dot_mydomain = no
 readme_directory = no
 smtpd_banner = $myhostname ESMTP
 maillog_file = /var/log/postfix.log
+smtpd_tls_cert_file = /etc/postfix/monitor-smtp.pem
+smtpd_tls_key_file = /etc/postfix/monitor-smtp.key
+smtpd_tls_security_level = may
 CONF
 [ -f /etc/aliases.db ] || newaliases
 serve 'SMTP (postfix)' 25 $changed 'service postfix start' 'service postfix restart'

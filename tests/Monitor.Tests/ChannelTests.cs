@@ -169,5 +169,43 @@ namespace Monitor.Tests
             Assert.Empty(new clsEmailFactory().funcGetClass(new clsDataConfig().funcGetItemByKey(), varReceiver, new clsTraceService()).funcGetMailList());
             Directory.Delete(varLocal, true);
         }
+
+        [Fact]
+        public void EmailServiceSendsBySmtpAndFallsBackToTheMailApi()
+        {
+            TestDatabase.Use("SQLLITE");
+            string varAttach = Path.Combine(TestCompany.DataFolder, "01-nfe-recebida.xml");
+            var varService = new clsEmailService(null);
+            var varParameters = new clsDataParameter();
+
+            // SMTP first: the loopback postfix with STARTTLS (tests/servers.sh)
+            clsFunction.funcSetRegisterValue("MailSmtpHost", "localhost");
+            clsFunction.funcSetRegisterValue("MailSmtpPort", "25");
+            clsReturn varReturn = varService.funcSendEmailAsync(new System.Collections.Generic.List<string> { "monitor@localhost" }, new System.Collections.Generic.List<string>(), "", "Documento por SMTP", "<p>XML</p>", new System.Collections.Generic.List<string> { varAttach }).Result;
+            Assert.False(varReturn.HasError, varReturn.FirstErrorMessage() + varReturn.FirstclsMessage()?.TExpection);
+            Assert.Equal("SendByLocal", varParameters.funcGet("MailChannel", false));
+            System.Threading.Thread.Sleep(2000);
+            var varMailbox = new Channel { Email_Protocol = "IMAP", Email_ServerIn = "127.0.0.1", Email_PortIn = "143", Email_UserId = "monitor", Email_Password = "monitor", Email_MailBox = "INBOX" };
+            var varImap = new clsEmailFactory().funcGetClass(new clsDataConfig().funcGetItemByKey(), varMailbox, new clsTraceService());
+            clsMailInfo varMail = varImap.funcGetMailList().Single(m => m.Email.Subject == "Documento por SMTP");
+            Assert.Equal("01-nfe-recebida.xml", varMail.Email.Attachments.Single().FileName);
+            varImap.funcDeleteEmail(varMail);
+
+            // With no SMTP server answering, the mail API of the vendor (its stand-in) takes it,
+            // and goes first from then on
+            using (var varApi = new Stubs.VendorApi.VendorApiServer())
+            {
+                varApi.Start();
+                clsFunction.funcSetRegisterValue("ApiAuthUrl", varApi.BaseUrl);
+                clsFunction.funcSetRegisterValue("ApiUrlBase", varApi.BaseUrl);
+                clsFunction.funcSetRegisterValue("MailSmtpPort", "1");
+                varReturn = varService.funcSendEmailAsync(new System.Collections.Generic.List<string> { "cliente@empresa.example" }, new System.Collections.Generic.List<string>(), "", "Documento pela API", "<p>XML</p>", new System.Collections.Generic.List<string> { varAttach }).Result;
+                Assert.False(varReturn.HasError, varReturn.FirstErrorMessage());
+                var varSent = varApi.Mails.Single();
+                Assert.Equal(new[] { "Documento pela API", "01-nfe-recebida.xml" }, new[] { varSent.maiSubject, varSent.Attachments.Single().Key });
+                Assert.Equal("SendByApiMail", varParameters.funcGet("MailChannel", false));
+            }
+            foreach (string varSetting in new[] { "MailSmtpHost", "MailSmtpPort", "ApiAuthUrl", "ApiUrlBase" }) clsFunction.funcSetRegisterValue(varSetting, string.Empty);
+        }
     }
 }

@@ -70,5 +70,36 @@ namespace Monitor.Tests
             varTask = varData.funcGetItemByKey("CONSULTA-NSU-FALTANTE", "NFe", "2", "");
             Assert.Equal(new[] { "2", "X" }, new[] { varTask.Counter, varTask.Finished });
         }
+
+        [Fact]
+        public void InboundChannelIsScheduledAndRunsEveryFrequency()
+        {
+            TestDatabase.Use("SQLLITE");
+            TestCompany.Create(false);
+            string varIn = Path.Combine(Path.GetTempPath(), "monitor-inbound-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(varIn);
+            File.Copy(Path.Combine(TestCompany.DataFolder, "01-nfe-recebida.xml"), Path.Combine(varIn, "nfe.xml"));
+            new clsDataChannel().funcInsert(new Channel
+            {
+                ID = "IN", Description = "Entrada", Proposal = "RECEIV", TypeInt = "FOLDER", Folder_FolderIn = varIn, Folder_ActionIn = "DELE", Frequency = "5",
+                NFeDoc = "X", DocIn = "X", DocOut = "X", ForAllCompanies = "X",
+            });
+
+            new clsChannelManager().funcSyncInbound();
+            var varData = new clsDataTaskAction();
+            TaskAction varTask = varData.funcGetItemActionDocTypeChannel("INTEGRAÇÃO", "PASTA-ENTRADA", "IN");
+            varTask.NextRun = DateTime.Now.AddMinutes(-1).ToString("yyyy-MM-ddTHH:mm:sszzz");
+            varData.funcUpdate(varTask);
+
+            Run();
+
+            Assert.Equal("X", new clsDataDoc().funcGetItemByKey(TestCompany.Cnpj, KeyNFeIn).HasXml);
+            Assert.Empty(Directory.GetFiles(varIn));
+            // A recurring task stays open for its next run, Frequency minutes later
+            varTask = varData.funcGetItemActionDocTypeChannel("INTEGRAÇÃO", "PASTA-ENTRADA", "IN");
+            Assert.True(string.IsNullOrEmpty(varTask.Finished));
+            Assert.True(clsFunction.funcGetDateTime(varTask.NextRun) > DateTime.Now.AddMinutes(4));
+            Directory.Delete(varIn, true);
+        }
     }
 }

@@ -28,8 +28,12 @@ namespace Monitor
         private const string cntSMTP_USERNAME = "<SMTP_USERNAME>";
         private const string cntSMTP_PASSWORD = "<SMTP_PASSWORD>";
 
-        private const string cntHOST = "email-smtp.us-east-1.amazonaws.com";
-        private const int cntPORT = 587;
+        /// <summary>
+        /// The SMTP server: the "MailSmtpHost" and "MailSmtpPort" settings of the registry, so a
+        /// run can point them at this machine; without them, the mail provider's server.
+        /// </summary>
+        private static string cntHOST => clsFunction.funcGetValue(clsFunction.funcGetRegisterValue("MailSmtpHost"), "email-smtp.us-east-1.amazonaws.com");
+        private static int cntPORT => int.TryParse(clsFunction.funcGetRegisterValue("MailSmtpPort"), out int varPort) ? varPort : 587;
 
         /// <summary>
         /// Construtor da Classe

@@ -14,7 +14,8 @@ namespace Monitor
         protected IWebProxy _WebProxy;
         protected clsDataConfig _clsDataConfig;
 
-        protected const string consApiAuthSrv = "https://auth.service.example";
+        /// <summary>The token server: the "ApiAuthUrl" setting of the registry, or the vendor's.</summary>
+        protected static string consApiAuthSrv => clsFunction.funcGetValue(clsFunction.funcGetRegisterValue("ApiAuthUrl"), "https://auth.service.example");
         protected const string consApiServer = "https://api.service.example";
         protected const string consApiScope = "api.service.example";
         protected const string consMonClientId = "<CLIENT_ID>";
