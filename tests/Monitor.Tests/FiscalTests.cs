@@ -123,6 +123,38 @@ namespace Monitor.Tests
         }
 
         [Fact]
+        public void RowsMarkedForTheVendorApiGoThroughIt()
+        {
+            TestDatabase.Use("SQLLITE");
+            Filial varFilial = TestCompany.Create();
+            using (StartSefaz())
+            using (var varApi = new Stubs.VendorApi.VendorApiServer())
+            {
+                varApi.Start();
+                clsFunction.funcSetRegisterValue("ApiAuthUrl", varApi.BaseUrl);
+                clsFunction.funcSetRegisterValue("ApiUrlBase", varApi.BaseUrl);
+                var varServices = new clsDataWebService();
+                foreach (var varRow in varServices.funcGetListByWbsEnv("1").Where(r => r.WBSIDN == "CTeDistribuicaoDFe"))
+                {
+                    varRow.BYWAPI = "X";
+                    varServices.funcUpdate(varRow);
+                }
+
+                clsReturn varReturn = new clsDocScanFactory().funcGetClass("57", varFilial).funcExecuteAsync().Result;
+                Assert.False(varReturn.HasError, varReturn.FirstErrorMessage());
+                Assert.Equal("X", Doc(KeyCTe).HasXml);
+                Assert.NotEmpty(varApi.Posts("dfe"));
+
+                // Without the API the row's request is refused, not sent to the SEFAZ directly
+                clsFunction.funcSetRegisterValue("ApiAuthUrl", "http://127.0.0.1:1/");
+                varReturn = new clsNSUScanFactory().funcGetClass("CTe", varFilial, "1").funcExecuteAsync().Result;
+                Assert.True(varReturn.HasError);
+            }
+            clsFunction.funcSetRegisterValue("ApiAuthUrl", string.Empty);
+            clsFunction.funcSetRegisterValue("ApiUrlBase", string.Empty);
+        }
+
+        [Fact]
         public void OneNsuIsQueried()
         {
             TestDatabase.Use("SQLLITE");

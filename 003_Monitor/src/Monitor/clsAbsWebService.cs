@@ -108,6 +108,22 @@ namespace Monitor
             clsReturn varclsReturnFunc = new clsReturn();
             try
             {
+                // Rows marked for the vendor's API are posted by it, with the request as built here
+                if (!string.IsNullOrEmpty(_WebService.BYWAPI))
+                {
+                    clsReturn varclsReturnApi = new clsDFeService().funcPostAsync(new DFeModel { clsWebService = _WebService, RequestContent = _DocRequest.OuterXml }).Result;
+                    DFeModel varModel = varclsReturnApi.GetObject("Object") as DFeModel;
+                    if (varclsReturnApi.HasError || string.IsNullOrEmpty(varModel?.ResponseContent))
+                    {
+                        varclsReturnFunc.AddRange(varclsReturnApi.Messages);
+                        varclsReturnFunc.AddMessage(new clsMessage("E", "999", "A API não respondeu pelo serviço " + _WebService.WBSIDN + " da SEFAZ."));
+                        return varclsReturnFunc;
+                    }
+                    _DocResponse = new XmlDocument();
+                    _DocResponse.LoadXml(varModel.ResponseContent);
+                    return varclsReturnFunc;
+                }
+
                 X509Certificate2 varCertificate = funcGetCertificate();
                 if (varCertificate == null)
                 {
