@@ -11,6 +11,10 @@ namespace Monitor
     /// </summary>
     public static class clsFunction
     {
+        /// <summary>Indexes of the feature images in the main form's image library.</summary>
+        public const int icon_free = 1;
+        public const int icon_payed = 2;
+        public const int icon_locked = 3;
         public static string funcFixFilePath(string FilePath)
         {
             // Each Replace is one left-to-right pass, so three backslashes become two and four

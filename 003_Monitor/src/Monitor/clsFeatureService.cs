@@ -1,4 +1,3 @@
-using Monitor.Properties;
 using System;
 using System.Drawing;
 using System.Windows.Forms;

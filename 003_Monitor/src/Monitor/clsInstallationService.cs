@@ -83,12 +83,12 @@ namespace Monitor
 
                 if (string.IsNullOrEmpty(pObject.InsId))
                 {
-                    varStringUri = "https://api.docuplex.example/v1/installation";
+                    varStringUri = consApiURL + "v1/installation";
                     varResponse = varHttpClient.PostAsync(varStringUri, varContent).Result;
                 }
                 else
                 {
-                    varStringUri = "https://api.docuplex.example/v1/installation/" + pObject.InsId;
+                    varStringUri = consApiURL + "v1/installation/" + pObject.InsId;
                     varResponse = varHttpClient.PutAsync(varStringUri, varContent).Result;
                 }
 
@@ -139,7 +139,7 @@ namespace Monitor
                 if (varHttpClient == null)
                     return varReturn;
 
-                string varStringUri = "https://api.docuplex.example/v1/installation/id/" + pInsId;
+                string varStringUri = consApiURL + "v1/installation/id/" + pInsId;
                 HttpResponseMessage varResponse = varHttpClient.GetAsync(varStringUri).Result;
 
                 string varMessageCode = varResponse.StatusCode.ToString();
@@ -187,7 +187,7 @@ namespace Monitor
 
                 // The parts are joined without URL encoding, so a '/' or '?' in the email or
                 // serial changes the path.
-                string varStringUri = "https://api.docuplex.example/v1/installation/softserialemail/" + pSoft + "/" + pSerial + "/" + pEmail;
+                string varStringUri = consApiURL + "v1/installation/softserialemail/" + pSoft + "/" + pSerial + "/" + pEmail;
                 HttpResponseMessage varResponse = varHttpClient.GetAsync(varStringUri).Result;
 
                 string varMessageCode = varResponse.StatusCode.ToString();

@@ -162,7 +162,7 @@ namespace Monitor
                     return varReturn;
                 }
 
-                string varUrl = "https://api.service-host.example/v1/software/installation/" + pInsId;
+                string varUrl = consApiURL + consApiService + "/installation/" + pInsId;
                 var varResponseMessage = varHttpClient.GetAsync(varUrl).Result;
 
                 string varCode = varResponseMessage.StatusCode.ToString();

@@ -1,0 +1,70 @@
+using System.Linq;
+using Stubs.VendorApi;
+using Xunit;
+
+namespace Monitor.Tests
+{
+    /// <summary>
+    /// The vendor's services through its stand-in: the installation record, the catalogue, the
+    /// feature gate and the trial, which the stand-in always refuses.
+    /// </summary>
+    public class VendorServicesTests
+    {
+        private static VendorApiServer StartVendor()
+        {
+            var varServer = new VendorApiServer();
+            varServer.Start();
+            foreach (string varSetting in new[] { "ApiAuthUrl", "ApiUrl", "ApiUrlPublic", "ApiUrlBase" })
+            {
+                clsFunction.funcSetRegisterValue(varSetting, varServer.BaseUrl);
+            }
+            varServer.AddSoftware(new CatalogueSoftware
+            {
+                SoftId = "S1", SoftDesc = "Monitor", SoftExtId = "MON-DFE",
+                Products = { new CatalogueProduct { ProdId = "P1", ProdExtId = "MON-FREE", ProdType = "FREE" }, new CatalogueProduct { ProdId = "P2", ProdExtId = "MON-PRO", ProdType = "PAYED" } },
+                Features = { new CatalogueFeature { FeatId = "F1", FeatExtId = "MON-FUNC-100", FeatType = "FREE" }, new CatalogueFeature { FeatId = "F2", FeatExtId = "MON-FUNC-105", FeatType = "PAYED" } },
+                FeatureProduct = { new CatalogueLink { FeatId = "F2", ProdId = "P2" } },
+            });
+            return varServer;
+        }
+
+        [Fact]
+        public void PaidFeatureStaysLockedUntilThePlanIsPaidAndTrialIsRefused()
+        {
+            TestDatabase.Use("SQLLITE");
+            new clsDataConfig().funcInsert(new Configuration { ID = clsFingerPrint.Value(), UserEmail = "Fiscal@Empresa.Test" });
+            using (VendorApiServer varServer = StartVendor())
+            {
+                // The installation is recorded at the vendor and its id kept
+                Assert.False(new clsInstallationService().funcSync().HasError);
+                string varInsId = new clsDataConfig().funcGetItemByKey().InstallId;
+                Assert.False(string.IsNullOrEmpty(varInsId));
+                Assert.Equal("fiscal@empresa.test", varServer.Installations.Single().CntEmail);
+
+                Assert.False(new clsSoftwareService().funcSync().HasError);
+                Assert.Equal(enFeatStatus.ftFree, new clsFeatureService().funcGet("MON-FUNC-100").ftStatus);
+                Assert.Equal(enFeatStatus.ftLocked, new clsFeatureService().funcGet("MON-FUNC-105").ftStatus);
+
+                // Asking for a trial is refused and unlocks nothing
+                Software varSoftware = new clsDataSoftware().funcGetItemByExtId("MON-DFE");
+                new clsSoftwareService().funcActiveTrial(varSoftware).Wait();
+                Assert.False(new clsSoftwareService().funcIsTrialActivated(new clsDataSoftware().funcGetItemByExtId("MON-DFE")));
+                Assert.Equal(enFeatStatus.ftLocked, new clsFeatureService().funcGet("MON-FUNC-105").ftStatus);
+
+                // Only the test's own call pays the plan; then the feature opens
+                varServer.SetPaidPlan(varInsId, "MON-PRO");
+                new clsSoftwareService().funcSync();
+                Assert.Equal(enFeatStatus.ftPayed, new clsFeatureService().funcGet("MON-FUNC-105").ftStatus);
+
+                // A feature the catalogue no longer sends is deleted
+                varServer.Catalogue.Single().Features.RemoveAll(f => f.FeatId == "F1");
+                new clsSoftwareService().funcSync();
+                Assert.Null(new clsFeatureService().funcGet("MON-FUNC-100"));
+            }
+            foreach (string varSetting in new[] { "ApiAuthUrl", "ApiUrl", "ApiUrlPublic", "ApiUrlBase" })
+            {
+                clsFunction.funcSetRegisterValue(varSetting, string.Empty);
+            }
+        }
+    }
+}
