@@ -66,5 +66,32 @@ namespace Monitor.Tests
                 clsFunction.funcSetRegisterValue(varSetting, string.Empty);
             }
         }
+
+        [Fact]
+        public void OfferedUpdatePackageIsStoredAndDownloaded()
+        {
+            TestDatabase.Use("SQLLITE");
+            new clsDataConfig().funcInsert(new Configuration { ID = clsFingerPrint.Value(), UserEmail = "fiscal@empresa.test" });
+            using (VendorApiServer varServer = StartVendor())
+            {
+                byte[] varPackage = System.Text.Encoding.ASCII.GetBytes("setup package");
+                varServer.Installers.Add(new CatalogueInstaller
+                {
+                    SoftExtId = "MON-DFE", ItrId = "10", ItrDescription = "Versão 9", ItrVersionInit = "0.0.0.0", ItrVersionEnd = "99.0.0.0",
+                    ItrSetupLink = varServer.PublishFile("setup.exe", varPackage),
+                });
+
+                clsReturn varReturn = new clsInstallerService().funcSync();
+                Assert.False(varReturn.HasError, varReturn.FirstErrorMessage());
+                Installer varInstaller = new clsDataInstaller().funcGetList().Single();
+                Assert.Equal("10", varInstaller.ItrId);
+                Assert.Equal(varPackage, System.IO.File.ReadAllBytes(varInstaller.LocalInstaller));
+                Assert.Contains("Installer", varInstaller.LocalInstaller);
+            }
+            foreach (string varSetting in new[] { "ApiAuthUrl", "ApiUrl", "ApiUrlPublic", "ApiUrlBase" })
+            {
+                clsFunction.funcSetRegisterValue(varSetting, string.Empty);
+            }
+        }
     }
 }

@@ -4,14 +4,9 @@ using System.Xml.Serialization;
 using System.IO;
 using Npgsql;
 using NpgsqlTypes;
-using FastReport;
-using FastReport.Data;
-using FastReport.Export.Pdf;
 using System.Drawing.Printing;
 using System.Net.Mail;
-using FastReport.Export.Email;
 using System.Data.Common;
-using FastReport.Export.Image;
 
 namespace Monitor
 {

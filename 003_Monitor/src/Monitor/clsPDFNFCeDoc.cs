@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using NFe.Danfe.Fast.NFCe;
 using NFe.Danfe.Base.NFCe;
+using NFe.Utils.NFe;
 using FastReport;
 
 namespace Monitor

@@ -152,7 +152,7 @@ namespace Monitor
             bool varReceiv = !"SENDER".Equals(cbProposal.SelectedValue as string);
 
             TabPage varPage = varType == "FTP" ? tabFtp : varType == "EMAIL" ? tabEmail : varType == "SOCKET" ? tabApiSocket : varType == "API" ? tabApiWeb : tabFolder;
-            if (!tabChannel.TabPages.Contains(varPage))
+            if (tabChannel.TabPages.Count != 1 || tabChannel.TabPages[0] != varPage)
             {
                 tabChannel.TabPages.Clear();
                 tabChannel.TabPages.Add(varPage);
