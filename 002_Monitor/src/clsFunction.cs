@@ -312,10 +312,18 @@ namespace Monitor
             return "MON-DFE";
         }
         /// <summary>
+        /// The address the vendor's services see this machine by. No address service is reached
+        /// from here, so it is this machine's own address on its network.
+        /// </summary>
+        public static string funcGetExternalIp()
+        {
+            return funcGetInternalIp();
+        }
+        /// <summary>
         /// This machine's IPv4 address on its network (the first interface that is up and not
         /// loopback), or empty when it has none.
         /// </summary>
-        public static string funcGetExternalIp()
+        public static string funcGetInternalIp()
         {
             return System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces()
                 .Where(r => r.OperationalStatus == System.Net.NetworkInformation.OperationalStatus.Up && r.NetworkInterfaceType != System.Net.NetworkInformation.NetworkInterfaceType.Loopback)
@@ -349,6 +357,13 @@ namespace Monitor
                    "Machine = " + Environment.MachineName + Environment.NewLine +
                    "System = " + Environment.OSVersion + Environment.NewLine +
                    "Database = " + new clsDbaFactory().funcGetDbaType() + Environment.NewLine;
+        }
+        /// <summary>
+        /// The value as text, or pDefault when it is null or empty.
+        /// </summary>
+        public static string funcGetValue(object pValue, string pDefault = "")
+        {
+            return funcGetValue(pValue?.ToString(), pDefault);
         }
         /// <summary>
         /// The exception's message followed by those of its inner exceptions, joined by " - ".

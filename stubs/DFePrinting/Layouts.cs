@@ -125,8 +125,15 @@ namespace Stubs.DFePrinting
             Party(varPage, "Recebedor", varInf.Get("receb"), "enderReceb");
             Party(varPage, "Destinatário", varInf.Get("dest"), "enderDest");
             DFeXml varTaker = CTeTaker(varInf, out string varTakerRole);
-            if (varTakerRole != null) varPage.Field("Tomador do serviço", Join(" - ", varTakerRole, varTaker.Text("xNome"), TaxId(varTaker)));
-            else Party(varPage, "Tomador do serviço", varTaker, "enderToma");
+            if (varTakerRole == null)
+            {
+                Party(varPage, "Tomador do serviço", varTaker, "enderToma");
+            }
+            else
+            {
+                varPage.Heading("Tomador do serviço");
+                varPage.Text(Join(" - ", "O " + varTakerRole.ToLowerInvariant(), varTaker.Text("xNome"), TaxId(varTaker)));
+            }
 
             DFeXml varNorm = varInf.Get("infCTeNorm");
             if (varNorm.Exists)
@@ -362,7 +369,7 @@ namespace Stubs.DFePrinting
 
         private static void Developer(PrintedPage pPage, string pDeveloper)
         {
-            if (!string.IsNullOrWhiteSpace(pDeveloper)) pPage.Text("Desenvolvedor: " + pDeveloper);
+            if (!string.IsNullOrWhiteSpace(pDeveloper)) pPage.Footer = "Desenvolvedor: " + pDeveloper;
         }
 
         private static string Town(string pTown, string pState) => Join("/", pTown, pState);

@@ -26,6 +26,8 @@ namespace Stubs.DFePrinting
         /// <summary>What the preview window is called.</summary>
         public string Caption { get; }
         public List<PageLine> Lines { get; } = new List<PageLine>();
+        /// <summary>A line at the foot of the page.</summary>
+        public string Footer { get; set; }
 
         public void Text(string pText)
         {
@@ -73,7 +75,7 @@ namespace Stubs.DFePrinting
                         break;
                     default:
                         string varLabel = varLine.Label + ": ";
-                        float varLabelWidth = Measure(varLabel, 9f, true);
+                        float varLabelWidth = Measure(varLabel, 9f, true) + 2f;
                         varLineItems.Add(PageItem.Write(Margin, varLineY, 9f, true, varLabel));
                         bool varFirst = true;
                         foreach (string varPart in Wrap(varLine.Text, 9f, false, varRight - Margin - varLabelWidth, varRight - Margin - 12f))
@@ -92,6 +94,7 @@ namespace Stubs.DFePrinting
                 varItems.AddRange(varLineItems);
                 varY = varLineY;
             }
+            if (!string.IsNullOrWhiteSpace(Footer)) varItems.Add(PageItem.Write(Margin, Margin, 7.5f, false, Footer));
             return varItems;
         }
 

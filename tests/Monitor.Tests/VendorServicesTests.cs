@@ -93,5 +93,34 @@ namespace Monitor.Tests
                 clsFunction.funcSetRegisterValue(varSetting, string.Empty);
             }
         }
+
+        [Fact]
+        public void PartnerContactAndDeviceRecordsAreKeptInStep()
+        {
+            TestDatabase.Use("SQLLITE");
+            new clsDataConfig().funcInsert(new Configuration { ID = clsFingerPrint.Value(), UserEmail = "fiscal@empresa.test", UserName = "Ana", PartnerCode = "PUB-1" });
+            using (VendorApiServer varServer = StartVendor())
+            {
+                varServer.Partners.Add(new PartnerRecord { ParId = "1", ParName = "Revenda Sul", ParEmail = "Contato@Revenda.Example", ParPubKey = "PUB-1", ParSecKey = "SEC-1" });
+
+                Assert.False(new clsPartnerService().funcSync().HasError);
+                Configuration varConfig = new clsDataConfig().funcGetItemByKey();
+                Assert.Equal(new[] { "Revenda Sul", "contato@revenda.example", "SEC-1" }, new[] { varConfig.PartnerName, varConfig.PartnerEmail, varConfig.PartnerSecKey });
+
+                Assert.False(new clsContactService().funcSync().HasError);
+                Assert.Equal("fiscal@empresa.test", varServer.Contacts.Single().CntEmail);
+                Assert.Equal(varServer.Contacts.Single().CntId, new clsDataConfig().funcGetItemByKey().ContactId);
+                // Synchronised again, the record is updated, not duplicated
+                Assert.False(new clsContactService().funcSync().HasError);
+                Assert.Single(varServer.Contacts);
+
+                Assert.False(new clsDeviceService().funcSync().HasError);
+                Assert.Equal(clsFingerPrint.Value(), varServer.Devices.Single().DevSerial);
+            }
+            foreach (string varSetting in new[] { "ApiAuthUrl", "ApiUrl", "ApiUrlPublic", "ApiUrlBase" })
+            {
+                clsFunction.funcSetRegisterValue(varSetting, string.Empty);
+            }
+        }
     }
 }

@@ -71,12 +71,12 @@ namespace Monitor {
                 var varApiFunction = string.Empty;
 
                 if (string.IsNullOrEmpty(pObject.CntId)) {
-                    varApiFunction = "https://api.docsync.example/" + consApiService;
+                    varApiFunction = consApiURL + consApiService;
 
                     varHttpResponseMessage = varHttpClient.PostAsync(varApiFunction, varBuffer).Result;
 
                 } else {
-                    varApiFunction = "https://api.docsync.example/" + consApiService + "/" + pObject.CntId;
+                    varApiFunction = consApiURL + consApiService + "/" + pObject.CntId;
                     varHttpResponseMessage = varHttpClient.PutAsync(varApiFunction, varBuffer).Result;
                 }
 
@@ -129,9 +129,9 @@ namespace Monitor {
                 var varHttpResponseMessage = new HttpResponseMessage();
                 // The id takes precedence over the email when both are given.
                 if (!string.IsNullOrEmpty(pCntId)) {
-                    varHttpResponseMessage = varHttpClient.GetAsync("https://api.docsync.example/" + consApiService + "/id/" + pCntId).Result;
+                    varHttpResponseMessage = varHttpClient.GetAsync(consApiURL + consApiService + "/id/" + pCntId).Result;
                 } else {
-                    varHttpResponseMessage = varHttpClient.GetAsync("https://api.docsync.example/" + consApiService + "/email/" + pCntEmail).Result;
+                    varHttpResponseMessage = varHttpClient.GetAsync(consApiURL + consApiService + "/email/" + pCntEmail).Result;
                 }
 
                 var varStatusCode = varHttpResponseMessage.StatusCode.ToString();

@@ -76,10 +76,10 @@ namespace Monitor {
                 // Empty DevId posts a new device, otherwise the record with that id is replaced by
                 // PUT.
                 if (string.IsNullOrEmpty(pObject.DevId)) {
-                    varApiFunction = "https://api.docsync.example/" + consApiService;
+                    varApiFunction = consApiURL + consApiService;
                     varHttpResponseMessage = varHttpClient.PostAsync(varApiFunction, varBuffer).Result;
                 } else {
-                    varApiFunction = "https://api.docsync.example/" + consApiService + "/" + pObject.DevId;
+                    varApiFunction = consApiURL + consApiService + "/" + pObject.DevId;
                     varHttpResponseMessage = varHttpClient.PutAsync(varApiFunction, varBuffer).Result;
                 }
 
@@ -124,9 +124,9 @@ namespace Monitor {
                 // The id takes precedence over the serial; with neither, no request is made and
                 // the result has no messages.
                 if (!string.IsNullOrEmpty(pId)) {
-                    varHttpResponseMessage = varHttpClient.GetAsync("https://api.docsync.example/" + consApiService + "/id/" + pId).Result;
+                    varHttpResponseMessage = varHttpClient.GetAsync(consApiURL + consApiService + "/id/" + pId).Result;
                 } else if (!string.IsNullOrEmpty(pSerial)) {
-                    varHttpResponseMessage = varHttpClient.GetAsync("https://api.docsync.example/" + consApiService + "/serial/" + pSerial).Result;
+                    varHttpResponseMessage = varHttpClient.GetAsync(consApiURL + consApiService + "/serial/" + pSerial).Result;
                 } else {
                     return varclsReturn;
                 }

@@ -55,7 +55,7 @@ namespace Monitor
 
                 var responseMessage = new HttpResponseMessage();
 
-                string varUrl = "https://api.service-host.example/v1/usability";
+                string varUrl = consApiURL + "v1/usability";
 
                 // perform POST method
                 responseMessage = varHttpClient.PostAsync(varUrl, varStringContent).Result;
