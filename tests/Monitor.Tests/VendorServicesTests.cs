@@ -122,5 +122,30 @@ namespace Monitor.Tests
                 clsFunction.funcSetRegisterValue(varSetting, string.Empty);
             }
         }
+
+        [Fact]
+        public void ReferredContactIsCreatedInTheCrmOnceByItsTask()
+        {
+            TestDatabase.Use("SQLLITE");
+            new clsDataConfig().funcInsert(new Configuration { ID = clsFingerPrint.Value(), UserEmail = "fiscal@empresa.test", UserName = "Ana" });
+            using (VendorApiServer varServer = StartVendor())
+            {
+                clsFunction.funcSetRegisterValue("MauticUrl", varServer.CrmUrl);
+                new clsDataReferralEmail().funcInsert(new ReferralEmail { Email = "joao@cliente.example", Name = "Joao da Silva", Proposal = "Indicação" });
+                new clsDataTaskAction().funcInsert(new TaskAction { Action = "DATA_TO_MAUTIC", DocType = "EMAIL", DocKey = "joao@cliente.example", NextRun = System.DateTime.Now.AddMinutes(-1).ToString("yyyy-MM-ddTHH:mm:sszzz"), Times = "1" });
+
+                new clsTaskRunner(new clsDataConfig().funcGetItemByKey(), new clsTraceService()).funcExecute();
+
+                var varContact = varServer.Crm.Contacts.Single()["fields"]["all"];
+                Assert.Equal(new[] { "joao@cliente.example", "Joao", "fiscal@empresa.test" }, new[] { (string)varContact["email"], (string)varContact["firstname"], (string)varContact["referral_owner_email"] });
+                // A contact the CRM already holds is left as it is
+                Assert.True(new clsMauticReferral().funcCreateContact(new ReferralEmail { Email = "joao@cliente.example", Name = "Outro" }));
+                Assert.Single(varServer.Crm.Contacts);
+            }
+            foreach (string varSetting in new[] { "ApiAuthUrl", "ApiUrl", "ApiUrlPublic", "ApiUrlBase", "MauticUrl" })
+            {
+                clsFunction.funcSetRegisterValue(varSetting, string.Empty);
+            }
+        }
     }
 }

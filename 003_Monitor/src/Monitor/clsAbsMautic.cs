@@ -16,7 +16,8 @@ namespace Monitor {
 
 		protected MauticApiClient.Net.ContactService funcGetService() {
 			IWebProxy mauticProxy = clsWebProxy.funcGetWebProxy();
-			string urlMautick = @"https://marketing.example/api/";
+			// The CRM address is the "MauticUrl" setting of the registry, or the vendor's CRM
+			string urlMautick = clsFunction.funcGetValue(clsFunction.funcGetRegisterValue("MauticUrl"), @"https://marketing.example/api/");
 			string userMautick = @"<MAUTIC_USER>";
 			string secretMautick = @"<MAUTIC_SECRET>";
 			// Requests go through the proxy returned by clsWebProxy, so lookups follow the
