@@ -147,5 +147,37 @@ namespace Monitor.Tests
                 clsFunction.funcSetRegisterValue(varSetting, string.Empty);
             }
         }
+
+        [Fact]
+        public void AlertPagesAreMirroredAndTheirCountersSent()
+        {
+            TestDatabase.Use("SQLLITE");
+            new clsDataConfig().funcInsert(new Configuration { ID = clsFingerPrint.Value(), UserEmail = "fiscal@empresa.test" });
+            using (VendorApiServer varServer = StartVendor())
+            {
+                new clsContactService().funcSync();
+                string varCntId = new clsDataConfig().funcGetItemByKey().ContactId;
+                varServer.Alerts.Add(new AlertDelivery { SoftExtId = "MON-DFE", CntId = varCntId, CndId = "A1", AltPageUrl = "http://alert.example/a1", AltHeight = 300, AltTimes = 3 });
+
+                Assert.False(new clsAlertService().funcSync().HasError);
+                Alert varAlert = new clsDataAlert().funcGetList().Single();
+                Assert.Equal(new[] { "A1", "http://alert.example/a1", "3" }, new[] { varAlert.CndId, varAlert.AltPageUrl, varAlert.AltTimes });
+
+                // The program shows it once: the counter goes back to the vendor on the next sync
+                varAlert.CndDisplays = "1";
+                new clsDataAlert().funcUpdate(varAlert);
+                Assert.False(new clsAlertService().funcSync().HasError);
+                Assert.Equal(1, varServer.Alerts.Single().CndDisplays);
+
+                // An alert the vendor no longer sends is removed here
+                varServer.Alerts.Clear();
+                new clsAlertService().funcSync();
+                Assert.Empty(new clsDataAlert().funcGetList());
+            }
+            foreach (string varSetting in new[] { "ApiAuthUrl", "ApiUrl", "ApiUrlPublic", "ApiUrlBase" })
+            {
+                clsFunction.funcSetRegisterValue(varSetting, string.Empty);
+            }
+        }
     }
 }
