@@ -151,6 +151,20 @@ namespace Monitor
             return DateTime.TryParse(pValue, out DateTime varValue) ? varValue : DateTime.MinValue;
         }
         /// <summary>
+        /// The number in the text, or 0 when it is empty or not a whole number.
+        /// </summary>
+        public static long funcConvStrToLong(string pValue)
+        {
+            return long.TryParse((pValue ?? string.Empty).Trim(), out long varValue) ? varValue : 0;
+        }
+        /// <summary>
+        /// Whether two texts are the same, an empty text being the same as none.
+        /// </summary>
+        public static bool IsEqual(string pValue1, string pValue2, bool ignoreCase = false)
+        {
+            return string.Equals(funcGetValue(pValue1), funcGetValue(pValue2), ignoreCase ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal);
+        }
+        /// <summary>
         /// The last pLength characters, or the whole text when it is shorter.
         /// </summary>
         public static string funcRigth(string pValue, int pLength)

@@ -1,9 +1,8 @@
 using System;
-using util.fiscal.io;
+using Monitor;
 using Microsoft.Win32.TaskScheduler;
 using System.Security.Principal;
 using System.Security.AccessControl;
-using Microsoft.Deployment.WindowsInstaller;
 
 namespace WIXSetupCustomAction
 {

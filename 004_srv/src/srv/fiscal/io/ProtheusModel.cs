@@ -82,7 +82,7 @@ namespace srv.fiscal.io
 
         public void AddItem(string pItem, string pValue)
         {
-            var value = util.fiscal.io.clsFunction.funcConvStrToLong(pValue);
+            var value = Monitor.clsFunction.funcConvStrToLong(pValue);
             AddItem(pItem, value);
         }
 
