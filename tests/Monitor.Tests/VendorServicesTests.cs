@@ -179,5 +179,44 @@ namespace Monitor.Tests
                 clsFunction.funcSetRegisterValue(varSetting, string.Empty);
             }
         }
+
+        [Fact]
+        public void UsabilityIsSentWithTheMetricsAndFeatureCounters()
+        {
+            TestDatabase.Use("SQLLITE");
+            new clsDataConfig().funcInsert(new Configuration { ID = clsFingerPrint.Value(), UserEmail = "fiscal@empresa.test", InstallId = "INS-1" });
+            using (VendorApiServer varServer = StartVendor())
+            {
+                var varMetric = new MetricModel { monitor_cnpj_recorded = "3", FeatureList = new System.Collections.Generic.List<MetricModelItem> { new MetricModelItem { FeatExtId = "MON-FUNC-105", FeatClicks = "7" } } };
+                Assert.False(new clsUsabilityService().funcSync(varMetric).HasError);
+
+                var varPost = (Newtonsoft.Json.Linq.JObject)varServer.Posts("usability").Single();
+                Assert.Equal("INS-1", (string)varPost["UstObjId"]);
+                var varItems = varPost["UstItems"].ToDictionary(r => (string)r["UstParam"], r => (string)r["UstValue"]);
+                Assert.Equal("3", varItems["monitor_cnpj_recorded"]);
+                Assert.Equal("7", varItems["MON-FUNC-105_clicks"]);
+            }
+            foreach (string varSetting in new[] { "ApiAuthUrl", "ApiUrl", "ApiUrlPublic", "ApiUrlBase" })
+            {
+                clsFunction.funcSetRegisterValue(varSetting, string.Empty);
+            }
+        }
+
+        [Fact]
+        public void StoredTrialIsActiveOnlyUntilItsEndDate()
+        {
+            TestDatabase.Use("SQLLITE");
+            string varToday = System.DateTime.Now.ToString("yyyy-MM-dd");
+            new clsDataConfig().funcInsert(new Configuration { ID = clsFingerPrint.Value(), TrialBeginDate = varToday, TrialEndDate = varToday });
+            var varSoftware = new Software { SoftTrial = "30" };
+            Assert.True(new clsSoftwareService().funcIsTrialActivated(varSoftware));
+
+            Configuration varConfig = new clsDataConfig().funcGetItemByKey();
+            varConfig.TrialEndDate = System.DateTime.Now.AddDays(-1).ToString("yyyy-MM-dd");
+            new clsDataConfig().funcUpdate(varConfig);
+            Assert.False(new clsSoftwareService().funcIsTrialActivated(varSoftware));
+            // A program the vendor gives no trial days never has one
+            Assert.False(new clsSoftwareService().funcIsTrialActivated(new Software { SoftTrial = "0" }));
+        }
     }
 }
