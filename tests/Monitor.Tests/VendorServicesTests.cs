@@ -218,5 +218,31 @@ namespace Monitor.Tests
             // A program the vendor gives no trial days never has one
             Assert.False(new clsSoftwareService().funcIsTrialActivated(new Software { SoftTrial = "0" }));
         }
+
+        [Fact]
+        public void CrmContactIsCreatedThenEditedWithTheMetrics()
+        {
+            TestDatabase.Use("SQLLITE");
+            new clsDataConfig().funcInsert(new Configuration { ID = clsFingerPrint.Value(), UserEmail = "fiscal@empresa.test", UserName = "Ana Souza", UserCompany = "Empresa Teste" });
+            using (VendorApiServer varServer = StartVendor())
+            {
+                clsFunction.funcSetRegisterValue("MauticUrl", varServer.CrmUrl);
+                var varMetric = new MetricModel { monitor_cnpj_recorded = "3", FeatureList = new System.Collections.Generic.List<MetricModelItem>() };
+                clsReturn varReturn = new clsMauticService().funcSync(varMetric);
+                Assert.False(varReturn.HasError, varReturn.FirstErrorMessage() + varReturn.FirstclsMessage()?.TExpection);
+                var varFields = varServer.Crm.Contacts.Single()["fields"]["all"];
+                Assert.Equal(new[] { "fiscal@empresa.test", "Ana" }, new[] { (string)varFields["email"], (string)varFields["firstname"] });
+
+                // The next sync finds the same contact and edits it
+                varMetric.monitor_cnpj_recorded = "5";
+                Assert.False(new clsMauticService().funcSync(varMetric).HasError);
+                Assert.Single(varServer.Crm.Contacts);
+                Assert.Equal("5", (string)varServer.Crm.Contacts.Single()["fields"]["all"]["monitor_cnpj_recorded"]);
+            }
+            foreach (string varSetting in new[] { "ApiAuthUrl", "ApiUrl", "ApiUrlPublic", "ApiUrlBase", "MauticUrl" })
+            {
+                clsFunction.funcSetRegisterValue(varSetting, string.Empty);
+            }
+        }
     }
 }

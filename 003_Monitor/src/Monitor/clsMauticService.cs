@@ -1,5 +1,4 @@
 using MauticApiClient.Net;
-using Monitor.Configuration;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Reflection;
@@ -26,7 +25,7 @@ namespace Monitor
                     return clsResult;
                 }
 
-                Configuration.Configuration clsMauticConfig = new clsDataConfig().funcGetItemByKey();
+                Configuration clsMauticConfig = new clsDataConfig().funcGetItemByKey();
 
                 Boolean blnNewContact = false;
 
@@ -303,7 +302,7 @@ namespace Monitor
         /// settings lack it), then a generic search. A contact found by id is accepted only when
         /// its email matches the local settings.
         /// </summary>
-        private MauticContact funcGetContact(Configuration.Configuration pclsConfig)
+        private MauticContact funcGetContact(Configuration pclsConfig)
         {
             MauticContact clsMauticData = new MauticContact();
 
