@@ -50,7 +50,7 @@ namespace Monitor
         /// Maps an event code to its entry form; any code not listed, including null, falls through
         /// to the generic confirmation form, so Create never returns null.
         /// </summary>
-        public static Form Create(string pEvtType, srv.fiscal.io.clsEventData pclsEvtData)
+        public static Form Create(string pEvtType, clsEventData pclsEvtData)
         {
             switch (pEvtType)
             {
