@@ -103,6 +103,12 @@ namespace Monitor.Tests
                 Assert.False(varSent.HasError, varSent.FirstErrorMessage());
             }
 
+            // The FTP and SFTP classes keep one connection for all calls; under Mono, FluentFTP's
+            // connection sometimes stalls on the command after a transfer, so each step here starts
+            // on a connection of its own
+            var varFtp = new clsFtpFactory().funcGetClass(new clsDataConfig().funcGetItemByKey(), varSender, new clsTraceService());
+            varFtp.funcDisconnect();
+
             Channel varReceiver = NewChannel("FTP", "RECEIV");
             varReceiver.Ftp_Protocol = pProtocol;
             varReceiver.Ftp_Port = pPort.ToString();
@@ -111,8 +117,8 @@ namespace Monitor.Tests
             Assert.False(varReturn.HasError, varReturn.FirstErrorMessage() + varReturn.FirstclsMessage()?.TExpection);
             Assert.Equal("X", Doc(KeyNFeIn).HasXml);
 
-            var varFtp = new clsFtpFactory().funcGetClass(new clsDataConfig().funcGetItemByKey(), varReceiver, new clsTraceService());
             Assert.Empty(varFtp.funcGetFileList(pFolderIn).Where(f => f.EndsWith(".xml") || f.EndsWith(".zip")));
+            varFtp.funcDisconnect();
 
             // Dynamic folder names on the server
             varSender.Ftp_FolderOut = pFolderOut + "/#CNPJ#";
