@@ -244,5 +244,31 @@ namespace Monitor.Tests
                 clsFunction.funcSetRegisterValue(varSetting, string.Empty);
             }
         }
+
+        [Fact]
+        public void PackageThatFailedToInstallSixTimesIsReportedToSupport()
+        {
+            TestDatabase.Use("SQLLITE");
+            new clsDataConfig().funcInsert(new Configuration { ID = clsFingerPrint.Value(), UserEmail = "fiscal@empresa.test" });
+            new clsDataInstaller().funcInsert(new Installer { ItrId = "10", ItrDescription = "Versão 9", ItrVersionInit = "0.0.0.0", ItrVersionEnd = "99.99.99.99", DownloadAction = "DONE", InstallCounter = "6" });
+            using (VendorApiServer varServer = StartVendor())
+            {
+                // No SMTP server answers, so the support mail goes through the vendor's mail API
+                clsFunction.funcSetRegisterValue("MailSmtpHost", "127.0.0.1");
+                clsFunction.funcSetRegisterValue("MailSmtpPort", "1");
+
+                Assert.False(new clsInstallerService().funcCheckActualVersion().HasError);
+
+                Assert.Equal("ERROR", new clsDataInstaller().funcGetList().Single().InstallAction);
+                for (int varWait = 0; varWait < 50 && varServer.Mails.Count == 0; varWait++) System.Threading.Thread.Sleep(100);
+                var varMail = varServer.Mails.Single();
+                Assert.Equal("error@support.example", varMail.maiMailTo.TrimEnd(';'));
+                Assert.Contains("Versão 9", varMail.maiTextBody);
+            }
+            foreach (string varSetting in new[] { "ApiAuthUrl", "ApiUrl", "ApiUrlPublic", "ApiUrlBase", "MailSmtpHost", "MailSmtpPort" })
+            {
+                clsFunction.funcSetRegisterValue(varSetting, string.Empty);
+            }
+        }
     }
 }
