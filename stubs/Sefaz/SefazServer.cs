@@ -6,15 +6,13 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Security;
 using System.Text;
-using System.Threading;
 using System.Xml;
 
 namespace Stubs.Sefaz
 {
-    public sealed class SefazServer : IDisposable
+    public sealed class SefazServer : LoopbackHttpServer
     {
         private const string Soap11 = "http://schemas.xmlsoap.org/soap/envelope/";
         private const string Soap12 = "http://www.w3.org/2003/05/soap-envelope";
@@ -22,85 +20,23 @@ namespace Stubs.Sefaz
         private readonly object _Sync = new object();
         private readonly SefazDocumentStore _Store;
         private readonly SefazServices _Services;
-        private readonly int _Port;
-        private HttpListener _Listener;
-        private Thread _Thread;
 
         /// <summary>The documents of <paramref name="documentFolder"/> (*.xml) are served; port 0 picks a free port.</summary>
-        public SefazServer(string documentFolder, int port = 0)
+        public SefazServer(string documentFolder, int port = 0) : base(port)
         {
             if (documentFolder == null)
                 throw new ArgumentNullException(nameof(documentFolder));
             _Store = new SefazDocumentStore(documentFolder);
             _Services = new SefazServices(_Store);
-            _Port = port;
         }
 
-        /// <summary>Like http://127.0.0.1:PORT/ once started; every path answers.</summary>
-        public string BaseUrl { get; private set; }
-
-        public void Start()
+        protected override void OnStarting()
         {
-            if (_Listener != null)
-                return;
-            int varPort = _Port != 0 ? _Port : FreePort();
-            BaseUrl = "http://127.0.0.1:" + varPort + "/";
             lock (_Sync)
                 _Store.Refresh();
-            _Listener = new HttpListener();
-            _Listener.Prefixes.Add(BaseUrl);
-            _Listener.Start();
-            _Thread = new Thread(Loop) { IsBackground = true, Name = "SefazServer" };
-            _Thread.Start();
         }
 
-        public void Dispose()
-        {
-            HttpListener varListener = _Listener;
-            _Listener = null;
-            if (varListener == null)
-                return;
-            try
-            {
-                varListener.Stop();
-                varListener.Close();
-            }
-            catch (ObjectDisposedException)
-            {
-            }
-            _Thread?.Join(2000);
-        }
-
-        private static int FreePort()
-        {
-            var varProbe = new TcpListener(IPAddress.Loopback, 0);
-            varProbe.Start();
-            int varPort = ((IPEndPoint)varProbe.LocalEndpoint).Port;
-            varProbe.Stop();
-            return varPort;
-        }
-
-        private void Loop()
-        {
-            while (true)
-            {
-                HttpListenerContext varContext;
-                try
-                {
-                    HttpListener varListener = _Listener;
-                    if (varListener == null)
-                        return;
-                    varContext = varListener.GetContext();
-                }
-                catch (Exception)
-                {
-                    return;
-                }
-                ThreadPool.QueueUserWorkItem(_ => Handle(varContext));
-            }
-        }
-
-        private void Handle(HttpListenerContext pContext)
+        protected override void Handle(HttpListenerContext pContext)
         {
             try
             {

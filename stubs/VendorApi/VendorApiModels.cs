@@ -148,18 +148,4 @@ namespace Stubs.VendorApi
         /// <summary>File name to content.</summary>
         public List<KeyValuePair<string, byte[]>> Attachments { get; } = new List<KeyValuePair<string, byte[]>>();
     }
-
-    /// <summary>One HTTP request the stand-in received, in arrival order.</summary>
-    public sealed class VendorRequest
-    {
-        public string Method { get; set; }
-        /// <summary>The path without the query, e.g. "/v1/installation/id/abc".</summary>
-        public string Path { get; set; }
-        public string Query { get; set; }
-        public string ContentType { get; set; }
-        /// <summary>The body as UTF-8 text (empty when none).</summary>
-        public string Body { get; set; }
-        public int Status { get; set; }
-        public override string ToString() => Method + " " + Path + Query + " -> " + Status;
-    }
 }

@@ -4,7 +4,7 @@
 // SEFAZ relay, and the CRM (a Mautic server, marketing.example: "/api/contacts..."). A plain-HTTP
 // server on 127.0.0.1 that answers every route the program's vendor classes call, computing each
 // answer from what it holds (a catalogue, installers, partners and alerts a test fills) and from
-// what it was sent (installations, contacts, devices, usage posts, CRM contacts).
+// what it was sent (installations, contacts, devices, usability posts, CRM contacts).
 // Rules: licence and trial requests are always refused; plans and billing answer unpaid unless a
 // test (never an HTTP call) gives an installation a paid plan with SetPaidPlan; marketing has no
 // banners. All routes answer under BaseUrl: the token at BaseUrl + "connect/token", the API at
@@ -17,7 +17,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
-using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
@@ -26,7 +25,7 @@ using Newtonsoft.Json.Linq;
 
 namespace Stubs.VendorApi
 {
-    public sealed class VendorApiServer : IDisposable
+    public sealed class VendorApiServer : LoopbackHttpServer
     {
         private const string Json = "application/json; charset=utf-8";
         private static readonly TimeSpan TokenLife = TimeSpan.FromHours(1);
@@ -64,11 +63,9 @@ namespace Stubs.VendorApi
         private sealed class PaidPlan
         {
             public string Product;
-            public Dictionary<string, decimal> Quotas;
         }
 
         private readonly object _Sync = new object();
-        private readonly int _Port;
         private readonly List<Route> _Routes = new List<Route>();
         private readonly Dictionary<string, DateTime> _Tokens = new Dictionary<string, DateTime>(StringComparer.Ordinal);
         private readonly Dictionary<string, List<PaidPlan>> _PaidPlans = new Dictionary<string, List<PaidPlan>>(StringComparer.OrdinalIgnoreCase);
@@ -78,21 +75,13 @@ namespace Stubs.VendorApi
         private readonly List<DeviceRecord> _Devices = new List<DeviceRecord>();
         private readonly List<MailRecord> _Mails = new List<MailRecord>();
         private readonly List<KeyValuePair<string, JToken>> _Posts = new List<KeyValuePair<string, JToken>>();
-        private readonly List<VendorRequest> _Requests = new List<VendorRequest>();
-        private HttpListener _Listener;
-        private Thread _Thread;
-        private int _TokensIssued;
 
         /// <summary>Port 0 picks a free port when started.</summary>
-        public VendorApiServer(int port = 0)
+        public VendorApiServer(int port = 0) : base(port)
         {
-            _Port = port;
             Crm = new VendorCrm();
             DefineRoutes();
         }
-
-        /// <summary>Like http://127.0.0.1:PORT/ once started: the token server, the API ("v1/...") and the files.</summary>
-        public string BaseUrl { get; private set; }
 
         /// <summary>The CRM's API address (BaseUrl + "api/"), the one MauticApiClient.Net's HttpClientProvider is given.</summary>
         public string CrmUrl => BaseUrl == null ? null : BaseUrl + "api/";
@@ -125,11 +114,10 @@ namespace Stubs.VendorApi
         }
 
         /// <summary>
-        /// Gives an installation a paid product (by ProdId or ProdExtId), with optional quotas per
-        /// measure (MeaExtId to amount) for the balance route. Only a test can do this: no HTTP
+        /// Gives an installation a paid product (by ProdId or ProdExtId). Only a test can do this: no HTTP
         /// route pays for anything.
         /// </summary>
-        public void SetPaidPlan(string pInsId, string pProduct, IDictionary<string, decimal> pQuotas = null)
+        public void SetPaidPlan(string pInsId, string pProduct)
         {
             if (string.IsNullOrEmpty(pInsId) || string.IsNullOrEmpty(pProduct))
                 throw new ArgumentException("An installation id and a product are needed.");
@@ -138,19 +126,8 @@ namespace Stubs.VendorApi
                 if (!_PaidPlans.TryGetValue(pInsId, out List<PaidPlan> varPlans))
                     _PaidPlans[pInsId] = varPlans = new List<PaidPlan>();
                 varPlans.RemoveAll(r => r.Product.Equals(pProduct, StringComparison.OrdinalIgnoreCase));
-                varPlans.Add(new PaidPlan
-                {
-                    Product = pProduct,
-                    Quotas = new Dictionary<string, decimal>(pQuotas ?? new Dictionary<string, decimal>(), StringComparer.OrdinalIgnoreCase)
-                });
+                varPlans.Add(new PaidPlan { Product = pProduct });
             }
-        }
-
-        /// <summary>Takes every paid plan from an installation.</summary>
-        public void ClearPaidPlans(string pInsId)
-        {
-            lock (_Sync)
-                _PaidPlans.Remove(pInsId ?? string.Empty);
         }
 
         /// <summary>Serves bytes at BaseUrl + "files/" + name (no token needed) and returns that address, e.g. for ItrSetupLink.</summary>
@@ -165,19 +142,7 @@ namespace Stubs.VendorApi
             return BaseUrl + "files/" + Uri.EscapeDataString(pName);
         }
 
-        /// <summary>Every token issued so far stops being accepted (the next call gets 401).</summary>
-        public void RevokeTokens()
-        {
-            lock (_Sync)
-                _Tokens.Clear();
-        }
-
         // ---------------------------------------------------------------- what a test reads
-
-        public int TokensIssued
-        {
-            get { lock (_Sync) return _TokensIssued; }
-        }
 
         /// <summary>The installations registered (POST/PUT v1/installation), copies.</summary>
         public IList<InstallationRecord> Installations
@@ -205,8 +170,7 @@ namespace Stubs.VendorApi
 
         /// <summary>
         /// The JSON bodies posted to one kind of route, in arrival order (copies): "usability",
-        /// "measure", "usage", "softerror", "alert" (the PUT v1/alert/list bodies), "trial",
-        /// "license", "dfe" (DFePost and DFeTest) and "mktbanner" (banner events).
+        /// "alert" (the PUT v1/alert/list bodies), "trial" and "dfe" (DFePost and DFeTest).
         /// </summary>
         public IList<JToken> Posts(string pKind)
         {
@@ -214,77 +178,9 @@ namespace Stubs.VendorApi
                 return _Posts.Where(r => r.Key.Equals(pKind, StringComparison.OrdinalIgnoreCase)).Select(r => r.Value.DeepClone()).ToList();
         }
 
-        /// <summary>Every request received, in arrival order.</summary>
-        public IList<VendorRequest> Requests
-        {
-            get { lock (_Sync) return _Requests.ToList(); }
-        }
-
-        // ---------------------------------------------------------------- start and stop
-
-        public void Start()
-        {
-            if (_Listener != null)
-                return;
-            int varPort = _Port != 0 ? _Port : FreePort();
-            BaseUrl = "http://127.0.0.1:" + varPort + "/";
-            _Listener = new HttpListener();
-            _Listener.Prefixes.Add(BaseUrl);
-            _Listener.Start();
-            _Thread = new Thread(Loop) { IsBackground = true, Name = "VendorApiServer" };
-            _Thread.Start();
-        }
-
-        public void Dispose()
-        {
-            HttpListener varListener = _Listener;
-            _Listener = null;
-            if (varListener == null)
-                return;
-            try
-            {
-                varListener.Stop();
-                varListener.Close();
-            }
-            catch (ObjectDisposedException)
-            {
-            }
-            _Thread?.Join(2000);
-        }
-
-        private static int FreePort()
-        {
-            var varProbe = new TcpListener(IPAddress.Loopback, 0);
-            varProbe.Start();
-            int varPort = ((IPEndPoint)varProbe.LocalEndpoint).Port;
-            varProbe.Stop();
-            return varPort;
-        }
-
-        private void Loop()
-        {
-            while (true)
-            {
-                HttpListenerContext varContext;
-                try
-                {
-                    HttpListener varListener = _Listener;
-                    if (varListener == null)
-                        return;
-                    varContext = varListener.GetContext();
-                }
-                catch (Exception)
-                {
-                    return;
-                }
-                ThreadPool.QueueUserWorkItem(_ => Handle(varContext));
-            }
-        }
-
-        private void Handle(HttpListenerContext pContext)
+        protected override void Handle(HttpListenerContext pContext)
         {
             HttpListenerRequest varRequest = pContext.Request;
-            var varLog = new VendorRequest { Method = varRequest.HttpMethod, ContentType = varRequest.ContentType };
             try
             {
                 var varBody = new MemoryStream();
@@ -295,8 +191,6 @@ namespace Stubs.VendorApi
                     varRaw = new Uri(varRaw).PathAndQuery;
                 int varMark = varRaw.IndexOf('?');
                 string varPath = varMark < 0 ? varRaw : varRaw.Substring(0, varMark);
-                varLog.Path = "/" + varPath.TrimStart('/');
-                varLog.Query = varMark < 0 ? string.Empty : varRaw.Substring(varMark);
                 var varCall = new Call
                 {
                     Method = varRequest.HttpMethod.ToUpperInvariant(),
@@ -306,11 +200,7 @@ namespace Stubs.VendorApi
                     Body = varBody.ToArray(),
                     ContentType = varRequest.ContentType ?? string.Empty
                 };
-                varLog.Body = varCall.Text;
                 Answer varAnswer = Dispatch(varCall, varRequest.Headers["Authorization"]);
-                varLog.Status = varAnswer.Status;
-                lock (_Sync)
-                    _Requests.Add(varLog);
                 pContext.Response.StatusCode = varAnswer.Status;
                 pContext.Response.ContentType = varAnswer.ContentType;
                 foreach (KeyValuePair<string, string> varHeader in varAnswer.Headers)
@@ -404,14 +294,9 @@ namespace Stubs.VendorApi
             On("PUT", "v1/device/{id}", Guard.Bearer, DeviceUpdate);
 
             On("GET", "v1/software/installation/{id}", Guard.Bearer, Software);
-            On("GET", "v1/plan/installation/{id}", Guard.Bearer, Plan);
-            On("GET", "v1/balance/installation/{id}/{measure}", Guard.Bearer, Balance);
-            On("POST", "v1/measure", Guard.Bearer, Measure);
 
             On("GET", "v1/trial/install/{id}", Guard.Bearer, TrialGet);
             On("POST", "v1/trial", Guard.Bearer, c => Refuse(c, "trial", "trial_refused", "Trials are not granted."));
-            On("GET", "v1/license/installation/{id}", Guard.Bearer, c => Reply(404, new JObject { ["error"] = "no_license", ["message"] = "No licence is held for this installation." }));
-            On("POST", "v1/license", Guard.Bearer, c => Refuse(c, "license", "license_refused", "Licences are not granted."));
 
             On("GET", "v1/installer/list/{soft}/{version}/{email}", Guard.Bearer, InstallerList);
             On("GET", "v1/partner/publickey/{key}", Guard.Bearer, PartnerGet);
@@ -420,12 +305,7 @@ namespace Stubs.VendorApi
             On("PUT", "v1/alert/list", Guard.Bearer, AlertPut);
 
             On("POST", "v1/usability", Guard.Bearer, Usability);
-            On("POST", "v1/usage", Guard.Bearer, c => Record(c, "usage"));
-            On("POST", "v1/softerror", Guard.Bearer, c => Record(c, "softerror"));
 
-            On("GET", "v1/mktbanner/list/{soft}/{id}", Guard.Bearer, c => Reply(200, new JArray()));
-            On("GET", "v1/mktbanner/list/{soft}/{id}/{type}", Guard.Bearer, c => Reply(200, new JArray()));
-            On("POST", "v1/mktbanner/{banner}/{event}", Guard.Bearer, BannerEvent);
 
             On("POST", "v1/Email", Guard.Bearer, Email);
             On("POST", "v1/DFePost", Guard.Bearer, Relay);
@@ -454,7 +334,6 @@ namespace Stubs.VendorApi
             lock (_Sync)
             {
                 _Tokens[varToken] = DateTime.UtcNow + TokenLife;
-                _TokensIssued++;
             }
             var varAnswer = new JObject
             {
@@ -692,100 +571,7 @@ namespace Stubs.VendorApi
             }
         }
 
-        /// <summary>{ InsId, HasPaidPlan, Plans: [ { ProdId, ProdExtId, ProdDesc } ] }: the paid products of the installation.</summary>
-        private Answer Plan(Call pCall)
-        {
-            lock (_Sync)
-            {
-                InstallationRecord varInstallation = _Installations.FirstOrDefault(r => Same(r.InsId, pCall["id"]));
-                if (varInstallation == null)
-                    return Reply(404, new JObject { ["error"] = "unknown_installation" });
-                CatalogueSoftware varSoftware = Catalogue.FirstOrDefault(r => Same(r.SoftExtId, varInstallation.SoftExtId)) ?? new CatalogueSoftware();
-                HashSet<string> varPaid = PaidProducts(varInstallation.InsId, varSoftware);
-                var varPlans = new JArray(varSoftware.Products.Where(r => varPaid.Contains(r.ProdId ?? string.Empty))
-                    .Select(r => new JObject { ["ProdId"] = r.ProdId, ["ProdExtId"] = r.ProdExtId, ["ProdDesc"] = r.ProdDesc }));
-                return Reply(200, new JObject { ["InsId"] = varInstallation.InsId, ["HasPaidPlan"] = varPlans.Count > 0, ["Plans"] = varPlans });
-            }
-        }
-
-        /// <summary>
-        /// The balance of one measure: TotalPlan is what the paid plans allow (0 unpaid), TotalReal
-        /// the sum of the MeaValue posted to v1/measure for this installation and measure.
-        /// </summary>
-        private Answer Balance(Call pCall)
-        {
-            lock (_Sync)
-            {
-                InstallationRecord varInstallation = _Installations.FirstOrDefault(r => Same(r.InsId, pCall["id"]));
-                if (varInstallation == null)
-                    return Reply(404, new JObject { ["error"] = "unknown_installation" });
-                string varMeasure = pCall["measure"];
-                CatalogueSoftware varSoftware = Catalogue.FirstOrDefault(r => Same(r.SoftExtId, varInstallation.SoftExtId)) ?? new CatalogueSoftware();
-                HashSet<string> varPaid = PaidProducts(varInstallation.InsId, varSoftware);
-                decimal varPlan = 0;
-                if (_PaidPlans.TryGetValue(varInstallation.InsId, out List<PaidPlan> varPlans))
-                {
-                    foreach (PaidPlan varItem in varPlans)
-                    {
-                        bool varInCatalogue = varSoftware.Products.Any(r => varPaid.Contains(r.ProdId ?? string.Empty) && (Same(varItem.Product, r.ProdId) || Same(varItem.Product, r.ProdExtId)));
-                        if (varInCatalogue && varItem.Quotas.TryGetValue(varMeasure, out decimal varQuota))
-                            varPlan += varQuota;
-                    }
-                }
-                decimal varReal = 0;
-                string varType = null, varUnit = null;
-                foreach (JObject varItem in MeasureItems(varInstallation.InsId, varMeasure))
-                {
-                    varReal += Number(varItem["MeaValue"]);
-                    varType = Text(varItem["MeaType"]) ?? varType;
-                    varUnit = Text(varItem["MeaUnit"]) ?? varUnit;
-                }
-                decimal varPerc = varPlan > 0 ? Math.Round(varReal * 100m / varPlan, 2) : (varReal > 0 ? 100m : 0m);
-                return Reply(200, new JObject
-                {
-                    ["InsId"] = varInstallation.InsId,
-                    ["MeaExtId"] = varMeasure,
-                    ["MeaType"] = varType,
-                    ["MeaUnit"] = varUnit,
-                    ["TotalPlan"] = varPlan,
-                    ["TotalReal"] = varReal,
-                    ["TotalBalc"] = varPlan - varReal,
-                    ["TotalPerc"] = varPerc,
-                    ["HasBalance"] = varPlan - varReal > 0,
-                    ["MustAlert"] = varPerc >= 80m
-                });
-            }
-        }
-
-        private IEnumerable<JObject> MeasureItems(string pInsId, string pMeasure)
-        {
-            foreach (KeyValuePair<string, JToken> varPost in _Posts.Where(r => r.Key == "measure"))
-            {
-                IEnumerable<JToken> varItems = varPost.Value is JArray varArray ? (IEnumerable<JToken>)varArray : new[] { varPost.Value };
-                foreach (JObject varItem in varItems.OfType<JObject>())
-                    if (Same(Text(varItem["InsId"]), pInsId) && Same(Text(varItem["MeaExtId"]), pMeasure))
-                        yield return varItem;
-            }
-        }
-
-        /// <summary>Body: one { InsId, MeaExtId, MeaValue[, MeaType, MeaUnit] } or a list of them.</summary>
-        private Answer Measure(Call pCall)
-        {
-            JToken varBody = ReadJson(pCall);
-            IEnumerable<JToken> varItems = varBody is JArray varArray ? (IEnumerable<JToken>)varArray : new[] { varBody };
-            int varCount = 0;
-            foreach (JToken varItem in varItems)
-            {
-                if (!(varItem is JObject varObject) || string.IsNullOrEmpty(Text(varObject["InsId"])) || string.IsNullOrEmpty(Text(varObject["MeaExtId"])))
-                    return Invalid("Each measure needs InsId and MeaExtId.");
-                varCount++;
-            }
-            lock (_Sync)
-                _Posts.Add(new KeyValuePair<string, JToken>("measure", varBody));
-            return Reply(200, new JObject { ["Received"] = varCount });
-        }
-
-        // ---------------------------------------------------------------- trial and licence (refused)
+        // ---------------------------------------------------------------- trial (refused)
 
         private Answer TrialGet(Call pCall)
         {
@@ -904,7 +690,7 @@ namespace Stubs.VendorApi
             return Reply(200, new JObject { ["Updated"] = varUpdated });
         }
 
-        // ---------------------------------------------------------------- usage posts, marketing
+        // ---------------------------------------------------------------- usability
 
         private Answer Usability(Call pCall)
         {
@@ -927,30 +713,6 @@ namespace Stubs.VendorApi
                 varAnswer["UstId"] = _Posts.Count(r => r.Key == "usability").ToString(CultureInfo.InvariantCulture);
                 return Reply(201, varAnswer);
             }
-        }
-
-        private Answer Record(Call pCall, string pKind)
-        {
-            if (!(ReadJson(pCall) is JObject varBody))
-                return Invalid("A JSON object is required.");
-            lock (_Sync)
-            {
-                _Posts.Add(new KeyValuePair<string, JToken>(pKind, varBody));
-                var varAnswer = (JObject)varBody.DeepClone();
-                varAnswer["Id"] = _Posts.Count(r => r.Key == pKind).ToString(CultureInfo.InvariantCulture);
-                return Reply(201, varAnswer);
-            }
-        }
-
-        /// <summary>Marketing holds no banners, so an event about a banner names an unknown one.</summary>
-        private Answer BannerEvent(Call pCall)
-        {
-            JToken varBody;
-            try { varBody = ReadJson(pCall); }
-            catch (JsonException) { varBody = JValue.CreateNull(); }
-            lock (_Sync)
-                _Posts.Add(new KeyValuePair<string, JToken>("mktbanner", new JObject { ["BannerId"] = pCall["banner"], ["Event"] = pCall["event"], ["Body"] = varBody }));
-            return Reply(404, new JObject { ["error"] = "unknown_banner", ["message"] = "No banner " + pCall["banner"] + " is held." });
         }
 
         // ---------------------------------------------------------------- mail API
