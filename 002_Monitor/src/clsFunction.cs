@@ -129,6 +129,13 @@ namespace Monitor
             return string.IsNullOrEmpty(pValue) ? pDefault : pValue;
         }
         /// <summary>
+        /// True when the text is null, empty or only blanks.
+        /// </summary>
+        public static bool IsEmpty(string pValue)
+        {
+            return string.IsNullOrWhiteSpace(pValue);
+        }
+        /// <summary>
         /// The number in the text, or 0 when it is empty or not a whole number.
         /// </summary>
         public static int funcConvStrToInt(string pValue)

@@ -6,7 +6,7 @@
 // answer from what it holds (a catalogue, installers, partners and alerts a test fills) and from
 // what it was sent (installations, contacts, devices, usability posts, CRM contacts).
 // Rules: licence and trial requests are always refused; plans and billing answer unpaid unless a
-// test (never an HTTP call) gives an installation a paid plan with SetPaidPlan; marketing has no
+// test (never an HTTP call) gives an installation a paid plan with SetPaidPlan or a balance with SetBalance; marketing has no
 // banners. All routes answer under BaseUrl: the token at BaseUrl + "connect/token", the API at
 // BaseUrl + "v1/...", the CRM at CrmUrl (= BaseUrl + "api/").
 using System;
@@ -69,6 +69,7 @@ namespace Stubs.VendorApi
         private readonly List<Route> _Routes = new List<Route>();
         private readonly Dictionary<string, DateTime> _Tokens = new Dictionary<string, DateTime>(StringComparer.Ordinal);
         private readonly Dictionary<string, List<PaidPlan>> _PaidPlans = new Dictionary<string, List<PaidPlan>>(StringComparer.OrdinalIgnoreCase);
+        private readonly Dictionary<string, decimal[]> _Balances = new Dictionary<string, decimal[]>(StringComparer.OrdinalIgnoreCase);
         private readonly Dictionary<string, byte[]> _Files = new Dictionary<string, byte[]>(StringComparer.Ordinal);
         private readonly List<InstallationRecord> _Installations = new List<InstallationRecord>();
         private readonly List<ContactRecord> _Contacts = new List<ContactRecord>();
@@ -128,6 +129,16 @@ namespace Stubs.VendorApi
                 varPlans.RemoveAll(r => r.Product.Equals(pProduct, StringComparison.OrdinalIgnoreCase));
                 varPlans.Add(new PaidPlan { Product = pProduct });
             }
+        }
+
+        /// <summary>
+        /// Gives an installation's plan an amount of a metered service and what it has used of it.
+        /// Only a test can do this; without it every balance is zero (unpaid).
+        /// </summary>
+        public void SetBalance(string pInsId, string pMetric, decimal pPlan, decimal pUsed)
+        {
+            lock (_Sync)
+                _Balances[pInsId + "/" + pMetric] = new[] { pPlan, pUsed };
         }
 
         /// <summary>Serves bytes at BaseUrl + "files/" + name (no token needed) and returns that address, e.g. for ItrSetupLink.</summary>
@@ -305,6 +316,7 @@ namespace Stubs.VendorApi
             On("PUT", "v1/alert/list", Guard.Bearer, AlertPut);
 
             On("POST", "v1/usability", Guard.Bearer, Usability);
+            On("GET", "v1/balance/{id}/{metric}", Guard.Bearer, Balance);
 
 
             On("POST", "v1/Email", Guard.Bearer, Email);
@@ -509,6 +521,19 @@ namespace Stubs.VendorApi
                     varPaid.Add(varProduct.ProdId ?? string.Empty);
             }
             return varPaid;
+        }
+
+        /// <summary>The plan's amount of a metered service, what was used and what is left; zero when unpaid.</summary>
+        private Answer Balance(Call pCall)
+        {
+            lock (_Sync)
+            {
+                if (!_Installations.Any(r => Same(r.InsId, pCall["id"])))
+                    return Reply(404, new JObject { ["error"] = "unknown_installation" });
+                if (!_Balances.TryGetValue(pCall["id"] + "/" + pCall["metric"], out decimal[] varBalance))
+                    varBalance = new decimal[] { 0, 0 };
+                return Reply(200, new JObject { ["Metric"] = pCall["metric"], ["TotalPlan"] = varBalance[0], ["TotalReal"] = varBalance[1], ["TotalBalc"] = Math.Max(0, varBalance[0] - varBalance[1]) });
+            }
         }
 
         private static bool IsFree(string pType) => "FREE".Equals(pType, StringComparison.OrdinalIgnoreCase);

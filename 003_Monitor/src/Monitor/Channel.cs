@@ -72,5 +72,35 @@ namespace Monitor
         public string DocOut { get; set; }
         public string ForAllCompanies { get; set; }
         public string EventFilter { get; set; }
+        public string Folder_SubDirIn { get; set; }
+        public string Folder_RCopyFull { get; set; }
+        public string Folder_UserId { get; set; }
+        public string Folder_Password { get; set; }
+        public string HttpSrvIn_IPAddress { get; set; }
+        public string HttpSrvIn_Port { get; set; }
+        public string HttpSrvOut_Address { get; set; }
+        public string SockSrvIn_IPAddress { get; set; }
+        public string SockSrvIn_Port { get; set; }
+        public string SockSrvOut_IPAddress { get; set; }
+        public string SockSrvOut_Port { get; set; }
+        public string RunOnServer { get; set; }
+        public string NFeDocTom { get; set; }
+        public string NFeDocTer { get; set; }
+        public string CFeSatDoc { get; set; }
+        public string CFeSatEvt { get; set; }
+        public string EventIfDocHasXML { get; set; }
+        public string DocOutOnlyValid { get; set; }
+        public string DocOutQuarHours { get; set; }
+        public string DocInXmlJurVal { get; set; }
+        public string DocInNoValDown { get; set; }
+        public string DocInValdQuery { get; set; }
+        public string DocInTagValue { get; set; }
+        public string DocInTagReplc { get; set; }
+        public string DocOutFisXmlFile { get; set; }
+        public string DocOutFisPdfFile { get; set; }
+        public string DocOutConembFile { get; set; }
+        public string DocOutConembName { get; set; }
+        public string DocOutNotFisFile { get; set; }
+        public string DocOutNotFisName { get; set; }
     }
 }

@@ -75,11 +75,11 @@ namespace Monitor
         /// Adiciona +1 ao contador.
         /// </summary>
         /// <param name="pCode"></param>
-        public bool funcAddCounter(string pCode)
+        public bool funcAddCounter(string pCode, bool pBuffer = false)
         {
             try
             {
-                string _Valor = funcGet(pCode);
+                string _Valor = funcGet(pCode, pBuffer);
                 try
                 {
                     // Text that is empty or not numeric falls into the catch and restarts the
@@ -97,6 +97,11 @@ namespace Monitor
                 
             }
             catch { return true; }
+        }
+
+        public System.Threading.Tasks.Task<bool> funcAddCounterAsync(string pCode, bool pBuffer = false)
+        {
+            return System.Threading.Tasks.Task.Run(() => funcAddCounter(pCode, pBuffer));
         }
 
         /// <summary>

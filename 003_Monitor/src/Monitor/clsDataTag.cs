@@ -46,6 +46,10 @@ namespace Monitor
                 throw;
             }
         }
+        public async System.Threading.Tasks.Task<List<Tag>> funcGetListAsync()
+        {
+            return await base.funcGetByFilter<Tag>("", "");
+        }
         public int funcInsert(Tag pObject)
         {
             try

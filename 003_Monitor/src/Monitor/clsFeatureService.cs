@@ -13,34 +13,39 @@ namespace Monitor
 
         private clsDataFeature varclsDataFeature = new clsDataFeature();
 
-        public string consSupportPriority = "MON-FUNC-100";
-        public string consFeatSelectiveSearch = "MON-FUNC-105";
-        public string consSearchInteligent = "MON-FUNC-110";
-        public string consEventInBatch = "MON-FUNC-120";
-        public string consFilterDocCanc = "MON-FUNC-130";
-        public string consShowAllDocsKey = "MON-FUNC-140";
-        public string consGroupByFilialKey = "MON-FUNC-150";
-        public string consGroupByModelKey = "MON-FUNC-160";
-        public string consGroupByNatOperKey = "MON-FUNC-170";
-        public string consGroupByCFOP = "MON-FUNC-180";
-        public string consGroupByTpDocKey = "MON-FUNC-190";
-        public string consReportDocCanc = "MON-FUNC-200";
-        public string consReportDocCCe = "MON-FUNC-210";
-        public string consReportDocRetTercr = "MON-FUNC-220";
-        public string consReportDocRetPropr = "MON-FUNC-230";
-        public string consReportDocReject = "MON-FUNC-240";
-        public string consReportDocConf = "MON-FUNC-250";
-        public string consReportDocNFePendCTe = "MON-FUNC-260";
-        public string consReportDocNFePendCLC = "MON-FUNC-270";
-        public string consReportDocNFePendSND = "MON-FUNC-280";
-        public string consReportDocCTeError = "MON-FUNC-290";
-        public string consReportDocNFeRptInCTe = "MON-FUNC-300";
-        public string consReportDocPrtSrv = "MON-FUNC-310";
-        public string consReportDocNFeAverConf = "MON-FUNC-320";
+        public const string consSupportPriority = "MON-FUNC-100";
+        public const string consFeatSelectiveSearch = "MON-FUNC-105";
+        public const string consSearchInteligent = "MON-FUNC-110";
+        public const string consEventInBatch = "MON-FUNC-120";
+        public const string consFilterDocCanc = "MON-FUNC-130";
+        public const string consShowAllDocsKey = "MON-FUNC-140";
+        public const string consGroupByFilialKey = "MON-FUNC-150";
+        public const string consGroupByModelKey = "MON-FUNC-160";
+        public const string consGroupByNatOperKey = "MON-FUNC-170";
+        public const string consGroupByCFOP = "MON-FUNC-180";
+        public const string consGroupByTpDocKey = "MON-FUNC-190";
+        public const string consReportDocCanc = "MON-FUNC-200";
+        public const string consReportDocCCe = "MON-FUNC-210";
+        public const string consReportDocRetTercr = "MON-FUNC-220";
+        public const string consReportDocRetPropr = "MON-FUNC-230";
+        public const string consReportDocReject = "MON-FUNC-240";
+        public const string consReportDocConf = "MON-FUNC-250";
+        public const string consReportDocNFePendCTe = "MON-FUNC-260";
+        public const string consReportDocNFePendCLC = "MON-FUNC-270";
+        public const string consReportDocNFePendSND = "MON-FUNC-280";
+        public const string consReportDocCTeError = "MON-FUNC-290";
+        public const string consReportDocNFeRptInCTe = "MON-FUNC-300";
+        public const string consReportDocPrtSrv = "MON-FUNC-310";
+        public const string consReportDocNFeAverConf = "MON-FUNC-320";
 
 
         /*INTEG*/
-        public string consFeatIntegEventFilter = "MON-FUNC-500";
+        public const string consFeatIntegEventFilter = "MON-FUNC-500";
+        public const string consFeatXmlJuridicValidation = "MON-FUNC-510";
+        public const string consDownAutoSemMan = "MON-FUNC-520";
+        public const string consStatusDFeWhSec = "MON-FUNC-530";
+        public const string consFeatDynamicExportation = "MON-FUNC-540";
+        public const string consFeatFiscalServer = "MON-FUNC-550";
 
 
         public Color funcGetTotalColor(string pExtId)
@@ -224,6 +229,27 @@ namespace Monitor
             return varclsFeatStatus;
         }
 
+        /// <summary>
+        /// The feature's type as funcGet judges it ("FREE", "PAYED", "TRIAL"), or "LOCKED" when it
+        /// is locked or not in the catalogue. pAlwaysRequest syncs the catalogue first.
+        /// </summary>
+        public async System.Threading.Tasks.Task<string> funcGetFeatTypeAsync(string pExtId, bool pAlwaysRequest = false)
+        {
+            return await System.Threading.Tasks.Task.Run(() =>
+            {
+                if (pAlwaysRequest)
+                {
+                    new clsSoftwareService().funcSync();
+                    _BufferFeature = null;
+                }
+                clsFeatStatus varclsFeatStatus = funcGet(pExtId);
+                if (varclsFeatStatus == null || varclsFeatStatus.ftStatus == enFeatStatus.ftLocked)
+                {
+                    return "LOCKED";
+                }
+                return varclsFeatStatus.ftFeatType;
+            });
+        }
     }
 
     /// <summary>

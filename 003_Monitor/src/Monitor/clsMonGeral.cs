@@ -1,4 +1,7 @@
+using System;
 using System.Collections.Generic;
+using System.Threading.Tasks;
+using System.Windows.Forms;
 
 namespace Monitor
 {
@@ -17,6 +20,17 @@ namespace Monitor
                 new clsObjectType { Value = "RECEIV", Name = "Recebimento (entrada de XML)" },
                 new clsObjectType { Value = "SENDER", Name = "Envio (saída de XML)" }
             };
+        }
+
+        /// <summary>
+        /// Tells the user that a locked feature (its description from the catalogue, when there)
+        /// is part of the paid plans.
+        /// </summary>
+        public static async Task funcGetSalesActionAsync(string pFeatExtId)
+        {
+            Feature varFeature = string.IsNullOrEmpty(pFeatExtId) ? null : await Task.Run(() => new clsDataFeature().funcGetItemByExtId(pFeatExtId));
+            string varText = varFeature == null ? string.Empty : varFeature.FeatDescFunc + Environment.NewLine + Environment.NewLine + varFeature.FeatLongText + Environment.NewLine + Environment.NewLine;
+            MessageBox.Show(varText + "Este recurso está disponível somente nos planos pagos.", "Recurso bloqueado", MessageBoxButtons.OK, MessageBoxIcon.Information);
         }
 
         /// <summary>

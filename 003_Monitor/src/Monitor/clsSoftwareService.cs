@@ -73,6 +73,30 @@ namespace Monitor
         }
 
         //----------------------------------------------------------------------
+        public Task<bool> funcIsTrialActivatedAsync(Software pSoftware = null)
+        {
+            return Task.Run(() => funcIsTrialActivated(pSoftware ?? new clsDataSoftware().funcGetItemByExtId(clsFunction.funcGetSoftExtId())));
+        }
+
+        //----------------------------------------------------------------------
+        /// <summary>
+        /// True when one of the software's products came from the catalogue as "PAYED"; without a
+        /// software, this program's own.
+        /// </summary>
+        public Task<bool> funcHasPayedPlanAsync(Software pSoftware = null)
+        {
+            return Task.Run(() =>
+            {
+                Software varSoftware = pSoftware ?? new clsDataSoftware().funcGetItemByExtId(clsFunction.funcGetSoftExtId());
+                if (varSoftware == null)
+                {
+                    return false;
+                }
+                return new clsDataProduct().funcGetListBySoftware(varSoftware.SoftId).Any(r => "PAYED".Equals(r.ProdType));
+            });
+        }
+
+        //----------------------------------------------------------------------
         public bool funcIsTrialAvaliable(Software pSoftware)
         {
             if (pSoftware == null)

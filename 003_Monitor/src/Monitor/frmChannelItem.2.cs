@@ -2,6 +2,8 @@ using System;
 using System.Windows.Forms;
 using System.Diagnostics;
 using System.Threading.Tasks;
+using manager.fiscal.io;
+using srv.fiscal.io;
 
 namespace Monitor
 {

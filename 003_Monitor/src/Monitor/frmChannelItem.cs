@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows.Forms;
+using srv.fiscal.io;
 
 namespace Monitor {
     public partial class frmChannelItem : Form {
