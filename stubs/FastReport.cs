@@ -1,6 +1,10 @@
 // Stand-in for the FastReport reporting engine, which no package registry serves. Only the
-// members the program calls: a report is the printed page of a fiscal document (made by the
-// document-printing stand-ins in DFePrinting/), and Show() opens it in a preview window.
+// members the program calls: a report is a printed page, either of a fiscal document (made by
+// the document-printing stand-ins in DFePrinting/) or built from the parameters and data tables
+// the program gives it (named by ReportInfo.Name); Show() opens it in a preview window.
+using System;
+using System.Data;
+using System.Linq;
 using Stubs.DFePrinting;
 
 namespace FastReport
@@ -15,10 +19,51 @@ namespace FastReport
             _Page = pPage;
         }
 
+        /// <summary>A report the program fills: each parameter is a labelled value, each data table a list.</summary>
+        public Report()
+        {
+        }
+
+        public ReportInfo ReportInfo { get; } = new ReportInfo();
+
+        private readonly System.Collections.Generic.List<Action<PrintedPage>> _Content = new System.Collections.Generic.List<Action<PrintedPage>>();
+
+        public void SetParameterValue(string complexName, object value)
+        {
+            _Content.Add(p => p.Field(complexName, Convert.ToString(value)));
+        }
+
+        public void RegisterData(DataTable data, string name)
+        {
+            _Content.Add(p =>
+            {
+                p.Heading(name);
+                p.Text(string.Join(" | ", data.Columns.Cast<DataColumn>().Select(c => c.ColumnName)));
+                foreach (DataRow varRow in data.Rows)
+                    p.Text(string.Join(" | ", varRow.ItemArray.Select(v => Convert.ToString(v))));
+            });
+        }
+
+        private PrintedPage Page()
+        {
+            if (_Page != null)
+                return _Page;
+            var varPage = new PrintedPage(ReportInfo.Name ?? string.Empty, ReportInfo.Name ?? "Relatório");
+            foreach (Action<PrintedPage> varContent in _Content)
+                varContent(varPage);
+            return varPage;
+        }
+
         /// <summary>Shows the report in a preview window and waits for it to be closed.</summary>
         public void Show()
         {
-            new PreviewWindow(_Page).ShowDialog();
+            new PreviewWindow(Page()).ShowDialog();
         }
+    }
+
+    /// <summary>The report's description; its name is printed on top.</summary>
+    public class ReportInfo
+    {
+        public string Name { get; set; }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
@@ -187,6 +188,41 @@ namespace Monitor.Tests
                 // The NFC-e DANFE of the first commit gives null for a missing file and fails on it; the others name the file
                 if (varCase.Item1 != "65") Assert.IsType<FileNotFoundException>(varError);
             }
+        }
+
+        [Fact]
+        public void DispatchSheetListsTheSubProcessDocumentsAndItsCarrier()
+        {
+            Filial varFilial = ImportAll();
+            var varData = new clsDataDoc();
+            Document varNFe = varData.funcGetItemByKey(varFilial.CNPJ, KeyNFe);
+            var varDocs = new System.Collections.Generic.List<Document> { varNFe, varData.funcGetItemByKey(varFilial.CNPJ, KeyNFeOut) };
+            var varSubProc = new data.fiscal.io.SubProc { procID = "P1", SubProcID = "7", Filial = varFilial.CNPJ, stepDriver = "JOAO DA SILVA", stepTruck = "ABC1D23" };
+
+            // Without a CT-e, the carrier is the one named in the NF-e's transport group
+            clsReturn varReturn = new srv.fiscal.io.clsPDFMinutaDespacho().funcGetReportAsync(varNFe, varNFe, varDocs, varSubProc).Result;
+            string varShown = null;
+            using (var varTimer = new Timer { Interval = 200 })
+            {
+                varTimer.Tick += (s, e) =>
+                {
+                    foreach (Form varForm in Application.OpenForms.Cast<Form>().Where(f => f.Visible && f.Modal).ToList())
+                    {
+                        Control varPaper = varForm.Controls[0].Controls[0];
+                        object varPage = varPaper.GetType().GetField("_Page", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(varPaper);
+                        varShown = varForm.Text + "\n" + string.Join("\n", ((System.Collections.IEnumerable)varPage.GetType().GetProperty("Lines").GetValue(varPage)).Cast<object>()
+                            .Select(l => l.GetType().GetProperty("Label").GetValue(l) + " " + l.GetType().GetProperty("Text").GetValue(l)));
+                        varForm.Close();
+                    }
+                };
+                varTimer.Start();
+                ((FastReport.Report)varReturn.GetObject("Report")).Show();
+            }
+            foreach (string varExpected in new[] { "MINUTA DE DESPACHO", "Motorista JOAO DA SILVA", "Veículo ABC1D23", "Transportadora GAMA TRANSPORTES RODOVIARIOS LTDA", KeyNFe, KeyNFeOut })
+                Assert.Contains(varExpected, varShown);
+
+            // No documents, no sheet
+            Assert.True(new srv.fiscal.io.clsPDFMinutaDespacho().funcGetReportAsync(null, null, new System.Collections.Generic.List<Document>(), varSubProc).Result.HasError);
         }
     }
 }

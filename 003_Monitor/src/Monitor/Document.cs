@@ -57,6 +57,7 @@ namespace Monitor
         public string UFFim { get; set; }
         public string HasDocA1 { get; set; }
         public string ModFrete { get; set; }
+        public string TranspNome { get; set; }
         public string DestinID { get; set; }
         public string RetiraID { get; set; }
         public string EntregID { get; set; }

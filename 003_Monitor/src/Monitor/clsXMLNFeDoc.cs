@@ -216,6 +216,7 @@ namespace Monitor
             clsDocument.HasXml = "X";
 
             clsDocument.ModFrete = _clsHelper.Get(pXmlDocument, "transp", "modFrete", clsXmlHelper.enReturn.InnerTXT);
+            clsDocument.TranspNome = _clsHelper.Get(pXmlDocument, "transporta", "xNome", clsXmlHelper.enReturn.InnerTXT);
             clsDocument.cMunIni = _clsHelper.Get(pXmlDocument, "retirada", "cMun", clsXmlHelper.enReturn.InnerTXT);
             clsDocument.xMunIni = _clsHelper.Get(pXmlDocument, "retirada", "xMun", clsXmlHelper.enReturn.InnerTXT);
             clsDocument.UFIni = _clsHelper.Get(pXmlDocument, "retirada", "UF", clsXmlHelper.enReturn.InnerTXT);
