@@ -36,11 +36,14 @@ namespace Monitor.Tests
         private static void OnItemDialog(Form pOwner, string pButton, Action<frmChannelItem> pWork)
         {
             bool varDone = false;
+            DateTime varLimit = DateTime.Now.AddSeconds(60);
             using (var varTimer = new Timer { Interval = 100 })
             {
                 varTimer.Tick += (s, e) =>
                 {
                     frmChannelItem varItem = Application.OpenForms.OfType<frmChannelItem>().FirstOrDefault(f => f.Visible);
+                    if (varItem != null && !varDone && DateTime.Now > varLimit)
+                        varItem.Close();
                     if (varDone || varItem == null || !Loaded(varItem))
                         return;
                     varDone = true;

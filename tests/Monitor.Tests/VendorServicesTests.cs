@@ -181,22 +181,33 @@ namespace Monitor.Tests
         }
 
         [Fact]
-        public void UsabilityIsSentWithTheMetricsAndFeatureCounters()
+        public void SoftSyncSendsTheMetricsCountedInTheDatabaseToUsabilityAndCrm()
         {
             TestDatabase.Use("SQLLITE");
-            new clsDataConfig().funcInsert(new Configuration { ID = clsFingerPrint.Value(), UserEmail = "fiscal@empresa.test", InstallId = "INS-1" });
+            new clsDataConfig().funcInsert(new Configuration { ID = clsFingerPrint.Value(), UserEmail = "fiscal@empresa.test", UserName = "Ana Souza" });
+            // Three CNPJs, two of them branches of one company; an A1 and an A3 certificate
+            new clsDataFilial().funcInsert(new Filial { CNPJ = "12345678000195", Nome = "Matriz", CertifType = "A1" });
+            new clsDataFilial().funcInsert(new Filial { CNPJ = "12345678000276", Nome = "Filial", CertifType = "A3" });
+            new clsDataFilial().funcInsert(new Filial { CNPJ = "98765432000198", Nome = "Outra" });
+            new clsDataParameter().funcAddCounter("MON-FUNC-105-CLICKS");
+            new clsDataParameter().funcAddCounter("MON-FUNC-105-CLICKS");
             using (VendorApiServer varServer = StartVendor())
             {
-                var varMetric = new MetricModel { monitor_cnpj_recorded = "3", FeatureList = new System.Collections.Generic.List<MetricModelItem> { new MetricModelItem { FeatExtId = "MON-FUNC-105", FeatClicks = "7" } } };
-                Assert.False(new clsUsabilityService().funcSync(varMetric).HasError);
+                clsFunction.funcSetRegisterValue("MauticUrl", varServer.CrmUrl);
+                Assert.False(new clsInstallationService().funcSync().HasError);
+                Assert.False(new clsSoftwareService().funcSync().HasError);
+
+                clsReturn varReturn = new clsFiscalApiManager().funcSoftSyncDataAsync().Result;
+                Assert.False(varReturn.HasError, varReturn.FirstErrorMessage() + varReturn.FirstclsMessage()?.TExpection);
 
                 var varPost = (Newtonsoft.Json.Linq.JObject)varServer.Posts("usability").Single();
-                Assert.Equal("INS-1", (string)varPost["UstObjId"]);
+                Assert.Equal(new clsDataConfig().funcGetItemByKey().InstallId, (string)varPost["UstObjId"]);
                 var varItems = varPost["UstItems"].ToDictionary(r => (string)r["UstParam"], r => (string)r["UstValue"]);
-                Assert.Equal("3", varItems["monitor_cnpj_recorded"]);
-                Assert.Equal("7", varItems["MON-FUNC-105_clicks"]);
+                Assert.Equal(new[] { "3", "2", "1", "1", "2" }, new[] { varItems["monitor_cnpj_recorded"], varItems["monitor_company_recorded"],
+                    varItems["monitor_total_cert_a1"], varItems["monitor_total_cert_a3"], varItems["mon_func_105_clicks"] });
+                Assert.Equal("3", (string)varServer.Crm.Contacts.Single()["fields"]["all"]["monitor_cnpj_recorded"]);
             }
-            foreach (string varSetting in new[] { "ApiAuthUrl", "ApiUrl", "ApiUrlPublic", "ApiUrlBase" })
+            foreach (string varSetting in new[] { "ApiAuthUrl", "ApiUrl", "ApiUrlPublic", "ApiUrlBase", "MauticUrl" })
             {
                 clsFunction.funcSetRegisterValue(varSetting, string.Empty);
             }

@@ -187,6 +187,10 @@ namespace Monitor {
         public string monitor_payed_plans { get; set; }
         public string monitor_dbasize_mega { get; set; }
         public string monitor_dba_type { get; set; }
+        public string monitor_backup_active { get; set; }
+        public string monitor_event_757575 { get; set; }
+        public string monitor_event_858585 { get; set; }
+        public string monitor_first_intent { get; set; }
 
         public List<MetricModelItem> FeatureList { get; set; }
     }

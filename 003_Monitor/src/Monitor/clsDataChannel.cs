@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 
 namespace Monitor
 {
@@ -58,6 +59,36 @@ namespace Monitor
             {
                 string varWhere = "Proposal = 'SENDER'";
                 return funcGetByFilter<Channel>(varWhere, "", 0, 0).Result;
+            }
+            catch
+            {
+                throw;
+            }
+        }
+        /// <summary>
+        /// Same rows as funcGetReceivList, awaiting the query instead of blocking on it.
+        /// </summary>
+        public async Task<List<Channel>> funcGetReceivListAsync()
+        {
+            try
+            {
+                string varWhere = "Proposal = 'RECEIV'";
+                return await funcGetByFilter<Channel>(varWhere, "", 0, 0);
+            }
+            catch
+            {
+                throw;
+            }
+        }
+        /// <summary>
+        /// Same rows as funcGetSenderList, awaiting the query instead of blocking on it.
+        /// </summary>
+        public async Task<List<Channel>> funcGetSenderListAsync()
+        {
+            try
+            {
+                string varWhere = "Proposal = 'SENDER'";
+                return await funcGetByFilter<Channel>(varWhere, "", 0, 0);
             }
             catch
             {

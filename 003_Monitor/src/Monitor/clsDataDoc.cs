@@ -183,5 +183,41 @@ namespace Monitor
                 throw;
             }
         }
+        /// <summary>
+        /// Number and summed value of the documents that carry at least one of the given analyser
+        /// statuses (DocStatus rows of the same filial and key); a document with two of them
+        /// counts once. Valor is kept with a decimal comma, e.g. "1234,56", so it is summed with
+        /// the comma read as a point. No status gives zero.
+        /// </summary>
+        public async Task<DataResume> funcGetQuantValueByStatusAsync(List<string> pStatusList)
+        {
+            try
+            {
+                if (pStatusList == null || pStatusList.Count == 0)
+                {
+                    return new DataResume();
+                }
+
+                string varStatusIn = string.Join(", ", pStatusList.Select(r => "'" + r?.Replace("'", "''") + "'"));
+
+                // On PostgreSQL the base class turns "sum(Document.valor)" into a decimal cast of
+                // the replaced text; the other engines convert the replaced text themselves.
+                string varSumValor = "sum(replace(Document.valor, ',', '.'))";
+                if (_clsDataBase.funcGetDbaType().Equals("POSTGRESQL"))
+                {
+                    varSumValor = "sum(Document.valor)";
+                }
+
+                string varFullSql = "Select count(*) as Quant, coalesce(" + varSumValor + ", 0) as Value from Document";
+                varFullSql += " Where exists (Select 1 from DocStatus Where DocStatus.Filial = Document.Filial";
+                varFullSql += " and DocStatus.Chave = Document.Chave and DocStatus.Status in (" + varStatusIn + "))";
+
+                return await base.funcGetQuantValueAsync("Quant", "Value", varFullSql);
+            }
+            catch
+            {
+                throw;
+            }
+        }
     }
 }

@@ -67,6 +67,25 @@ namespace Monitor
                 throw;
             }
         }
+        /// <summary>
+        /// The companies with the given certificate type as shown on screen (CNPJView and
+        /// NomeView filled like funcGetListAsync); read from the table, not from the buffer.
+        /// </summary>
+        public async Task<List<FilialView>> funcGetListByCertifTypeAsync(string pCertType)
+        {
+            try
+            {
+                string sqlFilter = $"CertifType = '{pCertType?.Replace("'", "''")}'";
+                List<Filial> varFilialList = await base.funcGetByFilter<Filial>(sqlFilter, "");
+                List<FilialView> varViewList = varFilialList.Select(r => (FilialView)funcCopy<Filial, FilialView>(r)).ToList();
+                varViewList.ForEach(r => { r.CNPJView = r.CNPJ; r.NomeView = r.Nome; });
+                return varViewList;
+            }
+            catch
+            {
+                throw;
+            }
+        }
         public int funcInsert(Filial pObject)
         {
             try
@@ -116,10 +135,9 @@ namespace Monitor
             try
             {
                 // pStart and pEnd are passed straight to substr as start position and length, e.g.
-                // substr(CNPJ,1,8) takes the first eight characters; this text goes in the third
-                // argument, not the filter.
-                var strSql = " substr(CNPJ," + pStart + "," + pEnd + ") ";
-                return await base.funcGetTotalAsync(typeof(Filial), "", strSql);
+                // substr(CNPJ,1,8) takes the first eight characters; the distinct values are counted.
+                var strSql = "(Select distinct substr(CNPJ," + pStart + "," + pEnd + ") as Raiz from Filial) Raizes";
+                return await base.funcGetTotalAsync(strSql, "", "");
             }
             catch
             {

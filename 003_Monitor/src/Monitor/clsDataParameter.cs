@@ -59,6 +59,62 @@ namespace Monitor
         }
 
         /// <summary>
+        /// Rotorna um parametro baseado no CODE, sem bloquear a thread.
+        /// pNullAccept true gives null for a code that is not stored, so the caller can tell it
+        /// from a stored empty value; false gives String.Empty, as funcGet does.
+        /// pSecondCrypt and pMaskField each remove one layer of the clsSecurity cipher, the second
+        /// layer first; a value that does not decrypt was stored in plain text and is returned as
+        /// stored.
+        /// </summary>
+        /// <param name="pCode"></param>
+        /// <returns></returns>
+        public async System.Threading.Tasks.Task<string> funcGetAsync(string pCode, bool pNullAccept = false, bool pMaskField = false, bool pSecondCrypt = false)
+        {
+            try
+            {
+                string _Where = "Code = '" + (pCode == null ? null : pCode.Replace("'", "''")) + "'";
+                Parameter _Param = (await funcGetByFilter<Parameter>(_Where)).FirstOrDefault();
+
+                if (_Param == null || _Param.Value == null)
+                {
+                    return pNullAccept ? null : String.Empty;
+                }
+
+                string _Valor = _Param.Value;
+                if (pSecondCrypt)
+                {
+                    _Valor = funcUnmask(_Valor);
+                }
+                if (pMaskField)
+                {
+                    _Valor = funcUnmask(_Valor);
+                }
+                return _Valor;
+            }
+            catch { throw; }
+        }
+
+        /// <summary>
+        /// One decryption with the program's symmetric cipher. Text that is not a cipher (plain
+        /// values such as "5" or "S") comes back unchanged.
+        /// </summary>
+        private string funcUnmask(string pValue)
+        {
+            if (String.IsNullOrEmpty(pValue))
+            {
+                return pValue;
+            }
+            try
+            {
+                return new clsSecurity().funcDecryptSymetric(pValue, true);
+            }
+            catch
+            {
+                return pValue;
+            }
+        }
+
+        /// <summary>
         /// Rotorna a lista de parametros.
         /// </summary>
         /// <returns></returns>

@@ -104,6 +104,21 @@ namespace Monitor
         }
 
         /// <summary>
+        /// Same list as funcGetListBySoftware, awaiting the query instead of blocking on it.
+        /// </summary>
+        /// <param name="pSoftId"></param>
+        /// <returns></returns>
+        public async Task<List<Product>> funcGetListBySoftwareAsync(string pSoftId)
+        {
+            try
+            {   //Cria filtro...
+                string _where = "SoftId = '" + funcEscape(pSoftId) + "'";
+                return await funcGetByFilter<Product>(_where);
+            }
+            catch { throw; }
+        }
+
+        /// <summary>
         /// Insere um novo registro.
         /// </summary>
         /// <param name="pObject"></param>

@@ -50,6 +50,22 @@ namespace Monitor
         }
 
         /// <summary>
+        /// Same lookup as funcGetItemByExtId, awaiting the query instead of blocking on it.
+        /// Returns null when no software has the external code.
+        /// </summary>
+        /// <param name="pSoftExtId"></param>
+        /// <returns></returns>
+        public async Task<Software> funcGetItemByExtIdAsync(string pSoftExtId)
+        {
+            try
+            {   //Cria filtro...
+                string _where = "SoftExtId = '" + funcEscape(pSoftExtId) + "'";
+                return (await funcGetByFilter<Software>(_where)).FirstOrDefault();
+            }
+            catch { throw; }
+        }
+
+        /// <summary>
         /// Retorna se existe um Software baseado na chave primária.
         /// </summary>
         /// <param name="pCode"></param>

@@ -1,8 +1,6 @@
 using System;
 using System.Threading.Tasks;
-using util.fiscal.io;
 using System.Windows.Forms;
-using data.fiscal.io;
 using System.Collections.Generic;
 
 namespace Monitor
@@ -17,14 +15,14 @@ namespace Monitor
         private clsDataEvent varclsDataEvent = new clsDataEvent();
         private clsDataDoc varclsDataDoc = new clsDataDoc();
         private clsDataParameter varclsDataParam = new clsDataParameter();
-        private srv.fiscal.io.clsFeatureService varclsFeatureService = new srv.fiscal.io.clsFeatureService();
+        private clsFeatureService varclsFeatureService = new clsFeatureService();
         private clsDataSoftware varclsDataSoftware = new clsDataSoftware();
 
         /// <summary>
         /// Returns null when the result or its "Object" value is absent; that value is stored only
         /// if the whole collection reaches the feature-list step.
         /// </summary>
-        public srv.fiscal.io.MetricModel funcGetMetricResult(clsReturn pclsReturnFunc)
+        public MetricModel funcGetMetricResult(clsReturn pclsReturnFunc)
         {
             if (pclsReturnFunc == null)
             {
@@ -38,7 +36,7 @@ namespace Monitor
             }
 
             // The cast throws if "Object" holds a value of another type.
-            return (srv.fiscal.io.MetricModel)varObject;
+            return (MetricModel)varObject;
         }
 
         /// <summary>
@@ -55,7 +53,7 @@ namespace Monitor
             long varTotalMDFeTotalDocs = 0;
             long varTotalNFCeTotalDocs = 0;
 
-            var varMetricData = new srv.fiscal.io.MetricModel();
+            var varMetricData = new MetricModel();
 
             #region Entidade
             ////////////////////////////////////////////////////////////////
@@ -78,9 +76,9 @@ namespace Monitor
                 //cadastro de empresas (unicas por raiz de cnpj)
                 try
                 {
-                    // Counts distinct values of the substring (0, 7) of the CNPJ, so branches
-                    // sharing that prefix count as one company.
-                    long varTotalEmpresas = await varclsDataFilial.funcGetTotalByCnpjSubStrAsync(0, 7);
+                    // Counts distinct CNPJ roots (the first eight digits), so branches sharing
+                    // that root count as one company.
+                    long varTotalEmpresas = await varclsDataFilial.funcGetTotalByCnpjSubStrAsync(1, 8);
                     varMetricData.monitor_company_recorded = varTotalEmpresas.ToString();
                 }
                 catch (Exception ex)
@@ -422,13 +420,13 @@ namespace Monitor
                 {
                     // This empty list never reaches the caller, because the model is not stored on
                     // this path.
-                    varMetricData.FeatureList = new List<srv.fiscal.io.MetricModelItem>();
+                    varMetricData.FeatureList = new List<MetricModelItem>();
                 }
             #endregion
             }
             catch (Exception ex)
             {
-                varclsReturnFunc.AddMessage(new clsMessage("E", "9999", "Erro ao carregar as métricass", ex, ""));
+                varclsReturnFunc.AddMessage(new clsMessage("E", "9999", "Erro ao carregar as métricass", ex));
             }
 
             return varclsReturnFunc;
@@ -474,9 +472,9 @@ namespace Monitor
         /// One item per eligible feature plus a final "mon_features" item holding counts of
         /// features with data.
         /// </summary>
-        private async Task<List<srv.fiscal.io.MetricModelItem>> funcGetFeatMetricListAsync()
+        private async Task<List<MetricModelItem>> funcGetFeatMetricListAsync()
         {
-            List<srv.fiscal.io.MetricModelItem> varFeatMetricList = new List<srv.fiscal.io.MetricModelItem>();
+            List<MetricModelItem> varFeatMetricList = new List<MetricModelItem>();
 
             //funcionalidades do software
             var varclsDataSoftware = new clsDataSoftware();
@@ -520,7 +518,7 @@ namespace Monitor
                     }
 
                     //carrega licenca modelo
-                    srv.fiscal.io.MetricModelItem varFeatureMetric = new srv.fiscal.io.MetricModelItem();
+                    MetricModelItem varFeatureMetric = new MetricModelItem();
                     varFeatureMetric.FeatExtId = varFeature.FeatExtId;
 
                     varFeatureMetric.FeatClicks = await varclsDataParam.funcGetAsync(varFeature.FeatExtId + "-CLICKS", false, false);
@@ -573,7 +571,7 @@ namespace Monitor
             }//fecha laco
 
             //adiciona auto totalizador
-            var varTotalFeature = new srv.fiscal.io.MetricModelItem()
+            var varTotalFeature = new MetricModelItem()
             {
                 FeatExtId = "mon_features",
                 FeatClicks = varTotalFeatureClicks.ToString(),
@@ -615,7 +613,7 @@ namespace Monitor
             string varAutoStartup = string.Empty;
 
             //obtem se possui algum filial com certificado digital ativo
-            List<data.fiscal.io.FilialView> varFilialList = await varclsDataFilial.funcGetListByCertifTypeAsync("A1");
+            List<FilialView> varFilialList = await varclsDataFilial.funcGetListByCertifTypeAsync("A1");
             bool varHasFilialListWithA1 = true;
             if (varFilialList == null)
             {
