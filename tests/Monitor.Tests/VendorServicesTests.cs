@@ -259,6 +259,24 @@ namespace Monitor.Tests
         }
 
         [Fact]
+        public void CertificateBannerIsDueOnlyInTheDaysAroundItsExpiry()
+        {
+            TestDatabase.Use("SQLLITE");
+            TestCompany.Create();
+            new clsDataFilial().funcInsert(new Filial { CNPJ = "98765432000198", Nome = "Sem certificado" });
+            var varStore = new System.Security.Cryptography.X509Certificates.X509Store("My", System.Security.Cryptography.X509Certificates.StoreLocation.CurrentUser);
+            varStore.Open(System.Security.Cryptography.X509Certificates.OpenFlags.ReadOnly);
+            int varDays = (varStore.Certificates.Find(System.Security.Cryptography.X509Certificates.X509FindType.FindBySerialNumber, TestCompany.CertificateSerial(), false)[0].NotAfter.Date - DateTime.Today).Days;
+            varStore.Close();
+
+            var varService = new clsCertAlertService();
+            Assert.True(varService.funcIsToCertBannerAsync(varDays, varDays).Result);
+            Assert.True(varService.funcIsToCertBannerAsync(varDays - 5, varDays + 5).Result);
+            Assert.False(varService.funcIsToCertBannerAsync(varDays + 1, varDays + 30).Result);
+            Assert.False(varService.funcIsToCertBannerAsync(-40, -1).Result);
+        }
+
+        [Fact]
         public void StoredTrialIsActiveOnlyUntilItsEndDate()
         {
             TestDatabase.Use("SQLLITE");
