@@ -25,7 +25,7 @@ using Newtonsoft.Json.Linq;
 
 namespace Stubs.VendorApi
 {
-    public sealed class VendorApiServer : LoopbackHttpServer
+    public sealed partial class VendorApiServer : LoopbackHttpServer
     {
         private const string Json = "application/json; charset=utf-8";
         private static readonly TimeSpan TokenLife = TimeSpan.FromHours(1);
@@ -284,8 +284,13 @@ namespace Stubs.VendorApi
             _Routes.Add(new Route { Method = pMethod, Pattern = pPattern.Split('/'), Guard = pGuard, Handler = pHandler });
         }
 
+        partial void DefineBannerRoutes();
+        partial void DefineUsageRoutes();
+
         private void DefineRoutes()
         {
+            DefineBannerRoutes();
+            DefineUsageRoutes();
             On("POST", "connect/token", Guard.None, Token);
             On("GET", "files/{name}", Guard.None, File);
 
