@@ -38,6 +38,7 @@ namespace Monitor.Tests
             }
             var varDatabase = varFactory.funcGetClass();
             Check(varDatabase.funcInitializeAsync(true).Result);
+            new clsDataFilial().funcResetBufferAsync().Wait(); // the companies kept from the database before
             return varDatabase;
         }
 

@@ -136,7 +136,7 @@ namespace Monitor
         /// Builds "Select * from &lt;TypeName&gt;" and adds Where, Order By, LIMIT and OFFSET in
         /// that order. The table name is the C# type name and the filter is raw SQL text.
         /// </summary>
-        protected async Task<List<SqlObjType>> funcGetByFilter<SqlObjType>(string pFilter = "", string pOrder = "", int pPageSize = 0, long pStart = 0)
+        protected async Task<List<SqlObjType>> funcGetByFilter<SqlObjType>(string pFilter = "", string pOrder = "", int pPageSize = 0, long pStart = 0, object pParam = null)
         {
             try
             {
@@ -160,7 +160,7 @@ namespace Monitor
                 {
                     // The cast expects funcQueryAsync to return a List; a different IEnumerable
                     // would throw InvalidCastException.
-                    return (List<SqlObjType>) await _clsDataBase.funcQueryAsync<SqlObjType>(varFullSQL);
+                    return (List<SqlObjType>) await _clsDataBase.funcQueryAsync<SqlObjType>(varFullSQL, pParam);
                 }
 
                 catch (Exception)
@@ -233,7 +233,7 @@ namespace Monitor
         /// Adds up the quantity and value columns over all result rows, matching column names
         /// without regard to case.
         /// </summary>
-        protected async Task<DataResume> funcGetQuantValueAsync(string pFldQuant, string pFldValue, string pFullSql)
+        protected async Task<DataResume> funcGetQuantValueAsync(string pFldQuant, string pFldValue, string pFullSql, object pParam = null)
         {
             try
             {
@@ -248,7 +248,7 @@ namespace Monitor
 
                 DataResume varclsDataResume = new DataResume();
 
-                foreach (dynamic varDynObj in await _clsDataBase.funcQueryAsync<dynamic>(pFullSql))
+                foreach (dynamic varDynObj in await _clsDataBase.funcQueryAsync<dynamic>(pFullSql, pParam))
                 {
                     foreach (KeyValuePair<string, object> varDynItem in (IDictionary<string, object>)varDynObj)
                     {

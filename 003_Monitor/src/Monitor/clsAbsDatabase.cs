@@ -82,7 +82,7 @@ namespace Monitor
         }
 
         public abstract Task<object> funcEscalarAsync(string pStringSql);
-        public abstract Task<IEnumerable<T>> funcQueryAsync<T>(string pStringSql);
+        public abstract Task<IEnumerable<T>> funcQueryAsync<T>(string pStringSql, object pParam = null);
         public abstract Task<int> funcExecuteNonQueryAsync(string pStringSql);
         public abstract Task<int> funcExecuteNonQueryAsync(List<clsObjectType> pParamList, string pStringSql);
         public abstract Task<int> funcExecuteAsync(string pStringSql, object pObjectList);

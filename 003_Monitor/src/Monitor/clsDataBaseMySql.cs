@@ -231,11 +231,11 @@ namespace Monitor
                     return varSqlCommand.ExecuteScalarAsync().Result;
             }
         }
-        public override async Task<IEnumerable<T>> funcQueryAsync<T>(string pStringSql)
+        public override async Task<IEnumerable<T>> funcQueryAsync<T>(string pStringSql, object pParam = null)
         {
             lock (varObjLock)
             {
-                return SingleConnection.QueryAsync<T>(pStringSql).Result;
+                return SingleConnection.QueryAsync<T>(pStringSql, pParam).Result;
             }
         }
         public override async Task<int> funcExecuteNonQueryAsync( string pStringSql)

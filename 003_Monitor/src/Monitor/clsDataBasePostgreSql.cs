@@ -247,11 +247,11 @@ namespace Monitor
                 return varSqlCommand.ExecuteScalar();
             }
         }
-        public override async Task<IEnumerable<T>> funcQueryAsync<T>(string pStringSql)
+        public override async Task<IEnumerable<T>> funcQueryAsync<T>(string pStringSql, object pParam = null)
         {
             lock (varObjLock)
             {
-                return SingleConnection.Query<T>(pStringSql);
+                return SingleConnection.Query<T>(pStringSql, pParam);
             }
         }
         public override async Task<int> funcExecuteNonQueryAsync(string pStringSql)

@@ -292,11 +292,11 @@ namespace Monitor
             }
         }
         //------------------------------------------------------------------------------
-        public override async Task<IEnumerable<T>> funcQueryAsync<T>(string pStringSql)
+        public override async Task<IEnumerable<T>> funcQueryAsync<T>(string pStringSql, object pParam = null)
         {
             lock (varObjLock)
             {
-                return SingleConnection.QueryAsync<T>(pStringSql).Result;
+                return SingleConnection.QueryAsync<T>(pStringSql, pParam).Result;
             }
         }
         //------------------------------------------------------------------------------

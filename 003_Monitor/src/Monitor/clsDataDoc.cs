@@ -198,7 +198,12 @@ namespace Monitor
                     return new DataResume();
                 }
 
-                string varStatusIn = string.Join(", ", pStatusList.Select(r => "'" + r?.Replace("'", "''") + "'"));
+                var varParam = new Dapper.DynamicParameters();
+                for (int i = 0; i < pStatusList.Count; i++)
+                {
+                    varParam.Add("pStatus" + i, pStatusList[i]);
+                }
+                string varStatusIn = string.Join(", ", pStatusList.Select((r, i) => "@pStatus" + i));
 
                 // On PostgreSQL the base class turns "sum(Document.valor)" into a decimal cast of
                 // the replaced text; the other engines convert the replaced text themselves.
@@ -212,7 +217,7 @@ namespace Monitor
                 varFullSql += " Where exists (Select 1 from DocStatus Where DocStatus.Filial = Document.Filial";
                 varFullSql += " and DocStatus.Chave = Document.Chave and DocStatus.Status in (" + varStatusIn + "))";
 
-                return await base.funcGetQuantValueAsync("Quant", "Value", varFullSql);
+                return await base.funcGetQuantValueAsync("Quant", "Value", varFullSql, varParam);
             }
             catch
             {

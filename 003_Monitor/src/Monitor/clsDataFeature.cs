@@ -129,8 +129,7 @@ namespace Monitor
         {
             try
             {   //Cria filtro...
-                string _where = "SoftId = '" + funcEscape(pSoftId) + "'";
-                return await funcGetByFilter<Feature>(_where);
+                return await funcGetByFilter<Feature>("SoftId = @pSoftId", pParam: new { pSoftId });
             }
             catch { throw; }
         }

@@ -75,8 +75,7 @@ namespace Monitor
         {
             try
             {
-                string sqlFilter = $"CertifType = '{pCertType?.Replace("'", "''")}'";
-                List<Filial> varFilialList = await base.funcGetByFilter<Filial>(sqlFilter, "");
+                List<Filial> varFilialList = await base.funcGetByFilter<Filial>("CertifType = @pCertType", pParam: new { pCertType });
                 List<FilialView> varViewList = varFilialList.Select(r => (FilialView)funcCopy<Filial, FilialView>(r)).ToList();
                 varViewList.ForEach(r => { r.CNPJView = r.CNPJ; r.NomeView = r.Nome; });
                 return varViewList;

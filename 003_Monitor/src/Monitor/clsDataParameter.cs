@@ -72,8 +72,7 @@ namespace Monitor
         {
             try
             {
-                string _Where = "Code = '" + (pCode == null ? null : pCode.Replace("'", "''")) + "'";
-                Parameter _Param = (await funcGetByFilter<Parameter>(_Where)).FirstOrDefault();
+                Parameter _Param = (await funcGetByFilter<Parameter>("Code = @pCode", pParam: new { pCode })).FirstOrDefault();
 
                 if (_Param == null || _Param.Value == null)
                 {

@@ -112,8 +112,7 @@ namespace Monitor
         {
             try
             {   //Cria filtro...
-                string _where = "SoftId = '" + funcEscape(pSoftId) + "'";
-                return await funcGetByFilter<Product>(_where);
+                return await funcGetByFilter<Product>("SoftId = @pSoftId", pParam: new { pSoftId });
             }
             catch { throw; }
         }

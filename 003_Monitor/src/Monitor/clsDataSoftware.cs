@@ -59,8 +59,7 @@ namespace Monitor
         {
             try
             {   //Cria filtro...
-                string _where = "SoftExtId = '" + funcEscape(pSoftExtId) + "'";
-                return (await funcGetByFilter<Software>(_where)).FirstOrDefault();
+                return (await funcGetByFilter<Software>("SoftExtId = @pSoftExtId", pParam: new { pSoftExtId })).FirstOrDefault();
             }
             catch { throw; }
         }

@@ -56,7 +56,8 @@ namespace Monitor
         /// runs.
         Task<clsReturn> funcInitializeAsync(bool pHardInit, bool pKeepGoing = false);
 
-        Task<IEnumerable<T>> funcQueryAsync<T>(string pStringSql);
+        /// <summary>Values go in pParam (an object whose properties name the @parameters).</summary>
+        Task<IEnumerable<T>> funcQueryAsync<T>(string pStringSql, object pParam = null);
         Task<object> funcEscalarAsync(string pStringSql);
         /// <summary>
         /// Parameters come as a list of clsObjectType, not as an anonymous object as in
