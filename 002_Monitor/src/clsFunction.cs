@@ -180,6 +180,21 @@ namespace Monitor
             return pValue.Length <= pLength ? pValue : pValue.Substring(pValue.Length - pLength);
         }
         /// <summary>
+        /// Up to pLength characters from position pStart (to the end when pLength is left out),
+        /// never failing: a start past the end gives an empty text. Example: ("key:123", 4) gives
+        /// "123" and ("abcdef", 0, 3) gives "abc".
+        /// </summary>
+        public static string funcSubString(string pValue, int pStart, int pLength = int.MaxValue)
+        {
+            pValue = pValue ?? string.Empty;
+            int varStart = Math.Max(0, pStart);
+            if (varStart >= pValue.Length || pLength <= 0)
+            {
+                return string.Empty;
+            }
+            return pValue.Substring(varStart, (int)Math.Min((long)pLength, pValue.Length - varStart));
+        }
+        /// <summary>
         /// Parts of a 44-digit access key: the issuer's CNPJ (positions 7 to 20) and the model
         /// (positions 21 and 22). A shorter key gives an empty text.
         /// </summary>

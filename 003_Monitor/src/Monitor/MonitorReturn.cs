@@ -141,6 +141,14 @@ namespace Monitor
             if (Value != null) return Value.ObjDoc;
             return null;
         }
+        /// <summary>
+        /// The object kept under the name when it is a T; null when it is missing or of another
+        /// type.
+        /// </summary>
+        public T GetObject<T>(string pField) where T : class
+        {
+            return GetObject(pField) as T;
+        }
     }
 
     /// <summary>

@@ -186,6 +186,32 @@ namespace Monitor
             }
             catch { return true; }
         }
+
+        /// <summary>
+        /// Atualiza um parametro sem bloquear a thread; caso não exista, o mesmo será incluído.
+        /// pMaskField and pSecondCrypt each add one layer of the clsSecurity cipher, the mask
+        /// layer first, so funcGetAsync with the same flags gives the value back.
+        /// </summary>
+        public async System.Threading.Tasks.Task<bool> funcSetAsync(string paramKey, string paramValue, bool pMaskField = false, bool pSecondCrypt = false)
+        {
+            string _Valor = paramValue;
+            if (pMaskField)
+            {
+                _Valor = new clsSecurity().funcEncryptTextSymetric(_Valor, true);
+            }
+            if (pSecondCrypt)
+            {
+                _Valor = new clsSecurity().funcEncryptTextSymetric(_Valor, true);
+            }
+
+            Parameter _Param = new Parameter() { Code = paramKey, Value = _Valor };
+            // Update first, then insert, as funcSet does.
+            if (await _clsDataBase.funcExecuteAsync(funcGetUpdateSql(typeof(Parameter)), _Param) == 0)
+            {
+                await _clsDataBase.funcExecuteAsync(funcGetInsertSql(typeof(Parameter)), _Param);
+            }
+            return true;
+        }
         #endregion
     }
 }

@@ -481,7 +481,7 @@ namespace Monitor
             }
 
             clsBalanceService varBalanceService = new clsBalanceService();
-            return await varBalanceService.funcGetBalanceAsync(varMeasureExtId, true);
+            return await varBalanceService.funcGetBalanceAsync(varMeasureExtId);
         }
 
         public static async Task<MktBannerResolvedTexts> funcResolveBannerTextsAsync(MktBanner pBanner)
@@ -848,6 +848,11 @@ namespace Monitor
         }
 
         public const string consNotifyTagPrefix = "MKTBANNER:";
+        /// <summary>
+        /// The banner behind the main tray icon's "MKT-BANNER" balloon (the notice of the top
+        /// area); a click on that balloon acts on this banner.
+        /// </summary>
+        public const string enMktBannerNotifyAreaTopo = "MKT-NOTIFY-AREATOPO";
         private const int consButtonIconSize = 16;
         private const int consButtonIconTextGap = 6;
 
@@ -891,7 +896,7 @@ namespace Monitor
                 return pResolvedTitle;
             }
 
-            return clsFunction.funcSubString(pResolvedTitle, 37) + "...";
+            return clsFunction.funcSubString(pResolvedTitle, 0, 37) + "...";
         }
 
         public static string funcFormatNotifyMessage(string pResolvedMessage, string pActionType, string pButtonText)
@@ -959,7 +964,7 @@ namespace Monitor
                 // cut to 297 plus "...", keeping exactly 300.
                 return varBody.Length <= 300
                     ? varBody
-                    : clsFunction.funcSubString(varBody, 297) + "...";
+                    : clsFunction.funcSubString(varBody, 0, 297) + "...";
             }
 
             string varButtonText = clsMktBannerMetadata.funcGetButtonText(pButtonText);
@@ -967,7 +972,7 @@ namespace Monitor
             {
                 return varBody.Length <= 300
                     ? varBody
-                    : clsFunction.funcSubString(varBody, 297) + "...";
+                    : clsFunction.funcSubString(varBody, 0, 297) + "...";
             }
 
             string varButtonLine = "\n" + varButtonText;
@@ -985,7 +990,7 @@ namespace Monitor
 
             if (varBody.Length > varBodyMaxLength)
             {
-                varBody = clsFunction.funcSubString(varBody, varBodyMaxLength - 3) + "...";
+                varBody = clsFunction.funcSubString(varBody, 0, varBodyMaxLength - 3) + "...";
             }
 
             return varBody + varButtonLine;

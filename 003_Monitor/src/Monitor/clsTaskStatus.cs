@@ -24,6 +24,16 @@ namespace Monitor
         public MethodInfo Action03;
         public Object[] Paramt03;
         public clsReturn Return;
+        /// <summary>
+        /// The panel to show (with the constructor arguments in ParameterList, and its object in
+        /// ObjectItem), and whether an open one of the same name is rebuilt.
+        /// </summary>
+        public util.fiscal.io.enPanelName FormName;
+        public System.Collections.Generic.List<Object> ParameterList = new System.Collections.Generic.List<Object>();
+        public Object ObjectItem;
+        public bool Reload = false;
+        /// <summary>What the user chose on the panel, e.g. "OPEN_TABINVOICE" or "FORM_CLOSE".</summary>
+        public String FormAction = "";
 
         public clsTaskStatus()
         {

@@ -38,7 +38,7 @@ namespace Monitor
 
         string _BannerIdent = "INVOICEALERTISSUED";
 
-        public frmPanelInvoiceIssued(int pStartDays, int pEndDays, data.fiscal.io.Configuration pclsConfig)
+        public frmPanelInvoiceIssued(int pStartDays, int pEndDays, Configuration pclsConfig)
         {
             InitializeComponent();
             _StartDays = pStartDays;
@@ -89,8 +89,8 @@ namespace Monitor
         {
             // Tag must be null or a clsTaskStatus, or this cast throws. A status created here is
             // not stored back on the form.
-            var lclStatus = (util.fiscal.io.clsTaskStatus)Tag;
-            if (lclStatus == null) lclStatus = new util.fiscal.io.clsTaskStatus();
+            var lclStatus = (clsTaskStatus)Tag;
+            if (lclStatus == null) lclStatus = new clsTaskStatus();
 
             lclStatus.FormAction = "OPEN_TABINVOICE";
 
@@ -109,8 +109,8 @@ namespace Monitor
         private async void btClose_Click(object sender, EventArgs e)
         {
             await funcSetNextScreenShowAsync();
-            var lclStatus = (util.fiscal.io.clsTaskStatus)Tag;
-            if (lclStatus == null) lclStatus = new util.fiscal.io.clsTaskStatus();
+            var lclStatus = (clsTaskStatus)Tag;
+            if (lclStatus == null) lclStatus = new clsTaskStatus();
             lclStatus.FormAction = "FORM_CLOSE";
             Close();
         }

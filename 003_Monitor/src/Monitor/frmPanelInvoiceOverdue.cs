@@ -92,8 +92,8 @@ namespace Monitor
         {
             // Tag must be null or a clsTaskStatus, or this cast throws. When Tag is null, the new
             // status object is not stored back on the form.
-            var lclStatus = (util.fiscal.io.clsTaskStatus)Tag;
-            if (lclStatus == null) lclStatus = new util.fiscal.io.clsTaskStatus();
+            var lclStatus = (clsTaskStatus)Tag;
+            if (lclStatus == null) lclStatus = new clsTaskStatus();
 
             lclStatus.FormAction = "OPEN_TABINVOICE";
 
@@ -114,8 +114,8 @@ namespace Monitor
             // The next-show time is written before Close, so it is saved even though the form
             // closes straight after.
             await funcSetNextScreenShowAsync();
-            var lclStatus = (util.fiscal.io.clsTaskStatus)Tag;
-            if (lclStatus == null) lclStatus = new util.fiscal.io.clsTaskStatus();
+            var lclStatus = (clsTaskStatus)Tag;
+            if (lclStatus == null) lclStatus = new clsTaskStatus();
             lclStatus.FormAction = "FORM_CLOSE";
             Close();
         }

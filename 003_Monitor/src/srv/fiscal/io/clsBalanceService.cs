@@ -17,12 +17,20 @@ namespace srv.fiscal.io
         /// <summary>Documents downloaded without a manifestation event (specific queries).</summary>
         public const string consMetDowQuerySpec = "MET-DOW-QUERY-SPEC";
 
+        /// <summary>Companies (CNPJs) recorded in the installation.</summary>
+        public const string consMetFilialOpen = "MET-FILIAL-OPEN";
+
+        /// <summary>Megabytes of data the installation keeps (database and stored XML files).</summary>
+        public const string consMetStorageOpen = "MET-STORAGE-OPEN";
+
         public class BalanceModel
         {
             public string Metric { get; set; }
             public decimal TotalPlan { get; set; }
             public decimal TotalReal { get; set; }
             public decimal TotalBalc { get; set; }
+            /// <summary>The share of the plan used, in percent (TotalReal of TotalPlan); 0 for a plan of 0.</summary>
+            public decimal TotalPerc => TotalPlan == 0 ? 0 : TotalReal * 100 / TotalPlan;
         }
 
         /// <summary>
