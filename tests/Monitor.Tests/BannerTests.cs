@@ -112,9 +112,11 @@ namespace Monitor.Tests
                     using (var varPopup = new frmDynamicPopup(varBanner))
                     {
                         varPopup.Show();
-                        Until(() => !string.IsNullOrEmpty(Stored("MKT001").mbLastShow) && varServer.Posts("mktbanner").Count == 1);
+                        // The banner row, the vendor and the global parameter are written in that order
+                        Until(() => !string.IsNullOrEmpty(Param("BANNER-LAST-SHOW-DATE")));
+                        Assert.False(string.IsNullOrEmpty(Stored("MKT001").mbLastShow));
+                        Assert.Single(varServer.Posts("mktbanner"));
                         Assert.True(Find<Button>(varPopup, "btAction").Visible);
-                        Assert.False(string.IsNullOrEmpty(Param("BANNER-LAST-SHOW-DATE")));
                         Find<Button>(varPopup, "btDismiss").PerformClick();
                         Until(() => varPopup.IsDisposed || !varPopup.Visible);
                     }
