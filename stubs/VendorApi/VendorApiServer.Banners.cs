@@ -91,28 +91,9 @@ namespace Stubs.VendorApi
 
         partial void DefineBannerRoutes()
         {
-            On("GET", "v1/mktbanner/list/{soft}/{id}", Guard.Bearer, BannerList);
             On("GET", "v1/mktbanner/id/{banner}", Guard.Bearer, BannerGet);
             On("POST", "v1/mktbanner/event", Guard.Bearer, BannerEvent);
             On("GET", "v1/invoice/list/{id}", Guard.Bearer, InvoiceList);
-        }
-
-        /// <summary>The banners for the installation and program that have not ended, by priority and id.</summary>
-        private Answer BannerList(Call pCall)
-        {
-            string varToday = DateTime.Now.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
-            lock (_Sync)
-            {
-                if (!_Installations.Any(r => Same(r.InsId, pCall["id"])))
-                    return Reply(404, new JObject { ["error"] = "unknown_installation" });
-                var varOffered = _Banners.Where(r => (string.IsNullOrEmpty(r.SoftExtId) || Same(r.SoftExtId, pCall["soft"]))
-                        && (string.IsNullOrEmpty(r.InsId) || Same(r.InsId, pCall["id"]))
-                        && (string.IsNullOrEmpty(r.mbEndDate) || string.CompareOrdinal(r.mbEndDate, varToday) >= 0))
-                    .OrderBy(r => int.TryParse(r.mbPriority, out int varPriority) ? varPriority : int.MaxValue)
-                    .ThenBy(r => r.mbBannerId, StringComparer.Ordinal)
-                    .Select(r => JObject.FromObject(r));
-                return Reply(200, new JArray(varOffered));
-            }
         }
 
         private Answer BannerGet(Call pCall)

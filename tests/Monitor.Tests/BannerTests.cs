@@ -79,9 +79,9 @@ namespace Monitor.Tests
                 using (VendorApiServer varServer = StartVendor(out string varInsId))
                 {
                     // Marketing has nothing: nothing is stored and nothing is to show
-                    clsReturn varSync = Run(() => new clsMktBannerSyncService().funcSyncAsync());
-                    Assert.False(varSync.HasError, varSync.FirstErrorMessage());
-                    Assert.Empty(Run(() => new clsDataMktBanner().funcGetListAsync()));
+                    clsReturn varSync = Run(() => new clsMktBannerSyncService().funcSyncByIdAsync("MKT001"));
+                    Assert.Null(varSync.GetObject("Object"));
+                    Assert.Null(Stored("MKT001"));
                     Assert.Null(Offered("POPUP"));
 
                     // The test's pop-up, with a picture, a measure in its title and a next show 3 days after a close
@@ -99,9 +99,9 @@ namespace Monitor.Tests
                         mbMeasureExtId = "MET-STORAGE-OPEN", mbImage = varServer.PublishFile("promo.png", varPicture),
                         mbActionType = "LINK-ACTION", mbRedirectLink = "https://vendor.example/planos", mbNextAppear = "3", mbHideAppear = "30",
                     });
-                    varSync = Run(() => new clsMktBannerSyncService().funcSyncAsync());
+                    varSync = Run(() => new clsMktBannerSyncService().funcSyncByIdAsync("MKT001"));
                     Assert.False(varSync.HasError, varSync.FirstErrorMessage());
-                    Assert.Equal("1", varSync.GetValue("Count"));
+                    Assert.NotNull(varSync.GetObject("Object"));
                     Assert.Equal(varPicture, Run(() => new clsDataMktBanner().funcGetImageAsync(Stored("MKT001"))).ToArray());
                     Assert.Null(Offered("BANNER"));
                     MktBanner varBanner = Offered("POPUP");
@@ -126,18 +126,13 @@ namespace Monitor.Tests
                     Assert.Null(Offered("POPUP"));
 
                     // A new synchronisation keeps what the installation did with it
-                    Run(() => new clsMktBannerSyncService().funcSyncAsync());
+                    Run(() => new clsMktBannerSyncService().funcSyncByIdAsync("MKT001"));
                     Assert.Equal(varNextShow, clsFunction.funcGetDateTime(Stored("MKT001").mbNextShow));
 
                     // "Não mostrar novamente" marks it and puts it mbHideAppear days ahead
                     Run(async () => { await clsMktBannerUiHelper.funcRegisterCloseAsync(Stored("MKT001"), new clsMktBannerService(), new clsDataMktBanner(), true); return true; });
                     Assert.Equal("X", Param(clsMktBannerMetadata.funcGetNotShowAgainParamKey("MKT001")));
                     Assert.InRange(clsFunction.funcGetDateTime(Stored("MKT001").mbNextShow), DateTime.Now.AddDays(30).AddMinutes(-5), DateTime.Now.AddDays(30));
-
-                    // Withdrawn by the vendor, it is removed with its picture
-                    varServer.AddBanner(new MktBannerRecord { mbBannerId = "MKT001", mbLocal = "POPUP", mbEndDate = DateTime.Today.AddDays(-1).ToString("yyyy-MM-dd") });
-                    Run(() => new clsMktBannerSyncService().funcSyncAsync());
-                    Assert.Null(Stored("MKT001"));
                 }
             }
             finally

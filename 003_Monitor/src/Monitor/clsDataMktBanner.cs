@@ -25,11 +25,6 @@ namespace Monitor
             return (await funcGetByFilter<MktBanner>("mbBannerId = @varBannerId", pParam: new { varBannerId })).FirstOrDefault();
         }
 
-        public async Task<List<MktBanner>> funcGetListAsync()
-        {
-            return await funcGetByFilter<MktBanner>();
-        }
-
         /// <summary>
         /// The banners of one place ("BANNER", "POPUP", "NOTIFY"), lower mbPriority first, then by
         /// id; a priority that is not a number comes last.
@@ -53,14 +48,6 @@ namespace Monitor
                 varCount = await _clsDataBase.funcExecuteAsync(funcGetInsertSql(typeof(MktBanner)), pBanner);
             }
             return varCount;
-        }
-
-        /// <summary>Deletes the banner with its picture and icon.</summary>
-        public async Task<int> funcDeleteAsync(MktBanner pBanner)
-        {
-            var pPrefix = clsMktBannerSqlHelper.funcGetBinaryPrefix(pBanner.mbBannerId) + "%";
-            await _clsDataBase.funcExecuteAsync("DELETE FROM DocBinary WHERE DocName LIKE @pPrefix", new { pPrefix });
-            return await _clsDataBase.funcExecuteAsync("DELETE FROM MktBanner WHERE mbBannerId = @mbBannerId", new { pBanner.mbBannerId });
         }
 
         public async Task<int> funcSetLastShowAsync(string pBannerId, string pDateTime)

@@ -99,11 +99,6 @@ namespace Monitor
                 clsReturn varInstallerReturn = varclsInstallerService.funcSync();
                 functionReturn.AddRange(varInstallerReturn.Messages);
 
-                // Executar a sincronização dos banners de marketing
-                srv.fiscal.io.clsMktBannerSyncService varclsMktBannerSyncService = new srv.fiscal.io.clsMktBannerSyncService();
-                clsReturn varMktBannerReturn = varclsMktBannerSyncService.funcSyncAsync().Result;
-                functionReturn.AddRange(varMktBannerReturn.Messages);
-
                 // Executar a sincronização de User Experience
                 clsUsabilityService varclsUsabilityService = new clsUsabilityService();
                 clsReturn varUsabilityReturn = varclsUsabilityService.funcSync(varMetric);

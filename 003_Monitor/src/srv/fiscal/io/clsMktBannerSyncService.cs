@@ -21,53 +21,6 @@ namespace srv.fiscal.io
         private readonly clsDataMktBanner _clsDataMktBanner = new clsDataMktBanner();
 
         /// <summary>
-        /// Synchronises every banner; without an installation nothing is asked. The number of
-        /// banners kept is under the value key "Count".
-        /// </summary>
-        public async Task<clsReturn> funcSyncAsync()
-        {
-            clsReturn varclsReturn = new clsReturn();
-            try
-            {
-                Configuration varConfig = await _clsDataConfig.funcGetItemByKeyAsync();
-                if (varConfig == null || clsFunction.IsEmpty(varConfig.InstallId))
-                {
-                    return varclsReturn;
-                }
-
-                string varUrl = consApiURL + consApiService + "/list/" + Uri.EscapeDataString(clsFunction.funcGetSoftExtId()) + "/" + Uri.EscapeDataString(varConfig.InstallId);
-                clsReturn varclsGet = await funcGetAsync<List<MktBanner>>(varUrl);
-                varclsReturn.AddRange(varclsGet.Messages);
-                if (varclsGet.HasError)
-                {
-                    return varclsReturn;
-                }
-
-                List<MktBanner> varRemote = (varclsGet.GetObject("Object") as List<MktBanner>) ?? new List<MktBanner>();
-                varRemote = varRemote.Where(r => !clsFunction.IsEmpty(r.mbBannerId)).ToList();
-                foreach (MktBanner varBanner in varRemote)
-                {
-                    await funcSaveLocalDataAsync(varBanner);
-                }
-
-                HashSet<string> varKept = new HashSet<string>(varRemote.Select(r => r.mbBannerId.Trim()));
-                foreach (MktBanner varLocal in await _clsDataMktBanner.funcGetListAsync())
-                {
-                    if (!varKept.Contains(varLocal.mbBannerId))
-                    {
-                        await _clsDataMktBanner.funcDeleteAsync(varLocal);
-                    }
-                }
-                varclsReturn.AddValue(new clsValue("Count", varKept.Count.ToString()));
-            }
-            catch (Exception ex)
-            {
-                varclsReturn.AddException(ex);
-            }
-            return varclsReturn;
-        }
-
-        /// <summary>
         /// Synchronises one banner (the special command "banner:ID"): the stored banner is under the
         /// value key "Object", left out when the vendor does not know the id.
         /// </summary>
