@@ -28,8 +28,8 @@ namespace srv.fiscal.io
         /// <summary>The switches the installer's task gives the updater: install what it finds, silently, whenever asked.</summary>
         private const string consArgsSilent = "/silentall -nofreqcheck";
 
-        /// <summary>The switch that makes the updater look for updates now and show the user what it finds.</summary>
-        private const string consArgsUserCheck = "/checknow";
+        /// <summary>The task's switch without /silentall: the updater looks now and shows the user what it finds.</summary>
+        private const string consArgsUserCheck = "-nofreqcheck";
 
         private static readonly object _Sync = new object();
 
