@@ -86,53 +86,56 @@ namespace Monitor.Tests
         [InlineData("EMAIL")]
         public void ManagerCreatesEditsAndDeletesAChannelWithItsCompanies(string pType)
         {
-            TestDatabase.Use("SQLLITE");
-            TestCompany.Create(false);
-            using (var varManager = new frmChannelManager())
+            UiThread.Run(() =>
             {
-                varManager.Show();
-                OnItemDialog(varManager, "btNew", pItem =>
+                TestDatabase.Use("SQLLITE");
+                TestCompany.Create(false);
+                using (var varManager = new frmChannelManager())
                 {
-                    Find<CheckBox>(pItem, "ckForAllCompanies").Checked = false;
-                    Find<ComboBox>(pItem, "cbProposal").SelectedValue = "SENDER";
-                    Find<ComboBox>(pItem, "cbTypeInt").SelectedValue = pType;
-                    Find<TextBox>(pItem, "txFolder_FolderOut").Text = "/tmp/saida";
-                    Find<TextBox>(pItem, "txFtp_Server").Text = "127.0.0.1";
-                    Find<TextBox>(pItem, "txFtp_UserId").Text = "monitor";
-                    Find<TextBox>(pItem, "txFtp_FolderOut").Text = "saida";
-                    Find<TextBox>(pItem, "txEmail_ServerOut").Text = "127.0.0.1";
-                    Find<TextBox>(pItem, "txEmail_UserId").Text = "monitor@localhost";
-                    Find<ListView>(pItem, "lstCompanies").Items[0].Checked = true;
-                    Find<Button>(pItem, "btSalvar").PerformClick();
-                });
+                    varManager.Show();
+                    OnItemDialog(varManager, "btNew", pItem =>
+                    {
+                        Find<CheckBox>(pItem, "ckForAllCompanies").Checked = false;
+                        Find<ComboBox>(pItem, "cbProposal").SelectedValue = "SENDER";
+                        Find<ComboBox>(pItem, "cbTypeInt").SelectedValue = pType;
+                        Find<TextBox>(pItem, "txFolder_FolderOut").Text = "/tmp/saida";
+                        Find<TextBox>(pItem, "txFtp_Server").Text = "127.0.0.1";
+                        Find<TextBox>(pItem, "txFtp_UserId").Text = "monitor";
+                        Find<TextBox>(pItem, "txFtp_FolderOut").Text = "saida";
+                        Find<TextBox>(pItem, "txEmail_ServerOut").Text = "127.0.0.1";
+                        Find<TextBox>(pItem, "txEmail_UserId").Text = "monitor@localhost";
+                        Find<ListView>(pItem, "lstCompanies").Items[0].Checked = true;
+                        Find<Button>(pItem, "btSalvar").PerformClick();
+                    });
 
-                Channel varSaved = new clsDataChannel().funcGetList().Single();
-                Assert.Equal(new[] { "SENDER", pType, "/tmp/saida", "saida", "monitor@localhost", "" },
-                    new[] { varSaved.Proposal, varSaved.TypeInt, varSaved.Folder_FolderOut, varSaved.Ftp_FolderOut, varSaved.Email_UserId, varSaved.ForAllCompanies ?? "" });
-                Assert.Equal(TestCompany.Cnpj, new clsDataChannelFilial().funcGetListByChannel(varSaved.ID).Single().FilialId);
-                ListView varList = Find<ListView>(varManager, "lvChannels");
-                Assert.Equal(TestCompany.Cnpj, varList.Items.Cast<ListViewItem>().Single().SubItems[4].Text);
+                    Channel varSaved = new clsDataChannel().funcGetList().Single();
+                    Assert.Equal(new[] { "SENDER", pType, "/tmp/saida", "saida", "monitor@localhost", "" },
+                        new[] { varSaved.Proposal, varSaved.TypeInt, varSaved.Folder_FolderOut, varSaved.Ftp_FolderOut, varSaved.Email_UserId, varSaved.ForAllCompanies ?? "" });
+                    Assert.Equal(TestCompany.Cnpj, new clsDataChannelFilial().funcGetListByChannel(varSaved.ID).Single().FilialId);
+                    ListView varList = Find<ListView>(varManager, "lvChannels");
+                    Assert.Equal(TestCompany.Cnpj, varList.Items.Cast<ListViewItem>().Single().SubItems[4].Text);
 
-                // Edit: the stored values come back on screen, and a change is written over them
-                varList.Items[0].Selected = true;
-                OnItemDialog(varManager, "btEdit", pItem =>
-                {
-                    Assert.Equal("/tmp/saida", Find<TextBox>(pItem, "txFolder_FolderOut").Text);
-                    Assert.True(Find<ListView>(pItem, "lstCompanies").Items[0].Checked);
-                    Find<TextBox>(pItem, "txFolder_FolderOut").Text = "/tmp/outra";
-                    Find<CheckBox>(pItem, "ckForAllCompanies").Checked = true;
-                    Find<Button>(pItem, "btSalvar").PerformClick();
-                });
-                varSaved = new clsDataChannel().funcGetItemByKey(varSaved.ID);
-                Assert.Equal(new[] { "/tmp/outra", "X" }, new[] { varSaved.Folder_FolderOut, varSaved.ForAllCompanies });
-                Assert.Equal("Todas", varList.Items[0].SubItems[4].Text);
+                    // Edit: the stored values come back on screen, and a change is written over them
+                    varList.Items[0].Selected = true;
+                    OnItemDialog(varManager, "btEdit", pItem =>
+                    {
+                        Assert.Equal("/tmp/saida", Find<TextBox>(pItem, "txFolder_FolderOut").Text);
+                        Assert.True(Find<ListView>(pItem, "lstCompanies").Items[0].Checked);
+                        Find<TextBox>(pItem, "txFolder_FolderOut").Text = "/tmp/outra";
+                        Find<CheckBox>(pItem, "ckForAllCompanies").Checked = true;
+                        Find<Button>(pItem, "btSalvar").PerformClick();
+                    });
+                    varSaved = new clsDataChannel().funcGetItemByKey(varSaved.ID);
+                    Assert.Equal(new[] { "/tmp/outra", "X" }, new[] { varSaved.Folder_FolderOut, varSaved.ForAllCompanies });
+                    Assert.Equal("Todas", varList.Items[0].SubItems[4].Text);
 
-                varList.Items[0].Selected = true;
-                ClickAndRead(varManager, "btDelete", true);
-                Assert.Empty(new clsDataChannel().funcGetList());
-                Assert.Empty(new clsDataChannelFilial().funcGetListByChannel(varSaved.ID));
-                Assert.Empty(varList.Items);
-            }
+                    varList.Items[0].Selected = true;
+                    ClickAndRead(varManager, "btDelete", true);
+                    Assert.Empty(new clsDataChannel().funcGetList());
+                    Assert.Empty(new clsDataChannelFilial().funcGetListByChannel(varSaved.ID));
+                    Assert.Empty(varList.Items);
+                }
+            });
         }
 
         [Theory]
@@ -141,29 +144,32 @@ namespace Monitor.Tests
         [InlineData("EMAIL", "IMAP", "143", "Authentication failed")]
         public void ConnectionTestShowsTheServersAnswer(string pType, string pProtocol, string pPort, string pServerError)
         {
-            TestDatabase.Use("SQLLITE");
-            TestCompany.Create(false);
-            using (var varItem = new frmChannelItem(new Channel { Proposal = "RECEIV", TypeInt = pType }))
+            UiThread.Run(() =>
             {
-                varItem.Show();
-                Until(() => Loaded(varItem));
-                Find<ComboBox>(varItem, "cbFtp_Protocol").SelectedValue = pProtocol;
-                Find<ComboBox>(varItem, "cbEmail_Protocol").Text = pProtocol;
-                foreach (string varPrefix in new[] { "txFtp_", "txEmail_" })
+                TestDatabase.Use("SQLLITE");
+                TestCompany.Create(false);
+                using (var varItem = new frmChannelItem(new Channel { Proposal = "RECEIV", TypeInt = pType }))
                 {
-                    Find<TextBox>(varItem, varPrefix + "UserId").Text = "monitor";
-                    Find<TextBox>(varItem, varPrefix + "Password").Text = "errada";
+                    varItem.Show();
+                    Until(() => Loaded(varItem));
+                    Find<ComboBox>(varItem, "cbFtp_Protocol").SelectedValue = pProtocol;
+                    Find<ComboBox>(varItem, "cbEmail_Protocol").Text = pProtocol;
+                    foreach (string varPrefix in new[] { "txFtp_", "txEmail_" })
+                    {
+                        Find<TextBox>(varItem, varPrefix + "UserId").Text = "monitor";
+                        Find<TextBox>(varItem, varPrefix + "Password").Text = "errada";
+                    }
+                    Find<TextBox>(varItem, "txFtp_Server").Text = Find<TextBox>(varItem, "txEmail_ServerIn").Text = "127.0.0.1";
+                    Find<TextBox>(varItem, "txFtp_Port").Text = Find<TextBox>(varItem, "txEmail_PortIn").Text = pPort;
+                    Find<TextBox>(varItem, "txEmail_MailBox").Text = "INBOX";
+                    string varButton = pType == "FTP" ? "btFtp_Test" : "btEmail_Test";
+
+                    Assert.Contains(pServerError, ClickAndRead(varItem, varButton), StringComparison.OrdinalIgnoreCase);
+
+                    Find<TextBox>(varItem, "txFtp_Password").Text = Find<TextBox>(varItem, "txEmail_Password").Text = "monitor";
+                    Assert.StartsWith("Resultado do Teste de Conexão", ClickAndRead(varItem, varButton));
                 }
-                Find<TextBox>(varItem, "txFtp_Server").Text = Find<TextBox>(varItem, "txEmail_ServerIn").Text = "127.0.0.1";
-                Find<TextBox>(varItem, "txFtp_Port").Text = Find<TextBox>(varItem, "txEmail_PortIn").Text = pPort;
-                Find<TextBox>(varItem, "txEmail_MailBox").Text = "INBOX";
-                string varButton = pType == "FTP" ? "btFtp_Test" : "btEmail_Test";
-
-                Assert.Contains(pServerError, ClickAndRead(varItem, varButton), StringComparison.OrdinalIgnoreCase);
-
-                Find<TextBox>(varItem, "txFtp_Password").Text = Find<TextBox>(varItem, "txEmail_Password").Text = "monitor";
-                Assert.StartsWith("Resultado do Teste de Conexão", ClickAndRead(varItem, varButton));
-            }
+            });
         }
     }
 }

@@ -70,33 +70,36 @@ namespace Monitor.Tests
         [InlineData("POSTGRESQL", "password authentication failed")]
         public void Step3TestsTheConnectionAndCreatesTheDatabase(string engine, string engineError)
         {
-            TestDatabase.Use("SQLLITE");
-            TestDatabase.Drop(engine, "monitor_step3");
-            using (var step = new frmDatabaseStep03())
+            UiThread.Run(() =>
             {
-                step.Show();
-                step.funcLoadDataAsync(engine);
-                Assert.Equal(clsDataGeral.funcGetDbaPort(engine), Field(step, "txDbaPort").Text);
-                Field(step, "txDbaServer").Text = TestDatabase.Server;
-                Field(step, "txDbaUserId").Text = TestDatabase.User;
-                Field(step, "txDbaName").Text = "monitor_step3";
-                Field(step, "txDbaPassword").Text = "wrong";
-
-                var shown = ClickAndCloseDialogs(step);
-
-                Assert.Contains(shown, text => text.Contains(engineError));
-                Assert.NotEqual("TESTED", step.Controls.Find("btDbaTest", true)[0].Tag);
-
-                Field(step, "txDbaPassword").Text = TestDatabase.Password;
-                ((CheckBox)step.Controls.Find("ckDbaCreate", true)[0]).Checked = true;
-                ClickAndCloseDialogs(step);
-
-                Assert.Equal("TESTED", step.Controls.Find("btDbaTest", true)[0].Tag);
-                using (var server = new clsDbaFactory().funcGetClass(engine, TestDatabase.ConnectionString(engine, ""), "monitor_step3"))
+                TestDatabase.Use("SQLLITE");
+                TestDatabase.Drop(engine, "monitor_step3");
+                using (var step = new frmDatabaseStep03())
                 {
-                    Assert.True(server.funcIsDbaExistAsync().Result);
+                    step.Show();
+                    step.funcLoadDataAsync(engine);
+                    Assert.Equal(clsDataGeral.funcGetDbaPort(engine), Field(step, "txDbaPort").Text);
+                    Field(step, "txDbaServer").Text = TestDatabase.Server;
+                    Field(step, "txDbaUserId").Text = TestDatabase.User;
+                    Field(step, "txDbaName").Text = "monitor_step3";
+                    Field(step, "txDbaPassword").Text = "wrong";
+
+                    var shown = ClickAndCloseDialogs(step);
+
+                    Assert.Contains(shown, text => text.Contains(engineError));
+                    Assert.NotEqual("TESTED", step.Controls.Find("btDbaTest", true)[0].Tag);
+
+                    Field(step, "txDbaPassword").Text = TestDatabase.Password;
+                    ((CheckBox)step.Controls.Find("ckDbaCreate", true)[0]).Checked = true;
+                    ClickAndCloseDialogs(step);
+
+                    Assert.Equal("TESTED", step.Controls.Find("btDbaTest", true)[0].Tag);
+                    using (var server = new clsDbaFactory().funcGetClass(engine, TestDatabase.ConnectionString(engine, ""), "monitor_step3"))
+                    {
+                        Assert.True(server.funcIsDbaExistAsync().Result);
+                    }
                 }
-            }
+            });
         }
 
         private static TextBox Field(Form form, string name) => (TextBox)form.Controls.Find(name, true)[0];

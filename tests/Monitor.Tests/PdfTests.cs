@@ -143,33 +143,36 @@ namespace Monitor.Tests
         [Fact]
         public void PreviewAndReportShowTheDocumentInAWindow()
         {
-            Filial varFilial = ImportAll();
-
-            Pdf(varFilial, "55", false).funcPreview(KeyNFe);
-            Form varWindow = Application.OpenForms.Cast<Form>().Single(f => f.Visible && f.Text.Contains(KeyNFe));
-            Assert.StartsWith("DANFE", varWindow.Text);
-            varWindow.Close();
-
-            // The report's Show() waits for its window, as a modal preview does
-            foreach (Action varShow in new Action[] { () => Pdf(varFilial, "57", false).funcGetReport(KeyCTe).Show(), () => Pdf(varFilial, "58", true).funcPreview(KeyMDFe + "-110112-1", true) })
+            UiThread.Run(() =>
             {
-                string varShown = null;
-                using (var varTimer = new Timer { Interval = 200 })
+                Filial varFilial = ImportAll();
+
+                Pdf(varFilial, "55", false).funcPreview(KeyNFe);
+                Form varWindow = Application.OpenForms.Cast<Form>().Single(f => f.Visible && f.Text.Contains(KeyNFe));
+                Assert.StartsWith("DANFE", varWindow.Text);
+                varWindow.Close();
+
+                // The report's Show() waits for its window, as a modal preview does
+                foreach (Action varShow in new Action[] { () => Pdf(varFilial, "57", false).funcGetReport(KeyCTe).Show(), () => Pdf(varFilial, "58", true).funcPreview(KeyMDFe + "-110112-1", true) })
                 {
-                    varTimer.Tick += (s, e) =>
+                    string varShown = null;
+                    using (var varTimer = new Timer { Interval = 200 })
                     {
-                        foreach (Form varForm in Application.OpenForms.Cast<Form>().Where(f => f.Visible && f.Modal).ToList())
+                        varTimer.Tick += (s, e) =>
                         {
-                            varShown = varForm.Text;
-                            varForm.Close();
-                        }
-                    };
-                    varTimer.Start();
-                    varShow();
+                            foreach (Form varForm in Application.OpenForms.Cast<Form>().Where(f => f.Visible && f.Modal).ToList())
+                            {
+                                varShown = varForm.Text;
+                                varForm.Close();
+                            }
+                        };
+                        varTimer.Start();
+                        varShow();
+                    }
+                    Assert.NotNull(varShown);
                 }
-                Assert.NotNull(varShown);
-            }
-            Assert.False(Application.OpenForms.Cast<Form>().Any(f => f.Visible && (f.Text.Contains(KeyCTe) || f.Text.Contains(KeyMDFe))));
+                Assert.False(Application.OpenForms.Cast<Form>().Any(f => f.Visible && (f.Text.Contains(KeyCTe) || f.Text.Contains(KeyMDFe))));
+            });
         }
 
         [Fact]
@@ -193,36 +196,39 @@ namespace Monitor.Tests
         [Fact]
         public void DispatchSheetListsTheSubProcessDocumentsAndItsCarrier()
         {
-            Filial varFilial = ImportAll();
-            var varData = new clsDataDoc();
-            Document varNFe = varData.funcGetItemByKey(varFilial.CNPJ, KeyNFe);
-            var varDocs = new System.Collections.Generic.List<Document> { varNFe, varData.funcGetItemByKey(varFilial.CNPJ, KeyNFeOut) };
-            var varSubProc = new data.fiscal.io.SubProc { procID = "P1", SubProcID = "7", Filial = varFilial.CNPJ, stepDriver = "JOAO DA SILVA", stepTruck = "ABC1D23" };
-
-            // Without a CT-e, the carrier is the one named in the NF-e's transport group
-            clsReturn varReturn = new srv.fiscal.io.clsPDFMinutaDespacho().funcGetReportAsync(varNFe, varNFe, varDocs, varSubProc).Result;
-            string varShown = null;
-            using (var varTimer = new Timer { Interval = 200 })
+            UiThread.Run(() =>
             {
-                varTimer.Tick += (s, e) =>
-                {
-                    foreach (Form varForm in Application.OpenForms.Cast<Form>().Where(f => f.Visible && f.Modal).ToList())
-                    {
-                        Control varPaper = varForm.Controls[0].Controls[0];
-                        object varPage = varPaper.GetType().GetField("_Page", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(varPaper);
-                        varShown = varForm.Text + "\n" + string.Join("\n", ((System.Collections.IEnumerable)varPage.GetType().GetProperty("Lines").GetValue(varPage)).Cast<object>()
-                            .Select(l => l.GetType().GetProperty("Label").GetValue(l) + " " + l.GetType().GetProperty("Text").GetValue(l)));
-                        varForm.Close();
-                    }
-                };
-                varTimer.Start();
-                ((FastReport.Report)varReturn.GetObject("Report")).Show();
-            }
-            foreach (string varExpected in new[] { "MINUTA DE DESPACHO", "Motorista JOAO DA SILVA", "Veículo ABC1D23", "Transportadora GAMA TRANSPORTES RODOVIARIOS LTDA", KeyNFe, KeyNFeOut })
-                Assert.Contains(varExpected, varShown);
+                Filial varFilial = ImportAll();
+                var varData = new clsDataDoc();
+                Document varNFe = varData.funcGetItemByKey(varFilial.CNPJ, KeyNFe);
+                var varDocs = new System.Collections.Generic.List<Document> { varNFe, varData.funcGetItemByKey(varFilial.CNPJ, KeyNFeOut) };
+                var varSubProc = new data.fiscal.io.SubProc { procID = "P1", SubProcID = "7", Filial = varFilial.CNPJ, stepDriver = "JOAO DA SILVA", stepTruck = "ABC1D23" };
 
-            // No documents, no sheet
-            Assert.True(new srv.fiscal.io.clsPDFMinutaDespacho().funcGetReportAsync(null, null, new System.Collections.Generic.List<Document>(), varSubProc).Result.HasError);
+                // Without a CT-e, the carrier is the one named in the NF-e's transport group
+                clsReturn varReturn = new srv.fiscal.io.clsPDFMinutaDespacho().funcGetReportAsync(varNFe, varNFe, varDocs, varSubProc).Result;
+                string varShown = null;
+                using (var varTimer = new Timer { Interval = 200 })
+                {
+                    varTimer.Tick += (s, e) =>
+                    {
+                        foreach (Form varForm in Application.OpenForms.Cast<Form>().Where(f => f.Visible && f.Modal).ToList())
+                        {
+                            Control varPaper = varForm.Controls[0].Controls[0];
+                            object varPage = varPaper.GetType().GetField("_Page", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(varPaper);
+                            varShown = varForm.Text + "\n" + string.Join("\n", ((System.Collections.IEnumerable)varPage.GetType().GetProperty("Lines").GetValue(varPage)).Cast<object>()
+                                .Select(l => l.GetType().GetProperty("Label").GetValue(l) + " " + l.GetType().GetProperty("Text").GetValue(l)));
+                            varForm.Close();
+                        }
+                    };
+                    varTimer.Start();
+                    ((FastReport.Report)varReturn.GetObject("Report")).Show();
+                }
+                foreach (string varExpected in new[] { "MINUTA DE DESPACHO", "Motorista JOAO DA SILVA", "Veículo ABC1D23", "Transportadora GAMA TRANSPORTES RODOVIARIOS LTDA", KeyNFe, KeyNFeOut })
+                    Assert.Contains(varExpected, varShown);
+
+                // No documents, no sheet
+                Assert.True(new srv.fiscal.io.clsPDFMinutaDespacho().funcGetReportAsync(null, null, new System.Collections.Generic.List<Document>(), varSubProc).Result.HasError);
+            });
         }
     }
 }

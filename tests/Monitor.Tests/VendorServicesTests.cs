@@ -217,45 +217,48 @@ namespace Monitor.Tests
         [Fact]
         public void SettingThatSpendsTheBalanceNeedsABalanceAndTheUsersYes()
         {
-            TestDatabase.Use("SQLLITE");
-            new clsDataConfig().funcInsert(new Configuration { ID = clsFingerPrint.Value(), UserEmail = "fiscal@empresa.test" });
-            using (VendorApiServer varServer = StartVendor())
+            UiThread.Run(() =>
             {
-                Assert.False(new clsInstallationService().funcSync().HasError);
-                string varMetric = srv.fiscal.io.clsBalanceService.consMetDowQuerySpec;
-                Func<bool> varConfirm = () =>
+                TestDatabase.Use("SQLLITE");
+                new clsDataConfig().funcInsert(new Configuration { ID = clsFingerPrint.Value(), UserEmail = "fiscal@empresa.test" });
+                using (VendorApiServer varServer = StartVendor())
                 {
-                    using (var varTimer = new System.Windows.Forms.Timer { Interval = 100 })
+                    Assert.False(new clsInstallationService().funcSync().HasError);
+                    string varMetric = srv.fiscal.io.clsBalanceService.consMetDowQuerySpec;
+                    Func<bool> varConfirm = () =>
                     {
-                        varTimer.Tick += (s, e) =>
+                        using (var varTimer = new System.Windows.Forms.Timer { Interval = 100 })
                         {
-                            foreach (var varDialog in System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().Where(f => f.Visible && f.Modal).ToList())
+                            varTimer.Tick += (s, e) =>
                             {
-                                varDialog.DialogResult = System.Windows.Forms.DialogResult.Yes;
-                                varDialog.Close();
-                            }
-                        };
-                        varTimer.Start();
-                        var varTask = new manager.fiscal.io.clsBalanceManager().funcConfirmConfigAsync(varMetric);
-                        while (!varTask.IsCompleted)
-                            System.Windows.Forms.Application.DoEvents();
-                        return varTask.Result;
-                    }
-                };
+                                foreach (var varDialog in System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().Where(f => f.Visible && f.Modal).ToList())
+                                {
+                                    varDialog.DialogResult = System.Windows.Forms.DialogResult.Yes;
+                                    varDialog.Close();
+                                }
+                            };
+                            varTimer.Start();
+                            var varTask = new manager.fiscal.io.clsBalanceManager().funcConfirmConfigAsync(varMetric);
+                            while (!varTask.IsCompleted)
+                                System.Windows.Forms.Application.DoEvents();
+                            return varTask.Result;
+                        }
+                    };
 
-                // Unpaid: no balance, so the setting is refused whatever the user says
-                Assert.False(varConfirm());
-                Assert.Equal(0m, new srv.fiscal.io.clsBalanceService().funcGetBalanceAsync(varMetric).Result.TotalPlan);
+                    // Unpaid: no balance, so the setting is refused whatever the user says
+                    Assert.False(varConfirm());
+                    Assert.Equal(0m, new srv.fiscal.io.clsBalanceService().funcGetBalanceAsync(varMetric).Result.TotalPlan);
 
-                // A balance the test gives: 100 of which 40 used leaves 60, and the user's yes is taken
-                varServer.SetBalance(new clsDataConfig().funcGetItemByKey().InstallId, varMetric, 100, 40);
-                Assert.Equal(60m, new srv.fiscal.io.clsBalanceService().funcGetBalanceAsync(varMetric).Result.TotalBalc);
-                Assert.True(varConfirm());
-            }
-            foreach (string varSetting in new[] { "ApiAuthUrl", "ApiUrl", "ApiUrlPublic", "ApiUrlBase" })
-            {
-                clsFunction.funcSetRegisterValue(varSetting, string.Empty);
-            }
+                    // A balance the test gives: 100 of which 40 used leaves 60, and the user's yes is taken
+                    varServer.SetBalance(new clsDataConfig().funcGetItemByKey().InstallId, varMetric, 100, 40);
+                    Assert.Equal(60m, new srv.fiscal.io.clsBalanceService().funcGetBalanceAsync(varMetric).Result.TotalBalc);
+                    Assert.True(varConfirm());
+                }
+                foreach (string varSetting in new[] { "ApiAuthUrl", "ApiUrl", "ApiUrlPublic", "ApiUrlBase" })
+                {
+                    clsFunction.funcSetRegisterValue(varSetting, string.Empty);
+                }
+            });
         }
 
         [Fact]

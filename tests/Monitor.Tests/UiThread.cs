@@ -1,0 +1,48 @@
+using System;
+using System.Collections.Concurrent;
+using System.Runtime.ExceptionServices;
+using System.Threading;
+
+namespace Monitor.Tests
+{
+    /// <summary>
+    /// Runs the tests that open screens on one thread for the whole run, as the program has one UI
+    /// thread. Mono's WinForms posts every await's continuation to the thread that first made its
+    /// synchronisation context, so a screen on any other thread would never see its awaits come back.
+    /// Every test that makes a control goes through here.
+    /// </summary>
+    internal static class UiThread
+    {
+        private static readonly BlockingCollection<Action> Work = new BlockingCollection<Action>();
+
+        static UiThread()
+        {
+            var varThread = new Thread(() =>
+            {
+                foreach (Action varWork in Work.GetConsumingEnumerable())
+                    varWork();
+            }) { IsBackground = true };
+            varThread.SetApartmentState(ApartmentState.STA);
+            varThread.Start();
+        }
+
+        public static void Run(Action pTest)
+        {
+            ExceptionDispatchInfo varError = null;
+            using (var varDone = new ManualResetEventSlim())
+            {
+                Work.Add(() =>
+                {
+                    // Each test starts with no synchronisation context until it makes a control,
+                    // as on a thread of its own
+                    SynchronizationContext.SetSynchronizationContext(null);
+                    try { pTest(); }
+                    catch (Exception varException) { varError = ExceptionDispatchInfo.Capture(varException); }
+                    finally { varDone.Set(); }
+                });
+                varDone.Wait();
+            }
+            varError?.Throw();
+        }
+    }
+}
