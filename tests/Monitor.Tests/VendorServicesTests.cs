@@ -198,7 +198,7 @@ namespace Monitor.Tests
                 Assert.False(new clsInstallationService().funcSync().HasError);
                 Assert.False(new clsSoftwareService().funcSync().HasError);
 
-                clsReturn varReturn = new clsFiscalApiManager().funcSoftSyncDataAsync().Result;
+                clsReturn varReturn = new clsMetricService().funcSyncAsync(true).Result;
                 Assert.False(varReturn.HasError, varReturn.FirstErrorMessage() + varReturn.FirstclsMessage()?.TExpection);
 
                 var varPost = (Newtonsoft.Json.Linq.JObject)varServer.Posts("usability").Single();
@@ -207,6 +207,31 @@ namespace Monitor.Tests
                 Assert.Equal(new[] { "3", "2", "1", "1", "2" }, new[] { varItems["monitor_cnpj_recorded"], varItems["monitor_company_recorded"],
                     varItems["monitor_total_cert_a1"], varItems["monitor_total_cert_a3"], varItems["mon_func_105_clicks"] });
                 Assert.Equal("3", (string)varServer.Crm.Contacts.Single()["fields"]["all"]["monitor_cnpj_recorded"]);
+            }
+            foreach (string varSetting in new[] { "ApiAuthUrl", "ApiUrl", "ApiUrlPublic", "ApiUrlBase", "MauticUrl" })
+            {
+                clsFunction.funcSetRegisterValue(varSetting, string.Empty);
+            }
+        }
+
+        [Fact]
+        public void HardSyncOfANewInstallationRecordsItAndBringsTheCatalogue()
+        {
+            TestDatabase.Use("SQLLITE");
+            new clsDataConfig().funcInsert(new Configuration { ID = clsFingerPrint.Value(), UserEmail = "fiscal@empresa.test", UserName = "Ana Souza" });
+            using (VendorApiServer varServer = StartVendor())
+            {
+                clsFunction.funcSetRegisterValue("MauticUrl", varServer.CrmUrl);
+                var varService = new clsMetricService();
+                System.Threading.Tasks.Task<clsReturn> varSync = varService.funcSyncAsync(false);
+                Assert.True(varService.funcIsRunning());
+                clsReturn varReturn = varSync.Result;
+                Assert.False(varService.funcIsRunning());
+
+                Configuration varConfig = new clsDataConfig().funcGetItemByKey();
+                Assert.False(string.IsNullOrEmpty(varConfig.InstallId), varReturn.FirstErrorMessage());
+                Assert.Equal("MON-DFE", new clsDataSoftware().funcGetItemByExtId("MON-DFE")?.SoftExtId);
+                Assert.Equal("fiscal@empresa.test", (string)varServer.Crm.Contacts.Single()["fields"]["all"]["email"]);
             }
             foreach (string varSetting in new[] { "ApiAuthUrl", "ApiUrl", "ApiUrlPublic", "ApiUrlBase", "MauticUrl" })
             {

@@ -17,6 +17,33 @@ namespace Monitor
         private clsDataParameter varclsDataParam = new clsDataParameter();
         private clsFeatureService varclsFeatureService = new clsFeatureService();
         private clsDataSoftware varclsDataSoftware = new clsDataSoftware();
+        private static int _RunningSyncs;
+
+        /// <summary>
+        /// True while a sync started through any instance is still running.
+        /// </summary>
+        public bool funcIsRunning()
+        {
+            return _RunningSyncs > 0;
+        }
+
+        /// <summary>
+        /// Sends the metrics to the vendor: a soft sync only to the CRM and usability; otherwise
+        /// the hard sync, which also records the device, contact, installation and licences.
+        /// </summary>
+        public async Task<clsReturn> funcSyncAsync(bool pSoftSync)
+        {
+            System.Threading.Interlocked.Increment(ref _RunningSyncs);
+            try
+            {
+                clsFiscalApiManager varclsFiscalApiManager = new clsFiscalApiManager();
+                return pSoftSync ? await varclsFiscalApiManager.funcSoftSyncDataAsync() : await varclsFiscalApiManager.funcHardSyncDataAsync();
+            }
+            finally
+            {
+                System.Threading.Interlocked.Decrement(ref _RunningSyncs);
+            }
+        }
 
         /// <summary>
         /// Returns null when the result or its "Object" value is absent; that value is stored only
