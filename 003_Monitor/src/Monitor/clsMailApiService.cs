@@ -91,9 +91,9 @@ namespace Monitor
                     if (System.IO.File.Exists(varStr))
                     {
                         System.IO.FileInfo varFile = new System.IO.FileInfo(varStr);
-                        // Each stream is handed to the multipart content and read when the request
-                        // is sent; FileMode.Open throws if the file vanished after the Exists
-                        // check.
+                        // Each stream is handed to the multipart content, read when the request is
+                        // sent and closed with it; FileMode.Open throws if the file vanished after
+                        // the Exists check.
                         System.IO.FileStream varfileStream = System.IO.File.Open(varStr, System.IO.FileMode.Open);
                         // Every attachment uses the same quoted form field name "file", with the
                         // file name taken from the path.
@@ -113,6 +113,7 @@ namespace Monitor
 
                 string varApiRequestUrl = clsConects.consApiUrlBase + consApiService;
                 varHttpResponseMessage = await varHttpClient.PostAsync(varApiRequestUrl, multipart);
+                multipart.Dispose();
                
                 string varResponseCode = varHttpResponseMessage.StatusCode.ToString();
 
