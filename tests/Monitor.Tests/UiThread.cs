@@ -13,17 +13,26 @@ namespace Monitor.Tests
     /// </summary>
     internal static class UiThread
     {
-        private static readonly BlockingCollection<Action> Work = new BlockingCollection<Action>();
+        private static readonly BlockingCollection<Action> Work;
 
         static UiThread()
         {
-            var varThread = new Thread(() =>
+            var varWork = Work = new BlockingCollection<Action>();
+            using (var varReady = new ManualResetEventSlim())
             {
-                foreach (Action varWork in Work.GetConsumingEnumerable())
-                    varWork();
-            }) { IsBackground = true };
-            varThread.SetApartmentState(ApartmentState.STA);
-            varThread.Start();
+                var varThread = new Thread(() =>
+                {
+                    // Mono's context makes the control it posts through when its class is first
+                    // used, so that is done here before any test can make a control elsewhere
+                    System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(System.Windows.Forms.WindowsFormsSynchronizationContext).TypeHandle);
+                    varReady.Set();
+                    foreach (Action varAction in varWork.GetConsumingEnumerable())
+                        varAction();
+                }) { IsBackground = true };
+                varThread.SetApartmentState(ApartmentState.STA);
+                varThread.Start();
+                varReady.Wait();
+            }
         }
 
         public static void Run(Action pTest)
