@@ -45,17 +45,6 @@ namespace Monitor.Tests
             }
         }
 
-        private static void Until(Func<bool> pDone)
-        {
-            DateTime varLimit = DateTime.Now.AddSeconds(60);
-            while (!pDone() && DateTime.Now < varLimit)
-            {
-                Application.DoEvents();
-                System.Threading.Thread.Sleep(20);
-            }
-            Assert.True(pDone(), "timed out");
-        }
-
         private static T Find<T>(Form pForm, string pName) where T : Control => (T)pForm.Controls.Find(pName, true).FirstOrDefault()
             ?? (T)pForm.GetType().GetField(pName, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(pForm);
 
@@ -115,12 +104,12 @@ namespace Monitor.Tests
                         {
                             varPopup.Show();
                             // The banner row, the vendor and the global parameter are written in that order
-                            Until(() => !string.IsNullOrEmpty(Param("BANNER-LAST-SHOW-DATE")));
+                            UiThread.Until(() => !string.IsNullOrEmpty(Param("BANNER-LAST-SHOW-DATE")));
                             Assert.False(string.IsNullOrEmpty(Stored("MKT001").mbLastShow));
                             Assert.Single(varServer.Posts("mktbanner"));
                             Assert.True(Find<Button>(varPopup, "btAction").Visible);
                             Find<Button>(varPopup, "btDismiss").PerformClick();
-                            Until(() => varPopup.IsDisposed || !varPopup.Visible);
+                            UiThread.Until(() => varPopup.IsDisposed || !varPopup.Visible);
                         }
                         DateTime varNextShow = clsFunction.funcGetDateTime(Stored("MKT001").mbNextShow);
                         Assert.InRange(varNextShow, DateTime.Now.AddDays(3).AddMinutes(-5), DateTime.Now.AddDays(3));
@@ -172,9 +161,9 @@ namespace Monitor.Tests
                         using (var varPanel = new frmPanelInvoiceIssued(0, 10, varConfig) { Tag = varStatus })
                         {
                             varPanel.Show();
-                            Until(() => !string.IsNullOrEmpty(Param(clsMktBannerMetadata.funcGetLegacyLastShowParamKey(varBannerId))));
+                            UiThread.Until(() => !string.IsNullOrEmpty(Param(clsMktBannerMetadata.funcGetLegacyLastShowParamKey(varBannerId))));
                             Find<Button>(varPanel, "btClose").PerformClick();
-                            Until(() => varPanel.IsDisposed || !varPanel.Visible);
+                            UiThread.Until(() => varPanel.IsDisposed || !varPanel.Visible);
                         }
                         Assert.Equal("FORM_CLOSE", varStatus.FormAction);
                         Assert.Empty(Run(() => varService.funcGetInvListBetweenDaysAsync(clsInvoiceAlertService.consBannerIssued, pStartDays: 0, pEndDays: 10, varBannerId)));

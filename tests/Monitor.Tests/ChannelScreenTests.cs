@@ -21,17 +21,6 @@ namespace Monitor.Tests
         private static bool Loaded(frmChannelItem pForm) =>
             (bool)typeof(frmChannelItem).GetField("varLoaded", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(pForm) && Find<ListView>(pForm, "lstCompanies").Items.Count > 0;
 
-        private static void Until(Func<bool> pDone)
-        {
-            DateTime varLimit = DateTime.Now.AddSeconds(60);
-            while (!pDone() && DateTime.Now < varLimit)
-            {
-                Application.DoEvents();
-                System.Threading.Thread.Sleep(20);
-            }
-            Assert.True(pDone(), "timed out");
-        }
-
         /// <summary>Clicks a button that opens a modal frmChannelItem, and works that dialog once it has loaded.</summary>
         private static void OnItemDialog(Form pOwner, string pButton, Action<frmChannelItem> pWork)
         {
@@ -75,7 +64,7 @@ namespace Monitor.Tests
                 };
                 varTimer.Start();
                 Find<Button>(pForm, pButton).PerformClick();
-                Until(() => varShown.Count > 0);
+                UiThread.Until(() => varShown.Count > 0);
             }
             return string.Join("\n", varShown);
         }
@@ -151,7 +140,7 @@ namespace Monitor.Tests
                 using (var varItem = new frmChannelItem(new Channel { Proposal = "RECEIV", TypeInt = pType }))
                 {
                     varItem.Show();
-                    Until(() => Loaded(varItem));
+                    UiThread.Until(() => Loaded(varItem));
                     Find<ComboBox>(varItem, "cbFtp_Protocol").SelectedValue = pProtocol;
                     Find<ComboBox>(varItem, "cbEmail_Protocol").Text = pProtocol;
                     foreach (string varPrefix in new[] { "txFtp_", "txEmail_" })

@@ -35,6 +35,18 @@ namespace Monitor.Tests
             }
         }
 
+        /// <summary>Serves this thread's messages until the condition holds, for a minute at most.</summary>
+        public static void Until(Func<bool> pDone)
+        {
+            DateTime varLimit = DateTime.Now.AddSeconds(60);
+            while (!pDone() && DateTime.Now < varLimit)
+            {
+                System.Windows.Forms.Application.DoEvents();
+                Thread.Sleep(20);
+            }
+            Xunit.Assert.True(pDone(), "timed out");
+        }
+
         public static void Run(Action pTest)
         {
             ExceptionDispatchInfo varError = null;
