@@ -287,6 +287,44 @@ namespace Monitor.Tests
         }
 
         [Fact]
+        public void StorageBannerRisesWithThePlansUseAndTheKeptBalanceWaitsForARequest()
+        {
+            TestDatabase.Use("SQLLITE");
+            new clsDataConfig().funcInsert(new Configuration { ID = clsFingerPrint.Value(), UserEmail = "fiscal@empresa.test" });
+            using (VendorApiServer varServer = StartVendor())
+            {
+                Assert.False(new clsInstallationService().funcSync().HasError);
+                string varMetric = srv.fiscal.io.clsBalanceService.consMetStorageOpen, varInsId = new clsDataConfig().funcGetItemByKey().InstallId;
+                var varService = new srv.fiscal.io.clsBalanceService();
+                var varFeatService = new clsFeatureService();
+
+                // Unpaid: no plan, no banner
+                Assert.False(varFeatService.funcIsToShowBannerStorageAsync(varService.funcGetBalanceAsync(varMetric, true).Result).Result);
+
+                varServer.SetBalance(varInsId, varMetric, 100, 60);
+                Assert.False(varFeatService.funcIsToShowBannerStorageAsync(varService.funcGetBalanceAsync(varMetric, true).Result).Result);
+
+                varServer.SetBalance(varInsId, varMetric, 100, 86);
+                var varBalance = varService.funcGetBalanceAsync(varMetric, true).Result;
+                Assert.True(varFeatService.funcIsToShowBannerStorageAsync(varBalance).Result);
+                Assert.Equal(clsFeatureService.consFeatReleaseDbaStorage + "-WARN-02", varBalance.AlertIdent);
+                Assert.Equal(System.Drawing.Color.Orange, varBalance.funcGetUserColor());
+
+                // Full at the vendor: the kept balance is answered until one is asked for again
+                varServer.SetBalance(varInsId, varMetric, 100, 100);
+                Assert.Same(varBalance, varService.funcGetBalanceAsync(varMetric, false).Result);
+                varBalance = varService.funcGetBalanceAsync(varMetric, true).Result;
+                Assert.True(varFeatService.funcIsToShowBannerStorageAsync(varBalance).Result);
+                Assert.Equal(clsFeatureService.consFeatReleaseDbaStorage + "-FULL", varBalance.AlertIdent);
+                Assert.False(varBalance.HasBalance);
+            }
+            foreach (string varSetting in new[] { "ApiAuthUrl", "ApiUrl", "ApiUrlPublic", "ApiUrlBase" })
+            {
+                clsFunction.funcSetRegisterValue(varSetting, string.Empty);
+            }
+        }
+
+        [Fact]
         public void CertificateBannerIsDueOnlyInTheDaysAroundItsExpiry()
         {
             TestDatabase.Use("SQLLITE");

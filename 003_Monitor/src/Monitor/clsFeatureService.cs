@@ -37,6 +37,8 @@ namespace Monitor
         public const string consReportDocNFeRptInCTe = "MON-FUNC-300";
         public const string consReportDocPrtSrv = "MON-FUNC-310";
         public const string consReportDocNFeAverConf = "MON-FUNC-320";
+        public const string consReportExpDueControl = "MON-FUNC-330";
+        public const string consReportExpLpcoControl = "MON-FUNC-340";
 
 
         /*INTEG*/
@@ -46,6 +48,16 @@ namespace Monitor
         public const string consStatusDFeWhSec = "MON-FUNC-530";
         public const string consFeatDynamicExportation = "MON-FUNC-540";
         public const string consFeatFiscalServer = "MON-FUNC-550";
+        public const string consFeatReleaseDbaStorage = "MON-FUNC-560";
+        public const string consFeatBackupOfData = "MON-FUNC-570";
+        public const string consFeatTagManager = "MON-FUNC-580";
+        public const string consFeatAutTagDeter = "MON-FUNC-590";
+        public const string consFeatExtension = "MON-FUNC-600";
+        public const string consFeatFiscalConnect = "MON-FUNC-610";
+        public const string consFeatScanDocNFSeIn = "MON-FUNC-620";
+        public const string consFeatMultiUserDatabase = "MON-FUNC-630";
+        public const string consFeatPortaria = "MON-FUNC-640";
+        public const string consFeatFiscalAudit = "MON-FUNC-650";
 
 
         public Color funcGetTotalColor(string pExtId)
@@ -249,6 +261,26 @@ namespace Monitor
                 }
                 return varclsFeatStatus.ftFeatType;
             });
+        }
+
+        /// <summary>
+        /// True when the storage balance has reached an alert level, with the balance's AlertIdent
+        /// set to it: 70% of the plan "-WARN-01", 85% "-WARN-02", 95% "-WARN-03", and no balance
+        /// left "-FULL" (after consFeatReleaseDbaStorage). A local database's limit alerts only
+        /// when the balance says it must; any other only when there is a plan.
+        /// </summary>
+        public System.Threading.Tasks.Task<bool> funcIsToShowBannerStorageAsync(srv.fiscal.io.clsBalanceService.BalanceModel pBalance)
+        {
+            if (pBalance == null || (pBalance.IsLocalDbaLimit ? !pBalance.MustAlert : pBalance.TotalPlan <= 0))
+            {
+                return System.Threading.Tasks.Task.FromResult(false);
+            }
+            string varLevel = pBalance.TotalBalc <= 0 ? "-FULL" : pBalance.TotalPerc >= 95 ? "-WARN-03" : pBalance.TotalPerc >= 85 ? "-WARN-02" : pBalance.TotalPerc >= 70 ? "-WARN-01" : null;
+            if (varLevel != null)
+            {
+                pBalance.AlertIdent = consFeatReleaseDbaStorage + varLevel;
+            }
+            return System.Threading.Tasks.Task.FromResult(varLevel != null);
         }
     }
 
