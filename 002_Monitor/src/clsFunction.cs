@@ -172,6 +172,17 @@ namespace Monitor
             return string.Equals(funcGetValue(pValue1), funcGetValue(pValue2), ignoreCase ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal);
         }
         /// <summary>
+        /// Whether the text holds the part (either part, for two); no text holds nothing.
+        /// </summary>
+        public static bool Contains(string pValue, string pPart, bool pIgnoreCase = false)
+        {
+            return !string.IsNullOrEmpty(pValue) && !string.IsNullOrEmpty(pPart) && pValue.IndexOf(pPart, pIgnoreCase ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal) >= 0;
+        }
+        public static bool Contains(string pValue, string pPart1, string pPart2, bool pIgnoreCase = false)
+        {
+            return Contains(pValue, pPart1, pIgnoreCase) || Contains(pValue, pPart2, pIgnoreCase);
+        }
+        /// <summary>
         /// The last pLength characters, or the whole text when it is shorter.
         /// </summary>
         public static string funcRigth(string pValue, int pLength)

@@ -74,5 +74,9 @@ namespace Monitor
         /// NSUGov stores the distribution sequence number the document came with.
         /// </summary>
         public string NSUGov { get; set; }
+        /// <summary>
+        /// The user's note on the document (frmDocNote).
+        /// </summary>
+        public string DocNote { get; set; }
     }
 }

@@ -51,6 +51,13 @@ namespace Monitor
             return MessageTexto;
         }
         /// <summary>
+        /// The text of the first message of any type, or empty.
+        /// </summary>
+        public string FirstMessage()
+        {
+            return FirstclsMessage().Message ?? string.Empty;
+        }
+        /// <summary>
         /// Never returns null; an empty message stands in when the list is empty.
         /// </summary>
         public clsMessage FirstclsMessage()

@@ -224,5 +224,82 @@ namespace Monitor
                 throw;
             }
         }
+
+        /// <summary>
+        /// The documents a tab lists: those of the filter's companies, models and access keys whose date
+        /// (the filter's DateType) lies in its range, and, for a report feature, that carry one of
+        /// its analyser statuses; newest first, at most pLimit (0 for no limit). Dates are kept as
+        /// yyyy.MM.dd, so the range is compared as text.
+        /// </summary>
+        public async Task<List<Document>> funcGetListByFilterAsync(clsDataFilter pclsDataFilter, List<string> pStatusList, int pLimit)
+        {
+            var varParam = new Dapper.DynamicParameters();
+            var varWhere = new List<string>();
+            string varDateField = pclsDataFilter.DateType == "DtEmi" ? "DtEmi" : "DtAut";
+            DateTime varDate;
+            if (DateTime.TryParseExact(clsFunction.funcGetValue(pclsDataFilter.BeginDate, ""), "dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out varDate))
+            {
+                varWhere.Add(varDateField + " >= @pBegin");
+                varParam.Add("pBegin", varDate.ToString("yyyy.MM.dd"));
+            }
+            if (DateTime.TryParseExact(clsFunction.funcGetValue(pclsDataFilter.EndDate, ""), "dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out varDate))
+            {
+                varWhere.Add(varDateField + " <= @pEnd");
+                varParam.Add("pEnd", varDate.ToString("yyyy.MM.dd"));
+            }
+            varWhere.Add(funcGetInFilter("Filial", "pFil", pclsDataFilter.FilialList.Select(r => r.CNPJ).ToList(), varParam));
+            varWhere.Add(funcGetInFilter("Chave", "pKey", pclsDataFilter.DocKeyList, varParam));
+            varWhere.Add(funcGetInFilter("Model", "pModel", pclsDataFilter.ModelList, varParam));
+            string varStatusIn = funcGetInFilter("DocStatus.Status", "pStatus", pStatusList, varParam);
+            if (!string.IsNullOrEmpty(varStatusIn))
+            {
+                varWhere.Add("exists (Select 1 from DocStatus Where DocStatus.Filial = Document.Filial and DocStatus.Chave = Document.Chave and " + varStatusIn + ")");
+            }
+            string varFilter = string.Join(" and ", varWhere.Where(r => !string.IsNullOrEmpty(r)));
+            return await base.funcGetByFilter<Document>(varFilter, varDateField + " DESC, Chave ASC", pLimit, 0, varParam);
+        }
+
+        /// <summary>"pField in (@p0, @p1, ...)" with the values as parameters; empty for no value.</summary>
+        private static string funcGetInFilter(string pField, string pName, List<string> pValueList, Dapper.DynamicParameters pParam)
+        {
+            if (pValueList == null || pValueList.Count == 0) { return string.Empty; }
+            for (int i = 0; i < pValueList.Count; i++)
+            {
+                pParam.Add(pName + i, pValueList[i]);
+            }
+            return pField + " in (" + string.Join(", ", pValueList.Select((r, i) => "@" + pName + i)) + ")";
+        }
+
+        /// <summary>The stored documents of the list (by company and key), read again; those no longer stored are left out.</summary>
+        public async Task<List<Document>> funcGetSyncListByListAsync(List<Document> pDocList)
+        {
+            return await Task.Run(() => pDocList.Select(r => funcGetItemByKey(r.Filial, r.Chave)).Where(r => r != null).ToList());
+        }
+
+        public static List<string> funcGetFilialList(List<Document> pDocList)
+        {
+            return pDocList.Select(r => r.Filial).Distinct().ToList();
+        }
+
+        /// <summary>The tags the documents carry, each once; untagged documents add nothing.</summary>
+        public static List<string> funcGetTagList(List<Document> pDocList)
+        {
+            return pDocList.Where(r => !string.IsNullOrEmpty(r.Tag)).Select(r => r.Tag).Distinct().ToList();
+        }
+
+        /// <summary>Writes the note (empty removes it) on each stored document of the list.</summary>
+        public async Task funcSetDocNoteAsync(List<Document> pDocList, string pDocNote)
+        {
+            foreach (Document varDoc in await funcGetSyncListByListAsync(pDocList))
+            {
+                varDoc.DocNote = pDocNote;
+                funcUpdate(varDoc);
+            }
+        }
+
+        public async Task funcRemoveDocNoteAsync(List<Document> pDocList)
+        {
+            await funcSetDocNoteAsync(pDocList, string.Empty);
+        }
     }
 }

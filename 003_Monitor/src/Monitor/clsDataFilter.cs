@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using System.Threading.Tasks;
+using System.Windows.Forms;
 
 namespace Monitor
 {
@@ -35,16 +37,58 @@ namespace Monitor
 
         private static readonly CultureInfo _CultureBR = new CultureInfo("pt-BR");
 
+        /// <summary>The companies whose documents the tabs show; none shows every company's.</summary>
+        public List<FilialView> FilialList { get; } = new List<FilialView>();
+
+        /// <summary>Access keys the documents are limited to (the key search); none limits nothing.</summary>
+        public List<string> DocKeyList { get; } = new List<string>();
+
+        /// <summary>The scope of the toolbar, read by funcLoadDataAsync: dates as the user types them
+        /// (dd/MM/yyyy), the date compared ("DtEmi" or "DtAut") and the most documents a tab lists.</summary>
+        public string BeginDate { get; set; }
+        public string EndDate { get; set; }
+        public string DateType { get; set; }
+        public string PageSize { get; set; }
+
+        /// <summary>The models (e.g. "55") checked under the document filter of the feature tree; none limits nothing.</summary>
+        public List<string> ModelList { get; } = new List<string>();
+
+        /// <summary>The document filter's nodes: "FilterByDocFisc-" + the model, and the text shown.</summary>
+        private static readonly Dictionary<string, string> _ModelFilterList = new Dictionary<string, string>
+        {
+            { "55", "NF-e" }, { "65", "NFC-e" }, { "57", "CT-e" }, { "58", "MDF-e" }
+        };
+
+        /// <summary>The analyser statuses a report feature lists; null for a feature that lists every document.</summary>
+        public static List<string> funcGetStatusList(string pFeatExtId)
+        {
+            List<string> varStatusList;
+            return _ReportStatusList.TryGetValue(clsFunction.funcGetValue(pFeatExtId, ""), out varStatusList) ? varStatusList : null;
+        }
+
         private readonly Dictionary<string, DataResume> _ReportTotalList = new Dictionary<string, DataResume>();
         private bool _IsLoaded;
 
         /// <summary>
-        /// Reads the total of every report feature, one query each; a second call reads them
-        /// again.
+        /// Reads the scope the toolbar saved (the parameters BeginDate, EndDate, DateType and
+        /// PageSize) and the total of every report feature, one query each; a second call reads
+        /// them again.
         /// </summary>
         public async Task funcLoadDataAsync()
         {
             clsDataDoc varclsDataDoc = new clsDataDoc();
+            clsDataParameter varclsDataParam = new clsDataParameter();
+            clsDbaUserQueryService.strScope varScope = await new clsDbaUserQueryService().funcGetAsync();
+            BeginDate = varScope.BeginDate;
+            EndDate = varScope.EndDate;
+            PageSize = varScope.PageSize.ToString();
+            DateType = clsFunction.funcGetValue(await varclsDataParam.funcGetAsync("DateType"), "");
+            if (DateType != "DtEmi") { DateType = "DtAut"; }
+            ModelList.Clear();
+            foreach (string varModel in _ModelFilterList.Keys)
+            {
+                if (clsFunction.funcConvStrToBool(await varclsDataParam.funcGetAsync("FilterByDocFisc-" + varModel))) { ModelList.Add(varModel); }
+            }
 
             _ReportTotalList.Clear();
             foreach (KeyValuePair<string, List<string>> varReport in _ReportStatusList)
@@ -86,12 +130,61 @@ namespace Monitor
                 return varclsObjData;
             }
 
+            varclsObjData.ObjectId = pFeatExtId;
             varclsObjData.QuantNum = varDataResume.Quant;
             varclsObjData.ValueNum = Math.Round(varDataResume.Value, 2);
             varclsObjData.QuantStr = varclsObjData.QuantNum.ToString("N0", _CultureBR) + (varclsObjData.QuantNum == 1 ? " documento" : " documentos");
             varclsObjData.ValueStr = varclsObjData.ValueNum.ToString("C2", _CultureBR);
 
             return varclsObjData;
+        }
+
+        /// <summary>
+        /// Builds the feature tree: "RootReports" with each report feature of the catalogue (its
+        /// node named by the FeatExtId, as clsFeatureService makes it), and "RootFilterBy" with the
+        /// document filter, a node per model checked as the parameters keep it.
+        /// </summary>
+        public async Task<TreeView> funcCreateAsync(TreeView pTreeView)
+        {
+            clsFeatureService varclsFeatService = new clsFeatureService();
+            List<TreeNode> varReportList = await Task.Run(() => _ReportStatusList.Keys.Select(varclsFeatService.funcGetNode).Where(r => r != null).ToList());
+            clsDataParameter varclsDataParam = new clsDataParameter();
+            TreeNode varRootReports = new TreeNode("Relatórios") { Name = "RootReports" };
+            varRootReports.Nodes.AddRange(varReportList.ToArray());
+            TreeNode varDocFisc = new TreeNode("Documentos fiscais") { Name = "FilterByDocFisc", Tag = "FilterByDocFisc" };
+            foreach (KeyValuePair<string, string> varModel in _ModelFilterList)
+            {
+                string varName = "FilterByDocFisc-" + varModel.Key;
+                varDocFisc.Nodes.Add(new TreeNode(varModel.Value) { Name = varName, Tag = varName, Checked = clsFunction.funcConvStrToBool(await varclsDataParam.funcGetAsync(varName)) });
+            }
+            varDocFisc.Checked = varDocFisc.Nodes.Cast<TreeNode>().All(r => r.Checked);
+            TreeNode varRootFilterBy = new TreeNode("Filtros") { Name = "RootFilterBy" };
+            varRootFilterBy.Nodes.Add(varDocFisc);
+
+            pTreeView.BeginUpdate();
+            pTreeView.Nodes.Clear();
+            pTreeView.Nodes.Add(varRootReports);
+            pTreeView.Nodes.Add(varRootFilterBy);
+            pTreeView.ExpandAll();
+            pTreeView.EndUpdate();
+            return pTreeView;
+        }
+
+        /// <summary>Clears what the tree's nodes keep (their checks), so every filter is off.</summary>
+        public async Task funcResetFilterAsync(TreeView pTreeView)
+        {
+            clsDataParameter varclsDataParam = new clsDataParameter();
+            foreach (TreeNode varRoot in pTreeView.Nodes)
+            {
+                foreach (TreeNode varNode in varRoot.Nodes)
+                {
+                    await varclsDataParam.funcSetAsync(varNode.Name, string.Empty);
+                    foreach (TreeNode varChild in varNode.Nodes)
+                    {
+                        await varclsDataParam.funcSetAsync(varChild.Name, string.Empty);
+                    }
+                }
+            }
         }
     }
 }

@@ -1,5 +1,8 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
+using System.Xml;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 
@@ -47,6 +50,80 @@ namespace Monitor
                 new clsObjectType { Value = "SOCKET", Name = "Socket" },
                 new clsObjectType { Value = "API", Name = "API Web" }
             };
+        }
+            /// <summary>
+        /// Reads the tags into the two tables the document lists draw with (code to name, code to
+        /// HTML colour) and builds their context menu: copy key, transfer company, one item per
+        /// tag and "no tag" (the item's Tag holds the code), note, reset document and remove note.
+        /// A null handler leaves its item out.
+        /// </summary>
+        public static async Task<bool> funcLoadTagsAsync(Hashtable pColorList, Hashtable pTagList, ContextMenuStrip pMenu, EventHandler pCopyDocKey, EventHandler pTransferFilial, EventHandler pSetTag, EventHandler pSetDocNote, EventHandler pDocReset, EventHandler pRemoveDocNote)
+        {
+            List<Tag> varTagList = await new clsDataTag().funcGetListAsync();
+            pColorList.Clear();
+            pTagList.Clear();
+            pMenu.Items.Clear();
+            funcAddMenuItem(pMenu, "Copiar chave de acesso", null, pCopyDocKey);
+            funcAddMenuItem(pMenu, "Transferir para outra empresa", null, pTransferFilial);
+            if (pSetTag != null)
+            {
+                pMenu.Items.Add(new ToolStripSeparator());
+                foreach (Tag varTag in varTagList)
+                {
+                    pTagList[varTag.Code] = varTag.Nome;
+                    pColorList[varTag.Code] = varTag.Color;
+                    funcAddMenuItem(pMenu, "Etiqueta: " + varTag.Nome, varTag.Code, pSetTag);
+                }
+                funcAddMenuItem(pMenu, "Remover etiqueta", string.Empty, pSetTag);
+            }
+            pMenu.Items.Add(new ToolStripSeparator());
+            funcAddMenuItem(pMenu, "Comentário", null, pSetDocNote);
+            funcAddMenuItem(pMenu, "Reiniciar documento", null, pDocReset);
+            funcAddMenuItem(pMenu, "Remover comentário", null, pRemoveDocNote);
+            return true;
+        }
+
+        private static void funcAddMenuItem(ContextMenuStrip pMenu, string pText, string pTag, EventHandler pHandler)
+        {
+            if (pHandler == null) { return; }
+            ToolStripMenuItem varItem = new ToolStripMenuItem(pText) { Tag = pTag };
+            varItem.Click += pHandler;
+            pMenu.Items.Add(varItem);
+        }
+
+        /// <summary>
+        /// Shows each document: its PDF preview (pShowPDF), and its data and stored XML in
+        /// frmDocViewer (pShowXML, or when no PDF is asked or can be made). pShowEDI has no viewer of its own, so
+        /// it shows the data as well.
+        /// </summary>
+        public static async Task funcDocViewerAsync(Form pOwner, List<Document> pDocList, bool pShowPDF = true, bool pShowXML = false, bool pShowEDI = false)
+        {
+            Configuration varclsConfig = new clsDataConfig().funcGetItemByKey();
+            foreach (Document varDoc in pDocList)
+            {
+                clsEventData varclsEvtData = new clsEventData();
+                XmlDocument varXml = await Task.Run(() => clsEvtFormHelper.funcGetDocXml(varclsEvtData, varDoc, varclsConfig));
+                bool varPdfShown = false;
+                if (pShowPDF)
+                {
+                    Filial varFilial = clsEvtFormHelper.funcGetFilial(varclsEvtData, varDoc);
+                    string varModel = clsFunction.IsEmpty(varDoc.Model) ? clsFunction.funcGetDFeModel(varDoc.Chave) : varDoc.Model;
+                    intXmlObject varXmlObject = varFilial == null ? null : new clsXmlFactory().funcGetDocClass(varFilial, varclsConfig, varModel, false);
+                    intPdfObject varPdf = varXmlObject == null ? null : new clsPdfFactory().funcGetDocClass(varFilial, varXmlObject, varModel);
+                    if (varPdf != null && varXml != null)
+                    {
+                        varPdf.funcPreview(varDoc.Chave, true);
+                        varPdfShown = true;
+                    }
+                }
+                if (pShowXML || pShowEDI || !varPdfShown)
+                {
+                    using (frmDocViewer varForm = new frmDocViewer(varDoc, varXml))
+                    {
+                        varForm.ShowDialog(pOwner);
+                    }
+                }
+            }
         }
     }
 }

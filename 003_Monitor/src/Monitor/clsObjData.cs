@@ -6,6 +6,8 @@ namespace Monitor
     /// </summary>
     public class clsObjData
     {
+        /// <summary>The feature (FeatExtId) the totals are of; empty when it has nothing to show.</summary>
+        public string ObjectId { get; set; } = string.Empty;
         public string QuantStr { get; set; } = string.Empty;
         public string ValueStr { get; set; } = string.Empty;
         public long QuantNum { get; set; }

@@ -492,7 +492,7 @@ namespace Monitor
                 tscFiliais.Visible = !clsFunction.IsEmpty(varPropControlYes);
                 tsbFullScreen.Checked = !clsFunction.IsEmpty(varPropControlYes);
                 funcSetTaskStatus(new clsTaskStatus("Carregando os filtros dinâmicos ..."));
-                clsDbaDataFilter varclsDataFilter = await funcGetDataFilterAsync();
+                clsDataFilter varclsDataFilter = await funcGetDataFilterAsync();
                 await varclsDataFilter.funcCreateAsync(trvFeatures);
                 funcSetTaskStatus(new clsTaskStatus("Carregando últimas guias abertas ..."));
                 var varclsTabDocTemp = await varclsTabManager.ListAsync();

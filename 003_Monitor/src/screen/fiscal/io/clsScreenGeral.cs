@@ -1,5 +1,11 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
 using System.Threading.Tasks;
 using System.Windows.Forms;
+using Monitor;
 
 namespace screen.fiscal.io
 {
@@ -44,6 +50,85 @@ namespace screen.fiscal.io
             {
                 await varHandler(pOwner, pCommand);
             }
+        }
+            /// <summary>
+        /// Whether the user may use an object of the program (e.g. "TAG-ASSIGN") for an activity
+        /// ("ASSIGN", "VIEW", ...) on a scope (a company's CNPJ, tags, a tab name). No access
+        /// profile is kept in this database, so every user holds every right: the program's
+        /// default with no profile set.
+        /// </summary>
+        public static Task<bool> funcHasAccessAsync(string pAuthObject, string pPeriod, object pScope, bool pAutoFocus = false)
+        {
+            return Task.FromResult(!string.IsNullOrEmpty(pAuthObject));
+        }
+
+        public static Task<bool> funcHasAccessAsync(string pAuthObject, string pPeriod, bool pAutoFocus = false)
+        {
+            return funcHasAccessAsync(pAuthObject, pPeriod, null, pAutoFocus);
+        }
+
+        public static Task<bool> funcHasAccessAsync(string pAuthObject, bool pAutoFocus = false)
+        {
+            return funcHasAccessAsync(pAuthObject, string.Empty, null, pAutoFocus);
+        }
+
+        /// <summary>Shows the result's first error (or, with pIsError false, its first message); nothing when it has none.</summary>
+        public static void funcShowUserMessage(IWin32Window pOwner, clsReturn pclsReturn, bool pIsError = true)
+        {
+            if (pclsReturn == null) { return; }
+            string varText = pIsError ? pclsReturn.FirstErrorMessage() : pclsReturn.FirstMessage();
+            if (string.IsNullOrEmpty(varText)) { return; }
+            MessageBox.Show(pOwner, varText, pIsError ? "Erro" : "Atenção", MessageBoxButtons.OK, pIsError ? MessageBoxIcon.Error : MessageBoxIcon.Information);
+        }
+
+        /// <summary>Puts the text on the clipboard; false when there is none.</summary>
+        public static Task<bool> funcCopyDocKeyAsync(string pValue, string pFieldName)
+        {
+            if (string.IsNullOrEmpty(pValue)) { return Task.FromResult(false); }
+            Clipboard.SetText(pValue);
+            return Task.FromResult(true);
+        }
+
+        /// <summary>The documents' access keys, one a line, on the clipboard.</summary>
+        public static Task<bool> funcCopyDocKeyAsync(List<Document> pDocList)
+        {
+            return funcCopyDocKeyAsync(string.Join(Environment.NewLine, pDocList.Select(r => r.Chave).Distinct()), "Chave");
+        }
+
+        /// <summary>
+        /// Writes the list's columns and rows, as shown, to a CSV file that Excel opens (";"
+        /// between fields, UTF-8). With no file name it asks where; a cancelled question writes
+        /// nothing. The progress goes from 0 to 100.
+        /// </summary>
+        public static async Task<clsReturn> funcExportToCsvAsync(ListView pListView, Action<decimal> onProgressChange, string pFileName = null)
+        {
+            clsReturn varclsReturn = new clsReturn();
+            if (string.IsNullOrEmpty(pFileName))
+            {
+                using (SaveFileDialog varDialog = new SaveFileDialog { Filter = "CSV (*.csv)|*.csv", FileName = "documentos.csv" })
+                {
+                    if (varDialog.ShowDialog(pListView.FindForm()) != DialogResult.OK) { return varclsReturn; }
+                    pFileName = varDialog.FileName;
+                }
+            }
+            List<string[]> varRowList = new List<string[]> { pListView.Columns.Cast<ColumnHeader>().Select(r => r.Text).ToArray() };
+            varRowList.AddRange(pListView.Items.Cast<ListViewItem>().Select(r => r.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(c => c.Text).ToArray()));
+            try
+            {
+                using (StreamWriter varWriter = new StreamWriter(pFileName, false, new UTF8Encoding(true)))
+                {
+                    for (int i = 0; i < varRowList.Count; i++)
+                    {
+                        await varWriter.WriteLineAsync(string.Join(";", varRowList[i].Select(r => "\"" + (r ?? string.Empty).Replace("\"", "\"\"") + "\"")));
+                        onProgressChange?.Invoke(Math.Round(100m * (i + 1) / varRowList.Count, 2));
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                varclsReturn.AddException(ex);
+            }
+            return varclsReturn;
         }
     }
 }

@@ -1,0 +1,149 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+
+namespace Monitor
+{
+    /// <summary>
+    /// The tabs open in the main form. Each is made for a feature of the feature tree (its
+    /// FeatExtId; the tab is named "Tab" + the id) or for a tab name. The open tabs and the
+    /// selected one are kept in the parameters "TabManagerList" and "TabManagerSelected", so the
+    /// first ListAsync of a new manager opens them again.
+    /// </summary>
+    public class clsTabManager
+    {
+        private const string consTabList = "TabManagerList";
+        private const string consTabSelected = "TabManagerSelected";
+
+        private readonly List<intDocTabData> _TabList = new List<intDocTabData>();
+        private readonly clsDataParameter _clsDataParam = new clsDataParameter();
+        private string _SelectedName = string.Empty;
+        private bool _IsRestored;
+
+        public event EventTabManagerHandler EventTabManager;
+
+        /// <summary>The tab's name: a tab name as it is, a feature's id with "Tab" before it.</summary>
+        public static string funcGetTabName(string pName)
+        {
+            string varName = clsFunction.funcGetValue(pName, "");
+            return varName.StartsWith("Tab") ? varName : "Tab" + varName;
+        }
+
+        public intDocTabData Get(string pName)
+        {
+            string varTabName = funcGetTabName(pName);
+            return _TabList.FirstOrDefault(r => clsFunction.IsEqual(r.TabName, varTabName));
+        }
+
+        public intDocTabData Selected()
+        {
+            return Get(_SelectedName);
+        }
+
+        public int funcCount()
+        {
+            return _TabList.Count;
+        }
+
+        /// <summary>
+        /// Opens the tab for a feature or tab name, unless it is open already; a name no tab is
+        /// made for opens nothing, so Get answers null for it.
+        /// </summary>
+        public async Task AddAsync(string pName)
+        {
+            if (clsFunction.IsEmpty(pName) || Get(pName) != null) { return; }
+
+            intDocTabData varTabData = await funcCreateAsync(pName);
+            if (varTabData == null) { return; }
+
+            varTabData.EventTabManager += (s, e) => EventTabManager?.Invoke(s, e);
+            _TabList.Add(varTabData);
+            // The first tab is the selected one until the tab control selects another.
+            if (Get(_SelectedName) == null) { _SelectedName = varTabData.TabName; }
+            await funcSaveAsync();
+        }
+
+        public async Task RemoveAsync(string pName)
+        {
+            intDocTabData varTabData = Get(pName);
+            if (varTabData == null) { return; }
+
+            _TabList.Remove(varTabData);
+            if (clsFunction.IsEqual(_SelectedName, varTabData.TabName)) { _SelectedName = string.Empty; }
+            await funcSaveAsync();
+        }
+
+        public async Task SelectAsync(string pName)
+        {
+            intDocTabData varTabData = Get(pName);
+            if (varTabData == null) { return; }
+
+            _SelectedName = varTabData.TabName;
+            await funcSaveAsync();
+        }
+
+        /// <summary>
+        /// The open tabs. The first call opens the tabs kept by the last manager, and selects the
+        /// one that was selected.
+        /// </summary>
+        public async Task<IEnumerable<intDocTabData>> ListAsync()
+        {
+            if (!_IsRestored)
+            {
+                _IsRestored = true;
+                string varKept = await _clsDataParam.funcGetAsync(consTabList);
+                string varSelected = await _clsDataParam.funcGetAsync(consTabSelected);
+                foreach (string varName in clsFunction.funcGetValue(varKept, "").Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
+                {
+                    await AddAsync(varName);
+                }
+                if (Get(varSelected) != null) { _SelectedName = funcGetTabName(varSelected); }
+                await funcSaveAsync();
+            }
+            return _TabList.ToList();
+        }
+
+        /// <summary>Every tab loads its data again when it is next shown.</summary>
+        public void funcResetLoadStatus()
+        {
+            foreach (intDocTabData varTabData in _TabList)
+            {
+                varTabData.funcResetLoadStatus();
+            }
+        }
+
+        /// <summary>
+        /// Fits the tools to the selected tab: the document toolbar works only on an unlocked tab,
+        /// and the tree shows the tab's feature as its selected node.
+        /// </summary>
+        public Task funcSetToolsAsync(ToolStrip pToolStrip, TreeView pTreeView)
+        {
+            intDocTabData varTabData = Selected();
+            if (pToolStrip != null) { pToolStrip.Enabled = varTabData != null && !varTabData.IsLocked(); }
+            if (varTabData != null && pTreeView != null)
+            {
+                TreeNode varNode = pTreeView.Nodes.Find(varTabData.TabName.Substring(3), true).FirstOrDefault();
+                if (varNode != null) { pTreeView.SelectedNode = varNode; }
+            }
+            return Task.CompletedTask;
+        }
+
+        private async Task funcSaveAsync()
+        {
+            await _clsDataParam.funcSetAsync(consTabList, string.Join(";", _TabList.Select(r => r.TabName)));
+            await _clsDataParam.funcSetAsync(consTabSelected, _SelectedName);
+        }
+
+        /// <summary>The documents tab of a feature the catalogue holds.</summary>
+        private async Task<intDocTabData> funcCreateAsync(string pName)
+        {
+            string varFeatExtId = funcGetTabName(pName).Substring(3);
+            Feature varFeature = await Task.Run(() => new clsDataFeature().funcGetItemByExtId(varFeatExtId));
+            if (varFeature == null) { return null; }
+
+            return new clsTabDocData(varFeature);
+        }
+    }
+}

@@ -1,0 +1,210 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using System.Xml;
+using screen.fiscal.io;
+using screen.fiscal.io.SalesManager;
+using Xunit;
+
+namespace Monitor.Tests
+{
+    /// <summary>
+    /// The documents tab and the tab manager, on the documents of Data/Fiscal imported into a new
+    /// SQLite database.
+    /// </summary>
+    public class DocumentTabTests
+    {
+        private const string KeyNFeIn = "35261111222333000181550010000045211482159379";
+        private const string KeyNFeOut = "35261212345678000195550010000015871730518465";
+        private const string FeatAll = "MON-FUNC-140";
+        private const string FeatCanc = "MON-FUNC-200";
+
+        /// <summary>Imports every fiscal file and writes the catalogue rows of the features.</summary>
+        private static void Prepare(string pFeatType = "FREE")
+        {
+            TestDatabase.Use("SQLLITE");
+            Filial varFilial = TestCompany.Create(false);
+            foreach (string varFile in Directory.GetFiles(TestCompany.DataFolder, "0*.xml").OrderBy(f => f))
+            {
+                XmlDocument varXml = clsXmlHandler.funcGetFile(varFile);
+                new clsXmlFactory().funcGetClass(varFilial, new clsDataConfig().funcGetItemByKey(), varXml, false).funcSaveXmlObj(varXml, null, string.Empty, true);
+            }
+            foreach (string varFeat in new[] { FeatAll, FeatCanc })
+            {
+                new clsDataFeature().funcInsert(new Feature { FeatId = varFeat, FeatExtId = varFeat, FeatDescTecn = "Feature " + varFeat, FeatType = pFeatType });
+            }
+            var varParam = new clsDataParameter();
+            varParam.funcSet("BeginDate", "01/11/2026");
+            varParam.funcSet("EndDate", "31/12/2026");
+        }
+
+        private static T Wait<T>(Task<T> pTask)
+        {
+            UiThread.Until(() => pTask.IsCompleted);
+            return pTask.Result;
+        }
+
+        private static clsDataFilter Filter(params string[] pKeys)
+        {
+            var varFilter = new clsDataFilter();
+            Wait(varFilter.funcLoadDataAsync().ContinueWith(t => true));
+            varFilter.DocKeyList.AddRange(pKeys);
+            return varFilter;
+        }
+
+        private static ListView Rows(intDocTabData pTab) => (ListView)pTab.funcGetTabPage().Controls["lsvDocs"];
+
+        /// <summary>Runs the action while a timer answers the first modal window that opens.</summary>
+        private static T WithDialog<T>(Func<Task<T>> pAction, Action<Form> pAnswer)
+        {
+            using (var varTimer = new Timer { Interval = 100 })
+            {
+                varTimer.Tick += (s, e) =>
+                {
+                    Form varDialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && f.Modal);
+                    if (varDialog == null) { return; }
+                    varTimer.Stop();
+                    pAnswer(varDialog);
+                };
+                varTimer.Start();
+                return Wait(pAction());
+            }
+        }
+
+        [Fact]
+        public void DocumentsTabListsTheFeaturesDocumentsInScopeAndRaisesTheirTotals() => UiThread.Run(() =>
+        {
+            Prepare();
+            var varManager = new clsTabManager();
+            var varTotals = new List<EventTabManagerEventArgs>();
+            varManager.EventTabManager += (s, e) => varTotals.Add(e);
+            Wait(varManager.AddAsync(FeatAll).ContinueWith(t => true));
+            intDocTabData varTab = varManager.Get(FeatAll);
+
+            Assert.False(Wait(varTab.funcLoadDataAsync(Filter())).HasError);
+            Assert.Equal(6, varTab.funcGetTotalDocs());
+            Assert.Equal(varTab.funcGetTotalDocs(), varTotals.Last().TotalQuant);
+            Assert.Equal(varTab.funcGetTotalValue(), varTotals.Last().TotalValue);
+
+            new clsDataParameter().funcSet("PageSize", "2");
+            Wait(varTab.funcLoadDataAsync(Filter()));
+            Assert.Equal(2, varTab.funcGetTotalDocs());
+
+            new clsDataParameter().funcSet("PageSize", "");
+            new clsDataParameter().funcSet("BeginDate", "01/12/2026");
+            Wait(varTab.funcLoadDataAsync(Filter()));
+            Assert.All(Rows(varTab).Items.Cast<ListViewItem>(), r => Assert.StartsWith("352612", r.SubItems[11].Text));
+
+            // The document filter of the feature tree keeps the models checked there.
+            var varTree = Wait(Filter().funcCreateAsync(new TreeView()));
+            Assert.Contains(FeatCanc, varTree.Nodes["RootReports"].Nodes.Cast<TreeNode>().Select(r => r.Name));
+            new clsDataParameter().funcSet(varTree.Nodes["RootFilterBy"].Nodes["FilterByDocFisc"].Nodes["FilterByDocFisc-55"].Name, "X");
+            Wait(varTab.funcLoadDataAsync(Filter()));
+            Assert.Equal(new[] { "NFe" }, Rows(varTab).Items.Cast<ListViewItem>().Select(r => r.Text).Distinct());
+            Wait(Filter().funcResetFilterAsync(varTree).ContinueWith(t => true));
+
+            // A report feature lists only the documents the analyser marked with its statuses: the
+            // cancelled NF-e of 08-evento-nfe-cancelamento.xml.
+            new clsDataParameter().funcSet("BeginDate", "01/11/2026");
+            Wait(varManager.AddAsync(FeatCanc).ContinueWith(t => true));
+            Wait(varManager.Get(FeatCanc).funcLoadDataAsync(Filter()));
+            Assert.Equal(new[] { KeyNFeOut }, Rows(varManager.Get(FeatCanc)).Items.Cast<ListViewItem>().Select(r => r.SubItems[11].Text));
+        });
+
+        [Fact]
+        public void OpenTabsComeBackSelectedAsBeforeAndAClosedTabDoesNot() => UiThread.Run(() =>
+        {
+            Prepare();
+            var varFirst = new clsTabManager();
+            Wait(varFirst.ListAsync());
+            Wait(varFirst.AddAsync(FeatAll).ContinueWith(t => true));
+            Wait(varFirst.AddAsync("TabNoSuchReport").ContinueWith(t => true));
+            Wait(varFirst.AddAsync(FeatCanc).ContinueWith(t => true));
+            Assert.Null(varFirst.Get("TabNoSuchReport"));
+            Assert.Equal(varFirst.Get(FeatAll), varFirst.Selected());
+            Wait(varFirst.SelectAsync("Tab" + FeatCanc).ContinueWith(t => true));
+
+            var varSecond = new clsTabManager();
+            Assert.Equal(new[] { "Tab" + FeatAll, "Tab" + FeatCanc }, Wait(varSecond.ListAsync()).Select(r => r.TabName));
+            Assert.Equal("Tab" + FeatCanc, varSecond.Selected().TabName);
+            Wait(varSecond.RemoveAsync("Tab" + FeatCanc).ContinueWith(t => true));
+            Assert.Null(varSecond.Selected());
+
+            var varThird = new clsTabManager();
+            Assert.Equal(new[] { "Tab" + FeatAll }, Wait(varThird.ListAsync()).Select(r => r.TabName));
+        });
+
+        [Fact]
+        public void SearchTagNoteKeysExportAndViewerWorkOnTheListedDocuments() => UiThread.Run(() =>
+        {
+            Prepare();
+            new clsDataTag().funcInsert(new Tag { Code = "T1", Nome = "Conferido", Color = "#00FF00" });
+            var varManager = new clsTabManager();
+            Wait(varManager.AddAsync(FeatAll).ContinueWith(t => true));
+            intDocTabData varTab = varManager.Get(FeatAll);
+            Wait(varTab.funcLoadDataAsync(Filter(KeyNFeIn)));
+            Assert.Equal(1, varTab.funcGetTotalDocs());
+
+            varTab.funcSearchText("nada disso", true);
+            Assert.Equal(0, varTab.funcGetTotalDocs());
+            varTab.funcSearchText("4521 " + KeyNFeIn.Substring(0, 10), true);
+            Assert.Equal(1, varTab.funcGetTotalDocs());
+            varTab.funcSearchText("4521 " + KeyNFeIn.Substring(0, 10), false);
+            Assert.Equal(0, varTab.funcGetTotalDocs());
+            varTab.funcSearchText("", false);
+
+            Assert.True(Wait(varTab.funcSetTagAsync("T1", false, false)));
+            Assert.Equal("T1", new clsDataDoc().funcGetItemByKey(TestCompany.Cnpj, KeyNFeIn).Tag);
+            Assert.Equal("Conferido", Rows(varTab).Items[0].SubItems[8].Text);
+
+            Assert.True(WithDialog(() => varTab.funcSetDocNoteAsync(false, false), f =>
+            {
+                f.Controls.OfType<TextBox>().Single().Text = "Conferir o frete";
+                f.Controls.OfType<Panel>().Single().Controls.OfType<Button>().Single(b => b.Text == "Salvar").PerformClick();
+            }));
+            Assert.Equal("Conferir o frete", new clsDataDoc().funcGetItemByKey(TestCompany.Cnpj, KeyNFeIn).DocNote);
+            Assert.Equal("Conferir o frete", Rows(varTab).Items[0].SubItems[13].Text);
+
+            Assert.False(WithDialog(() => varTab.funcRemoveDocNoteAsync(false, false), f => f.Close()));
+            Assert.Equal("Conferir o frete", new clsDataDoc().funcGetItemByKey(TestCompany.Cnpj, KeyNFeIn).DocNote);
+
+            string varCsv = Path.GetTempFileName();
+            var varProgress = new List<decimal>();
+            Assert.False(Wait(clsScreenGeral.funcExportToCsvAsync(Rows(varTab), varProgress.Add, varCsv)).HasError);
+            string[] varLines = File.ReadAllLines(varCsv);
+            Assert.Equal(2, varLines.Length);
+            Assert.Contains("\"" + KeyNFeIn + "\"", varLines[1]);
+            Assert.Equal(100m, varProgress.Last());
+
+            string varXmlText = null;
+            WithDialog(async () => { await clsMonGeral.funcDocViewerAsync(null, Wait(varTab.funcGetDocListAsync(false, false, true)), false, true); return true; },
+                f => { varXmlText = f.Controls.OfType<TabControl>().Single().TabPages[1].Controls.OfType<TextBox>().Single().Text; f.Close(); });
+            Assert.Contains(KeyNFeIn, varXmlText);
+        });
+
+        [Fact]
+        public void ALockedFeatureShowsFourDocumentsAndAnOfferThatUnlocksNothing() => UiThread.Run(() =>
+        {
+            Prepare("LOCKED");
+            var varManager = new clsTabManager();
+            Wait(varManager.AddAsync(FeatAll).ContinueWith(t => true));
+            intDocTabData varTab = varManager.Get(FeatAll);
+            Wait(varTab.funcLoadDataAsync(Filter()));
+
+            Assert.True(varTab.IsLocked());
+            Assert.Equal(clsTabDocData.consLockedRows, varTab.funcGetTotalDocs());
+            Control varOffer = varTab.funcGetTabPage().Controls["pnMarket"];
+            Assert.True(varOffer.Visible);
+
+            Form varSales = null;
+            WithDialog(() => { ((Button)varOffer.Controls["btSalesAction"]).PerformClick(); return Task.FromResult(true); }, f => { varSales = f; f.Close(); });
+            UiThread.Until(() => varSales != null);
+            Assert.IsType<frmSalesPayed02>(varSales);
+            Wait(varTab.funcLoadDataAsync());
+            Assert.Equal(clsTabDocData.consLockedRows, varTab.funcGetTotalDocs());
+        });
+    }
+}
