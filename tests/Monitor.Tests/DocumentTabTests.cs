@@ -106,9 +106,19 @@ namespace Monitor.Tests
             Assert.Equal(new[] { "NFe" }, Rows(varTab).Items.Cast<ListViewItem>().Select(r => r.Text).Distinct());
             Wait(Filter().funcResetFilterAsync(varTree).ContinueWith(t => true));
 
+            // The audit filter counts the analyser's statuses of the documents in scope, and a
+            // checked status keeps only the documents that carry it.
+            new clsDataParameter().funcSet("BeginDate", "01/11/2026");
+            TreeNode varAudit = Wait(Filter().funcAddFilterByAuditAsync(new TreeNode { Name = "RootFilterByAudit" }));
+            TreeNode varCancelled = varAudit.Nodes["FilterByAudit-" + clsAbsAnalizer.consEVENT_DOCUMENT_CANCL];
+            Assert.Equal(clsAbsAnalizer.consEVENT_DOCUMENT_CANCL + " (1)", varCancelled.Text);
+            new clsDataParameter().funcSet(varCancelled.Name, "X");
+            Wait(varTab.funcLoadDataAsync(Filter()));
+            Assert.Equal(new[] { KeyNFeOut }, Rows(varTab).Items.Cast<ListViewItem>().Select(r => r.SubItems[11].Text));
+            new clsDataParameter().funcSet(varCancelled.Name, "");
+
             // A report feature lists only the documents the analyser marked with its statuses: the
             // cancelled NF-e of 08-evento-nfe-cancelamento.xml.
-            new clsDataParameter().funcSet("BeginDate", "01/11/2026");
             Wait(varManager.AddAsync(FeatCanc).ContinueWith(t => true));
             Wait(varManager.Get(FeatCanc).funcLoadDataAsync(Filter()));
             Assert.Equal(new[] { KeyNFeOut }, Rows(varManager.Get(FeatCanc)).Items.Cast<ListViewItem>().Select(r => r.SubItems[11].Text));

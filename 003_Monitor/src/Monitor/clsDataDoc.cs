@@ -228,35 +228,57 @@ namespace Monitor
         /// <summary>
         /// The documents a tab lists: those of the filter's companies, models and access keys whose date
         /// (the filter's DateType) lies in its range, and, for a report feature, that carry one of
-        /// its analyser statuses; newest first, at most pLimit (0 for no limit). Dates are kept as
+        /// its analyser statuses, as must the audit statuses checked in the tree; newest first, at most pLimit (0 for no limit). Dates are kept as
         /// yyyy.MM.dd, so the range is compared as text.
         /// </summary>
         public async Task<List<Document>> funcGetListByFilterAsync(clsDataFilter pclsDataFilter, List<string> pStatusList, int pLimit)
         {
             var varParam = new Dapper.DynamicParameters();
+            string varFilter = funcGetFilterSql(pclsDataFilter, pStatusList, varParam);
+            return await base.funcGetByFilter<Document>(varFilter, (pclsDataFilter.DateType == "DtEmi" ? "DtEmi" : "DtAut") + " DESC, Chave ASC", pLimit, 0, varParam);
+        }
+
+        /// <summary>
+        /// How many documents of the filter carry each analyser status: ObjectId the status,
+        /// QuantNum the documents.
+        /// </summary>
+        public async Task<List<clsObjData>> funcGetStatusTotalByFilterAsync(clsDataFilter pclsDataFilter)
+        {
+            var varParam = new Dapper.DynamicParameters();
+            string varFilter = funcGetFilterSql(pclsDataFilter, null, varParam);
+            string varFullSql = "Select Status as ObjectId, count(*) as QuantNum from DocStatus Where exists (Select 1 from Document Where Document.Filial = DocStatus.Filial and Document.Chave = DocStatus.Chave"
+                + (string.IsNullOrEmpty(varFilter) ? "" : " and " + varFilter) + ") Group By Status Order By Status";
+            return (await _clsDataBase.funcQueryAsync<clsObjData>(varFullSql, varParam)).ToList();
+        }
+
+        private string funcGetFilterSql(clsDataFilter pclsDataFilter, List<string> pStatusList, Dapper.DynamicParameters varParam)
+        {
             var varWhere = new List<string>();
             string varDateField = pclsDataFilter.DateType == "DtEmi" ? "DtEmi" : "DtAut";
             DateTime varDate;
             if (DateTime.TryParseExact(clsFunction.funcGetValue(pclsDataFilter.BeginDate, ""), "dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out varDate))
             {
-                varWhere.Add(varDateField + " >= @pBegin");
+                varWhere.Add("Document." + varDateField + " >= @pBegin");
                 varParam.Add("pBegin", varDate.ToString("yyyy.MM.dd"));
             }
             if (DateTime.TryParseExact(clsFunction.funcGetValue(pclsDataFilter.EndDate, ""), "dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out varDate))
             {
-                varWhere.Add(varDateField + " <= @pEnd");
+                varWhere.Add("Document." + varDateField + " <= @pEnd");
                 varParam.Add("pEnd", varDate.ToString("yyyy.MM.dd"));
             }
-            varWhere.Add(funcGetInFilter("Filial", "pFil", pclsDataFilter.FilialList.Select(r => r.CNPJ).ToList(), varParam));
-            varWhere.Add(funcGetInFilter("Chave", "pKey", pclsDataFilter.DocKeyList, varParam));
-            varWhere.Add(funcGetInFilter("Model", "pModel", pclsDataFilter.ModelList, varParam));
-            string varStatusIn = funcGetInFilter("DocStatus.Status", "pStatus", pStatusList, varParam);
-            if (!string.IsNullOrEmpty(varStatusIn))
-            {
-                varWhere.Add("exists (Select 1 from DocStatus Where DocStatus.Filial = Document.Filial and DocStatus.Chave = Document.Chave and " + varStatusIn + ")");
-            }
-            string varFilter = string.Join(" and ", varWhere.Where(r => !string.IsNullOrEmpty(r)));
-            return await base.funcGetByFilter<Document>(varFilter, varDateField + " DESC, Chave ASC", pLimit, 0, varParam);
+            varWhere.Add(funcGetInFilter("Document.Filial", "pFil", pclsDataFilter.FilialList.Select(r => r.CNPJ).ToList(), varParam));
+            varWhere.Add(funcGetInFilter("Document.Chave", "pKey", pclsDataFilter.DocKeyList, varParam));
+            varWhere.Add(funcGetInFilter("Document.Model", "pModel", pclsDataFilter.ModelList, varParam));
+            varWhere.Add(funcGetStatusFilter("pStatus", pStatusList, varParam));
+            varWhere.Add(funcGetStatusFilter("pAudit", pclsDataFilter.AuditStatusList, varParam));
+            return string.Join(" and ", varWhere.Where(r => !string.IsNullOrEmpty(r)));
+        }
+
+        /// <summary>The document carries one of the statuses; empty for none.</summary>
+        private static string funcGetStatusFilter(string pName, List<string> pStatusList, Dapper.DynamicParameters pParam)
+        {
+            string varStatusIn = funcGetInFilter("DocStatus.Status", pName, pStatusList, pParam);
+            return string.IsNullOrEmpty(varStatusIn) ? string.Empty : "exists (Select 1 from DocStatus Where DocStatus.Filial = Document.Filial and DocStatus.Chave = Document.Chave and " + varStatusIn + ")";
         }
 
         /// <summary>"pField in (@p0, @p1, ...)" with the values as parameters; empty for no value.</summary>

@@ -53,6 +53,9 @@ namespace Monitor
         /// <summary>The models (e.g. "55") checked under the document filter of the feature tree; none limits nothing.</summary>
         public List<string> ModelList { get; } = new List<string>();
 
+        /// <summary>The analyser statuses checked under the audit filter of the feature tree; none limits nothing.</summary>
+        public List<string> AuditStatusList { get; } = new List<string>();
+
         /// <summary>The document filter's nodes: "FilterByDocFisc-" + the model, and the text shown.</summary>
         private static readonly Dictionary<string, string> _ModelFilterList = new Dictionary<string, string>
         {
@@ -84,6 +87,8 @@ namespace Monitor
             PageSize = varScope.PageSize.ToString();
             DateType = clsFunction.funcGetValue(await varclsDataParam.funcGetAsync("DateType"), "");
             if (DateType != "DtEmi") { DateType = "DtAut"; }
+            AuditStatusList.Clear();
+            AuditStatusList.AddRange(await Task.Run(() => varclsDataParam.funcGetList().Where(r => r.Code.StartsWith("FilterByAudit-") && clsFunction.funcConvStrToBool(r.Value)).Select(r => r.Code.Substring(14)).ToList()));
             ModelList.Clear();
             foreach (string varModel in _ModelFilterList.Keys)
             {
@@ -142,7 +147,8 @@ namespace Monitor
         /// <summary>
         /// Builds the feature tree: "RootReports" with each report feature of the catalogue (its
         /// node named by the FeatExtId, as clsFeatureService makes it), and "RootFilterBy" with the
-        /// document filter, a node per model checked as the parameters keep it.
+        /// document filter, a node per model checked as the parameters keep it, and the audit
+        /// filter "RootFilterByAudit", which funcAddFilterByAuditAsync fills.
         /// </summary>
         public async Task<TreeView> funcCreateAsync(TreeView pTreeView)
         {
@@ -165,6 +171,7 @@ namespace Monitor
             pTreeView.Nodes.Clear();
             pTreeView.Nodes.Add(varRootReports);
             pTreeView.Nodes.Add(varRootFilterBy);
+            pTreeView.Nodes.Add(await funcAddFilterByAuditAsync(new TreeNode("Auditoria fiscal") { Name = "RootFilterByAudit" }));
             pTreeView.ExpandAll();
             pTreeView.EndUpdate();
             return pTreeView;
@@ -185,6 +192,23 @@ namespace Monitor
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// The audit filter made again for this filter: a node per analyser status its documents
+        /// carry, with how many they are, checked as the parameters keep it ("FilterByAudit-" +
+        /// the status).
+        /// </summary>
+        public async Task<TreeNode> funcAddFilterByAuditAsync(TreeNode pRootNode)
+        {
+            TreeNode varRoot = new TreeNode(pRootNode.Text) { Name = pRootNode.Name, Tag = pRootNode.Tag };
+            foreach (clsObjData varStatus in await new clsDataDoc().funcGetStatusTotalByFilterAsync(this))
+            {
+                string varName = "FilterByAudit-" + varStatus.ObjectId;
+                varRoot.Nodes.Add(new TreeNode(string.Format("{0} ({1})", varStatus.ObjectId, varStatus.QuantNum)) { Name = varName, Tag = varName, Checked = AuditStatusList.Contains(varStatus.ObjectId) });
+            }
+            if (pRootNode.IsExpanded) { varRoot.Expand(); }
+            return varRoot;
         }
     }
 }

@@ -130,5 +130,19 @@ namespace screen.fiscal.io
             }
             return varclsReturn;
         }
+
+        /// <summary>
+        /// Sends the user's wish to talk to sales about the feature to the vendor, as a lead; the
+        /// button waits meanwhile and stays off once the lead is taken.
+        /// </summary>
+        public static async Task<bool> funcSalesContactAsync(Form pOwner, Button pButton, string pFeatExtId)
+        {
+            pButton.Enabled = false;
+            clsReturn varReturn = await new srv.fiscal.io.clsMktBannerService().funcRegisterLeadAsync(string.Empty, pFeatExtId, pOwner.Text, "Contato com vendas");
+            bool varDone = !varReturn.HasError && !varReturn.HasWarning;
+            pButton.Enabled = !varDone;
+            MessageBox.Show(pOwner, varDone ? "Recebemos seu pedido. Nossa equipe entrará em contato." : "Não foi possível enviar seu pedido agora. Tente novamente mais tarde.", "Fiscal.io Monitor", MessageBoxButtons.OK, varDone ? MessageBoxIcon.Information : MessageBoxIcon.Warning);
+            return varDone;
+        }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using Monitor;
 
@@ -55,6 +56,47 @@ namespace srv.fiscal.io
             if (!clsFunction.IsEmpty(pSource)) varQuery += "&utm_medium=" + Uri.EscapeDataString(pSource.Trim());
             if (!clsFunction.IsEmpty(pCampaign)) varQuery += "&utm_campaign=" + Uri.EscapeDataString(pCampaign.Trim());
             return varBase + (varBase.Contains("?") ? "&" : "?") + varQuery + varFragment;
+        }
+
+        /// <summary>
+        /// Opens the vendor page kept in the registry setting of that name (e.g. "HelpCenterUrl");
+        /// with no address set, nothing opens.
+        /// </summary>
+        private static bool funcOpenSetting(string pSetting, string pCampaign, IWin32Window pOwner = null, string pSuffix = "")
+        {
+            string varUrl = clsFunction.funcGetRegisterValue(pSetting);
+            return !clsFunction.IsEmpty(varUrl) && funcOpenUrl(varUrl + pSuffix, pCampaign, pOwner, "monitor");
+        }
+
+        public static Task<bool> funcCallProductPricePageAsync(IWin32Window pOwner)
+        {
+            return Task.FromResult(funcOpenSetting("HelpPriceUrl", "product_price", pOwner));
+        }
+
+        public static Task<bool> funcCallHelpCenterAsync()
+        {
+            return Task.FromResult(funcOpenSetting("HelpCenterUrl", "help_center"));
+        }
+
+        public static Task<bool> funcCallChatWebPageAsync()
+        {
+            return Task.FromResult(funcOpenSetting("HelpChatUrl", "help_chat"));
+        }
+
+        public static bool funcCallYoutubeChannel()
+        {
+            return funcOpenSetting("HelpVideoUrl", "help_videos");
+        }
+
+        /// <summary>The notes of the version, its number after the setting's address.</summary>
+        public static Task<bool> funcCallVersionControlAsync(string pVersion)
+        {
+            return Task.FromResult(funcOpenSetting("HelpVersionUrl", "version_control", null, Uri.EscapeDataString(clsFunction.funcGetValue(pVersion))));
+        }
+
+        public static bool funcCallExtendTrial()
+        {
+            return funcOpenSetting("HelpTrialUrl", "extend_trial");
         }
     }
 }
