@@ -12,9 +12,12 @@ namespace Monitor
     public static class clsFunction
     {
         /// <summary>Indexes of the feature images in the main form's image library.</summary>
+        public const int icon_default = 0;
         public const int icon_free = 1;
         public const int icon_payed = 2;
         public const int icon_locked = 3;
+        public const int icon_locker = 3;
+        public const int icon_selected = 4;
         public static string funcFixFilePath(string FilePath)
         {
             // Each Replace is one left-to-right pass, so three backslashes become two and four

@@ -98,6 +98,12 @@ namespace Monitor.Tests
             Wait(varTab.funcLoadDataAsync(Filter()));
             Assert.All(Rows(varTab).Items.Cast<ListViewItem>(), r => Assert.StartsWith("352612", r.SubItems[11].Text));
 
+            // The grouping chosen in the tree heads each group with its value and count.
+            new clsDataParameter().funcSet("GroupByPartner", "X");
+            Wait(varTab.funcLoadDataAsync(Filter()));
+            Assert.Contains("12345678000195 EMPRESA TESTE LTDA (2)", Rows(varTab).Groups.Cast<ListViewGroup>().Select(r => r.Header));
+            new clsDataParameter().funcSet("GroupByPartner", "");
+
             // The document filter of the feature tree keeps the models checked there.
             var varTree = Wait(Filter().funcCreateAsync(new TreeView()));
             Assert.Contains(FeatCanc, varTree.Nodes["RootReports"].Nodes.Cast<TreeNode>().Select(r => r.Name));

@@ -56,6 +56,28 @@ namespace Monitor
         /// <summary>The analyser statuses checked under the audit filter of the feature tree; none limits nothing.</summary>
         public List<string> AuditStatusList { get; } = new List<string>();
 
+        /// <summary>
+        /// How the documents are grouped: the node chosen under "RootGroupBy" of the feature tree
+        /// (a group-by feature, or one of the free groupings), kept as a parameter of its name.
+        /// With none chosen, GroupByDisable.
+        /// </summary>
+        public bool GroupByFilial { get; set; }
+        public bool GroupByModel { get; set; }
+        public bool GroupByNatOper { get; set; }
+        public bool GroupByCFOP { get; set; }
+        public bool GroupByTpDoc { get; set; }
+        public bool GroupByPartner { get; set; }
+        public bool GroupByDate { get; set; }
+        public bool GroupByYearMonth { get; set; }
+        public bool GroupByState { get; set; }
+        public bool GroupByDisable => !(GroupByFilial || GroupByModel || GroupByNatOper || GroupByCFOP || GroupByTpDoc || GroupByPartner || GroupByDate || GroupByYearMonth || GroupByState);
+
+        /// <summary>The free groupings of the tree: node name and text.</summary>
+        private static readonly Dictionary<string, string> _GroupByFreeList = new Dictionary<string, string>
+        {
+            { "GroupByPartner", "Emitente" }, { "GroupByDate", "Data" }, { "GroupByYearMonth", "Ano e mês" }, { "GroupByState", "Estado" }
+        };
+
         /// <summary>The document filter's nodes: "FilterByDocFisc-" + the model, and the text shown.</summary>
         private static readonly Dictionary<string, string> _ModelFilterList = new Dictionary<string, string>
         {
@@ -87,6 +109,15 @@ namespace Monitor
             PageSize = varScope.PageSize.ToString();
             DateType = clsFunction.funcGetValue(await varclsDataParam.funcGetAsync("DateType"), "");
             if (DateType != "DtEmi") { DateType = "DtAut"; }
+            GroupByFilial = clsFunction.funcConvStrToBool(await varclsDataParam.funcGetAsync(clsFeatureService.consGroupByFilialKey));
+            GroupByModel = clsFunction.funcConvStrToBool(await varclsDataParam.funcGetAsync(clsFeatureService.consGroupByModelKey));
+            GroupByNatOper = clsFunction.funcConvStrToBool(await varclsDataParam.funcGetAsync(clsFeatureService.consGroupByNatOperKey));
+            GroupByCFOP = clsFunction.funcConvStrToBool(await varclsDataParam.funcGetAsync(clsFeatureService.consGroupByCFOP));
+            GroupByTpDoc = clsFunction.funcConvStrToBool(await varclsDataParam.funcGetAsync(clsFeatureService.consGroupByTpDocKey));
+            GroupByPartner = clsFunction.funcConvStrToBool(await varclsDataParam.funcGetAsync("GroupByPartner"));
+            GroupByDate = clsFunction.funcConvStrToBool(await varclsDataParam.funcGetAsync("GroupByDate"));
+            GroupByYearMonth = clsFunction.funcConvStrToBool(await varclsDataParam.funcGetAsync("GroupByYearMonth"));
+            GroupByState = clsFunction.funcConvStrToBool(await varclsDataParam.funcGetAsync("GroupByState"));
             AuditStatusList.Clear();
             AuditStatusList.AddRange(await Task.Run(() => varclsDataParam.funcGetList().Where(r => r.Code.StartsWith("FilterByAudit-") && clsFunction.funcConvStrToBool(r.Value)).Select(r => r.Code.Substring(14)).ToList()));
             ModelList.Clear();
@@ -146,7 +177,9 @@ namespace Monitor
 
         /// <summary>
         /// Builds the feature tree: "RootReports" with each report feature of the catalogue (its
-        /// node named by the FeatExtId, as clsFeatureService makes it), and "RootFilterBy" with the
+        /// node named by the FeatExtId, as clsFeatureService makes it), "RootGroupBy" with the
+        /// group-by features of the catalogue and the free groupings, the chosen one marked, and
+        /// "RootFilterBy" with the
         /// document filter, a node per model checked as the parameters keep it, and the audit
         /// filter "RootFilterByAudit", which funcAddFilterByAuditAsync fills.
         /// </summary>
@@ -154,6 +187,9 @@ namespace Monitor
         {
             clsFeatureService varclsFeatService = new clsFeatureService();
             List<TreeNode> varReportList = await Task.Run(() => _ReportStatusList.Keys.Select(varclsFeatService.funcGetNode).Where(r => r != null).ToList());
+            string[] varGroupByFeatList = { clsFeatureService.consGroupByFilialKey, clsFeatureService.consGroupByModelKey, clsFeatureService.consGroupByNatOperKey, clsFeatureService.consGroupByCFOP, clsFeatureService.consGroupByTpDocKey };
+            List<TreeNode> varGroupByList = await Task.Run(() => varGroupByFeatList.Select(varclsFeatService.funcGetNode).Where(r => r != null).ToList());
+            varGroupByList.AddRange(_GroupByFreeList.Select(r => new TreeNode(r.Value) { Name = r.Key, Tag = "FREE" }));
             clsDataParameter varclsDataParam = new clsDataParameter();
             TreeNode varRootReports = new TreeNode("Relatórios") { Name = "RootReports" };
             varRootReports.Nodes.AddRange(varReportList.ToArray());
@@ -164,12 +200,23 @@ namespace Monitor
                 varDocFisc.Nodes.Add(new TreeNode(varModel.Value) { Name = varName, Tag = varName, Checked = clsFunction.funcConvStrToBool(await varclsDataParam.funcGetAsync(varName)) });
             }
             varDocFisc.Checked = varDocFisc.Nodes.Cast<TreeNode>().All(r => r.Checked);
+            TreeNode varRootGroupBy = new TreeNode("Agrupar por") { Name = "RootGroupBy" };
+            foreach (TreeNode varNode in varGroupByList)
+            {
+                if (clsFunction.funcConvStrToBool(await varclsDataParam.funcGetAsync(varNode.Name)))
+                {
+                    varNode.ImageIndex = varNode.SelectedImageIndex = clsFunction.icon_selected;
+                    varNode.NodeFont = new System.Drawing.Font(pTreeView.Font, System.Drawing.FontStyle.Bold);
+                }
+                varRootGroupBy.Nodes.Add(varNode);
+            }
             TreeNode varRootFilterBy = new TreeNode("Filtros") { Name = "RootFilterBy" };
             varRootFilterBy.Nodes.Add(varDocFisc);
 
             pTreeView.BeginUpdate();
             pTreeView.Nodes.Clear();
             pTreeView.Nodes.Add(varRootReports);
+            pTreeView.Nodes.Add(varRootGroupBy);
             pTreeView.Nodes.Add(varRootFilterBy);
             pTreeView.Nodes.Add(await funcAddFilterByAuditAsync(new TreeNode("Auditoria fiscal") { Name = "RootFilterByAudit" }));
             pTreeView.ExpandAll();

@@ -111,13 +111,23 @@ namespace Monitor
             return varclsReturn;
         }
 
+        /// <summary>
+        /// Lists the documents, in groups when the filter groups them (a locked tab never does):
+        /// each group headed by its value and how many documents it holds.
+        /// </summary>
         private void funcShowList(List<Document> pDocList)
         {
             lsvDocs.BeginUpdate();
             lsvDocs.Items.Clear();
-            foreach (Document varDoc in pDocList)
+            lsvDocs.Groups.Clear();
+            lsvDocs.ShowGroups = !_IsLocked && _clsDataFilter != null && !_clsDataFilter.GroupByDisable;
+            foreach (IGrouping<string, Document> varGroup in pDocList.GroupBy(r => lsvDocs.ShowGroups ? funcGetGroupKey(r) : string.Empty))
             {
-                lsvDocs.Items.Add(funcFillItem(new ListViewItem(), varDoc));
+                ListViewGroup varListGroup = lsvDocs.ShowGroups ? lsvDocs.Groups.Add(varGroup.Key, string.Format("{0} ({1})", varGroup.Key, varGroup.Count())) : null;
+                foreach (Document varDoc in varGroup)
+                {
+                    lsvDocs.Items.Add(funcFillItem(new ListViewItem { Group = varListGroup }, varDoc));
+                }
             }
             lsvDocs.EndUpdate();
             EventTabManager?.Invoke(this, new EventTabManagerEventArgs { TotalQuant = funcGetTotalDocs(), TotalValue = funcGetTotalValue() });
@@ -143,6 +153,21 @@ namespace Monitor
             pItem.SubItems[8].BackColor = clsFunction.IsEmpty(varColor) ? lsvDocs.BackColor : ColorTranslator.FromHtml(varColor);
             pItem.Tag = pDoc;
             return pItem;
+        }
+
+        /// <summary>The value the filter groups the document by.</summary>
+        private string funcGetGroupKey(Document pDoc)
+        {
+            string varDate = funcGetDateText(_clsDataFilter.DateType == "DtEmi" ? pDoc.DtEmi : pDoc.DtAut);
+            if (_clsDataFilter.GroupByFilial) { return pDoc.Filial; }
+            if (_clsDataFilter.GroupByModel) { return clsFunction.funcGetDocType(pDoc.Model); }
+            if (_clsDataFilter.GroupByNatOper) { return pDoc.NatOper; }
+            if (_clsDataFilter.GroupByCFOP) { return pDoc.CFOPList; }
+            if (_clsDataFilter.GroupByTpDoc) { return pDoc.TpDoc; }
+            if (_clsDataFilter.GroupByPartner) { return pDoc.EmitID + " " + pDoc.EmitNome; }
+            if (_clsDataFilter.GroupByYearMonth) { return clsFunction.funcGetValue(varDate).Length == 10 ? varDate.Substring(6) + "/" + varDate.Substring(3, 2) : varDate; }
+            if (_clsDataFilter.GroupByState) { return pDoc.cUF; }
+            return varDate;
         }
 
         /// <summary>Dates are kept as yyyy.MM.dd and shown as dd/MM/yyyy.</summary>
