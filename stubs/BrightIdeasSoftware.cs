@@ -463,6 +463,14 @@ namespace BrightIdeasSoftware
             EndUpdate();
         }
 
+        /// <summary>Sorts the rows by the column in the order given (None keeps them as set) and builds the list again.</summary>
+        public void Sort(OLVColumn columnToSort, SortOrder order)
+        {
+            _SortColumn = columnToSort;
+            _SortOrder = order;
+            BuildList();
+        }
+
         protected override void OnColumnClick(ColumnClickEventArgs e)
         {
             base.OnColumnClick(e);

@@ -175,6 +175,21 @@ namespace Monitor
             return string.Equals(funcGetValue(pValue1), funcGetValue(pValue2), ignoreCase ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal);
         }
         /// <summary>
+        /// Gives a list's columns the width and place the user left them with: the registry
+        /// settings "form-list-IndexN" and "form-list-OrderN" of column N.
+        /// </summary>
+        public static void funcSetColumnsConfiguration(System.Windows.Forms.Form pForm, System.Windows.Forms.ListView pListView)
+        {
+            foreach (System.Windows.Forms.ColumnHeader varColumn in pListView.Columns)
+            {
+                string varKey = pForm.Name + "-" + pListView.Name + "-";
+                int varWidth = funcConvStrToInt(funcGetRegisterValue(varKey + "Index" + varColumn.Index));
+                if (varWidth > 0) { varColumn.Width = varWidth; }
+                string varOrder = funcGetRegisterValue(varKey + "Order" + varColumn.Index);
+                if (!IsEmpty(varOrder)) { varColumn.DisplayIndex = Math.Min(Math.Max(funcConvStrToInt(varOrder), 0), pListView.Columns.Count - 1); }
+            }
+        }
+        /// <summary>
         /// Whether the text holds the part (either part, for two); no text holds nothing.
         /// </summary>
         public static bool Contains(string pValue, string pPart, bool pIgnoreCase = false)

@@ -100,27 +100,66 @@ namespace screen.fiscal.io
         /// between fields, UTF-8). With no file name it asks where; a cancelled question writes
         /// nothing. The progress goes from 0 to 100.
         /// </summary>
-        public static async Task<clsReturn> funcExportToCsvAsync(ListView pListView, Action<decimal> onProgressChange, string pFileName = null)
+        public static Task<clsReturn> funcExportToCsvAsync(ListView pListView, Action<decimal> onProgressChange, string pFileName = null)
+        {
+            List<string[]> varRowList = new List<string[]> { pListView.Columns.Cast<ColumnHeader>().Select(r => r.Text).ToArray() };
+            varRowList.AddRange(pListView.Items.Cast<ListViewItem>().Select(r => r.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(c => c.Text).ToArray()));
+            return funcWriteCsvAsync(pListView, varRowList, onProgressChange, pFileName);
+        }
+
+        /// <summary>The rows of the object list as its visible columns show them, to a CSV file (see funcExportToCsvAsync).</summary>
+        public static Task<clsReturn> funcExportDocToExcelAsync<T>(BrightIdeasSoftware.ObjectListView pListView, Action<decimal> onProgressChange, string pFileName = null)
+        {
+            List<BrightIdeasSoftware.OLVColumn> varColumnList = pListView.Columns.OfType<BrightIdeasSoftware.OLVColumn>().OrderBy(r => r.DisplayIndex).ToList();
+            List<string[]> varRowList = new List<string[]> { varColumnList.Select(r => r.Text).ToArray() };
+            varRowList.AddRange(pListView.FilteredObjects.OfType<T>().Select(o => varColumnList.Select(c => c.GetStringValue(o)).ToArray()));
+            return funcWriteCsvAsync(pListView, varRowList, onProgressChange, pFileName);
+        }
+
+        /// <summary>
+        /// The tree's rows down to pLevel levels (1 the roots alone), each row's first column
+        /// indented by its level, to a CSV file (see funcExportToCsvAsync).
+        /// </summary>
+        public static Task<clsReturn> funcExportDocTreeToExcelAsync<T>(BrightIdeasSoftware.TreeListView pTreeView, int pLevel, string pFileName = null)
+        {
+            List<BrightIdeasSoftware.OLVColumn> varColumnList = pTreeView.Columns.OfType<BrightIdeasSoftware.OLVColumn>().OrderBy(r => r.DisplayIndex).ToList();
+            List<string[]> varRowList = new List<string[]> { varColumnList.Select(r => r.Text).ToArray() };
+            void funcAdd(object pModel, int pDepth)
+            {
+                if (!(pModel is T) || pDepth >= pLevel) { return; }
+                varRowList.Add(varColumnList.Select((c, i) => (i == 0 ? new string(' ', pDepth * 2) : string.Empty) + c.GetStringValue(pModel)).ToArray());
+                if (pTreeView.CanExpandGetter == null || pTreeView.ChildrenGetter == null || !pTreeView.CanExpandGetter(pModel)) { return; }
+                foreach (object varChild in pTreeView.ChildrenGetter(pModel) ?? new object[0])
+                {
+                    funcAdd(varChild, pDepth + 1);
+                }
+            }
+            foreach (object varRoot in pTreeView.Roots)
+            {
+                funcAdd(varRoot, 0);
+            }
+            return funcWriteCsvAsync(pTreeView, varRowList, null, pFileName);
+        }
+
+        private static async Task<clsReturn> funcWriteCsvAsync(Control pOwner, List<string[]> pRowList, Action<decimal> onProgressChange, string pFileName)
         {
             clsReturn varclsReturn = new clsReturn();
             if (string.IsNullOrEmpty(pFileName))
             {
                 using (SaveFileDialog varDialog = new SaveFileDialog { Filter = "CSV (*.csv)|*.csv", FileName = "documentos.csv" })
                 {
-                    if (varDialog.ShowDialog(pListView.FindForm()) != DialogResult.OK) { return varclsReturn; }
+                    if (varDialog.ShowDialog(pOwner.FindForm()) != DialogResult.OK) { return varclsReturn; }
                     pFileName = varDialog.FileName;
                 }
             }
-            List<string[]> varRowList = new List<string[]> { pListView.Columns.Cast<ColumnHeader>().Select(r => r.Text).ToArray() };
-            varRowList.AddRange(pListView.Items.Cast<ListViewItem>().Select(r => r.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(c => c.Text).ToArray()));
             try
             {
                 using (StreamWriter varWriter = new StreamWriter(pFileName, false, new UTF8Encoding(true)))
                 {
-                    for (int i = 0; i < varRowList.Count; i++)
+                    for (int i = 0; i < pRowList.Count; i++)
                     {
-                        await varWriter.WriteLineAsync(string.Join(";", varRowList[i].Select(r => "\"" + (r ?? string.Empty).Replace("\"", "\"\"") + "\"")));
-                        onProgressChange?.Invoke(Math.Round(100m * (i + 1) / varRowList.Count, 2));
+                        await varWriter.WriteLineAsync(string.Join(";", pRowList[i].Select(r => "\"" + (r ?? string.Empty).Replace("\"", "\"\"") + "\"")));
+                        onProgressChange?.Invoke(Math.Round(100m * (i + 1) / pRowList.Count, 2));
                     }
                 }
             }
@@ -129,6 +168,49 @@ namespace screen.fiscal.io
                 varclsReturn.AddException(ex);
             }
             return varclsReturn;
+        }
+
+        /// <summary>The name a column's settings are kept under: its own name, else its aspect.</summary>
+        public static string funcGetColumnName(BrightIdeasSoftware.OLVColumn pColumn)
+        {
+            return pColumn == null ? string.Empty : clsFunction.funcGetValue(pColumn.Name, clsFunction.funcGetValue(pColumn.AspectName));
+        }
+
+        /// <summary>
+        /// Gives the list's columns the width, visibility and place the user left them with: the
+        /// registry settings "form-list-column-Width", "-Hidden" ("X") and "-Order".
+        /// </summary>
+        public static void funcSetColumnsObjectListView(Form pForm, BrightIdeasSoftware.ObjectListView pListView)
+        {
+            Dictionary<BrightIdeasSoftware.OLVColumn, int> varOrderList = new Dictionary<BrightIdeasSoftware.OLVColumn, int>();
+            foreach (BrightIdeasSoftware.OLVColumn varColumn in pListView.AllColumns)
+            {
+                string varName = funcGetColumnName(varColumn);
+                if (clsFunction.IsEmpty(varName)) { continue; }
+                string varKey = pForm.Name + "-" + pListView.Name + "-" + varName;
+                int varWidth = clsFunction.funcConvStrToInt(clsFunction.funcGetRegisterValue(varKey + "-Width"));
+                if (varWidth > 0) { varColumn.Width = varWidth; }
+                varColumn.IsVisible = !clsFunction.funcConvStrToBool(clsFunction.funcGetRegisterValue(varKey + "-Hidden"));
+                string varOrder = clsFunction.funcGetRegisterValue(varKey + "-Order");
+                if (!clsFunction.IsEmpty(varOrder)) { varOrderList[varColumn] = clsFunction.funcConvStrToInt(varOrder); }
+            }
+            pListView.RebuildColumns();
+            foreach (KeyValuePair<BrightIdeasSoftware.OLVColumn, int> varOrder in varOrderList.OrderBy(r => r.Value))
+            {
+                if (varOrder.Key.IsVisible) { varOrder.Key.DisplayIndex = Math.Min(Math.Max(varOrder.Value, 0), pListView.Columns.Count - 1); }
+            }
+        }
+
+        /// <summary>
+        /// Sorts the list by the column, grouped by it; with no column, by the default column and
+        /// order, ungrouped. The list is built again so it is never left blank.
+        /// </summary>
+        public static BrightIdeasSoftware.ObjectListView funcSetLsvSortGroup(Form pForm, BrightIdeasSoftware.ObjectListView pListView, BrightIdeasSoftware.OLVColumn pColumn, SortOrder pOrder, BrightIdeasSoftware.OLVColumn pDefaultColumn, SortOrder pDefaultOrder)
+        {
+            pListView.ShowGroups = pColumn != null;
+            pListView.Sort(pColumn ?? pDefaultColumn, pColumn == null ? pDefaultOrder : pOrder);
+            pListView.BuildGroups();
+            return pListView;
         }
 
         /// <summary>
