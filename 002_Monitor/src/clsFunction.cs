@@ -190,6 +190,22 @@ namespace Monitor
             }
         }
         /// <summary>
+        /// A list's rows: all of them (pAllItems, or when neither selected nor checked rows are
+        /// asked for), else the selected (pFocused) and the checked (pChecked) ones, each once.
+        /// </summary>
+        public static List<System.Windows.Forms.ListViewItem> funcGetListViewItens(System.Windows.Forms.ListView pListView, bool pAllItems, bool pFocused, bool pChecked)
+        {
+            bool varAll = pAllItems || (!pFocused && !pChecked);
+            return pListView.Items.Cast<System.Windows.Forms.ListViewItem>().Where(r => varAll || (pFocused && r.Selected) || (pChecked && r.Checked)).ToList();
+        }
+        /// <summary>
+        /// A tree node with its name, text and tag.
+        /// </summary>
+        public static System.Windows.Forms.TreeNode funcGetDefaultNode(string pName, string pText, object pTag = null)
+        {
+            return new System.Windows.Forms.TreeNode(pText) { Name = pName, Tag = pTag };
+        }
+        /// <summary>
         /// Whether the text holds the part (either part, for two); no text holds nothing.
         /// </summary>
         public static bool Contains(string pValue, string pPart, bool pIgnoreCase = false)

@@ -197,13 +197,10 @@ namespace Monitor
             }).ToList());
         }
 
-        /// <summary>
-        /// The rows chosen: the selected ones (pFocused) and the checked ones (pChecked), each
-        /// once; with neither asked, every row.
-        /// </summary>
+        /// <summary>The rows chosen: the selected and the checked ones; with neither asked, every row.</summary>
         private List<ListViewItem> funcGetObjList(bool pFocused, bool pChecked)
         {
-            return lsvDocs.Items.Cast<ListViewItem>().Where(r => (!pFocused && !pChecked) || (pFocused && r.Selected) || (pChecked && r.Checked)).ToList();
+            return clsFunction.funcGetListViewItens(lsvDocs, false, pFocused, pChecked);
         }
 
         public async Task<List<Document>> funcGetDocListAsync(bool pFocused, bool pChecked, bool pSyncFromDbaFirst)

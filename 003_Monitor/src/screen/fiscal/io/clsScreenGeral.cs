@@ -226,5 +226,23 @@ namespace screen.fiscal.io
             MessageBox.Show(pOwner, varDone ? "Recebemos seu pedido. Nossa equipe entrará em contato." : "Não foi possível enviar seu pedido agora. Tente novamente mais tarde.", "Fiscal.io Monitor", MessageBoxButtons.OK, varDone ? MessageBoxIcon.Information : MessageBoxIcon.Warning);
             return varDone;
         }
+
+        /// <summary>Whether a dialog is open, so nothing else should pop up now.</summary>
+        public static bool funcHasFormOpenAsModal()
+        {
+            return Application.OpenForms.Cast<Form>().Any(r => r.Modal && r.Visible);
+        }
+
+        /// <summary>Whether the plan holds the NFS-e documents (the scan of incoming NFS-e).</summary>
+        public static async Task<bool> funcHasNFSeNacionalFeatureAsync()
+        {
+            return !clsFunction.Contains(await new clsFeatureService().funcGetFeatTypeAsync(clsFeatureService.consFeatScanDocNFSeIn), "LOCK");
+        }
+
+        /// <summary>Whether the plan holds the LPCO control of the exports.</summary>
+        public static async Task<bool> funcHasLpcoControlFeatureAsync()
+        {
+            return !clsFunction.Contains(await new clsFeatureService().funcGetFeatTypeAsync(clsFeatureService.consReportExpLpcoControl), "LOCK");
+        }
     }
 }
