@@ -183,7 +183,7 @@ namespace Monitor
         /// document filter, a node per model checked as the parameters keep it, and the audit
         /// filter "RootFilterByAudit", which funcAddFilterByAuditAsync fills.
         /// </summary>
-        public async Task<TreeView> funcCreateAsync(TreeView pTreeView)
+        public async Task<T> funcCreateAsync<T>(T pTreeView) where T : TreeView
         {
             clsFeatureService varclsFeatService = new clsFeatureService();
             List<TreeNode> varReportList = await Task.Run(() => _ReportStatusList.Keys.Select(varclsFeatService.funcGetNode).Where(r => r != null).ToList());

@@ -118,7 +118,7 @@ namespace Monitor
                 }
                 if (pShowXML || pShowEDI || !varPdfShown)
                 {
-                    using (frmDocViewer varForm = new frmDocViewer(varDoc, varXml))
+                    using (screen.fiscal.io.frmDocViewer varForm = new screen.fiscal.io.frmDocViewer(varDoc, varXml))
                     {
                         varForm.ShowDialog(pOwner);
                     }

@@ -205,7 +205,7 @@ namespace screen.fiscal.io
         /// Sorts the list by the column, grouped by it; with no column, by the default column and
         /// order, ungrouped. The list is built again so it is never left blank.
         /// </summary>
-        public static BrightIdeasSoftware.ObjectListView funcSetLsvSortGroup(Form pForm, BrightIdeasSoftware.ObjectListView pListView, BrightIdeasSoftware.OLVColumn pColumn, SortOrder pOrder, BrightIdeasSoftware.OLVColumn pDefaultColumn, SortOrder pDefaultOrder)
+        public static T funcSetLsvSortGroup<T>(Form pForm, T pListView, BrightIdeasSoftware.OLVColumn pColumn, SortOrder pOrder, BrightIdeasSoftware.OLVColumn pDefaultColumn, SortOrder pDefaultOrder) where T : BrightIdeasSoftware.ObjectListView
         {
             pListView.ShowGroups = pColumn != null;
             pListView.Sort(pColumn ?? pDefaultColumn, pColumn == null ? pDefaultOrder : pOrder);

@@ -2,8 +2,9 @@ using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
 using System.Xml;
+using Monitor;
 
-namespace Monitor
+namespace screen.fiscal.io
 {
     /// <summary>
     /// A document's stored data, field by field, and its XML as kept (empty when only the summary
