@@ -134,6 +134,39 @@ namespace Monitor.Tests
         }
 
         [Fact]
+        public void InvoiceTabsListTheInstallationsInvoicesAndTheLockerOnlyThoseOverdue()
+        {
+            UiThread.Run(() =>
+            {
+                try
+                {
+                    using (VendorApiServer varServer = StartVendor(out string varInsId))
+                    {
+                        string Day(int pDays) => DateTime.Today.AddDays(pDays).ToString("yyyy-MM-dd");
+                        varServer.AddInvoice(varInsId, new InvoiceRecord { InvId = "F1", InvNumber = "1", InvIssueDate = Day(-2), InvDueDate = Day(8), InvValue = 99.9m, InvStatus = "OPEN" });
+                        varServer.AddInvoice(varInsId, new InvoiceRecord { InvId = "F2", InvNumber = "2", InvIssueDate = Day(-40), InvDueDate = Day(-5), InvValue = 99.9m, InvStatus = "OPEN" });
+                        varServer.AddInvoice(varInsId, new InvoiceRecord { InvId = "F3", InvNumber = "3", InvIssueDate = Day(-70), InvDueDate = Day(-35), InvValue = 99.9m, InvStatus = "PAID" });
+                        var varManager = new clsTabManager();
+                        string[] Numbers(string pTabName)
+                        {
+                            var varAdd = varManager.AddAsync(pTabName);
+                            UiThread.Until(() => varAdd.IsCompleted);
+                            var varLoad = varManager.Get(pTabName).funcLoadDataAsync();
+                            UiThread.Until(() => varLoad.IsCompleted);
+                            return ((ListView)varManager.Get(pTabName).funcGetTabPage().Controls["lsvData"]).Items.Cast<ListViewItem>().Select(r => r.Text).OrderBy(r => r).ToArray();
+                        }
+                        Assert.Equal(new[] { "1", "2", "3" }, Numbers("TabInvoice"));
+                        Assert.Equal(new[] { "2" }, Numbers("TabInvLocker"));
+                    }
+                }
+                finally
+                {
+                    ResetSettings();
+                }
+            });
+        }
+
+        [Fact]
         public void InvoicePanelsOfferOpenInvoicesUntilThePanelCoveredThem()
         {
             UiThread.Run(() =>

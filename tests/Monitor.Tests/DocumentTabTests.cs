@@ -222,5 +222,24 @@ namespace Monitor.Tests
             Wait(varTab.funcLoadDataAsync());
             Assert.Equal(clsTabDocData.consLockedRows, varTab.funcGetTotalDocs());
         });
+
+        [Fact]
+        public void NamedTabsListTheCompaniesPartnersAndTasks() => UiThread.Run(() =>
+        {
+            Prepare();
+            new clsDataTaskAction().funcInsert(new TaskAction { Action = "SENDER", DocType = "NFe", DocKey = KeyNFeIn, Channel = "CH1", Filial = TestCompany.Cnpj });
+            var varManager = new clsTabManager();
+            string[] Column(string pTabName, int pColumn)
+            {
+                Wait(varManager.AddAsync(pTabName).ContinueWith(t => true));
+                Assert.False(Wait(varManager.Get(pTabName).funcLoadDataAsync()).HasError);
+                return ((ListView)varManager.Get(pTabName).funcGetTabPage().Controls["lsvData"]).Items.Cast<ListViewItem>().Select(r => r.SubItems[pColumn].Text).ToArray();
+            }
+            Assert.Equal(new[] { TestCompany.Cnpj }, Column("TabFilialManager", 0));
+            Assert.Contains("BETA COMERCIO DE FERRAGENS LTDA", Column("TabPartner", 1));
+            Assert.Contains("CH1", Column("TabTools", 2));
+            varManager.Get("TabPartner").funcSearchText("BETA FERRAGENS", true);
+            Assert.Equal(1, varManager.Get("TabPartner").funcGetTotalDocs());
+        });
     }
 }

@@ -136,14 +136,43 @@ namespace Monitor
             await _clsDataParam.funcSetAsync(consTabSelected, _SelectedName);
         }
 
-        /// <summary>The documents tab of a feature the catalogue holds.</summary>
+        /// <summary>The named tab, or the documents tab of a feature the catalogue holds.</summary>
         private async Task<intDocTabData> funcCreateAsync(string pName)
         {
-            string varFeatExtId = funcGetTabName(pName).Substring(3);
+            string varTabName = funcGetTabName(pName);
+            switch (varTabName)
+            {
+                case "TabFilialManager":
+                    return new clsTabListData(varTabName, "Empresas", new[] { "CNPJ=CNPJ", "Nome=Nome", "Estado=Estado", "Certificado=Certificado", "Environment=Ambiente" },
+                        async () => await new clsDataFilial().funcGetListAsync(false));
+                case "TabPartner":
+                    return new clsTabListData(varTabName, "Parceiros", new[] { "ID=CNPJ/CPF", "Name=Nome", "NmFant=Fantasia", "DesMun=Município", "CodUf=UF", "InscEst=Inscrição estadual" },
+                        async () => await new clsDataPartner().funcGetListByFullSqlAsync("Select * from Partner Order By Name"));
+                case "TabCertManager":
+                    return new clsTabListData(varTabName, "Certificados", new[] { "Titular=Titular", "CNPJ=CNPJ", "CPF=CPF", "Tipo=Tipo", "SerialNumber=Série", "Expirado=Expirado", "StoreName=Repositório" },
+                        () => Task.Run(() => (IEnumerable<object>)clsSingleCertificates.Instance.funcGetList(true)));
+                case "TabTools":
+                    return new clsTabListData(varTabName, "Automações", new[] { "Action=Ação", "DocType=Tipo", "Channel=Canal", "Filial=Empresa", "Frequency=Frequência", "LastRun=Última execução", "NextRun=Próxima execução", "Message=Mensagem" },
+                        () => Task.Run(() => (IEnumerable<object>)new clsDataTaskAction().funcGetList()));
+                case "TabInvoice":
+                case "TabInvLocker":
+                    return new clsTabListData(varTabName, varTabName == "TabInvoice" ? "Faturas" : "Faturas em atraso", new[] { "InvNumber=Número", "InvIssueDate=Emissão", "InvDueDate=Vencimento", "InvValue=Valor", "InvStatus=Situação", "InvLink=Boleto" },
+                        () => funcGetInvoiceListAsync(varTabName == "TabInvLocker"));
+            }
+
+            string varFeatExtId = varTabName.Substring(3);
             Feature varFeature = await Task.Run(() => new clsDataFeature().funcGetItemByExtId(varFeatExtId));
             if (varFeature == null) { return null; }
 
             return new clsTabDocData(varFeature);
+        }
+
+        /// <summary>The vendor's invoices of this installation; for the locker, the open ones past due.</summary>
+        private static async Task<IEnumerable<object>> funcGetInvoiceListAsync(bool pOverdueOnly)
+        {
+            Configuration varclsConfig = new clsDataConfig().funcGetItemByKey();
+            List<srv.fiscal.io.InvoiceModel> varList = await new srv.fiscal.io.clsInvoiceAlertService(varclsConfig).funcGetInvoiceListAsync(varclsConfig.InstallId);
+            return varList.Where(r => !pOverdueOnly || (clsFunction.IsEqual(r.InvStatus, srv.fiscal.io.clsInvoiceAlertService.consStatusOpen) && clsFunction.funcGetDateTime(r.InvDueDate).Date < DateTime.Today)).ToList();
         }
     }
 }
