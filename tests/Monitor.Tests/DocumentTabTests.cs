@@ -23,9 +23,9 @@ namespace Monitor.Tests
         private const string FeatCanc = "MON-FUNC-200";
 
         /// <summary>Imports every fiscal file and writes the catalogue rows of the features.</summary>
-        private static void Prepare(string pFeatType = "FREE")
+        private static void Prepare(string pFeatType = "FREE", string pDbaType = "SQLLITE")
         {
-            TestDatabase.Use("SQLLITE");
+            TestDatabase.Use(pDbaType);
             Filial varFilial = TestCompany.Create(false);
             foreach (string varFile in Directory.GetFiles(TestCompany.DataFolder, "0*.xml").OrderBy(f => f))
             {
@@ -74,10 +74,13 @@ namespace Monitor.Tests
             }
         }
 
-        [Fact]
-        public void DocumentsTabListsTheFeaturesDocumentsInScopeAndRaisesTheirTotals() => UiThread.Run(() =>
+        [Theory]
+        [InlineData("SQLLITE")]
+        [InlineData("MYSQL")]
+        [InlineData("POSTGRESQL")]
+        public void DocumentsTabListsTheFeaturesDocumentsInScopeAndRaisesTheirTotals(string pDbaType) => UiThread.Run(() =>
         {
-            Prepare();
+            Prepare("FREE", pDbaType);
             var varManager = new clsTabManager();
             var varTotals = new List<EventTabManagerEventArgs>();
             varManager.EventTabManager += (s, e) => varTotals.Add(e);
