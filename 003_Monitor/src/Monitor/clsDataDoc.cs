@@ -255,16 +255,14 @@ namespace Monitor
         {
             var varWhere = new List<string>();
             string varDateField = pclsDataFilter.DateType == "DtEmi" ? "DtEmi" : "DtAut";
-            DateTime varDate;
-            if (DateTime.TryParseExact(clsFunction.funcGetValue(pclsDataFilter.BeginDate, ""), "dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out varDate))
+            foreach (var varBound in new[] { (Date: pclsDataFilter.BeginDate, Operator: " >= @pBegin", Name: "pBegin"), (Date: pclsDataFilter.EndDate, Operator: " <= @pEnd", Name: "pEnd") })
             {
-                varWhere.Add("Document." + varDateField + " >= @pBegin");
-                varParam.Add("pBegin", varDate.ToString("yyyy.MM.dd"));
-            }
-            if (DateTime.TryParseExact(clsFunction.funcGetValue(pclsDataFilter.EndDate, ""), "dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out varDate))
-            {
-                varWhere.Add("Document." + varDateField + " <= @pEnd");
-                varParam.Add("pEnd", varDate.ToString("yyyy.MM.dd"));
+                DateTime varDate;
+                if (DateTime.TryParseExact(clsFunction.funcGetValue(varBound.Date, ""), "dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out varDate))
+                {
+                    varWhere.Add("Document." + varDateField + varBound.Operator);
+                    varParam.Add(varBound.Name, varDate.ToString("yyyy.MM.dd"));
+                }
             }
             varWhere.Add(funcGetInFilter("Document.Filial", "pFil", pclsDataFilter.FilialList.Select(r => r.CNPJ).ToList(), varParam));
             varWhere.Add(funcGetInFilter("Document.Chave", "pKey", pclsDataFilter.DocKeyList, varParam));
