@@ -130,6 +130,22 @@ namespace Monitor
             return Task.CompletedTask;
         }
 
+        /// <summary>
+        /// The page of a report form: the form, without its frame, fills a page named for its tab.
+        /// </summary>
+        public static TabPage funcGetFormTabPage(Form pForm, string pTabName)
+        {
+            if (pForm.Parent is TabPage varTabPage) { return varTabPage; }
+
+            pForm.TopLevel = false;
+            pForm.FormBorderStyle = FormBorderStyle.None;
+            pForm.Dock = DockStyle.Fill;
+            varTabPage = new TabPage(pForm.Text) { Name = pTabName };
+            varTabPage.Controls.Add(pForm);
+            pForm.Show();
+            return varTabPage;
+        }
+
         private async Task funcSaveAsync()
         {
             await _clsDataParam.funcSetAsync(consTabList, string.Join(";", _TabList.Select(r => r.TabName)));
