@@ -214,7 +214,7 @@ namespace BrightIdeasSoftware
         public CheckState NewCheckState { get; set; }
     }
 
-    public class ObjectListView : ListView
+    public class ObjectListView : ListView, ISupportInitialize
     {
         public enum ColumnSelectBehaviour { None, InlineMenu, Submenu, ModelDialog }
 
@@ -234,6 +234,16 @@ namespace BrightIdeasSoftware
         }
 
         public List<OLVColumn> AllColumns { get; } = new List<OLVColumn>();
+
+        /// <summary>
+        /// Asked for by the designer of the fast lists; this stand-in adds its rows as items, so the
+        /// list itself never runs virtual.
+        /// </summary>
+        public new bool VirtualMode { get; set; }
+
+        /// <summary>The designer's setting up draws nothing until it ends.</summary>
+        public void BeginInit() => BeginUpdate();
+        public void EndInit() => EndUpdate();
 
         public event EventHandler<FormatRowEventArgs> FormatRow;
         public event EventHandler<FormatCellEventArgs> FormatCell;

@@ -168,6 +168,14 @@ namespace Monitor
             return long.TryParse((pValue ?? string.Empty).Trim(), out long varValue) ? varValue : 0;
         }
         /// <summary>
+        /// A value as the documents keep it, with a decimal comma ("1234,56"); 0 when it is empty or
+        /// no number.
+        /// </summary>
+        public static decimal funcConvStrToDec(string pValue)
+        {
+            return decimal.TryParse(pValue, System.Globalization.NumberStyles.Number, new System.Globalization.CultureInfo("pt-BR"), out decimal varValue) ? varValue : 0;
+        }
+        /// <summary>
         /// Whether two texts are the same, an empty text being the same as none.
         /// </summary>
         public static bool IsEqual(string pValue1, string pValue2, bool ignoreCase = false)
@@ -266,6 +274,13 @@ namespace Monitor
             if (funcIsCTe(pModel)) { return "CTe"; }
             if (funcIsMDFe(pModel)) { return "MDFe"; }
             return funcGetValue(pModel);
+        }
+        /// <summary>
+        /// As funcGetDocType; with pCTeOs the CT-e OS (model 67) is told apart as "CTeOs".
+        /// </summary>
+        public static string funcGetDocType(string pModel, bool pCTeOs)
+        {
+            return pCTeOs && pModel == "67" ? "CTeOs" : funcGetDocType(pModel);
         }
         /// <summary>
         /// A CNPJ as 00.000.000/0000-00 and a CPF as 000.000.000-00; anything else as given.

@@ -78,5 +78,9 @@ namespace Monitor
         /// The user's note on the document (frmDocNote).
         /// </summary>
         public string DocNote { get; set; }
+        /// <summary>
+        /// The last manifestation event (tpEvento) stored for the document.
+        /// </summary>
+        public string ManifCode { get; set; }
     }
 }

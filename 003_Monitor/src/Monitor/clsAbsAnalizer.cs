@@ -27,6 +27,8 @@ namespace Monitor
         public static string consNFE_COLLECT_PENDENCY = "NFE_COLLECT_PENDENCY";
         public static string consNFE_SENDERT_PENDENCY = "NFE_SENDERT_PENDENCY";
         public static string consEVENT_AVERBA_CONFIRM = "EVENT_AVERBA_CONFIRM";
+        /// <summary>Booked in the company's fiscal system (its bookkeeping query).</summary>
+        public static string consDOC_FISCAL_BOOKED = "DOC_FISCAL_BOOKED";
 
         protected clsDataDocLink varclsDataDocLink = new clsDataDocLink();
         protected clsDataDoc varclsDataDoc = new clsDataDoc();

@@ -268,11 +268,11 @@ namespace Monitor
 
         }
 
-        protected async Task<List<SqlObjType>> funcGetByFullSqlAsync<SqlObjType>(string pFullSql)
+        protected async Task<List<SqlObjType>> funcGetByFullSqlAsync<SqlObjType>(string pFullSql, object pParam = null)
         {
             try
             {
-                List<SqlObjType> varSqlObjType = (List<SqlObjType>) await _clsDataBase.funcQueryAsync<SqlObjType>(pFullSql);
+                List<SqlObjType> varSqlObjType = (List<SqlObjType>) await _clsDataBase.funcQueryAsync<SqlObjType>(pFullSql, pParam);
                 return varSqlObjType;
             }
             catch (Exception)

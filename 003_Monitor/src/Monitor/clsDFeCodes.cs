@@ -44,6 +44,36 @@ namespace Monitor
 
         public bool IsNFeAverbConfirm(string pTpEvento) => pTpEvento == GetNFeAverbConfirm();
 
+        /// <summary>The recipient's manifestation events (NF-e) and the CT-e's service disagreement.</summary>
+        public bool IsManifestation(string pTpEvento) => pTpEvento == GetNFeConfirm() || pTpEvento == GetNFeAcknow()
+            || pTpEvento == GetNFeDisagree() || pTpEvento == GetNFeUnknow() || pTpEvento == GetCTeSrvDisagree();
+
+        /// <summary>The name of a manifestation event; empty for none, the code for any other.</summary>
+        public string GetEventDesc(string pModel, string pTpEvento)
+        {
+            switch (pTpEvento ?? string.Empty)
+            {
+                case "": return string.Empty;
+                case "210200": return "Confirmação da Operação";
+                case "210210": return "Ciência da Operação";
+                case "210220": return "Desconhecimento da Operação";
+                case "210240": return "Operação não Realizada";
+                case "610110": return "Prestação do Serviço em Desacordo";
+                default: return pTpEvento;
+            }
+        }
+
+        /// <summary>
+        /// The kind of document its tpNF (NF-e, NFC-e: 0 entry, 1 exit) or tpCTe (CT-e: 0 normal,
+        /// 1 complement, 2 annulment, 3 substitute) gives; the code itself for any other.
+        /// </summary>
+        public string funcGetTipoDoc(string pModel, string pTpDoc)
+        {
+            string[] varNames = clsFunction.funcIsCTe(pModel) ? new[] { "Normal", "Complemento", "Anulação", "Substituto" } : new[] { "Entrada", "Saída" };
+            int varIndex = clsFunction.funcConvStrToInt(pTpDoc);
+            return !clsFunction.IsEmpty(pTpDoc) && varIndex >= 0 && varIndex < varNames.Length ? varNames[varIndex] : clsFunction.funcGetValue(pTpDoc);
+        }
+
         /// <summary>Distribution answered: documents found, or none after the NSU asked.</summary>
         public bool IsStatusOKDFeDist(string pStat) => pStat == "137" || pStat == "138";
 

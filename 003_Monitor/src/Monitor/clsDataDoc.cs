@@ -73,6 +73,12 @@ namespace Monitor
         /// <summary>
         /// The SQL text is run exactly as given, with no escaping applied.
         /// </summary>
+        /// <summary>The select run with its parameters, at most pLimit rows (none: all).</summary>
+        public async Task<List<Document>> funcGetListByFullSqlAsync(string pFullSql, long pLimit, object pParam = null)
+        {
+            return await base.funcGetByFullSqlAsync<Document>(pFullSql + (pLimit > 0 ? " LIMIT " + pLimit : ""), pParam);
+        }
+
         public async Task<List<Document>> funcGetListByFullSqlAsync(string pFullSql)
         {
             try
@@ -251,6 +257,17 @@ namespace Monitor
             return (await _clsDataBase.funcQueryAsync<clsObjData>(varFullSql, varParam)).ToList();
         }
 
+        /// <summary>
+        /// The select of funcGetListByFilterAsync, its values put in pParam: the columns asked of the
+        /// documents of the filter that carry one of the statuses, newest first.
+        /// </summary>
+        public string funcGetSqlByFilter(clsDataFilter pclsDataFilter, List<string> pStatusList, Dapper.DynamicParameters pParam, string pColumns = "*")
+        {
+            string varFilter = funcGetFilterSql(pclsDataFilter, pStatusList, pParam);
+            return "Select " + pColumns + " from Document" + (string.IsNullOrEmpty(varFilter) ? "" : " Where " + varFilter)
+                + " Order By " + (pclsDataFilter.DateType == "DtEmi" ? "DtEmi" : "DtAut") + " DESC, Chave ASC";
+        }
+
         private string funcGetFilterSql(clsDataFilter pclsDataFilter, List<string> pStatusList, Dapper.DynamicParameters varParam)
         {
             var varWhere = new List<string>();
@@ -308,18 +325,35 @@ namespace Monitor
         }
 
         /// <summary>Writes the note (empty removes it) on each stored document of the list.</summary>
-        public async Task funcSetDocNoteAsync(List<Document> pDocList, string pDocNote)
+        /// <summary>
+        /// Writes the note on each document of the list, as stored (or, without pSyncFromDbaFirst,
+        /// as given).
+        /// </summary>
+        public async Task funcSetDocNoteAsync(List<Document> pDocList, string pDocNote, bool pSyncFromDbaFirst = true)
         {
-            foreach (Document varDoc in await funcGetSyncListByListAsync(pDocList))
+            foreach (Document varDoc in pSyncFromDbaFirst ? await funcGetSyncListByListAsync(pDocList) : pDocList)
             {
                 varDoc.DocNote = pDocNote;
                 funcUpdate(varDoc);
             }
         }
 
-        public async Task funcRemoveDocNoteAsync(List<Document> pDocList)
+        public async Task funcRemoveDocNoteAsync(List<Document> pDocList, bool pSyncFromDbaFirst = true)
         {
-            await funcSetDocNoteAsync(pDocList, string.Empty);
+            await funcSetDocNoteAsync(pDocList, string.Empty, pSyncFromDbaFirst);
+        }
+
+        /// <summary>
+        /// The documents of the list (as stored, or without pSyncFromDbaFirst as given) are no
+        /// longer taken as booked in the fiscal system: their DOC_FISCAL_BOOKED status goes.
+        /// </summary>
+        public async Task funcResetFiscalAsync(List<Document> pDocList, bool pSyncFromDbaFirst = true)
+        {
+            clsDataDocStatus varclsDataDocStat = new clsDataDocStatus();
+            foreach (Document varDoc in pSyncFromDbaFirst ? await funcGetSyncListByListAsync(pDocList) : pDocList)
+            {
+                varclsDataDocStat.funcDelete(new DocStatus { Filial = varDoc.Filial, Chave = varDoc.Chave, Status = clsAbsAnalizer.consDOC_FISCAL_BOOKED });
+            }
         }
     }
 }

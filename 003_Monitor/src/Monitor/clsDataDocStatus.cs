@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 
 namespace Monitor
 {
@@ -33,6 +34,10 @@ namespace Monitor
 
             }
             catch { throw; }
+        }
+        public Task<DocStatus> funcGetItemByKeyStatAsync(string pChave, string pStatus)
+        {
+            return Task.Run(() => funcGetItemByKeyStat(pChave, pStatus));
         }
         public int funcInsert(DocStatus pObject)
         {

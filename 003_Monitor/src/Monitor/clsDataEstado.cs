@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 
 namespace Monitor
 {
@@ -20,6 +21,10 @@ namespace Monitor
             {
                 throw;
             }
+        }
+        public Task<List<Estado>> funcGetListAsync()
+        {
+            return Task.Run(() => funcGetList());
         }
         public List<Estado> funcGetList()
         {

@@ -37,6 +37,12 @@ namespace Monitor
             return _Buffer;
         }
 
+        /// <summary>The company as shown on screen; null when none has the CNPJ.</summary>
+        public async Task<FilialView> funcGetItemByKeyAsync(string pCNPJ, bool pBuffer = true)
+        {
+            return (await funcGetListAsync(pBuffer)).FirstOrDefault(r => clsFunction.IsEqual(r.CNPJ, pCNPJ));
+        }
+
         public async Task funcResetBufferAsync()
         {
             _Buffer = null;

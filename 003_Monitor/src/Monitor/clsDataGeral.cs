@@ -10,6 +10,15 @@ namespace Monitor
         /// The connection string of the stored Configuration row, whose password is kept
         /// encrypted.
         /// </summary>
+        /// <summary>
+        /// The identity (in place of a CNPJ) of the company that keeps documents no company of the
+        /// installation is named in, until they are transferred to theirs.
+        /// </summary>
+        public static string funcGetFilialDummnyIdnt()
+        {
+            return "XX0000";
+        }
+
         public static string funcGetDbaStrCon(string pDbaType, Configuration pConfiguration)
         {
             return funcGetDbaStrCon(pDbaType,

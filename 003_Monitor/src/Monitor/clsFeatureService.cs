@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Drawing;
 using System.Windows.Forms;
 
@@ -261,6 +263,29 @@ namespace Monitor
                 }
                 return varclsFeatStatus.ftFeatType;
             });
+        }
+
+        /// <summary>What a report's offer panel shows for a feature.</summary>
+        public struct strSalesData
+        {
+            /// <summary>As funcGetFeatTypeAsync: "LOCKED" when the plan does not hold it.</summary>
+            public string FeatType;
+            /// <summary>The plans (products of the catalogue) that hold the feature.</summary>
+            public string PlanDirection;
+            /// <summary>Some plan holds it, so the plans can be offered.</summary>
+            public bool ShowPlanAction;
+        }
+
+        public async System.Threading.Tasks.Task<strSalesData> funcGetSalesDataAsync(string pExtId)
+        {
+            strSalesData varSalesData = new strSalesData { FeatType = await funcGetFeatTypeAsync(pExtId) };
+            Feature varFeature = varclsDataFeature.funcGetItemByExtId(pExtId);
+            clsDataProduct varclsDataProduct = new clsDataProduct();
+            List<string> varPlanList = varFeature == null ? new List<string>() : new clsDataFeatureProduct().funcGetListByFeature(varFeature.FeatId)
+                .Select(r => varclsDataProduct.funcGetItemByKey(r.ProdId)?.ProdDesc).Where(r => !clsFunction.IsEmpty(r)).Distinct().ToList();
+            varSalesData.ShowPlanAction = varPlanList.Count > 0;
+            varSalesData.PlanDirection = varSalesData.ShowPlanAction ? "Disponível nos planos: " + string.Join(", ", varPlanList) + "." : "Fale com um consultor para ativar este recurso.";
+            return varSalesData;
         }
 
         /// <summary>

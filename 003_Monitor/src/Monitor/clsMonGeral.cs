@@ -64,7 +64,7 @@ namespace Monitor
             pTagList.Clear();
             pMenu.Items.Clear();
             funcAddMenuItem(pMenu, "Copiar chave de acesso", null, pCopyDocKey);
-            funcAddMenuItem(pMenu, "Transferir para outra empresa", null, pTransferFilial);
+            funcAddMenuItem(pMenu, "Transferir para outra empresa", "TRANSFER", pTransferFilial);
             if (pSetTag != null)
             {
                 pMenu.Items.Add(new ToolStripSeparator());

@@ -8,11 +8,14 @@ namespace Monitor
     /// </summary>
     public class clsWorkFlowService
     {
-        /// <summary>Writes the tag (empty removes it) on each stored document of the list.</summary>
-        public async Task funcSetTagAsync(List<Document> pDocList, string pTagCode)
+        /// <summary>
+        /// Writes the tag (empty removes it) on each document of the list, as stored (or, without
+        /// pSyncFromDbaFirst, as given).
+        /// </summary>
+        public async Task funcSetTagAsync(List<Document> pDocList, string pTagCode, bool pSyncFromDbaFirst = true)
         {
             clsDataDoc varclsDataDoc = new clsDataDoc();
-            foreach (Document varDoc in await varclsDataDoc.funcGetSyncListByListAsync(pDocList))
+            foreach (Document varDoc in pSyncFromDbaFirst ? await varclsDataDoc.funcGetSyncListByListAsync(pDocList) : pDocList)
             {
                 varDoc.Tag = pTagCode;
                 varclsDataDoc.funcUpdate(varDoc);

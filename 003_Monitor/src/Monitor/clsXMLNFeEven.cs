@@ -148,6 +148,7 @@ namespace Monitor
                         doc.HasCancelEvent = "";
                     }
                     doc.HasEvent = "X";
+                    if (_clsDFeCodes.IsManifestation(lclsEvent.tpEvento)) { doc.ManifCode = lclsEvent.tpEvento; }
                     // Saved before funcDocAnalizer so the analyser works on the updated flags.
                     new clsDataDoc().funcUpdate(doc);
 

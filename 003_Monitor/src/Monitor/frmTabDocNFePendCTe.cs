@@ -1,8 +1,6 @@
 using data.fiscal.io;
-using Monitor.Code;
 using screen.fiscal.io;
 using srv.fiscal.io;
-using srv.Properties;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -11,7 +9,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using util.fiscal.io;
-using util.Properties;
 
 namespace Monitor
 {
@@ -19,7 +16,7 @@ namespace Monitor
     /// Report tab listing invoices whose freight carrier has not yet issued the transport
     /// documents. When the plan locks the feature, it shows at most four rows plus a sales panel.
     /// </summary>
-    public class frmTabDocNFePendCTe : Form
+    public class frmTabDocNFePendCTe : Form, intDocTabData
     {
         #region //[=====VARIÁVEIS & PROPRIEDADES=====]
 
@@ -318,16 +315,16 @@ namespace Monitor
         /// Builds the query from the filter, loads at most PageSize rows and rebuilds the list
         /// view.
         /// </summary>
-        public async Task<util.fiscal.io.clsReturn> funcLoadDataAsync(clsDataFilter pclsDataFilter)
+        public async Task<clsReturn> funcLoadDataAsync(clsDataFilter pclsDataFilter)
         {
-            util.fiscal.io.clsReturn varclsReturn = new util.fiscal.io.clsReturn();
+            clsReturn varclsReturn = new clsReturn();
 
             //##Carrega os dados
             var varSqlStr = await _SqlTabData.funcGetSqlStrSelectAsync(pclsDataFilter);
             // No query means the list is left as it is and an empty result is returned.
             if (string.IsNullOrEmpty(varSqlStr)) { return varclsReturn; }
 
-            var varLimit = util.fiscal.io.clsFunction.funcConvStrToLong(pclsDataFilter.PageSize);
+            var varLimit = clsFunction.funcConvStrToLong(pclsDataFilter.PageSize);
 
             //Acesso LOCKED?
             if (_IsLocked)
@@ -336,7 +333,8 @@ namespace Monitor
                 varLimit = 4;
             }
 
-            var varDocList = await new clsDataDoc().funcGetListByFullSqlAsync(varSqlStr, varLimit);
+            var varDocList = await new clsDataDoc().funcGetListByFullSqlAsync(varSqlStr, varLimit, _SqlTabData.Parameters);
+            (_IsLoaded, _LastFilter, _DocList) = (true, pclsDataFilter, varDocList);
 
             //#Inicia os dados do Tab Principal com os valores que possuem o filtro aplicado.
             setTabDataValuesBasedOnFilter();
@@ -351,12 +349,12 @@ namespace Monitor
         /// Clears and refills the list, opening a new group whenever the group key changes from the
         /// previous row.
         /// </summary>
-        private async Task<util.fiscal.io.clsReturn> funcShowDataAsync(clsDataFilter pclsFilter, List<Document> pDocList)
+        private async Task<clsReturn> funcShowDataAsync(clsDataFilter pclsFilter, List<Document> pDocList)
         {
             //Inicializandoao valores
             string varFilialCNPJ = string.Empty;
             string varFilialName = string.Empty;
-            util.fiscal.io.clsReturn varclsReturn = new util.fiscal.io.clsReturn();
+            clsReturn varclsReturn = new clsReturn();
 
             //##Formatações de Tela
             tlpProgress.Visible = true;
@@ -418,15 +416,15 @@ namespace Monitor
                     // taker.
                     if (string.IsNullOrEmpty(varclsDocument.Emitida))
                     {
-                        varFilialCNPJ = util.fiscal.io.clsFunction.funcGetValue(varclsDocument.EmitID);
-                        varFilialName = util.fiscal.io.clsFunction.funcGetValue(varclsDocument.EmitNome);
+                        varFilialCNPJ = clsFunction.funcGetValue(varclsDocument.EmitID);
+                        varFilialName = clsFunction.funcGetValue(varclsDocument.EmitNome);
                     }
                     else
                     {
-                        varFilialCNPJ = util.fiscal.io.clsFunction.funcGetValue(varclsDocument.TomaID);
-                        varFilialName = util.fiscal.io.clsFunction.funcGetValue(varclsDocument.TomaNome);
+                        varFilialCNPJ = clsFunction.funcGetValue(varclsDocument.TomaID);
+                        varFilialName = clsFunction.funcGetValue(varclsDocument.TomaNome);
                     }
-                    varFilialCNPJ = util.fiscal.io.clsFunction.funcFormatDoc(varFilialCNPJ);
+                    varFilialCNPJ = clsFunction.funcFormatDoc(varFilialCNPJ);
 
                     // The key is compared after formatting, so the stored group key is the
                     // formatted CNPJ.
@@ -536,7 +534,7 @@ namespace Monitor
                         var varclsFilialView = await varclsDataFilial.funcGetItemByKeyAsync(varFilialId, false);
                         //------------
                         string varDsc = string.Empty;
-                        varDsc = util.fiscal.io.clsFunction.funcFormatDoc(varclsFilialView.CNPJView);
+                        varDsc = clsFunction.funcFormatDoc(varclsFilialView.CNPJView);
                         varDsc = varclsFilialView.NomeView + " [ " + varDsc + " ] ";
                         //------------
                         varListGroup = lsvTabDocNFePendCTe.Groups.Add(varFilialId, varDsc);
@@ -586,7 +584,7 @@ namespace Monitor
             // Canc, CNPJ/CPF, Nome, Resultado, Chave, Filial, CFOP, NCM, Validação, Comentários.
             pListItem.SubItems.Clear();
             pListItem.ImageIndex = clsScreenGeral.funcGetDocXmlIcon(pclsDocument, _HasNFSeFeatEnabled);
-            varDocType = util.fiscal.io.clsFunction.funcGetDocType(pclsDocument.Model, true);
+            varDocType = clsFunction.funcGetDocType(pclsDocument.Model, true);
             pListItem.SubItems.Add(varDocType);
             //guarda a filial e a chave:
             pListItem.Tag = new ObjDoc() { FilId = pclsDocument.Filial, DocId = pclsDocument.Chave };
@@ -628,13 +626,13 @@ namespace Monitor
             //-------------------------------
             if (string.IsNullOrEmpty(pclsDocument.Emitida))
             {
-                pListItem.SubItems.Add(util.fiscal.io.clsFunction.funcFormatDoc(pclsDocument.EmitID));
-                pListItem.SubItems.Add(util.fiscal.io.clsFunction.funcGetValue(pclsDocument.EmitNome));
+                pListItem.SubItems.Add(clsFunction.funcFormatDoc(pclsDocument.EmitID));
+                pListItem.SubItems.Add(clsFunction.funcGetValue(pclsDocument.EmitNome));
             }
             else
             {
-                pListItem.SubItems.Add(util.fiscal.io.clsFunction.funcFormatDoc(pclsDocument.TomaID));
-                pListItem.SubItems.Add(util.fiscal.io.clsFunction.funcGetValue(pclsDocument.TomaNome));
+                pListItem.SubItems.Add(clsFunction.funcFormatDoc(pclsDocument.TomaID));
+                pListItem.SubItems.Add(clsFunction.funcGetValue(pclsDocument.TomaNome));
             }
 
             #region [ANALYSIS TYPE]
@@ -656,7 +654,7 @@ namespace Monitor
 
             //-------------------------------
             pListItem.SubItems.Add(varDocType + "-" + pclsDocument.Chave);
-            pListItem.SubItems.Add(util.fiscal.io.clsFunction.funcFormatDoc(pclsDocument.Filial));
+            pListItem.SubItems.Add(clsFunction.funcFormatDoc(pclsDocument.Filial));
             pListItem.SubItems.Add(pclsDocument.CFOPList);
             pListItem.SubItems.Add(pclsDocument.NCMList);
             var varValidDesc = ((clsAbsValidator)varclsValidator).funcGetDesc(pclsDocument);
@@ -753,7 +751,7 @@ namespace Monitor
 
         #endregion [=====LINHAS SELECIONADAS=====]
         #region //[=====MÉTODOS PÚBLICOS=====]
-        public async Task<util.fiscal.io.clsReturn> funcExportToExcelAsync(Action<decimal> onProgressChange)
+        public async Task<clsReturn> funcExportToExcelAsync(Action<decimal> onProgressChange)
         {
             return await clsScreenGeral.funcExportToCsvAsync(lsvTabDocNFePendCTe, onProgressChange);
         }
@@ -766,7 +764,7 @@ namespace Monitor
         /// </summary>
         private List<ListViewItem> funcGetObjList(bool pFocused, bool pChecked)
         {
-            var varObjList = util.fiscal.io.clsFunction.funcGetListViewItens(lsvTabDocNFePendCTe, false, pFocused, pChecked);
+            var varObjList = clsFunction.funcGetListViewItens(lsvTabDocNFePendCTe, false, pFocused, pChecked);
             return varObjList;
         }
 
@@ -845,6 +843,30 @@ namespace Monitor
             return _TotalValue;
         }
 
+        // The tab the manager shows the report in (intDocTabData).
+        private bool _IsLoaded;
+        private clsDataFilter _LastFilter;
+        private List<Document> _DocList = new List<Document>();
+        public string TabName => clsTabManager.funcGetTabName(_FeatExtId);
+        public Color TabColor => Color.White;
+        public bool IsLoaded() => _IsLoaded;
+        public bool IsLocked() => funcIsLocked();
+        public bool ShowSumary() => true;
+        public TabPage funcGetTabPage() => clsTabManager.funcGetFormTabPage(this, TabName);
+        public void funcResetLoadStatus() => _IsLoaded = false;
+        /// <summary>The groups shown or the rows in one list.</summary>
+        public void funcColapseExpand() => lsvTabDocNFePendCTe.ShowGroups = !lsvTabDocNFePendCTe.ShowGroups;
+
+        /// <summary>Lists again the loaded documents with a field holding the text (each of its words).</summary>
+        public async void funcSearchText(string pSearchText, bool pSearchInteligent)
+        {
+            if (_LastFilter == null) { return; }
+            string varText = clsFunction.funcGetValue(pSearchText, "").Trim();
+            string[] varWordList = pSearchInteligent ? varText.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries) : new[] { varText };
+            await funcShowDataAsync(_LastFilter, _DocList.Where(d => varWordList.All(w => typeof(Document).GetProperties()
+                .Any(p => (p.GetValue(d) as string)?.IndexOf(w, StringComparison.OrdinalIgnoreCase) >= 0))).ToList());
+        }
+
         #endregion [=====ESTATÍSTICAS=====]
         #region //[=====EVENTOS DE CONTROLE DO LISTVIEW=====]
 
@@ -856,7 +878,7 @@ namespace Monitor
             var varIndex = e.ColumnIndex;
             // Saves each column width under a key like
             // "frmTabDocNFePendCTe-lsvTabDocNFePendCTe-Index3".
-            util.fiscal.io.clsFunction.funcSetRegisterValue(string.Format("{0}-{1}-Index{2}", this.Name, varListView.Name, varIndex), varListView.Columns[varIndex].Width.ToString());
+            clsFunction.funcSetRegisterValue(string.Format("{0}-{1}-Index{2}", this.Name, varListView.Name, varIndex), varListView.Columns[varIndex].Width.ToString());
         }
 
         private void lstView_ColumnReordered(object sender, ColumnReorderedEventArgs e)

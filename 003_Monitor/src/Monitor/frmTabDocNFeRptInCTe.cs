@@ -14,7 +14,7 @@ namespace Monitor
     using System.Windows.Forms;
     using util.fiscal.io;
 
-    public class frmTabDocNFeRptInCTe : Form
+    public class frmTabDocNFeRptInCTe : Form, intDocTabData
     {
         private clsDataDoc _clsDataDoc = new clsDataDoc();
 
@@ -100,7 +100,7 @@ namespace Monitor
         private async void frmTabDocNFeRptInCTe_Load(object sender, EventArgs e)
         {
             // Carrega os estados
-            this._StateList = await new clsDataEstado().funcGetListAsync(false);
+            this._StateList = await new clsDataEstado().funcGetListAsync();
             
             clsFeatureService.strSalesData varMarketData;
 
@@ -495,11 +495,12 @@ namespace Monitor
 
             List<DocCTeDuplicado> varList =
                 await new clsDataCTeDuplicado().funcGetListByFullSqlAsync(
-                    varSql, varPageSize);
+                    varSql, varPageSize, _SqlTabData.Parameters);
 
             this.olvSelect.HeaderCheckState = CheckState.Unchecked;
 
             this.lsvData.SetObjects(varList);
+            _IsLoaded = true;
 
             _GroupColapsed = false;
 
@@ -1075,6 +1076,23 @@ namespace Monitor
         public decimal funcGetTotalValue()
         {
             return this._TotalValue;
+        }
+
+        // The tab the manager shows the report in (intDocTabData).
+        private bool _IsLoaded;
+        public string TabName => clsTabManager.funcGetTabName(_FeatExtId);
+        public Color TabColor => Color.White;
+        public bool IsLoaded() => _IsLoaded;
+        public bool IsLocked() => funcIsLocked();
+        public bool ShowSumary() => true;
+        public TabPage funcGetTabPage() => clsTabManager.funcGetFormTabPage(this, TabName);
+        public void funcResetLoadStatus() => _IsLoaded = false;
+        /// <summary>The groups shown or the rows in one list.</summary>
+        public void funcColapseExpand()
+        {
+            _GroupColapsed = !_GroupColapsed;
+            lsvData.ShowGroups = !_GroupColapsed;
+            lsvData.BuildList();
         }
 
         //

@@ -70,14 +70,7 @@ namespace Monitor
 
         public decimal funcGetTotalValue()
         {
-            return lsvDocs.Items.Cast<ListViewItem>().Sum(r => funcGetValorDecimal(((Document)r.Tag).Valor));
-        }
-
-        /// <summary>Valor is kept with a decimal comma, e.g. "1234,56".</summary>
-        private static decimal funcGetValorDecimal(string pValor)
-        {
-            decimal varValue;
-            return decimal.TryParse(pValor, NumberStyles.Number, _CultureBR, out varValue) ? varValue : 0;
+            return lsvDocs.Items.Cast<ListViewItem>().Sum(r => clsFunction.funcConvStrToDec(((Document)r.Tag).Valor));
         }
 
         /// <summary>
@@ -139,7 +132,7 @@ namespace Monitor
             string[] varTextList =
             {
                 clsFunction.funcGetDocType(pDoc.Model), pDoc.Num, pDoc.Serie, funcGetDateText(pDoc.DtEmi), funcGetDateText(pDoc.DtAut),
-                funcGetValorDecimal(pDoc.Valor).ToString("N2", _CultureBR), varStatus.Trim(), clsFunction.IsEmpty(pDoc.HasEvent) ? "" : "Sim",
+                clsFunction.funcConvStrToDec(pDoc.Valor).ToString("N2", _CultureBR), varStatus.Trim(), clsFunction.IsEmpty(pDoc.HasEvent) ? "" : "Sim",
                 (string)_TagHsList[pDoc.Tag ?? string.Empty] ?? "", pDoc.EmitID, pDoc.EmitNome, pDoc.Chave, pDoc.Filial, pDoc.DocNote
             };
             pItem.SubItems.Clear();

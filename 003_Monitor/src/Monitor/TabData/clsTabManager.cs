@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Forms;
@@ -180,6 +181,15 @@ namespace Monitor
             Feature varFeature = await Task.Run(() => new clsDataFeature().funcGetItemByExtId(varFeatExtId));
             if (varFeature == null) { return null; }
 
+            // The reports that have a screen of their own; the rest list their documents.
+            string varTitle = clsFunction.funcGetValue(varFeature.FeatDescTecn, varFeature.FeatExtId);
+            switch (varFeature.FeatExtId)
+            {
+                case clsFeatureService.consReportDocNFePendCTe:
+                    return new frmTabDocNFePendCTe(varTitle, Color.LightBlue, varFeature.FeatExtId);
+                case clsFeatureService.consReportDocNFeRptInCTe:
+                    return new frmTabDocNFeRptInCTe(varTitle, Color.LightBlue, varFeature.FeatExtId);
+            }
             return new clsTabDocData(varFeature);
         }
 

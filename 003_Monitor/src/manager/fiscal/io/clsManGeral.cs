@@ -1,4 +1,7 @@
+using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
+using Monitor;
 using System.Windows.Forms;
 using screen.fiscal.io.SalesManager;
 
@@ -19,6 +22,30 @@ namespace manager.fiscal.io
             {
                 return Task.FromResult(varForm.ShowDialog(pOwner));
             }
+        }
+
+        /// <summary>
+        /// Moves the documents of the placeholder company to the company of the installation
+        /// that the document names (issuer, recipient, taker, sender, dispatcher, receiver or
+        /// carrier). Gives each document moved, by its key, as a Document value.
+        /// </summary>
+        public async Task<Dictionary<string, clsValue>> funcTransferFilialAsync(List<Document> pDocList)
+        {
+            Dictionary<string, clsValue> varReturnList = new Dictionary<string, clsValue>();
+            List<FilialView> varFilialList = await new clsDataFilial().funcGetListAsync(false);
+            clsDataDoc varclsDataDoc = new clsDataDoc();
+            foreach (Document varDoc in pDocList.Where(r => clsFunction.IsEqual(r.Filial, clsDataGeral.funcGetFilialDummnyIdnt())))
+            {
+                string[] varIdList = { varDoc.EmitID, varDoc.DestinID, varDoc.TomaID, varDoc.RemeteID, varDoc.ExpediID, varDoc.RecebeID, varDoc.TranspID };
+                FilialView varFilial = varFilialList.FirstOrDefault(r => varIdList.Any(id => clsFunction.IsEqual(id, r.CNPJ)));
+                if (varFilial == null || varclsDataDoc.funcGetItemByKey(varFilial.CNPJ, varDoc.Chave) != null) { continue; }
+
+                varclsDataDoc.funcDelete(varDoc);
+                varDoc.Filial = varFilial.CNPJ;
+                varclsDataDoc.funcInsert(varDoc);
+                varReturnList[varDoc.Chave] = new clsValue(nameof(Document), varDoc);
+            }
+            return varReturnList;
         }
     }
 }

@@ -244,5 +244,56 @@ namespace screen.fiscal.io
         {
             return !clsFunction.Contains(await new clsFeatureService().funcGetFeatTypeAsync(clsFeatureService.consReportExpLpcoControl), "LOCK");
         }
+
+        // The report lists' image list: 0 XML held, 2 summary only, 3 authorised, 4 cancelled,
+        // 7 to 10 the manifestations (acknowledged, confirmed, not carried out, unknown).
+        private static readonly Dictionary<string, int> _ManifIcon = new Dictionary<string, int> { { "210210", 7 }, { "210200", 8 }, { "210240", 9 }, { "210220", 10 }, { "610110", 9 } };
+
+        /// <summary>
+        /// The XML icon of a document: held or summary only. The NFS-e, which the plan may lock
+        /// (pHasNFSeFeat), are not among the models the documents table holds.
+        /// </summary>
+        public static int funcGetDocXmlIcon(Document pDocument, bool pHasNFSeFeat)
+        {
+            return clsFunction.IsEmpty(pDocument.HasXml) ? 2 : 0;
+        }
+
+        /// <summary>The icon given for a document that carries a note; none without.</summary>
+        public static object funcGetDocNotesIcon(Document pDocument, int pIcon)
+        {
+            return clsFunction.IsEmpty(pDocument.DocNote) ? null : (object)pIcon;
+        }
+
+        /// <summary>The status icon: cancelled, else the last manifestation, else authorised.</summary>
+        public static object funcGetDocStatIcon(Document pDocument)
+        {
+            if (!clsFunction.IsEmpty(pDocument.Canceled)) { return 4; }
+            return _ManifIcon.TryGetValue(clsFunction.funcGetValue(pDocument.ManifCode), out int varIcon) ? varIcon : 3;
+        }
+
+        /// <summary>The SEFAZ status of the document and its last manifestation.</summary>
+        public static string funcGetDocStatDesc(Document pDocument)
+        {
+            clsDFeCodes varclsDFeCodes = new clsDFeCodes();
+            string varStatus = clsFunction.funcGetValue(varclsDFeCodes.GetStatusDesc(pDocument.Model, pDocument.cStat), clsFunction.funcGetValue(pDocument.xMotivo));
+            string varManif = varclsDFeCodes.GetEventDesc(pDocument.Model, pDocument.ManifCode);
+            return clsFunction.IsEmpty(varManif) ? varStatus : varStatus + " - " + varManif;
+        }
+
+        /// <summary>
+        /// The support profile's check of a list: the columns whose aspect the row type does not
+        /// hold are named to the user; gives them.
+        /// </summary>
+        public static List<string> funcCheckListViewDdic(Type pRowType, BrightIdeasSoftware.ObjectListView pListView)
+        {
+            List<string> varMissingList = pListView.AllColumns.Where(r => !clsFunction.IsEmpty(r.AspectName) && pRowType.GetProperty(r.AspectName) == null)
+                .Select(r => r.Text + " (" + r.AspectName + ")").ToList();
+            if (varMissingList.Count > 0)
+            {
+                MessageBox.Show(pListView.FindForm(), "Colunas sem campo em " + pRowType.Name + ":" + Environment.NewLine + string.Join(Environment.NewLine, varMissingList),
+                    "Dicionário de dados", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+            }
+            return varMissingList;
+        }
     }
 }

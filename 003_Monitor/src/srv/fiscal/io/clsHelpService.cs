@@ -94,6 +94,18 @@ namespace srv.fiscal.io
             return Task.FromResult(funcOpenSetting("HelpVersionUrl", "version_control", null, Uri.EscapeDataString(clsFunction.funcGetValue(pVersion))));
         }
 
+        /// <summary>The help center's article on the report of NF-e waiting for their CT-e.</summary>
+        public static Task<bool> funcCallTipReportNFePendTransportAsync()
+        {
+            return Task.FromResult(funcOpenSetting("HelpCenterUrl", "tip_report_nfe_pend_transport"));
+        }
+
+        /// <summary>The help center's article on the report of NF-e charged in more than one CT-e.</summary>
+        public static Task<bool> funcCallTipReportCTeCobrancDuplicAsync()
+        {
+            return Task.FromResult(funcOpenSetting("HelpCenterUrl", "tip_report_cte_cobranc_duplic"));
+        }
+
         public static bool funcCallExtendTrial()
         {
             return funcOpenSetting("HelpTrialUrl", "extend_trial");
