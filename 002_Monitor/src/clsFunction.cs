@@ -175,6 +175,49 @@ namespace Monitor
             return string.Equals(funcGetValue(pValue1), funcGetValue(pValue2), ignoreCase ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal);
         }
         /// <summary>
+        /// Whether the text is the same as either of two others.
+        /// </summary>
+        public static bool IsEqual(string pValue, string pValue1, string pValue2, bool ignoreCase = false)
+        {
+            return IsEqual(pValue, pValue1, ignoreCase) || IsEqual(pValue, pValue2, ignoreCase);
+        }
+        /// <summary>
+        /// Whether two texts hold the same whole number, e.g. "1" and "001".
+        /// </summary>
+        public static bool IsEqualInt(string pValue1, string pValue2)
+        {
+            return funcConvStrToLong(pValue1) == funcConvStrToLong(pValue2);
+        }
+        /// <summary>
+        /// The number in the text, with a decimal point (XML, "1234.5") or a decimal comma (the
+        /// program's values, "1.234,5" or "1234,5"); 0 when it is empty or no number.
+        /// </summary>
+        public static decimal funcConvStrToDec(string pValue)
+        {
+            string varValue = (pValue ?? string.Empty).Trim();
+            if (varValue.Contains(","))
+            {
+                varValue = varValue.Replace(".", "").Replace(",", ".");
+            }
+            return decimal.TryParse(varValue, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out decimal varNumber) ? varNumber : 0;
+        }
+        /// <summary>
+        /// The date in the text as the program keeps it ("yyyy.MM.dd"), as the portals and XML
+        /// write it ("yyyy-MM-dd", with or without the time) or as shown ("dd/MM/yyyy");
+        /// DateTime.MinValue when it is empty or no date. pDateOnly drops the time of day.
+        /// </summary>
+        public static DateTime funcGetDate(string pValue, bool pDateOnly = false)
+        {
+            string varValue = (pValue ?? string.Empty).Trim();
+            DateTime varDate;
+            if (!DateTime.TryParseExact(varValue, new[] { "yyyy.MM.dd", "yyyy-MM-dd", "dd/MM/yyyy" }, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out varDate)
+                && !DateTime.TryParse(varValue, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out varDate))
+            {
+                return DateTime.MinValue;
+            }
+            return pDateOnly ? varDate.Date : varDate;
+        }
+        /// <summary>
         /// Gives a list's columns the width and place the user left them with: the registry
         /// settings "form-list-IndexN" and "form-list-OrderN" of column N.
         /// </summary>

@@ -59,6 +59,10 @@ namespace Monitor
         public string ModFrete { get; set; }
         public string TranspNome { get; set; }
         public string DestinID { get; set; }
+        /// <summary>
+        /// The recipient's name (an NF-e's dest/xNome).
+        /// </summary>
+        public string DestinNome { get; set; }
         public string RetiraID { get; set; }
         public string EntregID { get; set; }
         public string TranspID { get; set; }

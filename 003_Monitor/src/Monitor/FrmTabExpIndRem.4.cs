@@ -1,7 +1,6 @@
 using BrightIdeasSoftware;
 using data.fiscal.io;
 using manager.fiscal.io;
-using monitor.fiscal.io;
 using NLog;
 using screen.fiscal.io;
 using srv.fiscal.io;

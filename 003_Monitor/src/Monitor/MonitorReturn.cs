@@ -18,6 +18,10 @@ namespace Monitor
         /// Set by an action that ran to its end.
         /// </summary>
         public Boolean ActionDone;
+        /// <summary>
+        /// Set by an action the user called off before its end.
+        /// </summary>
+        public Boolean UserCancel;
 
         /// <summary>
         /// Despite the name, this keeps overwriting, so it returns the last "W" message, or empty
@@ -101,6 +105,15 @@ namespace Monitor
             {
                 AddMessage(pMessage);
             }
+        }
+        /// <summary>
+        /// Takes the messages of another result, and its user's cancel.
+        /// </summary>
+        public void AddRange(clsReturn pclsReturn)
+        {
+            if (pclsReturn == null) return;
+            AddRange(pclsReturn.Messages);
+            UserCancel = UserCancel || pclsReturn.UserCancel;
         }
         public void AddRange(List<clsValue> pValueList)
         {

@@ -102,6 +102,12 @@ namespace Monitor
         public string BackupActive { get; set; }
         public string ParallelThreads { get; set; }
         public string DbaService { get; set; }
+
+        /// <summary>Whether work may run in parallel: ParallelProcess set and a number of threads.</summary>
+        public bool IsParallel()
+        {
+            return clsFunction.funcConvStrToBool(ParallelProcess) && clsFunction.funcConvStrToInt(ParallelThreads) > 0;
+        }
     }
 
     public class Tag

@@ -84,6 +84,29 @@ namespace Monitor
                 throw;
             }
         }
+        /// <summary>
+        /// The documents the SQL text selects, with its values as parameters (pParam); at most
+        /// pLimit of them (0 for no limit).
+        /// </summary>
+        public async Task<List<Document>> funcGetListByFullSqlAsync(string pFullSql, int pLimit, object pParam = null)
+        {
+            string varFullSql = pLimit > 0 ? pFullSql + " LIMIT " + pLimit : pFullSql;
+            return (await _clsDataBase.funcQueryAsync<Document>(varFullSql, pParam)).ToList();
+        }
+        /// <summary>The stored documents of those access keys, of any company.</summary>
+        public async Task<List<Document>> funcGetListByKeyListAsync(List<string> pKeyList)
+        {
+            return await base.funcGetByFilter<Document>("Chave in @pKeyList", "", 0, 0, new { pKeyList });
+        }
+        public async Task<Document> funcGetItemByKeyAsync(string pFilial, string pChave)
+        {
+            return await Task.Run(() => funcGetItemByKey(pFilial, pChave));
+        }
+        /// <summary>The documents' access keys, each once.</summary>
+        public List<string> funcGetDocKeyList(List<Document> pDocList)
+        {
+            return pDocList.Select(r => r.Chave).Distinct().ToList();
+        }
         public int funcInsert(Document pObject)
         {
             try
@@ -314,6 +337,15 @@ namespace Monitor
             {
                 varDoc.DocNote = pDocNote;
                 funcUpdate(varDoc);
+            }
+        }
+
+        /// <summary>Removes the statuses the analyser gave the documents, so that it judges them again.</summary>
+        public async Task funcResetFiscalAsync(List<Document> pDocList)
+        {
+            foreach (Document varDoc in pDocList)
+            {
+                await _clsDataBase.funcExecuteAsync("Delete from DocStatus Where Filial = @Filial and Chave = @Chave", new { varDoc.Filial, varDoc.Chave });
             }
         }
 

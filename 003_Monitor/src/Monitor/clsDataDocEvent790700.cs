@@ -66,6 +66,15 @@ namespace Monitor
             }
             catch { throw; }
         }
+        /// <summary>
+        /// The endorsement events of the NF-e of those keys, the events of one item, DU-E and DU-E
+        /// item together.
+        /// </summary>
+        public async Task<List<Event790700>> funcGetListByChaveListAsync(List<string> pKeyList)
+        {
+            return (await funcGetByFilter<Event790700>("Chave in @pKeyList", "", 0, 0, new { pKeyList }))
+                .OrderBy(r => r.Chave).ThenBy(r => clsFunction.funcConvStrToInt(r.nItem)).ThenBy(r => r.nDue).ThenBy(r => clsFunction.funcConvStrToInt(r.nItemDue)).ToList();
+        }
         public int funcUpdateDoc(DocEvent790700 pObject)
         {
             try

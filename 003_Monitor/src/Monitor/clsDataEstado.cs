@@ -34,5 +34,10 @@ namespace Monitor
                 throw;
             }
         }
+        /// <summary>Every state.</summary>
+        public async System.Threading.Tasks.Task<List<Estado>> funcGetByFilterAsync()
+        {
+            return await base.funcGetByFilter<Estado>();
+        }
     }
 }

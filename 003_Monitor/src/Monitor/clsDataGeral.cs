@@ -7,6 +7,14 @@ namespace Monitor
     public static class clsDataGeral
     {
         /// <summary>
+        /// The id of the placeholder company ("XX0000...") that holds the documents of no company
+        /// of the installation; letters make it no CNPJ a company can have.
+        /// </summary>
+        public static string funcGetFilialDummnyIdnt()
+        {
+            return "XX000000000000";
+        }
+        /// <summary>
         /// The connection string of the stored Configuration row, whose password is kept
         /// encrypted.
         /// </summary>

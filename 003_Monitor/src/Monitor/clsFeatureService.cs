@@ -263,6 +263,29 @@ namespace Monitor
             });
         }
 
+        /// <summary>What a report shows of its feature's sale: its type, the plans' direction and whether the plans' page can be offered.</summary>
+        public struct strSalesData
+        {
+            public string FeatType;
+            public string PlanDirection;
+            public bool ShowPlanAction;
+        }
+
+        /// <summary>
+        /// The feature's type (synced first, see funcGetFeatTypeAsync), the catalogue's functional
+        /// text of it as the direction to its plans, and whether the plans' page is known (the
+        /// "HelpPriceUrl" setting) to be offered.
+        /// </summary>
+        public async System.Threading.Tasks.Task<strSalesData> funcGetSalesDataAsync(string pFeatExtId)
+        {
+            strSalesData varSalesData = new strSalesData();
+            varSalesData.FeatType = await funcGetFeatTypeAsync(pFeatExtId, true);
+            Feature varFeature = await System.Threading.Tasks.Task.Run(() => varclsDataFeature.funcGetItemByExtId(pFeatExtId));
+            varSalesData.PlanDirection = clsFunction.funcGetValue(varFeature?.FeatDescFunc, "Disponível nos planos pagos.");
+            varSalesData.ShowPlanAction = !clsFunction.IsEmpty(clsFunction.funcGetRegisterValue("HelpPriceUrl"));
+            return varSalesData;
+        }
+
         /// <summary>
         /// True when the storage balance has reached an alert level, with the balance's AlertIdent
         /// set to it: 70% of the plan "-WARN-01", 85% "-WARN-02", 95% "-WARN-03", and no balance

@@ -18,6 +18,11 @@ namespace Monitor
         private static List<ObjItemBuffer> _ObjList;
         private static object varObjLock = new object();
 
+        public static ObjItemBuffer funcGet<T>()
+        {
+            return funcGet(typeof(T));
+        }
+
         public static ObjItemBuffer funcGet(Type pObjType)
         {
             lock (varObjLock)

@@ -251,6 +251,7 @@ namespace Monitor
             if (clsPartnerDest != null)
             {
                 clsDocument.DestinID = clsPartnerDest.ID;
+                clsDocument.DestinNome = clsPartnerDest.Name;
             }
             if (clsPartnerRetira != null)
             {

@@ -11,12 +11,8 @@ using System.Windows.Forms;
 using System.IO.Compression;
 using BrightIdeasSoftware;
 
-using audit.fiscal.io;
-
 using data.fiscal.io;
 using data.fiscal.io.Models;
-
-using plugin.fiscal.io;
 
 using srv.fiscal.io;
 
@@ -77,18 +73,18 @@ namespace Monitor
                     varCount = 4;
                 }
 
-                List<data.fiscal.io.Document> varclsDocList = await _clsDataDoc.funcGetListByFullSqlAsync(varSqlText, varCount);
+                List<Document> varclsDocList = await _clsDataDoc.funcGetListByFullSqlAsync(varSqlText, (int)varCount, _SqlTabData.SqlParam);
                 List<string> varDocKeyList = _clsDataDoc.funcGetDocKeyList(varclsDocList);
 
                 List<data.fiscal.io.DocItem> varDocItemList = await _clsDataDocItem.funcGetListByChaveListAsync(varDocKeyList);
-                List<data.fiscal.io.Event790700> varAverRemList = await _clsDataEvtAver.funcGetListByChaveListAsync(varDocKeyList);
+                List<Event790700> varAverRemList = await _clsDataEvtAver.funcGetListByChaveListAsync(varDocKeyList);
 
-                List<data.fiscal.io.Estado> varStateList = await _clsDataEstado.funcGetByFilterAsync();
+                List<Estado> varStateList = await _clsDataEstado.funcGetByFilterAsync();
 
                 List<data.fiscal.io.DueItemRem> varDueItemRemList = new List<data.fiscal.io.DueItemRem>();
                 List<data.fiscal.io.DueItem> varDueItemList = new List<data.fiscal.io.DueItem>();
                 List<data.fiscal.io.DueHeader> varDueHeaderList = new List<data.fiscal.io.DueHeader>();
-                List<data.fiscal.io.Document> varDocExpListInDueItem = new List<data.fiscal.io.Document>();
+                List<Document> varDocExpListInDueItem = new List<Document>();
                 List<data.fiscal.io.DocItem> varDocExpItemListInDueItem = new List<data.fiscal.io.DocItem>();
                 // Declaration rows, export invoices and headers are loaded only in the view by
                 // exporter. In the other view these lists stay empty.
@@ -100,7 +96,7 @@ namespace Monitor
                     List<string> varExpNFeKeyList = _clsDataDueItem.funcGetExpNFeKeyList(varDueItemList);
                     varDocExpListInDueItem = await _clsDataDoc.funcGetListByKeyListAsync(varExpNFeKeyList);
                     varDocExpItemListInDueItem = await _clsDataDocItem.funcGetListByChaveListAsync(varExpNFeKeyList);
-                    varDueHeaderList = await _clsDataDueHeader.funcGetItemByDueNumListAsync(varDueHeaderNumList, true);
+                    varDueHeaderList = await _clsDataDueHeader.funcGetItemByDueNumListAsync(varDueHeaderNumList);
                 }
 
                 if (pShow == true)
@@ -221,7 +217,7 @@ namespace Monitor
                                         {
                                             // Export invoices not in the batch loaded up front are
                                             // fetched one at a time by branch and key.
-                                            varModelDueItemRem.DocExp = _clsDataDoc.funcGetDocFromKey(varModelDueItemRem.DueItemExp.Filial, varModelDueItemRem.DueItemExp.ExpNFe);
+                                            varModelDueItemRem.DocExp = _clsDataDoc.funcGetItemByKey(varModelDueItemRem.DueItemExp.Filial, varModelDueItemRem.DueItemExp.ExpNFe);
                                         }
 
                                         varIndexOk = varDocExpItemListInDueItem.FindIndex(x => clsFunction.IsEqual(x.Chave, varModelDueItemRem.DueItemExp.ExpNFe) && clsFunction.IsEqualInt(x.nItem, varModelDueItemRem.DueItemExp.ExpNFeItem));
@@ -351,7 +347,7 @@ namespace Monitor
 
                 foreach (var varclsModel in varclsModeList)
                 {
-                    data.fiscal.io.Document varclsDoc = varclsModel.DocRem;
+                    Document varclsDoc = varclsModel.DocRem;
                     data.fiscal.io.Models.Comex.ComexDeadLine varclsComexDeadLine = varclsModel.ComexDeadLine;
 
                     decimal? varInitDoc = 0;
@@ -479,7 +475,7 @@ namespace Monitor
                                     continue;
                                 }
 
-                                data.fiscal.io.Document varDocExp = varModelDueItemRem.DocExp;
+                                Document varDocExp = varModelDueItemRem.DocExp;
                                 if (varDocExp == null)
                                 {
                                     continue;

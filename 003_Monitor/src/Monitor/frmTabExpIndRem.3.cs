@@ -9,7 +9,6 @@ using System.Windows.Forms;
 using util.fiscal.io;
 using manager.fiscal.io;
 using screen.fiscal.io;
-using Monitor.Properties;
 using BrightIdeasSoftware;
 using data.fiscal.io;
 using srv.fiscal.io;
@@ -49,7 +48,7 @@ namespace Monitor
 
             // Reset happens only after the access checks and a Yes answer. The rows are then
             // refreshed from the returned document list.
-            await _clsDataDoc.funcResetFiscalAsync(varDocList, false);
+            await _clsDataDoc.funcResetFiscalAsync(varDocList);
             funcRefreshListAsync(varDocList, varObjList);
         }
 
@@ -91,7 +90,7 @@ namespace Monitor
                 if (!await clsScreenGeral.funcHasAccessAsync("TAG-SET-ITEM", "ASSIGN", strTagList, true)) { return false; }
             }
 
-            await varclsService.funcSetTagAsync(varDocList, pTagCode, false);
+            await varclsService.funcSetTagAsync(varDocList, pTagCode);
             funcRefreshListAsync(varDocList, varObjList);
             return true;
         }
@@ -121,7 +120,7 @@ namespace Monitor
             var DialogResult = MessageBox.Show(this, strMessage, "Pergunta", MessageBoxButtons.YesNo, MessageBoxIcon.Question);
             if (DialogResult.Equals(System.Windows.Forms.DialogResult.No)) { return false; }
 
-            await _clsDataDoc.funcRemoveDocNoteAsync(varDocList, false);
+            await _clsDataDoc.funcRemoveDocNoteAsync(varDocList);
             funcRefreshListAsync(varDocList, varObjList);
             return true;
         }
@@ -173,7 +172,7 @@ namespace Monitor
                     foreach (OLVColumn varclsColumn in lsvData.Columns)
                     {
                         // Apenas Número
-                        if (clsFunction.IsEqual(varclsColumn.Text == "Número", true))
+                        if (clsFunction.IsEqual(varclsColumn.Text, "Número"))
                         {
                             varclsColumn.Searchable = true;
                         }
@@ -205,7 +204,7 @@ namespace Monitor
                 lsvData.BuildGroups();
         }
 
-        public async Task<util.fiscal.io.clsReturn> funcExportToExcelAsync()
+        public async Task<clsReturn> funcExportToExcelAsync(Action<decimal> onProgressChange)
         {
             var varclsReturnFunc = new clsReturn();
             try

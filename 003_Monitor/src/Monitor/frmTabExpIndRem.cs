@@ -30,13 +30,13 @@ namespace Monitor
         #endregion
 
         #region [DataObject]
-        private data.fiscal.io.clsDataDoc _clsDataDoc = new data.fiscal.io.clsDataDoc();
+        private clsDataDoc _clsDataDoc = new clsDataDoc();
         private data.fiscal.io.clsDataDueHeader _clsDataDueHeader = new data.fiscal.io.clsDataDueHeader();
         private data.fiscal.io.clsDataDueItem _clsDataDueItem = new data.fiscal.io.clsDataDueItem();
         private data.fiscal.io.clsDataDueItemRem _clsDataDueItemRem = new data.fiscal.io.clsDataDueItemRem();
-        private data.fiscal.io.clsDataParameter _clsDataParam = new data.fiscal.io.clsDataParameter();
+        private clsDataParameter _clsDataParam = new clsDataParameter();
         private data.fiscal.io.clsDataDocItem _clsDataDocItem = new data.fiscal.io.clsDataDocItem();
-        private data.fiscal.io.clsDataDocEvent790700 _clsDataEvtAver = new data.fiscal.io.clsDataDocEvent790700();
+        private clsDataDocEvent790700 _clsDataEvtAver = new clsDataDocEvent790700();
         private data.fiscal.io.clsDataComexDeadLine _clsDataComexDeadLine = new data.fiscal.io.clsDataComexDeadLine();
         #endregion
 
@@ -63,8 +63,8 @@ namespace Monitor
         /// These objects are created with the form, before Load runs.
         /// </summary>
         private clsDataFilter _clsDataFilter = new clsDataFilter();
-        private data.fiscal.io.clsDataEstado _clsDataEstado = new data.fiscal.io.clsDataEstado();
-        private data.fiscal.io.Configuration _clsConfig = new data.fiscal.io.Configuration();
+        private clsDataEstado _clsDataEstado = new clsDataEstado();
+        private Configuration _clsConfig = new Configuration();
         #endregion
 
         #region [Controls]
@@ -196,7 +196,7 @@ namespace Monitor
                 // earlier load do not survive alongside the new ones.
                 await _clsDataComexDeadLine.funcResetBufferAsync();
                 await _clsDataComexDeadLine.funcLoadBufferListAsync();
-                await new data.fiscal.io.clsDataConfig().funcGetItemByKeyAsync("", true);
+                await new clsDataConfig().funcGetItemByKeyAsync("");
 
                 _HasZalsariaConnect = await screen.fiscal.io.clsScreenGeral.funcMustShowRegFieldsAsync();
                 _IsLpcoControlEnabled = await clsScreenGeral.funcHasLpcoControlFeatureAsync();
@@ -336,6 +336,7 @@ namespace Monitor
                 // This is reached only when every step succeeds; if any await throws, the
                 // exception is rethrown and _IsLoading stays true.
                 _IsLoading = false;
+                _FormLoaded.TrySetResult(true);
             }
             catch (Exception)
             {

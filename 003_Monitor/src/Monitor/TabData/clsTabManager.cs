@@ -180,6 +180,11 @@ namespace Monitor
             Feature varFeature = await Task.Run(() => new clsDataFeature().funcGetItemByExtId(varFeatExtId));
             if (varFeature == null) { return null; }
 
+            switch (varFeature.FeatExtId)
+            {
+                case clsFeatureService.consReportExpDueControl:
+                    return new frmTabExpIndRem(clsFunction.funcGetValue(varFeature.FeatDescTecn, varFeature.FeatExtId), System.Drawing.Color.White, varFeature.FeatExtId);
+            }
             return new clsTabDocData(varFeature);
         }
 

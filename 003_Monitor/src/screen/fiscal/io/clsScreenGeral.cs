@@ -239,6 +239,25 @@ namespace screen.fiscal.io
             return !clsFunction.Contains(await new clsFeatureService().funcGetFeatTypeAsync(clsFeatureService.consFeatScanDocNFSeIn), "LOCK");
         }
 
+        /// <summary>Whether the plan holds the connection to the fiscal posting systems, whose fields the screens then show.</summary>
+        public static async Task<bool> funcMustShowRegFieldsAsync()
+        {
+            return !clsFunction.Contains(await new clsFeatureService().funcGetFeatTypeAsync(clsFeatureService.consFeatFiscalConnect), "LOCK");
+        }
+
+        /// <summary>
+        /// For the administrator: each column's tool tip names the row type's field it shows, or
+        /// says the type has no such field.
+        /// </summary>
+        public static void funcCheckListViewDdic(Type pRowType, BrightIdeasSoftware.ObjectListView pListView)
+        {
+            foreach (BrightIdeasSoftware.OLVColumn varColumn in pListView.AllColumns.Where(r => !string.IsNullOrEmpty(r.AspectName)))
+            {
+                bool varExists = pRowType.GetProperty(varColumn.AspectName.Split('.')[0]) != null;
+                varColumn.ToolTipText = (varExists ? "Campo " : "Campo inexistente em " + pRowType.Name + ": ") + varColumn.AspectName;
+            }
+        }
+
         /// <summary>Whether the plan holds the LPCO control of the exports.</summary>
         public static async Task<bool> funcHasLpcoControlFeatureAsync()
         {

@@ -94,6 +94,12 @@ namespace srv.fiscal.io
             return Task.FromResult(funcOpenSetting("HelpVersionUrl", "version_control", null, Uri.EscapeDataString(clsFunction.funcGetValue(pVersion))));
         }
 
+        /// <summary>The tip of the indirect export report (remittances with the purpose of export).</summary>
+        public static Task<bool> funcCallTipReportExportIndirectAsync()
+        {
+            return Task.FromResult(funcOpenSetting("HelpTipExportIndirectUrl", "tip_report_export_indirect"));
+        }
+
         public static bool funcCallExtendTrial()
         {
             return funcOpenSetting("HelpTrialUrl", "extend_trial");
