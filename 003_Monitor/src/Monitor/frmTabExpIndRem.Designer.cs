@@ -94,7 +94,6 @@ namespace Monitor
             this.pnMarketContent.SuspendLayout();
             ((System.ComponentModel.ISupportInitialize)this.picProgress).BeginInit();
             ((System.ComponentModel.ISupportInitialize)this.picWarning).BeginInit();
-            ((System.ComponentModel.ISupportInitialize)this.lsvData).BeginInit();
             this.SuspendLayout();
             // 
             // contextMenuDocs
@@ -664,7 +663,6 @@ namespace Monitor
             this.pnMarketContent.ResumeLayout(false);
             ((System.ComponentModel.ISupportInitialize)this.picProgress).EndInit();
             ((System.ComponentModel.ISupportInitialize)this.picWarning).EndInit();
-            ((System.ComponentModel.ISupportInitialize)this.lsvData).EndInit();
             this.ResumeLayout(false);
             this.PerformLayout();
         }

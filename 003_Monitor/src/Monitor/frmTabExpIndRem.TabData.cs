@@ -11,6 +11,7 @@ namespace Monitor
     public partial class frmTabExpIndRem : intDocTabData
     {
         private bool _IsLoaded;
+        private bool _IsFilterRead;
         /// <summary>Done once Load has filled the view and unit choices the loading reads.</summary>
         private readonly TaskCompletionSource<bool> _FormLoaded = new TaskCompletionSource<bool>();
 
@@ -31,9 +32,10 @@ namespace Monitor
         {
             funcGetTabPage();
             await _FormLoaded.Task;
-            if (pclsDataFilter == null && _clsDataFilter.FilialList.Count == 0)
+            if (pclsDataFilter == null && !_IsFilterRead)
             {
                 await _clsDataFilter.funcLoadDataAsync();
+                _IsFilterRead = true;
             }
             clsReturn varclsReturn = await funcLoadDataAsync(pclsDataFilter ?? _clsDataFilter);
             _IsLoaded = !varclsReturn.HasError;

@@ -8,7 +8,8 @@ namespace srv.fiscal.io
 {
     /// <summary>
     /// The query of the export remittance report: the NF-e with a CFOP of remittance with the
-    /// purpose of export (5501, 5502, 6501, 6502) of the filter's companies, issued in its date
+    /// purpose of export (5501, 5502, 6501, 6502) of the filter's companies (all, when it names
+    /// none), issued in its date
     /// range (or of its access keys), newest first. By producer the companies issued them; by
     /// exporter the companies received them. The values go as parameters (SqlParam).
     /// </summary>
@@ -26,17 +27,20 @@ namespace srv.fiscal.io
             _ViewType = clsFunction.funcGetValue(pViewType?.Value, "Producer");
         }
 
-        /// <summary>Empty when the filter names no company.</summary>
+        /// <summary>Empty with no filter.</summary>
         public Task<string> funcGetSqlStrSelectAsync(clsDataFilter pclsDataFilter)
         {
             SqlParam = new Dapper.DynamicParameters();
-            if (pclsDataFilter == null || pclsDataFilter.FilialList.Count == 0) { return Task.FromResult(string.Empty); }
+            if (pclsDataFilter == null) { return Task.FromResult(string.Empty); }
 
             var varWhere = new System.Collections.Generic.List<string> { "Document.Model = '55'" };
             varWhere.Add("(" + string.Join(" or ", consCfopRemExpList.Select((r, i) => "Document.CFOPList like @pCfop" + i)) + ")");
             for (int i = 0; i < consCfopRemExpList.Length; i++) { SqlParam.Add("pCfop" + i, "%" + consCfopRemExpList[i] + "%"); }
-            varWhere.Add("Document.Filial in @pFilList");
-            SqlParam.Add("pFilList", pclsDataFilter.FilialList.Select(r => r.CNPJ).ToList());
+            if (pclsDataFilter.FilialList.Count > 0)
+            {
+                varWhere.Add("Document.Filial in @pFilList");
+                SqlParam.Add("pFilList", pclsDataFilter.FilialList.Select(r => r.CNPJ).ToList());
+            }
             varWhere.Add(clsFunction.IsEqual(_ViewType, "Exporter") ? "Document.DestinID = Document.Filial" : "Document.EmitID = Document.Filial");
             if (pclsDataFilter.DocKeyList.Count > 0)
             {
