@@ -90,6 +90,20 @@ namespace Monitor
                 throw;
             }
         }
+        /// <summary>The stored documents of those access keys, of any company.</summary>
+        public async Task<List<Document>> funcGetListByKeyListAsync(List<string> pKeyList)
+        {
+            return await base.funcGetByFilter<Document>("Chave in @pKeyList", "", 0, 0, new { pKeyList });
+        }
+        public async Task<Document> funcGetItemByKeyAsync(string pFilial, string pChave)
+        {
+            return await Task.Run(() => funcGetItemByKey(pFilial, pChave));
+        }
+        /// <summary>The documents' access keys, each once.</summary>
+        public List<string> funcGetDocKeyList(List<Document> pDocList)
+        {
+            return pDocList.Select(r => r.Chave).Distinct().ToList();
+        }
         public int funcInsert(Document pObject)
         {
             try

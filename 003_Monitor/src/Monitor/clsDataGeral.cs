@@ -7,18 +7,17 @@ namespace Monitor
     public static class clsDataGeral
     {
         /// <summary>
-        /// The connection string of the stored Configuration row, whose password is kept
-        /// encrypted.
-        /// </summary>
-        /// <summary>
-        /// The identity (in place of a CNPJ) of the company that keeps documents no company of the
-        /// installation is named in, until they are transferred to theirs.
+        /// The id of the placeholder company ("XX0000...") that holds the documents of no company
+        /// of the installation; letters make it no CNPJ a company can have.
         /// </summary>
         public static string funcGetFilialDummnyIdnt()
         {
-            return "XX0000";
+            return "XX000000000000";
         }
-
+        /// <summary>
+        /// The connection string of the stored Configuration row, whose password is kept
+        /// encrypted.
+        /// </summary>
         public static string funcGetDbaStrCon(string pDbaType, Configuration pConfiguration)
         {
             return funcGetDbaStrCon(pDbaType,

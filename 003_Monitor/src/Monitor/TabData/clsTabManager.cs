@@ -189,6 +189,8 @@ namespace Monitor
                     return new frmTabDocNFePendCTe(varTitle, Color.LightBlue, varFeature.FeatExtId);
                 case clsFeatureService.consReportDocNFeRptInCTe:
                     return new frmTabDocNFeRptInCTe(varTitle, Color.LightBlue, varFeature.FeatExtId);
+                case clsFeatureService.consReportExpDueControl:
+                    return new frmTabExpIndRem(varTitle, Color.White, varFeature.FeatExtId);
             }
             return new clsTabDocData(varFeature);
         }

@@ -106,6 +106,12 @@ namespace srv.fiscal.io
             return Task.FromResult(funcOpenSetting("HelpCenterUrl", "tip_report_cte_cobranc_duplic"));
         }
 
+        /// <summary>The tip of the indirect export report (remittances with the purpose of export).</summary>
+        public static Task<bool> funcCallTipReportExportIndirectAsync()
+        {
+            return Task.FromResult(funcOpenSetting("HelpCenterUrl", "tip_report_export_indirect"));
+        }
+
         public static bool funcCallExtendTrial()
         {
             return funcOpenSetting("HelpTrialUrl", "extend_trial");
