@@ -227,7 +227,7 @@ namespace Monitor.Tests
         });
 
         [Fact]
-        public void NamedTabsListTheCompaniesPartnersAndTasks() => UiThread.Run(() =>
+        public void NamedTabsListTheCompaniesPartnersTasksAuditGroupsNumberJumpsAndBatches() => UiThread.Run(() =>
         {
             Prepare();
             new clsDataTaskAction().funcInsert(new TaskAction { Action = "SENDER", DocType = "NFe", DocKey = KeyNFeIn, Channel = "CH1", Filial = TestCompany.Cnpj });
@@ -243,6 +243,17 @@ namespace Monitor.Tests
             Assert.Contains("CH1", Column("TabTools", 2));
             varManager.Get("TabPartner").funcSearchText("BETA FERRAGENS", true);
             Assert.Equal(1, varManager.Get("TabPartner").funcGetTotalDocs());
+
+            // The auditor groups the documents in scope by the analyser's status; the numbering
+            // jumps are the own NF-e numbers missing between two stored ones.
+            Assert.Contains(clsAbsAnalizer.consEVENT_DOCUMENT_CANCL, Column("TabAuditor", 0));
+            Document varNext = new clsDataDoc().funcGetItemByKey(TestCompany.Cnpj, KeyNFeOut);
+            varNext.Chave = KeyNFeOut.Substring(0, 25) + "000001590" + KeyNFeOut.Substring(34);
+            varNext.Num = "1590";
+            new clsDataDoc().funcInsert(varNext);
+            Assert.Equal(new[] { "1588" }, Column("TabDocJump", 3));
+            Assert.Equal(new[] { "2" }, Column("TabDocJump", 5));
+            Assert.Empty(Column("TabBatch", 0));
         });
     }
 }

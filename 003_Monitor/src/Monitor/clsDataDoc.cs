@@ -327,6 +327,29 @@ namespace Monitor
             return await Task.Run(() => pDocList.Select(r => funcGetItemByKey(r.Filial, r.Chave)).Where(r => r != null).ToList());
         }
 
+        /// <summary>
+        /// The gaps in the numbering of the companies' own documents, for each company, model and
+        /// series: the numbers between two stored ones that are not stored.
+        /// </summary>
+        public async Task<List<DocJump>> funcGetNumberJumpListAsync()
+        {
+            List<DocJump> varJumpList = new List<DocJump>();
+            List<Document> varDocList = await base.funcGetByFilter<Document>("Emitida = @pEmitida", "", 0, 0, new { pEmitida = "X" });
+            foreach (var varGroup in varDocList.GroupBy(r => new { r.Filial, r.Model, r.Serie }))
+            {
+                List<long> varNumList = varGroup.Select(r => clsFunction.funcConvStrToLong(r.Num)).Where(r => r > 0).Distinct().OrderBy(r => r).ToList();
+                for (int i = 1; i < varNumList.Count; i++)
+                {
+                    if (varNumList[i] - varNumList[i - 1] > 1)
+                    {
+                        varJumpList.Add(new DocJump { Filial = varGroup.Key.Filial, Model = varGroup.Key.Model, Serie = varGroup.Key.Serie,
+                            NumFrom = varNumList[i - 1] + 1, NumTo = varNumList[i] - 1, Quant = varNumList[i] - varNumList[i - 1] - 1 });
+                    }
+                }
+            }
+            return varJumpList;
+        }
+
         public static List<string> funcGetFilialList(List<Document> pDocList)
         {
             return pDocList.Select(r => r.Filial).Distinct().ToList();

@@ -171,6 +171,14 @@ namespace Monitor
                 case "TabTools":
                     return new clsTabListData(varTabName, "Automações", new[] { "Action=Ação", "DocType=Tipo", "Channel=Canal", "Filial=Empresa", "Frequency=Frequência", "LastRun=Última execução", "NextRun=Próxima execução", "Message=Mensagem" },
                         () => Task.Run(() => (IEnumerable<object>)new clsDataTaskAction().funcGetList()));
+                case "TabBatch":
+                    return new clsTabListData(varTabName, "Lotes de Processamento", new[] { "BthId=Lote", "BthItems=Itens" },
+                        async () => await new clsDataBatchHead().funcGetListAsync());
+                case "TabAuditor":
+                    return new clsTabAuditor();
+                case "TabDocJump":
+                    return new clsTabListData(varTabName, "Saltos de numeração", new[] { "Filial=Empresa", "Model=Modelo", "Serie=Série", "NumFrom=Do número", "NumTo=Ao número", "Quant=Faltam" },
+                        async () => await new clsDataDoc().funcGetNumberJumpListAsync());
                 case "TabInvoice":
                 case "TabInvLocker":
                     return new clsTabListData(varTabName, varTabName == "TabInvoice" ? "Faturas" : "Faturas em atraso", new[] { "InvNumber=Número", "InvIssueDate=Emissão", "InvDueDate=Vencimento", "InvValue=Valor", "InvStatus=Situação", "InvLink=Boleto" },
