@@ -214,9 +214,16 @@ namespace BrightIdeasSoftware
         public CheckState NewCheckState { get; set; }
     }
 
-    public class ObjectListView : ListView
+    public class ObjectListView : ListView, ISupportInitialize
     {
         public enum ColumnSelectBehaviour { None, InlineMenu, Submenu, ModelDialog }
+
+        /// <summary>The designer's initialisation: the list is not drawn until it ends.</summary>
+        public void BeginInit() => BeginUpdate();
+        public void EndInit() => EndUpdate();
+
+        /// <summary>The library's fast lists are virtual; this one builds its rows itself, so the setting is kept and not passed on.</summary>
+        public new bool VirtualMode { get; set; }
 
         private List<object> _Objects = new List<object>();
         private IModelFilter _ModelFilter;

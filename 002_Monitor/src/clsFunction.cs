@@ -107,6 +107,15 @@ namespace Monitor
             get { return funcGetRegisterValue("IsAdmin") == "X"; }
         }
         /// <summary>
+        /// A storage manager may release storage whatever the plan holds. The right is the
+        /// vendor's to grant and none of its services in reach grants it, so nobody holds it here
+        /// and the release stays with the plan (no local setting stands in for it).
+        /// </summary>
+        public static bool IsStorageManager
+        {
+            get { return false; }
+        }
+        /// <summary>
         /// Flags are stored as "X" (or "true", "1", "S", "SIM"); anything else, empty included, is
         /// false.
         /// </summary>

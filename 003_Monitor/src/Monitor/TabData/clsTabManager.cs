@@ -140,7 +140,9 @@ namespace Monitor
             pForm.TopLevel = false;
             pForm.FormBorderStyle = FormBorderStyle.None;
             pForm.Dock = DockStyle.Fill;
-            varTabPage = new TabPage(pForm.Text) { Name = pTabName };
+            // The page starts at the form's size, so the form's anchored controls are not squeezed
+            // into a page that its tab control has not sized yet.
+            varTabPage = new TabPage(pForm.Text) { Name = pTabName, Size = pForm.Size };
             varTabPage.Controls.Add(pForm);
             pForm.Show();
             return varTabPage;
@@ -174,6 +176,8 @@ namespace Monitor
                 case "TabInvLocker":
                     return new clsTabListData(varTabName, varTabName == "TabInvoice" ? "Faturas" : "Faturas em atraso", new[] { "InvNumber=Número", "InvIssueDate=Emissão", "InvDueDate=Vencimento", "InvValue=Valor", "InvStatus=Situação", "InvLink=Boleto" },
                         () => funcGetInvoiceListAsync(varTabName == "TabInvLocker"));
+                case "TabStorage":
+                    return new TabData.TabStorage.frmTabStorage("Armazenamento", System.Drawing.Color.White, clsFeatureService.consFeatReleaseDbaStorage);
             }
 
             string varFeatExtId = varTabName.Substring(3);

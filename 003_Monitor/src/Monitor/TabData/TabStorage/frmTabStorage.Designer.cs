@@ -157,6 +157,8 @@ namespace Monitor.TabData.TabStorage
             this.lsvData.UseHyperlinks = true;
             this.lsvData.View = System.Windows.Forms.View.Details;
             this.lsvData.VirtualMode = true;
+            this.lsvData.ColumnWidthChanged += new System.Windows.Forms.ColumnWidthChangedEventHandler(this.lsvData_ColumnWidthChanged);
+            this.lsvData.HandleDestroyed += new System.EventHandler(this.lsvData_HandleDestroyed);
             // 
             // olvCateSize
             // 

@@ -7,15 +7,16 @@ using static srv.fiscal.io.clsBalanceService;
 
 namespace Monitor.TabData.TabStorage
 {
-    public partial class frmTabStorage : Form
+    public partial class frmTabStorage : Form, intDocTabData, intSkipDocCheck
     {
         private clsBalanceService.BalanceModel varclsBalance = null;
         private clsDbaStorageService _clsStorageService = new clsDbaStorageService();
         private clsBalanceService _clsBalanceService = new clsBalanceService();
         private clsWorkProcService _clsDataWorkProcService = new clsWorkProcService();
-        private data.fiscal.io.clsDataParameter _clsDataParam = new clsDataParameter();
+        private clsDataParameter _clsDataParam = new clsDataParameter();
         private clsFeatureService _clsFeatureService = new clsFeatureService();
         private bool _IsFormLoaded = false;
+        private bool _IsLoaded = false;
         private bool _ColumnsLoaded = false;
         private System.Drawing.Color _ColumnColor = System.Drawing.Color.Black;
         private clsDataFilter _clsDataFilter = new clsDataFilter();
@@ -50,7 +51,7 @@ namespace Monitor.TabData.TabStorage
             {
                 column.VisibilityChanged += OlvColumn_VisibilityChanged;
             }
-            if (util.fiscal.io.clsFunction.IsAdmin)
+            if (clsFunction.IsAdmin)
             {
                 screen.fiscal.io.clsScreenGeral.funcCheckListViewDdic(typeof(data.fiscal.io.clsAbsEngineer.clsDbaCategorySizeModel), lsvData);
             }
@@ -59,7 +60,7 @@ namespace Monitor.TabData.TabStorage
         }
         private async void frmTabStorage_Shown(object sender, EventArgs e)
         {
-            await new data.fiscal.io.clsDbaFactory().funcGetClassAsync();
+            await new clsDbaFactory().funcGetClassAsync();
             bool varIsFiscalServer = false;
             bool varHasFiscalServer = await _clsDataWorkProcService.funcHasFiscalServerAsync();
             if (varHasFiscalServer)
@@ -70,7 +71,7 @@ namespace Monitor.TabData.TabStorage
             // The release button shows only when the feature type does not contain "LOCK" or the
             // user is a storage manager, and also this machine is the fiscal server or no fiscal
             // server exists.
-            if (!util.fiscal.io.clsFunction.Contains(await _clsFeatureService.funcGetFeatTypeAsync(_FeatExtId, true), "LOCK") || util.fiscal.io.clsFunction.IsStorageManager)
+            if (!clsFunction.Contains(await _clsFeatureService.funcGetFeatTypeAsync(_FeatExtId, true), "LOCK") || clsFunction.IsStorageManager)
             {
                 if (varIsFiscalServer || !varHasFiscalServer)
                 {
@@ -160,9 +161,9 @@ namespace Monitor.TabData.TabStorage
             pnDbaSizeReal.Width -= 4;
             pnDbaSizeReal.BackColor = pclsBalance.funcGetUserColor();
         }
-        public async System.Threading.Tasks.Task<util.fiscal.io.clsReturn> funcLoadDataAsync(clsDataFilter pclsDataFilter)
+        public async System.Threading.Tasks.Task<clsReturn> funcLoadDataAsync(clsDataFilter pclsDataFilter)
         {
-            var varclsReturnFunc = new util.fiscal.io.clsReturn();
+            var varclsReturnFunc = new clsReturn();
             // Polls once a second until Load has set up columns and the image getter, so a caller
             // that asks for data early never fills an unprepared list. If Load never runs, this
             // never returns.
@@ -190,8 +191,26 @@ namespace Monitor.TabData.TabStorage
             lsvData.SetObjects(varData);
             lsvData.ResumeLayout();
             lsvData.EndUpdate();
+            _IsLoaded = true;
             return varclsReturnFunc;
         }
+        public string TabName => "TabStorage";
+        public System.Drawing.Color TabColor => _ColumnColor;
+        public bool IsLoaded() => _IsLoaded;
+        public bool IsLocked() => false;
+        public bool ShowSumary() => false;
+        public TabPage funcGetTabPage() => clsTabManager.funcGetFormTabPage(this, TabName);
+        public int funcGetTotalDocs() => 0;
+        public decimal funcGetTotalValue() => 0;
+        public void funcResetLoadStatus() => _IsLoaded = false;
+        public void funcSearchText(string pSearchText, bool pSearchInteligent) => lsvData.ModelFilter = BrightIdeasSoftware.TextMatchFilter.Contains(lsvData, pSearchInteligent ? clsFunction.funcGetValue(pSearchText).Split(' ') : new[] { pSearchText });
+        public System.Threading.Tasks.Task<System.Collections.Generic.List<Document>> funcGetDocListAsync(bool pFocused, bool pChecked, bool pSyncFromDbaFirst) => System.Threading.Tasks.Task.FromResult(new System.Collections.Generic.List<Document>());
+        public System.Threading.Tasks.Task<bool> funcRefreshItensAsync(bool pFocused, bool pChecked) => System.Threading.Tasks.Task.FromResult(false);
+        public System.Threading.Tasks.Task<bool> funcSetDocNoteAsync(bool pFocused, bool pChecked) => System.Threading.Tasks.Task.FromResult(false);
+        public System.Threading.Tasks.Task<bool> funcRemoveDocNoteAsync(bool pFocused, bool pChecked) => System.Threading.Tasks.Task.FromResult(false);
+        public System.Threading.Tasks.Task<bool> funcLoadTagsAsync() => System.Threading.Tasks.Task.FromResult(false);
+        public System.Threading.Tasks.Task<clsReturn> funcExportToExcelAsync(Action<decimal> onProgressChange) => screen.fiscal.io.clsScreenGeral.funcExportDocToExcelAsync<clsAbsEngineer.clsDbaCategorySizeModel>(lsvData, onProgressChange);
+        public void funcColapseExpand() => lsvData.AutoResizeColumns(ColumnHeaderAutoResizeStyle.ColumnContent);
         public async System.Threading.Tasks.Task<bool> funcSetTagAsync(string pTagCode, bool pFocused, bool pChecked)
         {
             return false;
@@ -225,9 +244,9 @@ namespace Monitor.TabData.TabStorage
             {
                 return;
             }
-            // Maps the index through AllColumns, which also holds the hidden CatIdent column;
-            // AllColumns and Columns are ordered differently.
-            var varColumn = lsvData.AllColumns[e.ColumnIndex];
+            // The index is of the shown columns (Columns), not of AllColumns, which also holds the
+            // hidden CatIdent column.
+            var varColumn = (BrightIdeasSoftware.OLVColumn)lsvData.Columns[e.ColumnIndex];
             var varColumnName = screen.fiscal.io.clsScreenGeral.funcGetColumnName(varColumn);
             if (string.IsNullOrEmpty(varColumnName))
             {
@@ -235,7 +254,7 @@ namespace Monitor.TabData.TabStorage
             }
             // Width is stored under "form-list-column-Width", the key pattern also used for the
             // "-Hidden" flag below.
-            util.fiscal.io.clsFunction.funcSetRegisterValue(
+            clsFunction.funcSetRegisterValue(
                     this.Name + "-" + varLsvDel.Name + "-" + varColumnName + "-Width",
                      varColumn.Width.ToString(),
                      false
@@ -257,11 +276,11 @@ namespace Monitor.TabData.TabStorage
             if (!varColumn.IsVisible)
             {
                 // "X" marks a hidden column; an empty value means visible.
-                util.fiscal.io.clsFunction.funcSetRegisterValue(varKeyName, "X", false);
+                clsFunction.funcSetRegisterValue(varKeyName, "X", false);
             }
             else
             {
-                util.fiscal.io.clsFunction.funcSetRegisterValue(varKeyName, string.Empty, false);
+                clsFunction.funcSetRegisterValue(varKeyName, string.Empty, false);
             }
         }
         private async void btRelease_Click(object sender, EventArgs e)

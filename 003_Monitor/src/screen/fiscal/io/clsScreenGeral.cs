@@ -177,6 +177,21 @@ namespace screen.fiscal.io
         }
 
         /// <summary>
+        /// For the support profile: checks the list's columns against the data dictionary, the
+        /// properties of the rows' type, and names to the user each column whose aspect the type
+        /// does not hold. True when every column's aspect is found.
+        /// </summary>
+        public static bool funcCheckListViewDdic(Type pType, BrightIdeasSoftware.ObjectListView pListView)
+        {
+            List<string> varMissList = pListView.AllColumns.Where(r => !clsFunction.IsEmpty(r.AspectName) && pType.GetProperty(r.AspectName.Split('.')[0]) == null).Select(r => r.AspectName).ToList();
+            if (varMissList.Count > 0)
+            {
+                MessageBox.Show(pListView.FindForm(), "Colunas sem campo em " + pType.Name + ":" + Environment.NewLine + string.Join(Environment.NewLine, varMissList), "Dicionário de dados", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+            }
+            return varMissList.Count == 0;
+        }
+
+        /// <summary>
         /// Gives the list's columns the width, visibility and place the user left them with: the
         /// registry settings "form-list-column-Width", "-Hidden" ("X") and "-Order".
         /// </summary>

@@ -98,5 +98,11 @@ namespace srv.fiscal.io
         {
             return funcOpenSetting("HelpTrialUrl", "extend_trial");
         }
+
+        /// <summary>The page about the plan's storage limit.</summary>
+        public static Task<bool> funcCallStorageLimitAsync(IWin32Window pOwner)
+        {
+            return Task.FromResult(funcOpenSetting("HelpStorageUrl", "storage_limit", pOwner));
+        }
     }
 }

@@ -35,5 +35,11 @@ namespace srv.fiscal.io
         {
             return string.Equals(await funcGetFiscalServerAsync(), pMachineName, StringComparison.OrdinalIgnoreCase);
         }
+
+        /// <summary>Whether this machine is the fiscal server.</summary>
+        public Task<bool> funcIsFiscalServerAsync()
+        {
+            return funcIsServerAsync(Environment.MachineName);
+        }
     }
 }
