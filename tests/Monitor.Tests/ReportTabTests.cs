@@ -114,6 +114,9 @@ namespace Monitor.Tests
             Assert.Equal(KeyNFeIn, varRow.Chave);
             Assert.False(string.IsNullOrEmpty(varRow.Reason));
             Assert.Equal(1, varTab.funcGetTotalDocs());
+            string varCsv = Path.GetTempFileName();
+            Assert.False(Wait(clsScreenGeral.funcExportDocToExcelAsync<DocCTeDuplicado>(varRows, null, varCsv)).HasError);
+            Assert.Contains(KeyNFeIn, File.ReadAllLines(varCsv)[1]);
 
             // The XML check keeps its finding for the column: an NF-e whose XML was never stored.
             Document varDoc = new clsDataDoc().funcGetItemByKey(varFilial.CNPJ, KeyNFeIn);

@@ -24,7 +24,7 @@ namespace Monitor
         }
         public Task<List<Estado>> funcGetListAsync()
         {
-            return Task.Run(() => funcGetList());
+            return funcGetByFilterAsync();
         }
         public List<Estado> funcGetList()
         {
