@@ -1,3 +1,4 @@
+using Monitor;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -9,7 +10,7 @@ using srv.fiscal.io;
 using screen.fiscal.io;
 using manager.fiscal.io;
 using util.fiscal.io;
-using static util.fiscal.io.clsFunction;
+using static Monitor.clsFunction;
 
 namespace monitor
 {

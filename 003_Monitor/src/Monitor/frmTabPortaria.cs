@@ -3,7 +3,6 @@ using data.fiscal.io;
 using Monitor.DriverManager;
 using Monitor.DRASATOR;
 using Monitor.DRASATOR.Register;
-using plugin.fiscal.io;
 using screen.fiscal.io;
 using srv.fiscal.io;
 using System;
@@ -49,7 +48,7 @@ namespace Monitor
         data.fiscal.io.clsDataProcesses _clsDataProcesso = new clsDataProcesses();
         data.fiscal.io.clsDataSubProcDfe _clsDataSubProcDfe = new clsDataSubProcDfe();
         data.fiscal.io.clsDataProcStep _clsDataProcStep = new clsDataProcStep();
-        data.fiscal.io.clsDataParameter _clsDataParameter = new clsDataParameter();
+        clsDataParameter _clsDataParameter = new clsDataParameter();
         data.fiscal.io.clsDataDriver _clsDataDriver = new clsDataDriver();
         data.fiscal.io.clsDataTruck _clsDataTruck = new clsDataTruck();
         clsDataFilter _clsDataFilter = new clsDataFilter();
@@ -204,7 +203,7 @@ namespace Monitor
             // registration form so the next step starts with them.
             string varLastChildren = varclsObject.Children.LastOrDefault().ID;
 
-            data.fiscal.io.clsDataDoc _clsDataDoc = new clsDataDoc();
+            clsDataDoc _clsDataDoc = new clsDataDoc();
             var list = await _clsDataSubProcDfe.funcGetListBySubProcStepAsync(varLastChildren);
 
             varRegister.chaves = new List<string>();
@@ -259,7 +258,7 @@ namespace Monitor
 
                     // The index picks from imageListDocs: 1 for finished headers and 0 for running
                     // ones; child rows get no image.
-                    if (util.fiscal.io.clsFunction.IsEqual(obj.SubProcFinished, "X")) return 1;
+                    if (clsFunction.IsEqual(obj.SubProcFinished, "X")) return 1;
 
                     else return 0;
                 }
@@ -275,7 +274,7 @@ namespace Monitor
 
                 if (obj.Children != null && obj.Children.Count > 0)
                 {
-                    if (util.fiscal.io.clsFunction.IsEqual(obj.SubProcFinished, "X")) return null;
+                    if (clsFunction.IsEqual(obj.SubProcFinished, "X")) return null;
                     else return "🡢";
                 }
 
@@ -283,21 +282,21 @@ namespace Monitor
             };
         }
 
-        public async Task<util.fiscal.io.clsReturn> funcLoadDataAsync(clsDataFilter pclsDataFilter)
+        public async Task<clsReturn> funcLoadDataAsync(clsDataFilter pclsDataFilter)
         {
-            util.fiscal.io.clsReturn varclsReturnFunc = new util.fiscal.io.clsReturn();
+            clsReturn varclsReturnFunc = new clsReturn();
 
             try
             {
                 _clsDataFilter = pclsDataFilter;
 
-                List<SubProcStep> varSubProcStepList = await _clsDataSubProcStep.funcGetListByDateAsync(util.fiscal.io.clsFunction.funcParDate(pclsDataFilter.BeginDate), util.fiscal.io.clsFunction.funcParDate(pclsDataFilter.EndDate));
+                List<SubProcStep> varSubProcStepList = await _clsDataSubProcStep.funcGetListByDateAsync(clsFunction.funcParDate(pclsDataFilter.BeginDate), clsFunction.funcParDate(pclsDataFilter.EndDate));
                 
                 List<SubProc> varSubProcList = await _clsDataSubProc.funcGetListByFilialSubProcListAsync(pclsDataFilter.FilialList, varSubProcStepList);
 
                 // Steps whose SubProc was filtered out by branch are dropped so later lookups and
                 // doc counts only see rows of the selected branches.
-                varSubProcStepList.RemoveAll(r => varSubProcList.Any(x => util.fiscal.io.clsFunction.IsEqual(r.SubProcID, x.SubProcID)) == false);
+                varSubProcStepList.RemoveAll(r => varSubProcList.Any(x => clsFunction.IsEqual(r.SubProcID, x.SubProcID)) == false);
 
                 List<SubProcDfe> varListSubProcDFe = await _clsDataSubProcDfe.funcGetListBySubProcListAsync(varSubProcStepList);
 
@@ -406,25 +405,25 @@ namespace Monitor
         private async Task<clsOlvPortaria?> funcLoadDataItemAsync(List<SubProcStep> pSubProcStepList, SubProc pSubProc, List<SubProcDfe> pSubProcDFeList, List<ProcStep> pProcStepList, List<Processes> pProcList)
         {
 
-            Processes? varProcess = pProcList.FirstOrDefault(r => util.fiscal.io.clsFunction.IsEqual(r?.ProcID, pSubProc?.procID));
+            Processes? varProcess = pProcList.FirstOrDefault(r => clsFunction.IsEqual(r?.ProcID, pSubProc?.procID));
 
-            SubProcStep varLastStepItem = pSubProcStepList.LastOrDefault(r => util.fiscal.io.clsFunction.IsEqual(r?.SubProcID, pSubProc?.SubProcID));
+            SubProcStep varLastStepItem = pSubProcStepList.LastOrDefault(r => clsFunction.IsEqual(r?.SubProcID, pSubProc?.SubProcID));
 
-            SubProcStep varFirstStepItem = pSubProcStepList.FirstOrDefault(r => util.fiscal.io.clsFunction.IsEqual(r?.SubProcID, pSubProc?.SubProcID));
+            SubProcStep varFirstStepItem = pSubProcStepList.FirstOrDefault(r => clsFunction.IsEqual(r?.SubProcID, pSubProc?.SubProcID));
 
-            int varStepsCount = pSubProcStepList.Count(r => util.fiscal.io.clsFunction.IsEqual(r?.SubProcID, pSubProc?.SubProcID));
+            int varStepsCount = pSubProcStepList.Count(r => clsFunction.IsEqual(r?.SubProcID, pSubProc?.SubProcID));
 
             // varLastStepItem is null when the SubProc has no steps in the list, and this lambda
             // dereferences it without a null check.
-            ProcStep? varLastStep = pProcStepList.FirstOrDefault(r => util.fiscal.io.clsFunction.IsEqual(r.stepID, varLastStepItem.stepID));
+            ProcStep? varLastStep = pProcStepList.FirstOrDefault(r => clsFunction.IsEqual(r.stepID, varLastStepItem.stepID));
 
             if (varLastStep == null) varLastStep = new ProcStep();
 
             // The header's doc count and partner list come only from the first step's documents,
             // while each child counts its own.
-            string varDocCount = pSubProcDFeList.Count(r => util.fiscal.io.clsFunction.IsEqual(r?.SubProcStepId, varFirstStepItem?.SubProcStepID)).ToString();
+            string varDocCount = pSubProcDFeList.Count(r => clsFunction.IsEqual(r?.SubProcStepId, varFirstStepItem?.SubProcStepID)).ToString();
 
-            var varSubProcDfeList = pSubProcDFeList.Where(r => util.fiscal.io.clsFunction.IsEqual(r?.SubProcStepId, varFirstStepItem?.SubProcStepID)).ToList();
+            var varSubProcDfeList = pSubProcDFeList.Where(r => clsFunction.IsEqual(r?.SubProcStepId, varFirstStepItem?.SubProcStepID)).ToList();
 
             string varParceiroList = string.Empty;
 
@@ -436,9 +435,9 @@ namespace Monitor
 
             string TruckDesc = varclsTruck.Placa + " : " + varclsTruck.Modelo + " : " + varclsTruck.Transportadora;
 
-            if (util.fiscal.io.clsFunction.IsEmpty(varclsTruck.Placa)) TruckDesc = string.Empty;
+            if (clsFunction.IsEmpty(varclsTruck.Placa)) TruckDesc = string.Empty;
 
-            TruckDesc = util.fiscal.io.clsFunction.funcGetValue(TruckDesc, "");
+            TruckDesc = clsFunction.funcGetValue(TruckDesc, "");
 
             // -----------------------
 
@@ -448,9 +447,9 @@ namespace Monitor
 
             string DriverDesc = varclsDriver.Nome + " : " + varclsDriver.CPF;
 
-            if (util.fiscal.io.clsFunction.IsEmpty(varclsDriver.CPF)) DriverDesc = string.Empty;
+            if (clsFunction.IsEmpty(varclsDriver.CPF)) DriverDesc = string.Empty;
 
-            DriverDesc = util.fiscal.io.clsFunction.funcGetValue(DriverDesc, "");
+            DriverDesc = clsFunction.funcGetValue(DriverDesc, "");
 
             // ------------------
 
@@ -460,11 +459,11 @@ namespace Monitor
                 visual_ID = pSubProc?.SubProcID,
                 Process_Id = pSubProc?.SubProcID,
                 Process = varProcess?.ProcName,
-                Truck = util.fiscal.io.clsFunction.funcGetValue(pSubProc?.stepTruck, ""),
+                Truck = clsFunction.funcGetValue(pSubProc?.stepTruck, ""),
                 TruckDesc = TruckDesc,
-                Driver = util.fiscal.io.clsFunction.funcGetValue(pSubProc?.stepDriver, ""),
+                Driver = clsFunction.funcGetValue(pSubProc?.stepDriver, ""),
                 DriverDesc = DriverDesc,
-                step = util.fiscal.io.clsFunction.funcGetValue(varLastStep?.stepName, ""),
+                step = clsFunction.funcGetValue(varLastStep?.stepName, ""),
                 DtIni = varFirstStepItem.stepStartDtTime != null ? DateTime.Parse(varFirstStepItem?.stepStartDtTime).ToString("dd/MM/yyyy HH:mm:ss") : "",
                 DtFim = varLastStepItem.stepEndDtTime != null ? DateTime.Parse(varLastStepItem?.stepEndDtTime).ToString("dd/MM/yyyy HH:mm:ss") : "",
                 duration = string.Empty,
@@ -483,10 +482,10 @@ namespace Monitor
             // the loop visits exactly varStepsCount items.
             int count = 0;
 
-            foreach (var varSubProcStep in pSubProcStepList.Where(r => util.fiscal.io.clsFunction.IsEqual(r.SubProcID, pSubProc.SubProcID)))
+            foreach (var varSubProcStep in pSubProcStepList.Where(r => clsFunction.IsEqual(r.SubProcID, pSubProc.SubProcID)))
             {
 
-                varDocCount = pSubProcDFeList.Count(r => util.fiscal.io.clsFunction.IsEqual(r?.SubProcStepId, varSubProcStep?.SubProcStepID)).ToString();
+                varDocCount = pSubProcDFeList.Count(r => clsFunction.IsEqual(r?.SubProcStepId, varSubProcStep?.SubProcStepID)).ToString();
 
                 count++;
 
@@ -503,15 +502,15 @@ namespace Monitor
 
                 TimeSpan difference = endDate.Subtract(startDate);
 
-                var varProcStep = pProcStepList.FirstOrDefault(r => util.fiscal.io.clsFunction.IsEqual(r?.stepID, varSubProcStep?.stepID));
+                var varProcStep = pProcStepList.FirstOrDefault(r => clsFunction.IsEqual(r?.stepID, varSubProcStep?.stepID));
 
                 var varTruck = varclsTruck.Placa + " : " + varclsTruck.Modelo + " : " + varclsTruck.Transportadora;
-                if (util.fiscal.io.clsFunction.IsEmpty(varclsTruck.Placa)) varTruck = string.Empty;
-                varTruck = util.fiscal.io.clsFunction.funcGetValue(varTruck, "");
+                if (clsFunction.IsEmpty(varclsTruck.Placa)) varTruck = string.Empty;
+                varTruck = clsFunction.funcGetValue(varTruck, "");
 
                 var varDrive = varclsDriver.Nome + " : " + varclsDriver.CPF;
-                if (util.fiscal.io.clsFunction.IsEmpty(varclsDriver.CPF)) varDrive = string.Empty;
-                varDrive = util.fiscal.io.clsFunction.funcGetValue(varDrive, "");
+                if (clsFunction.IsEmpty(varclsDriver.CPF)) varDrive = string.Empty;
+                varDrive = clsFunction.funcGetValue(varDrive, "");
 
                 clsOlvPortaria varItem2 = new clsOlvPortaria()
                 {
@@ -519,10 +518,10 @@ namespace Monitor
                     visual_ID = count.ToString(),
                     Process_Id = varItem?.Process_Id.ToString(),
                     Process = varItem?.Process.ToString(),
-                    Truck = util.fiscal.io.clsFunction.funcGetValue(varItem?.Truck, ""),
-                    TruckDesc = util.fiscal.io.clsFunction.funcGetValue(varTruck, ""),
-                    Driver = util.fiscal.io.clsFunction.funcGetValue(varItem?.Driver, ""),
-                    DriverDesc = util.fiscal.io.clsFunction.funcGetValue(varDrive, ""),
+                    Truck = clsFunction.funcGetValue(varItem?.Truck, ""),
+                    TruckDesc = clsFunction.funcGetValue(varTruck, ""),
+                    Driver = clsFunction.funcGetValue(varItem?.Driver, ""),
+                    DriverDesc = clsFunction.funcGetValue(varDrive, ""),
                     step = varProcStep?.stepName,
                     DtIni = DateTime.Parse(x).ToString("dd/MM/yyyy HH:mm:ss"),
                     DtFim = DateTime.Parse(y).ToString("dd/MM/yyyy HH:mm:ss"),
@@ -692,7 +691,7 @@ namespace Monitor
             bool varIsHeader = false;
 
             // Rows without a step name have nothing to open, so double-click is ignored for them.
-            if(util.fiscal.io.clsFunction.IsEmpty(varItem?.step))
+            if(clsFunction.IsEmpty(varItem?.step))
             {
                 return;
             }
@@ -705,17 +704,17 @@ namespace Monitor
 
             // Steps are re-read with the current date filter, so a row outside that range finds no
             // match and nothing opens.
-            var varListSubProcStep = await _clsDataSubProcStep.funcGetListByDateAsync(util.fiscal.io.clsFunction.funcParDate(_clsDataFilter.BeginDate), util.fiscal.io.clsFunction.funcParDate(_clsDataFilter.EndDate));
+            var varListSubProcStep = await _clsDataSubProcStep.funcGetListByDateAsync(clsFunction.funcParDate(_clsDataFilter.BeginDate), clsFunction.funcParDate(_clsDataFilter.EndDate));
 
             SubProcStep? varLastSubProcStep = null;
             
             if(varIsHeader)
             {
-                 varLastSubProcStep = varListSubProcStep.FirstOrDefault(r => util.fiscal.io.clsFunction.IsEqual(r?.SubProcStepID, varLastChildren?.ID));
+                 varLastSubProcStep = varListSubProcStep.FirstOrDefault(r => clsFunction.IsEqual(r?.SubProcStepID, varLastChildren?.ID));
 
             }else 
             {
-                 varLastSubProcStep = varListSubProcStep.FirstOrDefault(r => util.fiscal.io.clsFunction.IsEqual(r?.SubProcStepID, varItem?.ID));
+                 varLastSubProcStep = varListSubProcStep.FirstOrDefault(r => clsFunction.IsEqual(r?.SubProcStepID, varItem?.ID));
 
             }
 
@@ -753,7 +752,7 @@ namespace Monitor
             // stored width and visibility.
             string varKeyBase = $"{this.Name}-{varObjListView.Name}-{varColumnName}";
 
-            util.fiscal.io.clsFunction.funcSetRegisterValue($"{varKeyBase}-Width", column.Width.ToString(), false);
+            clsFunction.funcSetRegisterValue($"{varKeyBase}-Width", column.Width.ToString(), false);
         }
 
         private void OlvColumn_VisibilityChanged(object sender, EventArgs e)
@@ -772,15 +771,15 @@ namespace Monitor
 
             // "X" marks a hidden column; an empty value clears the mark when it is shown again.
             if (varColumn.IsVisible == false)
-                util.fiscal.io.clsFunction.funcSetRegisterValue(varKeyBase + "-Hidden", "X", false);
+                clsFunction.funcSetRegisterValue(varKeyBase + "-Hidden", "X", false);
             else
-                util.fiscal.io.clsFunction.funcSetRegisterValue(varKeyBase + "-Hidden", string.Empty, false);
+                clsFunction.funcSetRegisterValue(varKeyBase + "-Hidden", string.Empty, false);
 
         }
 
-        public async Task<util.fiscal.io.clsReturn> funcExportToExcelAsync()
+        public async Task<clsReturn> funcExportToExcelAsync()
         {
-            util.fiscal.io.clsReturn cReturnFunc = new util.fiscal.io.clsReturn();
+            clsReturn cReturnFunc = new clsReturn();
 
 
             try
@@ -822,20 +821,20 @@ namespace Monitor
 
             string varStep = stepComboBox.SelectedItem?.ToString() ?? "Todos";
 
-            if (util.fiscal.io.clsFunction.IsEqual(pFilter, "PROCESS"))
+            if (clsFunction.IsEqual(pFilter, "PROCESS"))
                 await _clsDataParameter.funcSetAsync($"PortSelectedProcess", varProcess, false, false);
 
-            else if (util.fiscal.io.clsFunction.IsEqual(pFilter, "TRUCK"))
+            else if (clsFunction.IsEqual(pFilter, "TRUCK"))
             {
                 await _clsDataParameter.funcSetAsync($"PortSelectedTruck", varTruck, false, false);
             }
 
-            else if (util.fiscal.io.clsFunction.IsEqual(pFilter, "STEP"))
+            else if (clsFunction.IsEqual(pFilter, "STEP"))
             {
                 await _clsDataParameter.funcSetAsync($"PortSelectedStep", varStep, false, false);
             }
 
-            else if (util.fiscal.io.clsFunction.IsEqual(pFilter, "PROCESS_STATUS"))
+            else if (clsFunction.IsEqual(pFilter, "PROCESS_STATUS"))
             {
                 await _clsDataParameter.funcSetAsync($"PortSelectedStatus", varStatus, false, false);
             }
@@ -855,7 +854,7 @@ namespace Monitor
         public async Task<string> funcGetValueAsync(string pParameter, bool pBuffer = true)
         {
             string varValor = await _clsDataParameter.funcGetAsync(pParameter, pBuffer, false, false);
-            if (util.fiscal.io.clsFunction.IsEmpty(varValor))
+            if (clsFunction.IsEmpty(varValor))
             {
                 varValor = "Todos";
             }

@@ -71,7 +71,7 @@ namespace Monitor.DRASATOR
             // "OUT", so the print button stays hidden.
             var processFromDB = await _clsDataProcesses.funcGetItemByKeyAsync(_clsSubProc.procID) ?? new data.fiscal.io.Processes();
 
-            if (util.fiscal.io.clsFunction.IsEqual(processFromDB.ProcInOut, "OUT", true))
+            if (clsFunction.IsEqual(processFromDB.ProcInOut, "OUT", true))
             {
                 btImprimir.Visible = true;
             }
@@ -284,9 +284,9 @@ namespace Monitor.DRASATOR
                 .ToList();
 
             var varclsDataDoc = new clsDataDoc();
-            var varclsDataDocLink = new data.fiscal.io.clsDataDocLink();
+            var varclsDataDocLink = new clsDataDocLink();
             var varclsDataSubProc = new clsDataSubProc();
-            var srvDFeCodes = new srv.fiscal.io.clsDFeCodes();
+            var srvDFeCodes = new clsDFeCodes();
 
             var varDocKeyList = new List<string>();
             var varDbaDocList = new List<Document>();

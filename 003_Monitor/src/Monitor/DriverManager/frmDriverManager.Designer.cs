@@ -224,7 +224,7 @@ namespace Monitor.DriverManager
             // 
             // btNovo
             // 
-            this.btNovo.Image = global::Monitor.Properties.Resources.image_add_object;
+            this.btNovo.Image = global::Monitor.Resources.image_add_object;
             this.btNovo.ImageTransparentColor = System.Drawing.Color.Magenta;
             this.btNovo.Name = "btNovo";
             this.btNovo.Size = new System.Drawing.Size(80, 20);
@@ -233,7 +233,7 @@ namespace Monitor.DriverManager
             // 
             // btEditar
             // 
-            this.btEditar.Image = global::Monitor.Properties.Resources.image_edit_object;
+            this.btEditar.Image = global::Monitor.Resources.image_edit_object;
             this.btEditar.ImageTransparentColor = System.Drawing.Color.Magenta;
             this.btEditar.Name = "btEditar";
             this.btEditar.Size = new System.Drawing.Size(60, 20);
@@ -242,7 +242,7 @@ namespace Monitor.DriverManager
             // 
             // btExcluir
             // 
-            this.btExcluir.Image = global::Monitor.Properties.Resources.image_delete_object;
+            this.btExcluir.Image = global::Monitor.Resources.image_delete_object;
             this.btExcluir.ImageTransparentColor = System.Drawing.Color.Magenta;
             this.btExcluir.Name = "btExcluir";
             this.btExcluir.Size = new System.Drawing.Size(65, 20);

@@ -359,7 +359,7 @@ namespace Monitor.DriverManager
 
             try
             {
-                btExcluir.Image = Properties.Resources.gif_loading;
+                btExcluir.Image = Resources.gif_loading;
 
                 varclsReturnFunc = await funcDeleteDriverList();
                 await funcLoadViewAsync();
@@ -372,7 +372,7 @@ namespace Monitor.DriverManager
             }
             finally
             {
-                btExcluir.Image = Properties.Resources.image_delete_object;
+                btExcluir.Image = Resources.image_delete_object;
                 Cursor.Current = Cursors.Default;
             }
         }

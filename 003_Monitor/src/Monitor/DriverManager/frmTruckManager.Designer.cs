@@ -221,7 +221,7 @@ namespace Monitor.DriverManager
             // 
             // btNovo
             // 
-            this.btNovo.Image = global::Monitor.Properties.Resources.image_add_object;
+            this.btNovo.Image = global::Monitor.Resources.image_add_object;
             this.btNovo.ImageTransparentColor = System.Drawing.Color.Magenta;
             this.btNovo.Name = "btNovo";
             this.btNovo.Size = new System.Drawing.Size(80, 20);
@@ -230,7 +230,7 @@ namespace Monitor.DriverManager
             // 
             // btEditar
             // 
-            this.btEditar.Image = global::Monitor.Properties.Resources.image_edit_object;
+            this.btEditar.Image = global::Monitor.Resources.image_edit_object;
             this.btEditar.ImageTransparentColor = System.Drawing.Color.Magenta;
             this.btEditar.Name = "btEditar";
             this.btEditar.Size = new System.Drawing.Size(60, 20);
@@ -239,7 +239,7 @@ namespace Monitor.DriverManager
             // 
             // btExcluir
             // 
-            this.btExcluir.Image = global::Monitor.Properties.Resources.image_delete_object;
+            this.btExcluir.Image = global::Monitor.Resources.image_delete_object;
             this.btExcluir.ImageTransparentColor = System.Drawing.Color.Magenta;
             this.btExcluir.Name = "btExcluir";
             this.btExcluir.Size = new System.Drawing.Size(65, 20);

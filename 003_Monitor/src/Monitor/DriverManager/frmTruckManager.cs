@@ -297,7 +297,7 @@ namespace Monitor.DriverManager
             clsReturn varclsReturnFunc = new clsReturn();
             try
             {
-                btExcluir.Image = Properties.Resources.gif_loading;
+                btExcluir.Image = Resources.gif_loading;
                 varclsReturnFunc = await funcDeleteTruckList(lsvData);
 
                 // The list is reloaded even after a No answer or partial deletes, so rows removed
@@ -312,7 +312,7 @@ namespace Monitor.DriverManager
             {
                 // The delete button's icon is restored in finally, so the loading image never
                 // stays after an exception.
-                btExcluir.Image = Properties.Resources.image_delete_object;
+                btExcluir.Image = Resources.image_delete_object;
                 Cursor.Current = Cursors.Default;
             }
         }

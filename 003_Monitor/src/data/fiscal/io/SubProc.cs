@@ -1,3 +1,5 @@
+using System.ComponentModel.DataAnnotations;
+
 namespace data.fiscal.io
 {
     /// <summary>
@@ -6,10 +8,13 @@ namespace data.fiscal.io
     /// </summary>
     public class SubProc
     {
+        [Key]
         public string SubProcID { get; set; }
         public string procID { get; set; }
         public string Filial { get; set; }
         public string stepDriver { get; set; }
         public string stepTruck { get; set; }
+        /// <summary>"X" once its last step is done.</summary>
+        public string subProcFinished { get; set; }
     }
 }

@@ -1,3 +1,4 @@
+using Monitor;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,6 +1,7 @@
 using data.fiscal;
 using data.fiscal.io;
 using util.fiscal.io;
+using Monitor;
 using System;
 using System.Data;
 using System.Collections.Generic;
