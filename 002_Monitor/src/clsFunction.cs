@@ -434,6 +434,34 @@ namespace Monitor
             return (pValue ?? string.Empty).Replace("\r\n", " ").Replace("\n", " ").Replace("\r", " ");
         }
         /// <summary>
+        /// Only the letters and digits of a masked text: "123.456.789-01" gives "12345678901",
+        /// "31/12/2025" gives "31122025".
+        /// </summary>
+        public static string funcClear(string pValue)
+        {
+            return new string((pValue ?? string.Empty).Where(char.IsLetterOrDigit).ToArray());
+        }
+        /// <summary>
+        /// The text without any white space: "Joao da Silva" gives "JoaodaSilva".
+        /// </summary>
+        public static string funcClearAllSpaces(string pValue)
+        {
+            return new string((pValue ?? string.Empty).Where(varChar => !char.IsWhiteSpace(varChar)).ToArray());
+        }
+        /// <summary>
+        /// The Brazilian date "dd/MM/yyyy", or its digits "ddMMyyyy"; DateTime.MinValue when it
+        /// is incomplete or no date.
+        /// </summary>
+        public static DateTime funcGetBrlDate(string pValue)
+        {
+            DateTime varDate;
+            if (!DateTime.TryParseExact(funcClear(pValue), "ddMMyyyy", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out varDate))
+            {
+                return DateTime.MinValue;
+            }
+            return varDate;
+        }
+        /// <summary>
         /// The address without spaces and in lower case; applying it twice gives the same.
         /// </summary>
         public static string funcFixEmail(string pEmail)

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Threading.Tasks;
 using System.Xml;
 
 namespace Monitor
@@ -88,6 +89,47 @@ namespace Monitor
                 return funcPutBinary(varFileInfo.Name, pMemoryStream).Result;
             }
             catch { throw; }
+        }
+        /// <summary>
+        /// The name a file is kept under: its file name, without the folder ("" for an empty
+        /// path).
+        /// </summary>
+        public string funcGetDocName(string pPath)
+        {
+            return Path.GetFileName(clsFunction.funcFixFilePath(pPath ?? string.Empty));
+        }
+        /// <summary>
+        /// Keeps the file under its name; 0 when the name is already kept (nothing is replaced).
+        /// </summary>
+        public async Task<int> funcPutAsync(string pPath)
+        {
+            MemoryStream varMemoryStream = new MemoryStream();
+            using (FileStream varFileStream = File.OpenRead(clsFunction.funcFixFilePath(pPath)))
+            {
+                await varFileStream.CopyToAsync(varMemoryStream);
+            }
+            return await funcPutBinary(funcGetDocName(pPath), varMemoryStream);
+        }
+        /// <summary>
+        /// Writes the kept file pDocName to pPath (its folder made when missing) and gives that
+        /// path; "" when nothing is kept under the name.
+        /// </summary>
+        public async Task<string> funcGetInLocalAsync(string pDocName, string pPath)
+        {
+            MemoryStream varMemoryStream = await funcGetBinary(pDocName);
+            if (varMemoryStream == null || varMemoryStream.Length == 0) { return string.Empty; }
+            var strFilePath = clsFunction.funcFixFilePath(pPath);
+            Directory.CreateDirectory(Path.GetDirectoryName(strFilePath));
+            File.WriteAllBytes(strFilePath, varMemoryStream.ToArray());
+            return strFilePath;
+        }
+        /// <summary>
+        /// Removes the kept file pDocName; the number of rows removed.
+        /// </summary>
+        public async Task<int> funcDeleteAsync(string pDocName)
+        {
+            if (clsFunction.IsEmpty(pDocName)) { return 0; }
+            return await _clsDataBase.funcExecuteAsync("DELETE FROM DocBinary WHERE DocName = @DocName", new { DocName = pDocName.ToLower() });
         }
     }
 }

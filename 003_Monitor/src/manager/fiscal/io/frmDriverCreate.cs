@@ -167,7 +167,7 @@ namespace manager.fiscal.io
                 }
 
                 var varClsDataConfig = new clsDataConfig();
-                var varConfigItem = await varClsDataConfig.funcGetItemByKeyAsync("", true);
+                var varConfigItem = await varClsDataConfig.funcGetItemByKeyAsync("");
                 var varIsAuthorized = ckSim.Checked ? "S" : "N";
                 var varDriverItem = new Driver()
                 {

@@ -132,7 +132,7 @@ namespace manager.fiscal.io
                 }
                 // Runs before building the truck so the record carries the current user's e-mail
                 // from configuration.
-                Configuration varConfig = await new clsDataConfig().funcGetItemByKeyAsync("", true);
+                Configuration varConfig = await new clsDataConfig().funcGetItemByKeyAsync("");
 
                 Truck varTruck = new Truck()
                 {
