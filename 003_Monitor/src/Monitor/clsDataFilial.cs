@@ -37,6 +37,16 @@ namespace Monitor
             return _Buffer;
         }
 
+        /// <summary>
+        /// The companies as shown on screen; with pNoDummy, without the placeholder company
+        /// (clsDataGeral.funcGetFilialDummnyIdnt) that keeps the deposit/cross-docking documents.
+        /// </summary>
+        public async Task<List<FilialView>> funcGetListAsync(bool pBuffer, bool pNoDummy)
+        {
+            List<FilialView> varList = await funcGetListAsync(pBuffer);
+            return pNoDummy ? varList.Where(r => !clsFunction.IsEqual(r.CNPJ, clsDataGeral.funcGetFilialDummnyIdnt())).ToList() : varList;
+        }
+
         /// <summary>The company as shown on screen; null when none has the CNPJ.</summary>
         public async Task<FilialView> funcGetItemByKeyAsync(string pCNPJ, bool pBuffer = true)
         {

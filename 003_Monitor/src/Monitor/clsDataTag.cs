@@ -46,9 +46,34 @@ namespace Monitor
                 throw;
             }
         }
-        public async System.Threading.Tasks.Task<List<Tag>> funcGetListAsync()
+        /// <summary>
+        /// The tags kept for every instance until funcResetBufferAsync.
+        /// </summary>
+        private static List<Tag> _Buffer;
+
+        public async System.Threading.Tasks.Task<List<Tag>> funcGetListAsync(bool pBuffer = false)
         {
-            return await base.funcGetByFilter<Tag>("", "");
+            if (pBuffer && _Buffer != null)
+            {
+                return _Buffer;
+            }
+            _Buffer = await base.funcGetByFilter<Tag>("", "");
+            return _Buffer;
+        }
+
+        /// <summary>Null when no tag has this code (or no code is given).</summary>
+        public async System.Threading.Tasks.Task<Tag> funcGetItemByKeyAsync(string pCode)
+        {
+            if (string.IsNullOrEmpty(pCode))
+            {
+                return null;
+            }
+            return (await base.funcGetByFilter<Tag>("Code = @pCode", "", 0, 0, new { pCode })).FirstOrDefault();
+        }
+
+        public async System.Threading.Tasks.Task funcResetBufferAsync()
+        {
+            _Buffer = null;
         }
         public int funcInsert(Tag pObject)
         {

@@ -707,7 +707,7 @@ namespace monitor
             bool varFocus = false;
             foreach (TreeNode varNodeInList in pNodeList)
             {
-                if (clsFunction.IsEqual(varNodeInList.Name, pNodeFocus.Name) && clsFunction.IsEqual(varNodeInList.Text, pNodeFocus.Text) && clsFunction.IsEqual(varNodeInList.Tag, pNodeFocus.Tag))
+                if (clsFunction.IsEqual(varNodeInList.Name, pNodeFocus.Name) && clsFunction.IsEqual(varNodeInList.Text, pNodeFocus.Text) && clsFunction.IsEqual(varNodeInList.Tag as string, pNodeFocus.Tag as string))
                 {
                     varNodeInList.EnsureVisible();
                     varNodeInList.Expand();

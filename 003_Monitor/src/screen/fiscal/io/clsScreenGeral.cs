@@ -233,6 +233,24 @@ namespace screen.fiscal.io
             return Application.OpenForms.Cast<Form>().Any(r => r.Modal && r.Visible);
         }
 
+        /// <summary>
+        /// Moves the borderless form whose handle is given with the mouse while the left button
+        /// stays down, as a drag of its title bar (Windows' caption drag, done in plain WinForms).
+        /// </summary>
+        public static void funcFormMouseMove(IntPtr pHandle)
+        {
+            Form varForm = Control.FromHandle(pHandle) as Form;
+            if (varForm == null) { return; }
+            System.Drawing.Point varMouseStart = Cursor.Position;
+            System.Drawing.Point varFormStart = varForm.Location;
+            while (Control.MouseButtons == MouseButtons.Left && !varForm.IsDisposed)
+            {
+                varForm.Location = new System.Drawing.Point(varFormStart.X + Cursor.Position.X - varMouseStart.X, varFormStart.Y + Cursor.Position.Y - varMouseStart.Y);
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(10);
+            }
+        }
+
         /// <summary>Whether the plan holds the NFS-e documents (the scan of incoming NFS-e).</summary>
         public static async Task<bool> funcHasNFSeNacionalFeatureAsync()
         {
