@@ -604,6 +604,7 @@ namespace BrightIdeasSoftware
         }
 
         public void CollapseAll() { _Expanded.Clear(); BuildList(); }
+        public bool IsExpanded(object model) => _Expanded.Contains(model);
 
         protected override void OnCellClick(CellEventArgs cell)
         {

@@ -227,6 +227,15 @@ namespace Monitor
             return pDateOnly ? varDate.Date : varDate;
         }
         /// <summary>
+        /// A date as funcGetDate reads it, as the process control keeps it ("yyyy-MM-dd"); empty
+        /// when it is no date.
+        /// </summary>
+        public static string funcParDate(string pValue)
+        {
+            DateTime varDate = funcGetDate(pValue, true);
+            return varDate == DateTime.MinValue ? string.Empty : varDate.ToString("yyyy-MM-dd");
+        }
+        /// <summary>
         /// Gives a list's columns the width and place the user left them with: the registry
         /// settings "form-list-IndexN" and "form-list-OrderN" of column N.
         /// </summary>

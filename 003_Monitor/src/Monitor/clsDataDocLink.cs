@@ -36,6 +36,12 @@ namespace Monitor
             }
             catch { throw; }
         }
+        /// <summary>The links of the documents of those keys.</summary>
+        public async System.Threading.Tasks.Task<List<DocLink>> funcGetListByDocKeyListAsync(List<string> pKeyList)
+        {
+            return await funcGetByFilter<DocLink>("DocKey in @pKeyList", "", 0, 0, new { pKeyList });
+        }
+
         public int funcInsert(DocLink pObject)
         {
             int Result = 0;

@@ -20,7 +20,7 @@ using Control = System.Windows.Forms.Control;
 namespace Monitor
 {
 
-    public class frmTabPortaria : Form
+    public partial class frmTabPortaria : Form, intDocTabData
     {
 
         #region Eventos
@@ -312,6 +312,7 @@ namespace Monitor
                 varList = varList.OrderBy(p => int.TryParse(p.ID, out int id) ? id : int.MaxValue).ToList();
 
                 lsvData.SetObjects(varList);
+                _IsLoaded = true;
 
                 truckComboBox.Items.Clear();
                 var truckUnique = varList.Select(x => x.Truck).Distinct().ToList();

@@ -96,7 +96,7 @@ namespace Monitor.DRASATOR
             {
                 // Every document is looked up with the sub-process Filial, but the Filial shown in
                 // the row comes from the document that is returned.
-                var doc = clsDataDoc.funcGetDocFromKey(_clsSubProc.Filial, subProcDfe.Chave);
+                var doc = new clsDataDoc().funcGetItemByKey(_clsSubProc.Filial, subProcDfe.Chave);
 
                 olvList.Add(new clsOlvDocPort
                 {

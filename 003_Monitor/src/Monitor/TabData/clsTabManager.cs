@@ -185,6 +185,8 @@ namespace Monitor
                 case "TabInvLocker":
                     return new clsTabListData(varTabName, varTabName == "TabInvoice" ? "Faturas" : "Faturas em atraso", new[] { "InvNumber=Número", "InvIssueDate=Emissão", "InvDueDate=Vencimento", "InvValue=Valor", "InvStatus=Situação", "InvLink=Boleto" },
                         () => funcGetInvoiceListAsync(varTabName == "TabInvLocker"));
+                case "TabPortaria":
+                    return new frmTabPortaria("Portaria", Color.White, clsFeatureService.consFeatPortaria);
                 case "TabStorage":
                     return new TabData.TabStorage.frmTabStorage("Armazenamento", Color.White, clsFeatureService.consFeatReleaseDbaStorage);
             }

@@ -112,6 +112,12 @@ namespace srv.fiscal.io
             return Task.FromResult(funcOpenSetting("HelpCenterUrl", "tip_report_export_indirect"));
         }
 
+        /// <summary>The help center's article on the gatehouse's process control.</summary>
+        public static bool funcCallPortariaHelp()
+        {
+            return funcOpenSetting("HelpCenterUrl", "tip_portaria");
+        }
+
         public static bool funcCallExtendTrial()
         {
             return funcOpenSetting("HelpTrialUrl", "extend_trial");
