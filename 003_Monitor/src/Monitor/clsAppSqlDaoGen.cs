@@ -207,5 +207,11 @@ namespace Monitor
         public string ScanNFeFault { get; set; }
         public string ScanMDFeFault { get; set; }
         public string ScanNFSeFault { get; set; }
+
+        /// <summary>Open: within the plan's number of companies (TreeOpen, kept by clsFilialManager).</summary>
+        public bool funcIsOpen()
+        {
+            return !string.IsNullOrEmpty(TreeOpen);
+        }
     }
 }

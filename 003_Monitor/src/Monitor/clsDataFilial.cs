@@ -124,6 +124,28 @@ namespace Monitor
                 throw;
             }
         }
+        /// <summary>Deletes the company's row; the companies kept on screen are read again.</summary>
+        public async Task<int> funcDeleteAsync(Filial pObject)
+        {
+            int varCount = funcDelete(pObject);
+            await funcResetBufferAsync();
+            return varCount;
+        }
+        /// <summary>
+        /// A new company made from another: its state, environment, certificate and scan settings,
+        /// with no CNPJ/CPF (the user gives the new one) and no scan progress (NSUs, last scans).
+        /// </summary>
+        public FilialView funcCopyFilial(FilialView pFilial)
+        {
+            FilialView varCopy = (FilialView)funcCopy<FilialView, FilialView>(pFilial);
+            foreach (var varField in typeof(Filial).GetProperties().Where(r => r.Name.StartsWith("NSU") || (r.Name.Contains("Scan") && r.Name != nameof(Filial.DisableAutoScan))))
+            {
+                varField.SetValue(varCopy, null);
+            }
+            varCopy.CNPJ = varCopy.CNPJView = string.Empty;
+            varCopy.TreeOpen = null;
+            return varCopy;
+        }
         public async Task<long> funcGetTotalAsync()
         {
             try

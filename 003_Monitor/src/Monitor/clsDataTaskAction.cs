@@ -174,6 +174,11 @@ namespace Monitor
                 throw;
             }
         }
+        /// <summary>Deletes the company's tasks.</summary>
+        public async System.Threading.Tasks.Task<int> funcDeleteByFilialAsync(string pFilial)
+        {
+            return await _clsDataBase.funcExecuteAsync("Delete from TaskAction Where Filial = @pFilial", new { pFilial });
+        }
         public int funcDeleteByChannel(string pChannelId)
         {
             try

@@ -87,8 +87,12 @@ namespace srv.fiscal.io
         public async Task<BalanceModel> funcGetBalanceAsync(string pMetric)
         {
             Configuration varConfig = await _clsDataConfig.funcGetItemByKeyAsync();
+            if (string.IsNullOrEmpty(varConfig?.InstallId))
+            {
+                return null;
+            }
             HttpClient varclientSend = funcGetHttpClient();
-            if (varclientSend == null || string.IsNullOrEmpty(varConfig.InstallId))
+            if (varclientSend == null)
             {
                 return null;
             }
