@@ -27,6 +27,28 @@ namespace Stubs.DFePrinting
             Controls.Add(varScroll);
         }
 
+        /// <summary>Draws the page on a screen or a printer page, zoomed, with fonts in the given unit.</summary>
+        internal static void DrawPage(Graphics pGraphics, PrintedPage pPage, float pZoom, GraphicsUnit pFontUnit)
+        {
+            using (var varPen = new Pen(Color.Black, 0.5f * pZoom))
+            {
+                foreach (PageItem varItem in pPage.Layout())
+                {
+                    // Page points count from the bottom; the screen counts from the top.
+                    float varTop = (PrintedPage.Height - varItem.Y) * pZoom;
+                    if (varItem.IsRule)
+                    {
+                        pGraphics.DrawLine(varPen, varItem.X * pZoom, varTop, varItem.X2 * pZoom, varTop);
+                        continue;
+                    }
+                    using (var varFont = new Font("Arial", varItem.Size * pZoom, varItem.Bold ? FontStyle.Bold : FontStyle.Regular, pFontUnit))
+                    {
+                        pGraphics.DrawString(varItem.Text, varFont, Brushes.Black, varItem.X * pZoom, varTop - varFont.GetHeight(pGraphics) * 0.8f);
+                    }
+                }
+            }
+        }
+
         private sealed class PagePanel : Panel
         {
             private readonly PrintedPage _Page;
@@ -41,24 +63,7 @@ namespace Stubs.DFePrinting
             protected override void OnPaint(PaintEventArgs e)
             {
                 base.OnPaint(e);
-                Graphics varGraphics = e.Graphics;
-                using (var varPen = new Pen(Color.Black, 0.5f * Zoom))
-                {
-                    foreach (PageItem varItem in _Page.Layout())
-                    {
-                        // Page points count from the bottom; the screen counts from the top.
-                        float varTop = (PrintedPage.Height - varItem.Y) * Zoom;
-                        if (varItem.IsRule)
-                        {
-                            varGraphics.DrawLine(varPen, varItem.X * Zoom, varTop, varItem.X2 * Zoom, varTop);
-                            continue;
-                        }
-                        using (var varFont = new Font("Arial", varItem.Size * Zoom, varItem.Bold ? FontStyle.Bold : FontStyle.Regular, GraphicsUnit.Pixel))
-                        {
-                            varGraphics.DrawString(varItem.Text, varFont, Brushes.Black, varItem.X * Zoom, varTop - varFont.GetHeight(varGraphics) * 0.8f);
-                        }
-                    }
-                }
+                DrawPage(e.Graphics, _Page, Zoom, GraphicsUnit.Pixel);
             }
         }
     }
