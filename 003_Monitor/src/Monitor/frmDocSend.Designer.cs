@@ -113,11 +113,11 @@ namespace Monitor
             this.lsvDocs.TabIndex = 4;
             this.lsvDocs.View = System.Windows.Forms.View.Details;
             this.colChave.Text = "Chave de acesso";
-            this.colChave.Width = 300;
+            this.colChave.Width = 315;
             this.colNum.Text = "Número/Série";
-            this.colNum.Width = 90;
+            this.colNum.Width = 85;
             this.colEmit.Text = "Emitente";
-            this.colEmit.Width = 170;
+            this.colEmit.Width = 160;
             //
             // chkXml
             //

@@ -99,7 +99,7 @@ namespace Monitor
 
             if (varErrors.Count == 0)
                 return $"Importado ({pCount[0]} XML)";
-            return $"{pCount[0]} importado(s); " + string.Join(" ", varErrors);
+            return (pCount[0] > 0 ? $"{pCount[0]} importado(s); " : string.Empty) + string.Join(" ", varErrors);
         }
 
         private void funcImportXml(XmlDocument pXmlDoc, string pName, Configuration pclsConfig, int[] pCount, List<string> pErrors)
