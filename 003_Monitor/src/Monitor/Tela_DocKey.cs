@@ -111,6 +111,9 @@ namespace Monitor
                 // Faz a leitura do Dataset
                 while ((varLine = varLeitura.ReadLine()) != null)
                 {
+                    // Aspas e espaços de um CSV ou de uma planilha ficam fora da chave.
+                    varLine = varLine.Trim(' ', '\t', '"');
+
                     // Verifica se a chave tem o tamanho certa e se já não foi incluida no ListView
                     if ((varLine.Length >= 44) && (varLine.Length <= 44) && (lstDocs.FindItemWithText(varLine) == null))
                     {
@@ -703,7 +706,7 @@ namespace Monitor
 
             if (varConteudo.Contains(Environment.NewLine))
             {
-                varLinhas = varConteudo.Split(new[] { "\\n" }, StringSplitOptions.None);
+                varLinhas = varConteudo.Split(new[] { '\r', '\n', ';' }, StringSplitOptions.None);
             }
             else if (varConteudo.Contains(";"))
             {

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using srv.fiscal.io;
 
 namespace Monitor
 {
@@ -31,9 +32,11 @@ namespace Monitor
         public string GetCCeEvent() => "110110";
         public string GetNFeConfirm() => "210200";
         public string GetNFeAcknow() => "210210";
-        public string GetNFeDisagree() => "210220";
-        public string GetNFeUnknow() => "210240";
+        public string GetNFeDisagree() => "210240";
+        public string GetNFeUnknow() => "210220";
         public string GetCTeSrvDisagree() => "610110";
+        public string GetCTeDisagree() => GetCTeSrvDisagree();
+        public string GetCTeDisagreeCanc() => "610111";
         public string GetNFeAverbConfirm() => "790700";
 
         /// <summary>Events that cancel the document itself.</summary>
@@ -88,6 +91,25 @@ namespace Monitor
         public bool IsStatusOKBatch(string pStat) => pStat == "128";
 
         public bool IsStatusOKEvent(string pStat) => pStat == "135" || pStat == "136" || pStat == "155";
+
+        /// <summary>
+        /// Adds up the counters of new documents and events (values named as the fields of
+        /// clsDFeObjects, "NFeDocInb", "CTeEventOut", ...) in a scan's result; null for no result.
+        /// </summary>
+        public clsDFeObjects funcGetDFeObjects(clsReturn pclsReturn)
+        {
+            if (pclsReturn == null) return null;
+            clsDFeObjects varclsObjects = new clsDFeObjects();
+            foreach (clsValue varValue in pclsReturn.Values)
+            {
+                var varField = typeof(clsDFeObjects).GetField(varValue.Name);
+                if (varField != null && varValue.ObjDoc == null)
+                {
+                    varField.SetValue(varclsObjects, (long)varField.GetValue(varclsObjects) + clsFunction.funcConvStrToLong(varValue.Value));
+                }
+            }
+            return varclsObjects;
+        }
 
         public string GetStatusDesc(string pModel, string pStat)
         {

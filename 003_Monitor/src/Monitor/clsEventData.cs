@@ -14,6 +14,11 @@ namespace Monitor
 
     public bool Cancel = false;
 
+    /// <summary>Who asked: "Manual" (the user) or a task.</summary>
+    public string Agent = string.Empty;
+    /// <summary>What was asked: an event code of clsDFeCodes, "DOWNLOAD", or the status queries 949494/747474.</summary>
+    public string EvtUserType = string.Empty;
+
     public System.Collections.Generic.List<FilialView> FilialList = new System.Collections.Generic.List<FilialView>();
     public System.Collections.Generic.List<Document> DocList = new System.Collections.Generic.List<Document>();
     public System.Collections.Generic.List<Event> EvtList = new System.Collections.Generic.List<Event>();

@@ -401,7 +401,7 @@ namespace Monitor
                 return;
             }
 
-            frmDocSearch varfrmDocSearch = new frmDocSearch(varFilialList);
+            frmDocKey varfrmDocSearch = new frmDocKey(varFilialList[0]);
             varfrmDocSearch.ShowDialog(this);
 
             // Only a dialog closed with the FILTER_BY_KEY action reloads the view. Any other close

@@ -18,7 +18,7 @@ namespace Monitor
             // 
             var varclsReturnFunc = new util.fiscal.io.clsReturn();
             // Turns the collected results into the count of new documents shown to the user.
-            var varclsDFeCodes = new srv.fiscal.io.clsDFeCodes();
+            var varclsDFeCodes = new clsDFeCodes();
 
             //
             var varclsPanelTask = new util.fiscal.io.clsTaskStatus();
@@ -228,7 +228,7 @@ namespace Monitor
             var varclsReturnFunc = new util.fiscal.io.clsReturn();
             // Converts the merged results into the count of new documents used for the final
             // message.
-            var varclsDFeCodes = new srv.fiscal.io.clsDFeCodes();
+            var varclsDFeCodes = new clsDFeCodes();
 
             //
             var varclsPanelTask = new util.fiscal.io.clsTaskStatus();
