@@ -244,7 +244,10 @@ namespace Monitor
                         pclsReturn.AddMessage(new clsMessage("W", "999", "Documento " + varXmlDoc.DocumentElement?.Name + " (NSU " + varNSUNumber + ") não reconhecido."));
                         continue;
                     }
-                    pclsReturn.AddRange(varXmlObject.funcSaveXmlObj(varXmlDoc, null, varNSUNumber).Messages);
+                    // As mensagens e os contadores de novos documentos e eventos (clsDFeCodes.funcGetDFeObjects).
+                    clsReturn varclsSaved = varXmlObject.funcSaveXmlObj(varXmlDoc, null, varNSUNumber);
+                    pclsReturn.AddRange(varclsSaved.Messages);
+                    pclsReturn.AddRange(varclsSaved.Values);
                 }
                 catch (Exception ex)
                 {

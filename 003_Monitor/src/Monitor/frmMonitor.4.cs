@@ -411,7 +411,7 @@ namespace Monitor
             clsDataFilter varclsDataFilterOnDB = await funcGetDataFilterAsync();
             // The access keys typed in the dialog are added to the normal filter, so the company
             // and date filters still apply alongside them.
-            varclsDataFilterOnDB.DocKeyList = varfrmDocSearch.funcGetDocKeyList();
+            varclsDataFilterOnDB.DocKeyList.AddRange(varfrmDocSearch.funcGetDocKeyList());
 
             await funcLoadTabViewDataAsync(false, true, false, false, varclsDataFilterOnDB);
 
