@@ -163,7 +163,7 @@ namespace Monitor.Tests
                     Find<ListView>(varForm, "lsvFiles").Items.Cast<ListViewItem>().Select(i => i.Text + ": " + i.SubItems[1].Text));
             }
             Assert.All(new[] { KeyNFe, KeyCTe }, k => Assert.Equal("X", Doc(k).HasXml));
-            Directory.Delete(varFolder, true);
+            // The folder stays: Mono's file dialog opens the next time in the last folder it used
         });
     }
 }

@@ -14,6 +14,7 @@ namespace Monitor.Tests
     internal static class UiThread
     {
         private static readonly BlockingCollection<Action> Work;
+        private static bool _Stuck; // a test never came back: the thread is lost for the rest of the run
 
         static UiThread()
         {
@@ -50,19 +51,20 @@ namespace Monitor.Tests
         public static void Run(Action pTest)
         {
             ExceptionDispatchInfo varError = null;
-            using (var varDone = new ManualResetEventSlim())
+            Xunit.Assert.False(_Stuck, "the screens' thread is stuck in an earlier test");
+            var varDone = new ManualResetEventSlim(); // not disposed: a stuck test may still set it
+            Work.Add(() =>
             {
-                Work.Add(() =>
-                {
-                    // Each test starts with no synchronisation context until it makes a control,
-                    // as on a thread of its own
-                    SynchronizationContext.SetSynchronizationContext(null);
-                    try { pTest(); }
-                    catch (Exception varException) { varError = ExceptionDispatchInfo.Capture(varException); }
-                    finally { varDone.Set(); }
-                });
-                varDone.Wait();
-            }
+                // Each test starts with no synchronisation context until it makes a control,
+                // as on a thread of its own
+                SynchronizationContext.SetSynchronizationContext(null);
+                try { pTest(); }
+                catch (Exception varException) { varError = ExceptionDispatchInfo.Capture(varException); }
+                finally { varDone.Set(); }
+            });
+            // A dialog nobody answers would hold the whole run: the test fails instead
+            _Stuck = !varDone.Wait(TimeSpan.FromMinutes(5));
+            Xunit.Assert.False(_Stuck, "timed out: a window is still waiting for an answer");
             varError?.Throw();
         }
     }

@@ -703,7 +703,7 @@ namespace Monitor
 
             if (varConteudo.Contains(Environment.NewLine))
             {
-                varLinhas = varConteudo.Split(new[] { "\\n" }, StringSplitOptions.None);
+                varLinhas = varConteudo.Split(new[] { Environment.NewLine }, StringSplitOptions.None);
             }
             else if (varConteudo.Contains(";"))
             {
