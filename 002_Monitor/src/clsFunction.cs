@@ -630,5 +630,10 @@ namespace Monitor
             return (Attribute)lobjAttributes[0];
         }   
 
+        /// <summary>True while a processing batch still has XML to download (the batch tab shows them).</summary>
+        public static bool funcIsShowBatchStatus()
+        {
+            return System.Threading.Tasks.Task.Run(() => new clsDataBatchHead().funcGetListAsync()).Result.Any(r => funcConvStrToLong(r.BthItems) > 0);
+        }
     }
 }
