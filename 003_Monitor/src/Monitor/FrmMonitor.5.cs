@@ -1,8 +1,7 @@
-using data.zalsaria;
+using data.fiscal.io;
 using FastReport;
-using Monitor.ObjListView;
 using Monitor.PanelManager;
-using srv.zalsaria;
+using srv.fiscal.io;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -14,7 +13,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using util.zalsaria;
+using util.fiscal.io;
 
 
 namespace Monitor

@@ -6,7 +6,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Timers;
 using System.Windows.Forms;
-using audit.fiscal.io;
 using data.fiscal.io;
 using manager.fiscal.io;
 using Monitor.PanelManager;

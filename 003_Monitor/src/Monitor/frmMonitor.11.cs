@@ -1,6 +1,6 @@
 using System;
 using System.Windows.Forms;
-using util.zalsaria;
+using util.fiscal.io;
 
 namespace Monitor
 {

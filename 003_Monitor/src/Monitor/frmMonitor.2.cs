@@ -4,11 +4,11 @@ using System.Diagnostics;
 using System.Drawing;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using data.zalsaria;
-using util.zalsaria;
-using screen.zalsaria;
-using srv.zalsaria;
-using manager.zalsaria;
+using data.fiscal.io;
+using util.fiscal.io;
+using screen.fiscal.io;
+using srv.fiscal.io;
+using manager.fiscal.io;
 
 namespace Monitor
 {

@@ -1,9 +1,7 @@
-using data.zalsaria;
-using FastReport.Table;
-using manager.zalsaria;
-using plugin.zalsaria;
-using screen.zalsaria;
-using srv.zalsaria;
+using data.fiscal.io;
+using manager.fiscal.io;
+using screen.fiscal.io;
+using srv.fiscal.io;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -13,7 +11,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Timers;
 using System.Windows.Forms;
-using util.zalsaria;
+using util.fiscal.io;
 
 namespace Monitor
 {

@@ -1,5 +1,4 @@
 using data.fiscal.io;
-using ManPlugin.fiscal.io;
 using manager.fiscal.io;
 using screen.fiscal.io;
 using srv.fiscal.io;
@@ -17,7 +16,6 @@ namespace Monitor
     public partial class frmMonitor : Form
     {
 
-        private bool _OnboardAlreadyDone = false;
 
         /// <summary>
         /// Returns true when the caller may go on. Returns false when the invoice locker tab, the

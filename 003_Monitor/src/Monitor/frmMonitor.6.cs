@@ -13,10 +13,10 @@ namespace Monitor
         /// For that term it queries NSU 100 through 110 one at a time. When no usable start is
         /// given, it runs one full query instead.
         /// </summary>
-        private async Task<util.fiscal.io.clsReturn> funcConsDistDocsAsync(string pSearchTerm)
+        private async Task<clsReturn> funcConsDistDocsAsync(string pSearchTerm)
         {
             // 
-            var varclsReturnFunc = new util.fiscal.io.clsReturn();
+            var varclsReturnFunc = new clsReturn();
             // Turns the collected results into the count of new documents shown to the user.
             var varclsDFeCodes = new clsDFeCodes();
 
@@ -221,11 +221,11 @@ namespace Monitor
         /// certificate. The term is matched by substring, in the order shown, and the first match
         /// sets both the display name and the model.
         /// </summary>
-        private async Task<util.fiscal.io.clsReturn> funcScanDistDocsAsync(string pSearchTerm)
+        private async Task<clsReturn> funcScanDistDocsAsync(string pSearchTerm)
         {
 
             // 
-            var varclsReturnFunc = new util.fiscal.io.clsReturn();
+            var varclsReturnFunc = new clsReturn();
             // Converts the merged results into the count of new documents used for the final
             // message.
             var varclsDFeCodes = new clsDFeCodes();
@@ -430,14 +430,14 @@ namespace Monitor
         }
 
         // Revê a lista de documentos na tela e corrige estes utilizando NSU na NFe.Gov
-        private async Task<util.fiscal.io.clsReturn> funcFixNsuDocListAsync()
+        private async Task<clsReturn> funcFixNsuDocListAsync()
         {
             //
             var varclsDataFilial = new data.fiscal.io.clsDataFilial();
             // Used to read each listed document and, when needed, to delete it.
             var varclsDataDoc = new data.fiscal.io.clsDataDoc();
             // Collects only error messages that are not turned into deletions.
-            var varclsReturnFunc = new util.fiscal.io.clsReturn();
+            var varclsReturnFunc = new clsReturn();
             // Reused as the per-document progress message.
             var varclsPanelTask = new util.fiscal.io.clsTaskStatus();
             //

@@ -11,11 +11,8 @@ using screen.fiscal.io;
 using srv.fiscal.io;
 using Monitor.CustomControls;
 using Microsoft.Web.WebView2.Core;
-using static util.fiscal.io.clsEnum;
 using System.Diagnostics;
-using srv.fiscal.io.public_models;
 using FlatTabControl;
-using Monitor.Properties;
 
 namespace Monitor
 {

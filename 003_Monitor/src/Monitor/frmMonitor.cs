@@ -1,12 +1,9 @@
 using data.fiscal.io;
 using manager.fiscal.io;
 using Monitor.CustomControls;
-using Monitor.CustomControls.CustomControlMode;
-using plugin.fiscal.io;
 using srv.fiscal.io;
 using TheArtOfDev.HtmlRenderer.WinForms;
 using util.fiscal.io;
-using audit.fiscal.io;
 using screen.fiscal.io;
 using System;
 using System.Collections.Generic;
@@ -77,7 +74,6 @@ namespace Monitor
 
         private clsMetricService _clsMetricService = new clsMetricService();
 
-        private delegate void ExcelPanelDelegate(int percentComplete, string text);
 
         private ExcelPanelDelegate ExcelPanelAction;
 
@@ -101,7 +97,6 @@ namespace Monitor
 
         private const int consPanelUserSemStorage = 157;
 
-        private System.ComponentModel.IContainer components;
         private System.Windows.Forms.SplitContainer splitMonData;
         private System.Windows.Forms.SplitContainer splitMonitorRight;
         private System.Windows.Forms.ToolStrip toolbarCompanies;
