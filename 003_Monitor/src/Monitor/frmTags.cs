@@ -30,6 +30,8 @@ namespace Monitor
         private void funcLoadList()
         {
             lvTags.Items.Clear();
+            // The tag menus read the buffered list: drop it, so they show the tags as kept here.
+            new clsDataTag().funcResetBufferAsync();
             foreach (Tag varTag in new clsDataTag().funcGetList())
             {
                 ListViewItem varItem = new ListViewItem(varTag.Code);
