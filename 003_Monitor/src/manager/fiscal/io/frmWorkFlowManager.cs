@@ -249,7 +249,7 @@ namespace manager.fiscal.io
             this.lvRules.Location = new Point(290, 12);
             this.lvRules.Size = new Size(458, 206);
 
-            lbRule.Text = "Campo do documento, operador, valor e etiqueta atribuída (a primeira regra atendida vale):";
+            lbRule.Text = "Nova regra (vale a primeira atendida): campo, operador, valor, etiqueta";
             lbRule.Location = new Point(290, 224);
             lbRule.Size = new Size(458, 16);
 
