@@ -109,10 +109,10 @@ namespace Monitor
                 return regKey;
             }
 
-            //I failed with LocalMachine, let's try with CurrentUser.
+            //I failed with LocalMachine, let's try with CurrentUser (created when missing, as in Mono's emulated registry).
             try
             {
-                regKey = Registry.CurrentUser.OpenSubKey(pRegisterPath, true);
+                regKey = Registry.CurrentUser.CreateSubKey(pRegisterPath);
             }
             catch
             {

@@ -141,6 +141,10 @@ namespace Monitor
                 {
                     clsRtn = funcCheckForSoftwareUpdate();
                 }
+                else if (item.Action.Equals("BACKUP"))
+                {
+                    clsRtn = new srv.fiscal.io.clsBackupService().funcRunBackupAsync(item.DocType).Result;
+                }
 
 
                 #endregion

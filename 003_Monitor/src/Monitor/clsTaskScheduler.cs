@@ -121,5 +121,19 @@ namespace Monitor
                 varclsDataTaskAction.funcUpdate(pTaskAction);
             }
         }
-    }
+
+        /// <summary>
+        /// The daily backup of the user's data (its LastRun and NextRun are what the main form
+        /// shows); when there is none, null, or an empty task with pNewIfMissing.
+        /// </summary>
+        public async Task<TaskAction> funcGetTaskToBackupSlfProfileUserDataAsync(bool pNewIfMissing)
+        {
+            TaskAction varTaskAction = new clsDataTaskAction().funcGetItemByKey(consActionBackup, consBackupUserData, string.Empty, string.Empty);
+            if (varTaskAction == null && pNewIfMissing)
+            {
+                varTaskAction = new TaskAction { Action = consActionBackup, DocType = consBackupUserData, DocKey = string.Empty, Channel = string.Empty };
+            }
+            return varTaskAction;
+        }
+}
 }

@@ -47,5 +47,34 @@ namespace manager.fiscal.io
             }
             return varReturnList;
         }
-    }
+
+        /// <summary>
+        /// Keeps the Run entry in step with the configuration: NotAutoStartup empty or "N" adds
+        /// it, any other value removes it. The result carries NotAutoStartup as read.
+        /// </summary>
+        public static async Task<clsReturn> funcSetAutoStartupAsync()
+        {
+            clsReturn varclsReturnFunc = new clsReturn();
+            try
+            {
+                Configuration varConfig = await new clsDataConfig().funcGetItemByKeyAsync();
+                string varNotAutoStartup = clsFunction.funcGetValue(varConfig?.NotAutoStartup);
+                if (clsFunction.IsEqual(varNotAutoStartup, "", "N", false))
+                {
+                    clsStartUpManager.AddApplicationToStartup();
+                }
+                else
+                {
+                    clsStartUpManager.RemoveApplicationFromStartup();
+                }
+                varclsReturnFunc.AddValue(new clsValue("NotAutoStartup", varNotAutoStartup));
+                varclsReturnFunc.ActionDone = clsStartUpManager.HasAutoStartup() == clsFunction.IsEqual(varNotAutoStartup, "", "N", false);
+            }
+            catch (System.Exception ex)
+            {
+                varclsReturnFunc.AddException(ex);
+            }
+            return varclsReturnFunc;
+        }
+}
 }

@@ -7,8 +7,9 @@ using Monitor;
 namespace manager.fiscal.io
 {
     /// <summary>
-    /// Settings dialog of this machine's Configuration row. Only the proxy tab exists so far; the
-    /// constructor argument selects the tab shown first.
+    /// Settings dialog of this machine's Configuration row: scan interval and parallel work, the
+    /// database and where the XML files are kept, and the proxy; the constructor argument selects
+    /// the tab shown first.
     /// </summary>
     public class frmConfig : Form
     {
@@ -17,13 +18,35 @@ namespace manager.fiscal.io
         /// </summary>
         public enum enTabConfig
         {
-            ProxyData
+            ProxyData,
+            varTabConfig,
+            RightNow,
+            Database,
+            varTabPlugins
         }
+
+        /// <summary>The scan intervals the main form's timer knows (Configuration.DocScanType).</summary>
+        private static readonly string[][] consScanTypeList =
+        {
+            new[] { "EACH_1HOUR", "A cada 1 hora" },
+            new[] { "EACH_2HOUR", "A cada 2 horas" },
+            new[] { "EACH_3HOUR", "A cada 3 horas" },
+            new[] { "EACH_6HOUR", "A cada 6 horas" },
+            new[] { "SCAN_DISAB", "Busca desativada" }
+        };
 
         private Configuration varConfiguration;
 
         private TabControl tcConfig;
         private TabPage tpProxy;
+        private TabPage tpGeral;
+        private TabPage tpDatabase;
+        private ComboBox cbDocScanType;
+        private CheckBox chkParallel;
+        private NumericUpDown nuThreads;
+        private TextBox txDbaType;
+        private TextBox txDbaFileStore;
+        private TextBox txDbaFileFolder;
         private TextBox txProxyAddress;
         private TextBox txProxyPort;
         private TextBox txUserID;
@@ -39,6 +62,14 @@ namespace manager.fiscal.io
             if (pTabConfig == enTabConfig.ProxyData)
             {
                 this.tcConfig.SelectedTab = this.tpProxy;
+            }
+            else if (pTabConfig == enTabConfig.Database)
+            {
+                this.tcConfig.SelectedTab = this.tpDatabase;
+            }
+            else
+            {
+                this.tcConfig.SelectedTab = this.tpGeral;
             }
         }
 
@@ -57,6 +88,15 @@ namespace manager.fiscal.io
             this.txUserID.Text       = this.varConfiguration.UserID;
             this.txSenha.Text        = this.varConfiguration.Senha;
             this.txDominio.Text      = this.varConfiguration.Dominio;
+
+            this.cbDocScanType.SelectedIndex = Math.Max(0, Array.FindIndex(consScanTypeList, r => clsFunction.IsEqual(r[0], this.varConfiguration.DocScanType)));
+            this.chkParallel.Checked = clsFunction.funcConvStrToBool(this.varConfiguration.ParallelProcess);
+            this.nuThreads.Value     = Math.Min(this.nuThreads.Maximum, Math.Max(this.nuThreads.Minimum, clsFunction.funcConvStrToInt(this.varConfiguration.ParallelThreads)));
+            this.nuThreads.Enabled   = this.chkParallel.Checked;
+            this.txDbaType.Text       = clsFunction.funcGetValue(this.varConfiguration.DbaType, "SQLLITE");
+            this.txDbaFileStore.Text  = clsFunction.IsEqual(clsFunction.funcGetDbaFileStore(this.varConfiguration), "FOLDER") ? "Pasta" : "Banco de dados";
+            this.txDbaFileFolder.Text = this.varConfiguration.DbaFileFolder;
+            this.txDbaFileFolder.Enabled = clsFunction.IsEqual(clsFunction.funcGetDbaFileStore(this.varConfiguration), "FOLDER");
         }
 
         //----------------------------------------------------
@@ -72,6 +112,25 @@ namespace manager.fiscal.io
                                 "Operação Cancelada", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                 this.txProxyPort.Focus();
                 return;
+            }
+
+            // The XML folder is only kept when the files live in a folder, and it must exist.
+            string varFileFolder = this.txDbaFileFolder.Text.Trim();
+            if (this.txDbaFileFolder.Enabled && (String.IsNullOrEmpty(varFileFolder) || !System.IO.Directory.Exists(clsFunction.funcFixFilePath(varFileFolder))))
+            {
+                MessageBox.Show(this, "Confirme os dados antes de continuar" + Environment.NewLine + "--> A pasta dos arquivos XML não existe !!!",
+                                "Operação Cancelada", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+                this.tcConfig.SelectedTab = this.tpDatabase;
+                this.txDbaFileFolder.Focus();
+                return;
+            }
+
+            this.varConfiguration.DocScanType     = consScanTypeList[Math.Max(0, this.cbDocScanType.SelectedIndex)][0];
+            this.varConfiguration.ParallelProcess = clsFunction.funcConvBoolToStr(this.chkParallel.Checked);
+            this.varConfiguration.ParallelThreads = this.chkParallel.Checked ? ((int)this.nuThreads.Value).ToString() : string.Empty;
+            if (this.txDbaFileFolder.Enabled)
+            {
+                this.varConfiguration.DbaFileFolder = varFileFolder;
             }
 
             // The password is stored as typed: clsWebProxy and the FTP/e-mail clients read it as plain text.
@@ -116,10 +175,22 @@ namespace manager.fiscal.io
         //----------------------------------------------------
         private TextBox funcAddField(string pLabel, int pTop, int pWidth)
         {
-            this.tpProxy.Controls.Add(new Label { Text = pLabel, Location = new Point(16, pTop + 3), AutoSize = true });
+            return funcAddField(this.tpProxy, pLabel, pTop, pWidth);
+        }
+
+        //----------------------------------------------------
+        private TextBox funcAddField(TabPage pPage, string pLabel, int pTop, int pWidth)
+        {
+            pPage.Controls.Add(new Label { Text = pLabel, Location = new Point(16, pTop + 3), AutoSize = true });
             TextBox varTextBox = new TextBox { Location = new Point(130, pTop), Width = pWidth };
-            this.tpProxy.Controls.Add(varTextBox);
+            pPage.Controls.Add(varTextBox);
             return varTextBox;
+        }
+
+        //----------------------------------------------------
+        private void chkParallel_CheckedChanged(object sender, EventArgs e)
+        {
+            this.nuThreads.Enabled = this.chkParallel.Checked;
         }
 
         //----------------------------------------------------
@@ -127,7 +198,31 @@ namespace manager.fiscal.io
         {
             this.tcConfig = new TabControl { Location = new Point(12, 12), Size = new Size(420, 230) };
             this.tpProxy  = new TabPage("Proxy") { Name = "tpProxy", Padding = new Padding(3) };
+            this.tpGeral    = new TabPage("Geral") { Name = "tpGeral", Padding = new Padding(3) };
+            this.tpDatabase = new TabPage("Banco de dados") { Name = "tpDatabase", Padding = new Padding(3) };
+            this.tcConfig.TabPages.Add(this.tpGeral);
+            this.tcConfig.TabPages.Add(this.tpDatabase);
             this.tcConfig.TabPages.Add(this.tpProxy);
+
+            this.tpGeral.Controls.Add(new Label { Text = "Busca de documentos:", Location = new Point(16, 43), AutoSize = true });
+            this.cbDocScanType = new ComboBox { Location = new Point(160, 40), Width = 200, DropDownStyle = ComboBoxStyle.DropDownList };
+            foreach (string[] varScanType in consScanTypeList)
+            {
+                this.cbDocScanType.Items.Add(varScanType[1]);
+            }
+            this.tpGeral.Controls.Add(this.cbDocScanType);
+            this.chkParallel = new CheckBox { Text = "Processamento paralelo", Location = new Point(16, 80), AutoSize = true };
+            this.chkParallel.CheckedChanged += new EventHandler(this.chkParallel_CheckedChanged);
+            this.tpGeral.Controls.Add(this.chkParallel);
+            this.tpGeral.Controls.Add(new Label { Text = "Tarefas simultâneas:", Location = new Point(16, 113), AutoSize = true });
+            this.nuThreads = new NumericUpDown { Location = new Point(160, 110), Width = 60, Minimum = 1, Maximum = 16, Value = 1 };
+            this.tpGeral.Controls.Add(this.nuThreads);
+
+            this.txDbaType       = funcAddField(this.tpDatabase, "Banco de dados:", 40, 180);
+            this.txDbaFileStore  = funcAddField(this.tpDatabase, "Arquivos XML em:", 70, 180);
+            this.txDbaFileFolder = funcAddField(this.tpDatabase, "Pasta dos XML:", 100, 270);
+            this.txDbaType.ReadOnly = this.txDbaFileStore.ReadOnly = true;
+            this.tpDatabase.Controls.Add(new Label { Text = "A troca de banco ou de armazenamento é feita no assistente de banco de dados.", Location = new Point(16, 140), Size = new Size(390, 30) });
 
             this.tpProxy.Controls.Add(new Label { Text = "Deixe o endereço em branco para usar o proxy do sistema.", Location = new Point(16, 12), AutoSize = true });
             this.txProxyAddress = funcAddField("Endereço:", 40, 260);

@@ -1,12 +1,14 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.Threading.Tasks;
 using Monitor;
 
 namespace srv.fiscal.io
 {
     /// <summary>
-    /// Facts about the data that a backup has to carry.
+    /// Facts about the data that a backup has to carry, and the backups themselves: the local
+    /// database file and the XML folder copied to the backup folder.
     /// </summary>
     public class clsBackupService
     {
@@ -81,5 +83,129 @@ namespace srv.fiscal.io
             }
             return Math.Round(Convert.ToDouble(pBytes) / 1024 / 1024, 2);
         }
-    }
+
+        public const string consBackupLocalDba = "LOCAL-DBA";
+        public const string consBackupUserData = "USER-DATA";
+        private const string consRegBackupFolder = "BackupFolder";
+
+        /// <summary>
+        /// Where the user's backups go: the folder chosen in frmBackup (registry setting
+        /// BackupFolder), otherwise the Backup folder of the program's profile.
+        /// </summary>
+        public string funcGetBackupFolder()
+        {
+            string varFolder = clsFunction.funcGetRegisterValue(consRegBackupFolder);
+            if (clsFunction.IsEmpty(varFolder))
+            {
+                varFolder = funcGetProfileBackupFolder();
+            }
+            return varFolder;
+        }
+
+        public bool funcSetBackupFolder(string pFolder)
+        {
+            return clsFunction.funcSetRegisterValue(consRegBackupFolder, clsFunction.funcGetValue(pFolder).Trim());
+        }
+
+        /// <summary>
+        /// LOCAL-DBA keeps one copy of the database file in the profile's Backup folder, replaced
+        /// at each run. USER-DATA copies the database file and, when the XML files are kept in a
+        /// folder (DbaFileStore "FOLDER"), that folder into a new dated folder under the backup
+        /// folder; the result's value BackupFolder names it, and the backup's task keeps the run
+        /// (LastRun, NextRun a day later). Only a local (SQLite) database is copied.
+        /// </summary>
+        public Task<clsReturn> funcRunBackupAsync(string pBackupType)
+        {
+            return Task.Run(() =>
+            {
+                clsReturn varclsReturnFunc = new clsReturn();
+                try
+                {
+                    intDatabase varDba = new clsDbaFactory().funcGetClass();
+                    if (!varDba.funcIsLocalDba())
+                    {
+                        varclsReturnFunc.AddMessage(new clsMessage("E", "0001", "O backup é feito apenas do banco de dados local."));
+                        return varclsReturnFunc;
+                    }
+                    string varDbaFile = new clsFileManager().funcGetDataBaseName();
+                    if (!File.Exists(varDbaFile))
+                    {
+                        varclsReturnFunc.AddMessage(new clsMessage("E", "0002", "Banco de dados não encontrado: " + varDbaFile));
+                        return varclsReturnFunc;
+                    }
+
+                    string varDestin;
+                    if (clsFunction.IsEqual(pBackupType, consBackupLocalDba))
+                    {
+                        varDestin = funcGetProfileBackupFolder();
+                    }
+                    else if (clsFunction.IsEqual(pBackupType, consBackupUserData))
+                    {
+                        string varFolder = funcGetBackupFolder();
+                        if (clsFunction.IsEmpty(varFolder))
+                        {
+                            varclsReturnFunc.AddMessage(new clsMessage("E", "0003", "Pasta de backup não informada."));
+                            return varclsReturnFunc;
+                        }
+                        varDestin = Path.Combine(clsFunction.funcFixFilePath(varFolder), "Backup_" + DateTime.Now.ToString("yyyyMMdd_HHmmss"));
+                    }
+                    else
+                    {
+                        varclsReturnFunc.AddMessage(new clsMessage("E", "0004", "Tipo de backup desconhecido: " + pBackupType));
+                        return varclsReturnFunc;
+                    }
+
+                    Directory.CreateDirectory(varDestin);
+                    File.Copy(varDbaFile, Path.Combine(varDestin, Path.GetFileName(varDbaFile)), true);
+
+                    Configuration varConfig = new clsDataConfig().funcGetItemByKey();
+                    string varXmlFolder = clsFunction.funcGetValue(varConfig?.DbaFileFolder);
+                    if (clsFunction.IsEqual(pBackupType, consBackupUserData) && clsFunction.funcGetDbaFileStore(varConfig).Equals("FOLDER") && !clsFunction.IsEmpty(varXmlFolder))
+                    {
+                        varXmlFolder = clsFunction.funcFixFilePath(varXmlFolder);
+                        if (Directory.Exists(varXmlFolder))
+                        {
+                            funcCopyFolder(varXmlFolder, Path.Combine(varDestin, "XML"));
+                        }
+                    }
+
+                    // The run is kept on the backup's task (when scheduled): the date the main form shows.
+                    clsDataTaskAction varclsDataTaskAction = new clsDataTaskAction();
+                    TaskAction varTask = varclsDataTaskAction.funcGetItemByKey("BACKUP", pBackupType, string.Empty, string.Empty);
+                    if (varTask != null)
+                    {
+                        varTask.LastRun = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:sszzz");
+                        varTask.NextRun = DateTime.Now.AddDays(1).ToString("yyyy-MM-ddTHH:mm:sszzz");
+                        varclsDataTaskAction.funcUpdate(varTask);
+                    }
+
+                    varclsReturnFunc.AddValue(new clsValue("BackupFolder", varDestin));
+                    varclsReturnFunc.ActionDone = true;
+                }
+                catch (Exception ex)
+                {
+                    varclsReturnFunc.AddException(ex);
+                }
+                return varclsReturnFunc;
+            });
+        }
+
+        private string funcGetProfileBackupFolder()
+        {
+            return clsFunction.funcFixFilePath(new clsFileManager().funcGetFolderPath("Backup", true));
+        }
+
+        private void funcCopyFolder(string pSource, string pDestin)
+        {
+            Directory.CreateDirectory(pDestin);
+            foreach (string varFile in Directory.GetFiles(pSource))
+            {
+                File.Copy(varFile, Path.Combine(pDestin, Path.GetFileName(varFile)), true);
+            }
+            foreach (string varDir in Directory.GetDirectories(pSource))
+            {
+                funcCopyFolder(varDir, Path.Combine(pDestin, Path.GetFileName(varDir)));
+            }
+        }
+}
 }
