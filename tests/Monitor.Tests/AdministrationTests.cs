@@ -192,6 +192,7 @@ namespace Monitor.Tests
                     Assert.Null(Wait(varScheduler.funcGetTaskToBackupSlfProfileUserDataAsync(false)));
                     Assert.True(clsFunction.IsEmpty(Wait(varScheduler.funcGetTaskToBackupSlfProfileUserDataAsync(true)).LastRun));
                 }
+                new clsBackupService().funcSetBackupFolder(string.Empty);
                 Directory.Delete(varXml, true);
                 Directory.Delete(varDestin, true);
             });

@@ -174,6 +174,8 @@ namespace manager.fiscal.io
         //----------------------------------------------------
         private void InitializeComponent()
         {
+            // The size comes first: the anchored controls below are placed for it.
+            this.ClientSize    = new Size(884, 399);
             this.lsvTask = new ListView
             {
                 Location = new Point(12, 12), Size = new Size(860, 340), View = View.Details, FullRowSelect = true,
@@ -199,7 +201,6 @@ namespace manager.fiscal.io
             this.Controls.Add(this.btRefresh);
             this.Controls.Add(this.btClose);
             this.CancelButton  = this.btClose;
-            this.ClientSize    = new Size(884, 399);
             this.MinimizeBox   = false;
             this.ShowInTaskbar = false;
             this.StartPosition = FormStartPosition.CenterParent;
