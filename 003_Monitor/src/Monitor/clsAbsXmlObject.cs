@@ -1286,6 +1286,29 @@ namespace Monitor
             }
         }
 
+
+        /// <summary>
+        /// Schedules the output of the document (pEvent null) or of one of its events on one
+        /// sender channel, when the channel takes it: active for the company, covering its
+        /// direction, its content type and, for an event, its event filter. The channel's TypeInt
+        /// picks the output (folder, FTP or email); false when the channel does not take it.
+        /// </summary>
+        public bool funcTaskInterfaceByChannel(Channel pclsChannel, Document pDocument, Event pEvent, int pTimes = 3)
+        {
+            string xChave = pEvent == null ? pDocument.Chave : pEvent.Chave + "-" + pEvent.tpEvento + "-" + pEvent.nSeqEvento;
+            bool xTakes = pEvent == null ? funcCheckInterfaceDoc(pclsChannel, pDocument, pTimes) : funcCheckInterfaceEvt(pclsChannel, pEvent, pTimes) && funcCheckEventFilter(pclsChannel, funcGetContDirect(xChave), pEvent.tpEvento);
+            string xTypeChannel = clsFunction.funcGetValue(pclsChannel?.TypeInt);
+            string xDocType = xTypeChannel.Equals("FOLDER") ? "PASTA-SAIDA" : xTypeChannel.Equals("FTP") ? "FTP-SAIDA" : xTypeChannel.Equals("EMAIL") ? "EMAIL-SAIDA" : null;
+
+            if (!xTakes || xDocType == null)
+            {
+                return false;
+            }
+
+            funcScheduleInterface(xDocType, funcGetFilePath(xChave), pclsChannel, pTimes);
+            return true;
+        }
+
         #endregion Methods
     }
 }

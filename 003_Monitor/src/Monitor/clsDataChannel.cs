@@ -136,5 +136,11 @@ namespace Monitor
         {
             return pValue == null ? string.Empty : pValue.ToString().Replace("'", "''");
         }
+
+        /// <summary>The sender channel of the integrations menu's item (its ID), in a list.</summary>
+        public async Task<List<Channel>> funcGetSenderListByKeyAsync(string pID)
+        {
+            return await funcGetByFilter<Channel>("Proposal = 'SENDER' AND ID = @ID", "", 0, 0, new { ID = pID });
+        }
     }
 }

@@ -392,5 +392,11 @@ namespace Monitor
                 varclsDataDocStat.funcDelete(new DocStatus { Filial = varDoc.Filial, Chave = varDoc.Chave, Status = clsAbsAnalizer.consDOC_FISCAL_BOOKED });
             }
         }
+
+        /// <summary>The documents of the tab's list as stored, handed to the extensions.</summary>
+        public async Task<List<Document>> funcGetListToPluginAsync(List<Document> pDocList)
+        {
+            return await funcGetSyncListByListAsync(pDocList);
+        }
     }
 }

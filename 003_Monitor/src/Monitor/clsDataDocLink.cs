@@ -66,5 +66,9 @@ namespace Monitor
             catch { throw; }
         }
 
+        public async System.Threading.Tasks.Task<List<DocLink>> funcGetListByDocKeyAsync(string pDocKey)
+        {
+            return await funcGetByFilter<DocLink>("DocKey = @DocKey", "", 0, 0, new { DocKey = pDocKey });
+        }
     }
 }
