@@ -19,5 +19,7 @@ namespace Monitor
     public class clsExportData
     {
         public string DFeFolder { get; set; }
+        /// <summary>The screen that asked: for the main form's export, what clsExportService writes.</summary>
+        public enExportScreen Screen { get; set; }
     }
 }

@@ -18,6 +18,8 @@ namespace Monitor
         private static readonly string[] _LevelNames = { "CNPJ da empresa", "CNPJ do emitente", "Modelo do documento", "Ano", "Mês", "Dia" };
         private readonly enExportScreen _Screen;
         private readonly string _Separator;
+        /// <summary>Where the folder last used for this screen is kept, or null.</summary>
+        private readonly string _LastFolderKey;
         private TextBox txFolder;
         private Button btFolder;
         private CheckedListBox clbLevels;
@@ -46,6 +48,16 @@ namespace Monitor
             funcShowPreview();
         }
 
+        /// <summary>
+        /// The main form's export: with pLastFolder, the dialog starts at the folder last chosen for
+        /// this screen, and keeps the one chosen now for the next time.
+        /// </summary>
+        public frmDynFolder(bool pLastFolder, enExportScreen pScreen)
+            : this(pLastFolder ? clsFunction.funcGetRegisterValue("ExportFolder" + pScreen) : string.Empty, pScreen)
+        {
+            _LastFolderKey = pLastFolder ? "ExportFolder" + pScreen : null;
+        }
+
         private string funcGetFolder()
         {
             return string.Join(_Separator, new[] { txFolder.Text.TrimEnd('/', '\\') }
@@ -54,7 +66,12 @@ namespace Monitor
 
         public clsExportData funcGetData()
         {
-            return new clsExportData { DFeFolder = funcGetFolder() };
+            clsExportData varclsExportData = new clsExportData { DFeFolder = funcGetFolder(), Screen = _Screen };
+            if (_LastFolderKey != null)
+            {
+                clsFunction.funcSetRegisterValue(_LastFolderKey, varclsExportData.DFeFolder);
+            }
+            return varclsExportData;
         }
 
         private void funcShowPreview()
