@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
 using System.Xml;
 using srv.fiscal.io;
 using Xunit;
@@ -10,7 +12,9 @@ namespace Monitor.Tests
 {
     /// <summary>
     /// The main form's export (clsExportService, as funcExportDocsAsync calls it with the folder
-    /// frmDynFolder gives): the documents' XML and PDF into dynamic folders, and the EDI files.
+    /// frmDynFolder gives): the documents' XML and PDF into dynamic folders, and the EDI files;
+    /// and the auditor's groups mailed by frmExcelErrorSend (the mail test needs the loopback
+    /// postfix's certificate trusted in Mono's store of the HOME the tests run with).
     /// </summary>
     public class ExportServiceTests
     {
@@ -85,5 +89,56 @@ namespace Monitor.Tests
             Assert.Equal("Nenhum documento selecionado tem XML guardado.", Error(Export(new List<Document> { Doc(KeySummary) }, varRoot, enExportScreen.ALL)));
             Directory.Delete(varRoot, true);
         }
+
+        /// <summary>Clicks Enviar and closes the message box it shows; gives its text.</summary>
+        private static string Send(Form pForm)
+        {
+            string varShown = null;
+            using (var varTimer = new Timer { Interval = 100 })
+            {
+                varTimer.Tick += (s, e) =>
+                {
+                    Form varBox = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible && f.GetType().Name == "MessageBoxForm");
+                    if (varBox == null || varShown != null) return;
+                    varShown = (string)varBox.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(varBox);
+                    varBox.Close();
+                };
+                varTimer.Start();
+                ((Button)pForm.GetType().GetField("btnSend", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(pForm)).PerformClick();
+                UiThread.Until(() => varShown != null && !Application.OpenForms.Cast<Form>().Any(f => f.Visible && f.Modal));
+            }
+            return varShown;
+        }
+
+        [Fact]
+        public void AuditGroupsAreMailedWithTheSpreadsheet() => UiThread.Run(() =>
+        {
+            TestDatabase.Use("SQLLITE");
+            TestCompany.Create(false);
+            clsFunction.funcSetRegisterValue("MailSmtpHost", "localhost");
+            clsFunction.funcSetRegisterValue("MailSmtpPort", "25");
+            string varSubject = "Auditoria " + Guid.NewGuid().ToString("N");
+            var varGroups = new List<DocAuditGroup> { new DocAuditGroup { Status = "Sem XML", Quant = 3 }, new DocAuditGroup { Status = "Cancelado", Quant = 1 } };
+            using (var varForm = new frmExcelErrorSend(varGroups, null, true))
+            {
+                varForm.Show();
+                Assert.Equal("Informe o e-mail do destinatário.", Send(varForm));
+                varForm.Controls.OfType<TextBox>().First().Text = "monitor+export@localhost.localdomain";
+                varForm.Controls.OfType<TextBox>().ElementAt(2).Text = varSubject;
+                Assert.Equal("E-mail enviado com sucesso.", Send(varForm));
+            }
+            clsFunction.funcSetRegisterValue("MailSmtpHost", string.Empty);
+            clsFunction.funcSetRegisterValue("MailSmtpPort", string.Empty);
+
+            var varMailbox = new Channel { Email_Protocol = "IMAP", Email_ServerIn = "127.0.0.1", Email_PortIn = "143", Email_UserId = "monitor", Email_Password = "monitor", Email_MailBox = "INBOX" };
+            var varImap = new clsEmailFactory().funcGetClass(new clsDataConfig().funcGetItemByKey(), varMailbox, new clsTraceService());
+            clsMailInfo varMail = null;
+            UiThread.Until(() => (varMail = varImap.funcGetMailList().SingleOrDefault(m => m.Email.Subject == varSubject)) != null);
+            varImap.funcDeleteEmail(varMail);
+            var varSheet = varMail.Email.Attachments.Single();
+            Assert.Equal("auditoria.csv", varSheet.FileName);
+            Assert.Equal(new[] { "\"Análise\";\"Documentos\"", "\"Sem XML\";\"3\"", "\"Cancelado\";\"1\"" },
+                new StreamReader(varSheet.GetMemoryStream()).ReadToEnd().Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries));
+        });
     }
 }
