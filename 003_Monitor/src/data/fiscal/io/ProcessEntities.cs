@@ -84,9 +84,18 @@ namespace data.fiscal.io
         public string UserEmail { get; set; }
     }
 
-    /// <summary>An access profile of the steps.</summary>
+    /// <summary>
+    /// An access profile: the users (Windows logins, one a line) that hold the rights of
+    /// ProfileObjects ("OBJECT" or "OBJECT:ACTION", split by ";"). With no profile at all, nobody
+    /// is refused; once one exists, a user holds only the rights of his profiles.
+    /// </summary>
     public class AuthProfile
     {
+        [Key]
+        public string ProfileId { get; set; }
+        public string ProfileName { get; set; }
+        public string ProfileUsers { get; set; }
+        public string ProfileObjects { get; set; }
     }
 }
 

@@ -234,8 +234,53 @@ namespace data.fiscal.io
         public Task<int> funcDeleteAsync(Truck pObject) => Task.Run(() => funcDeleteByObject(typeof(Truck), pObject));
     }
 
-    /// <summary>The access profiles of the steps.</summary>
+    /// <summary>The access profiles (AuthProfile), kept in the shared database.</summary>
     public class clsDataAuthProfile : clsAbsDataAccess
     {
+        public async Task<List<AuthProfile>> funcGetListAsync() => await funcGetByFilter<AuthProfile>("", "ProfileName");
+
+        public Task<int> funcInsertAsync(AuthProfile pObject)
+        {
+            if (string.IsNullOrEmpty(pObject.ProfileId)) { pObject.ProfileId = System.Guid.NewGuid().ToString("N"); }
+            return Task.Run(() => funcInsertByObject(typeof(AuthProfile), pObject));
+        }
+
+        public Task<int> funcUpdateAsync(AuthProfile pObject) => Task.Run(() => funcUpdateByObject(typeof(AuthProfile), pObject));
+        public Task<int> funcDeleteAsync(AuthProfile pObject) => Task.Run(() => funcDeleteByObject(typeof(AuthProfile), pObject));
+
+        /// <summary>The rights' entries ("OBJECT" or "OBJECT:ACTION") of a profile.</summary>
+        public static List<string> funcGetObjectList(AuthProfile pProfile)
+        {
+            return (pProfile.ProfileObjects ?? string.Empty).Split(';').Select(r => r.Trim().ToUpper()).Where(r => r.Length > 0).ToList();
+        }
+
+        /// <summary>The users of a profile, one a line (or split by ";").</summary>
+        public static List<string> funcGetUserList(AuthProfile pProfile)
+        {
+            return (pProfile.ProfileUsers ?? string.Empty).Split(new[] { '\r', '\n', ';' }, System.StringSplitOptions.RemoveEmptyEntries).Select(r => r.Trim()).Where(r => r.Length > 0).ToList();
+        }
+
+        /// <summary>
+        /// Whether the user holds the right: true while no profile exists; otherwise one of the
+        /// user's profiles must name the object, for any action or for the one asked.
+        /// </summary>
+        public async Task<bool> funcHasAccessAsync(string pUserName, string pAuthObject, string pAction)
+        {
+            return funcHasAccess(await funcGetListAsync(), pUserName, pAuthObject, pAction);
+        }
+
+        /// <summary>funcHasAccessAsync over the given profiles.</summary>
+        public static bool funcHasAccess(List<AuthProfile> pProfileList, string pUserName, string pAuthObject, string pAction)
+        {
+            if (pProfileList.Count == 0) { return true; }
+
+            string varObject = (pAuthObject ?? string.Empty).Trim().ToUpper();
+            string varAction = (pAction ?? string.Empty).Trim().ToUpper();
+
+            return pProfileList
+                .Where(r => funcGetUserList(r).Any(u => string.Equals(u, pUserName, System.StringComparison.OrdinalIgnoreCase)))
+                .SelectMany(funcGetObjectList)
+                .Any(r => r.Equals(varObject) || (varAction.Length > 0 && r.Equals(varObject + ":" + varAction)));
+        }
     }
 }

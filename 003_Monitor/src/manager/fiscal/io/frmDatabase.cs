@@ -342,5 +342,10 @@ namespace manager.fiscal.io
         }
 
         #endregion Metodos Privados
+
+        /// <summary>The wizard opened for the choice of the engine.</summary>
+        public frmDatabase() : this(enDataType.DbaSelection)
+        {
+        }
     }
 }

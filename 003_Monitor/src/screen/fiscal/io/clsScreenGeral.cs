@@ -53,13 +53,19 @@ namespace screen.fiscal.io
         }
             /// <summary>
         /// Whether the user may use an object of the program (e.g. "TAG-ASSIGN") for an activity
-        /// ("ASSIGN", "VIEW", ...) on a scope (a company's CNPJ, tags, a tab name). No access
-        /// profile is kept in this database, so every user holds every right: the program's
-        /// default with no profile set.
+        /// ("ASSIGN", "VIEW", ...) on a scope (a company's CNPJ, tags, a tab name). The rights are
+        /// those of this Windows user's access profiles (frmAuthManager); with no profile set,
+        /// every user holds every right. With pAutoFocus a refusal is told to the user.
         /// </summary>
-        public static Task<bool> funcHasAccessAsync(string pAuthObject, string pPeriod, object pScope, bool pAutoFocus = false)
+        public static async Task<bool> funcHasAccessAsync(string pAuthObject, string pPeriod, object pScope, bool pAutoFocus = false)
         {
-            return Task.FromResult(!string.IsNullOrEmpty(pAuthObject));
+            if (string.IsNullOrEmpty(pAuthObject)) { return false; }
+            bool varHasAccess = await new data.fiscal.io.clsDataAuthProfile().funcHasAccessAsync(Environment.UserName, pAuthObject, pPeriod);
+            if (!varHasAccess && pAutoFocus)
+            {
+                MessageBox.Show("O usuário [ " + Environment.UserName + " ] não tem acesso a [ " + pAuthObject + " ]. Peça a liberação no gerenciador de acessos.", "Acesso negado", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+            }
+            return varHasAccess;
         }
 
         public static Task<bool> funcHasAccessAsync(string pAuthObject, string pPeriod, bool pAutoFocus = false)

@@ -41,5 +41,14 @@ namespace srv.fiscal.io
         {
             return funcIsServerAsync(Environment.MachineName);
         }
+
+        /// <summary>
+        /// Whether the fiscal work of this workstation is done by the fiscal server: one is set and
+        /// it is another machine, which runs the tasks for all from the shared database.
+        /// </summary>
+        public async Task<bool> funcHasFiscalLocalAsync()
+        {
+            return await funcHasFiscalServerAsync() && !await funcIsFiscalServerAsync();
+        }
     }
 }
