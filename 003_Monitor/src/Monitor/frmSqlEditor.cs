@@ -105,7 +105,7 @@ namespace Monitor
         {
             this.txtSql = new TextBox { Multiline = true, ScrollBars = ScrollBars.Both, Dock = DockStyle.Fill, Font = new Font(FontFamily.GenericMonospace, 10F), AcceptsTab = true, WordWrap = false };
             this.dgvResult = new DataGridView { Dock = DockStyle.Fill, ReadOnly = true, AllowUserToAddRows = false, AllowUserToDeleteRows = false };
-            this.spcEditor = new SplitContainer { Dock = DockStyle.Fill, Orientation = Orientation.Horizontal, SplitterDistance = 150 };
+            this.spcEditor = new SplitContainer { Dock = DockStyle.Fill, Orientation = Orientation.Horizontal };
             this.spcEditor.Panel1.Controls.Add(this.txtSql);
             this.spcEditor.Panel2.Controls.Add(this.dgvResult);
             this.btExecute = new Button { Location = new Point(8, 6), Size = new Size(110, 25), Text = "Executar (F5)" };
@@ -118,6 +118,8 @@ namespace Monitor
             this.ClientSize = new Size(780, 520);
             this.KeyPreview = true;
             this.KeyDown += frmSqlEditor_KeyDown;
+            // The editor takes the top third once the form has its size.
+            this.Load += (sender, e) => this.spcEditor.SplitterDistance = this.spcEditor.Height / 3;
             this.StartPosition = FormStartPosition.CenterParent;
             this.Text = "DBA : Editor SQL";
         }
