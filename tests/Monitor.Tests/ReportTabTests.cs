@@ -123,7 +123,7 @@ namespace Monitor.Tests
             var varValidator = new clsValidatorService();
             Assert.False(Wait(varValidator.funcExecuteAsync(new List<Document> { varDoc })).HasError);
             Assert.Equal("", varValidator.funcGetDesc(varDoc));
-            varDoc.Chave = KeyNFeOut;
+            varDoc.Chave = KeyNFeOut.Substring(0, 25) + "999999999" + KeyNFeOut.Substring(34); // no test stores it
             new clsDataDoc().funcInsert(varDoc);
             Assert.True(Wait(varValidator.funcExecuteAsync(new List<Document> { varDoc })).HasError);
             Assert.Equal("XML não encontrado", varValidator.funcGetDesc(varDoc));

@@ -39,6 +39,7 @@ namespace Monitor.Tests
             var varDatabase = varFactory.funcGetClass();
             Check(varDatabase.funcInitializeAsync(true).Result);
             new clsDataFilial().funcResetBufferAsync().Wait(); // the companies kept from the database before
+            new clsDataTag().funcResetBufferAsync().Wait(); // and its tags
             return varDatabase;
         }
 
