@@ -133,6 +133,7 @@ namespace Monitor.Tests
             // company of the installation stays.
             varDoc.Filial = clsDataGeral.funcGetFilialDummnyIdnt();
             varDoc.DestinID = TestCompany.Cnpj;
+            varDoc.Chave = KeyNFeOut;
             new clsDataDoc().funcInsert(varDoc);
             var varStranger = new Document { Filial = varDoc.Filial, Chave = KeyCTe, EmitID = "99999999000191" };
             new clsDataDoc().funcInsert(varStranger);
