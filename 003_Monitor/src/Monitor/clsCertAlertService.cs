@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading.Tasks;
@@ -27,6 +28,21 @@ namespace Monitor
                 int varDays = (varCertificate.NotAfter.Date - DateTime.Today).Days;
                 return varDays >= pDaysFrom && varDays <= pDaysTo;
             }));
+        }
+
+        /// <summary>
+        /// The companies whose certificate expires between pDaysFrom and pDaysTo days from today
+        /// (both included; negative days are days since it expired), with the certificate's last
+        /// day, soonest first.
+        /// </summary>
+        public Task<List<KeyValuePair<Filial, DateTime>>> funcGetCertListAsync(int pDaysFrom, int pDaysTo)
+        {
+            return Task.Run(() => new clsDataFilial().funcGetList().Where(r => !string.IsNullOrEmpty(r.Certificado))
+                .Select(r => new { Filial = r, Certificate = clsSingleCertificates.Instance.funcGetItem(r, true) })
+                .Where(r => r.Certificate != null)
+                .Select(r => new KeyValuePair<Filial, DateTime>(r.Filial, r.Certificate.NotAfter.Date))
+                .Where(r => (r.Value - DateTime.Today).Days >= pDaysFrom && (r.Value - DateTime.Today).Days <= pDaysTo)
+                .OrderBy(r => r.Value).ToList());
         }
     }
 }

@@ -28,5 +28,13 @@ namespace Monitor
                     && (clsFunction.IsEmpty(r.NpsEndDate) || clsFunction.funcGetDateTime(r.NpsEndDate).Date >= varToday))
                 .ToList();
         }
+
+        /// <summary>
+        /// Keeps the user's answer (score, comment and answer date) on the survey's row.
+        /// </summary>
+        public Task<int> funcUpdateAsync(NpsSurvey pObject)
+        {
+            return Task.Run(() => funcUpdateByObject(typeof(NpsSurvey), pObject));
+        }
     }
 }

@@ -51,7 +51,7 @@ namespace Monitor {
             // 
             // picRocket
             // 
-            this.picRocket.Image = global::Monitor.Properties.Resources.image_rocket_original;
+            this.picRocket.Image = global::Monitor.Resources.image_rocket_original;
             this.picRocket.Location = new System.Drawing.Point(282, 278);
             this.picRocket.Name = "picRocket";
             this.picRocket.Size = new System.Drawing.Size(47, 47);

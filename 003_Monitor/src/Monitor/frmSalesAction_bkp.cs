@@ -156,7 +156,7 @@ namespace Monitor {
 
         private void btCallPrice_Click(object sender, EventArgs e) {
 
-            clsFunction.funcCallPricePage();
+            srv.fiscal.io.clsHelpService.funcCallProductPricePageAsync(this);
 
         }
 
@@ -165,25 +165,25 @@ namespace Monitor {
         /// </summary>
         private void btPlan01_Click(object sender, EventArgs e) {
 
-            clsFunction.funcCallPricePage();
+            srv.fiscal.io.clsHelpService.funcCallProductPricePageAsync(this);
 
         }
 
         private void btPlan02_Click(object sender, EventArgs e) {
 
-            clsFunction.funcCallPricePage();
+            srv.fiscal.io.clsHelpService.funcCallProductPricePageAsync(this);
 
         }
 
         private void btPlan03_Click(object sender, EventArgs e) {
 
-            clsFunction.funcCallPricePage();
+            srv.fiscal.io.clsHelpService.funcCallProductPricePageAsync(this);
 
         }
 
         private void picRocket_Click(object sender, EventArgs e) {
 
-            clsFunction.funcCallPricePage();
+            srv.fiscal.io.clsHelpService.funcCallProductPricePageAsync(this);
 
         }
 
