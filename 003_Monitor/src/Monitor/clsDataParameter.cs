@@ -213,5 +213,11 @@ namespace Monitor
             return true;
         }
         #endregion
+
+        /// <summary>Empties this instance's cache (funcBufferData), so funcGet reads again.</summary>
+        public void funcResetBuffer()
+        {
+            varParamList = new List<Parameter>();
+        }
     }
 }

@@ -32,7 +32,8 @@ namespace Monitor
 
         /// <summary>
         /// Shows the status's panel (Show) or clears the panel. The task status line is updated in
-        /// place; another panel already shown under the same name stays unless Reload is set.
+        /// place; another panel already shown under the same name and parameters stays unless
+        /// Reload is set.
         /// </summary>
         public void funcSet(clsTaskStatus pTaskStatus)
         {
@@ -42,7 +43,8 @@ namespace Monitor
                 return;
             }
 
-            if (IsVisible() && _TaskStatus != null && _TaskStatus.FormName == pTaskStatus.FormName)
+            if (IsVisible() && _TaskStatus != null && _TaskStatus.FormName == pTaskStatus.FormName
+                && _TaskStatus.ParameterList.SequenceEqual(pTaskStatus.ParameterList))
             {
                 if (_Form is frmPanelUserStatus varStatusForm)
                 {

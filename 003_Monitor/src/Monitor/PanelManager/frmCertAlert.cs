@@ -15,9 +15,9 @@ namespace Monitor.PanelManager
     /// </summary>
     public class frmCertAlert : clsAbsPanel
     {
-        protected readonly Label lbTitle = new Label { Location = new Point(16, 10), AutoSize = true, Font = new Font("Verdana", 8.25F, FontStyle.Bold), ForeColor = Color.FromArgb(1, 67, 97) };
-        protected readonly Label lbCompanies = new Label { Location = new Point(16, 30), AutoSize = true, Font = new Font("Verdana", 8.25F), ForeColor = Color.FromArgb(1, 67, 97) };
-        protected readonly Button btCertManager = new Button { Text = "Gerenciar certificados", Size = new Size(160, 29), Anchor = AnchorStyles.Top | AnchorStyles.Right, BackColor = Color.White };
+        protected readonly Label lbTitle = new Label { Location = new Point(16, 10), AutoSize = true, MaximumSize = new Size(550, 0), Font = new Font("Verdana", 8.25F, FontStyle.Bold), ForeColor = Color.FromArgb(1, 67, 97) };
+        protected readonly Label lbCompanies = new Label { Name = "lbCompanies", Location = new Point(16, 30), AutoSize = true, Font = new Font("Verdana", 8.25F), ForeColor = Color.FromArgb(1, 67, 97) };
+        protected readonly Button btCertManager = new Button { Name = "btCertManager", Text = "Gerenciar certificados", Size = new Size(160, 29), Anchor = AnchorStyles.Top | AnchorStyles.Right, BackColor = Color.White };
         protected readonly Button btClose = new Button { Text = "X", Size = new Size(22, 22), Anchor = AnchorStyles.Top | AnchorStyles.Right, FlatStyle = FlatStyle.Flat, DialogResult = DialogResult.Cancel };
         private readonly int _DaysFrom;
         private readonly int _DaysTo;
@@ -37,6 +37,7 @@ namespace Monitor.PanelManager
             CancelButton = btClose;
             Controls.AddRange(new Control[] { lbTitle, lbCompanies, btCertManager, btClose });
             lbTitle.Text = funcGetTitle(pDaysFrom, pDaysTo);
+            lbCompanies.Top = lbTitle.Bottom + 6;
             btCertManager.Click += (s, e) =>
             {
                 funcRaisePanelManager("OPEN_CERTMANAGER");
@@ -51,9 +52,9 @@ namespace Monitor.PanelManager
         /// </summary>
         protected virtual string funcGetTitle(int pDaysFrom, int pDaysTo)
         {
-            if (pDaysFrom == 0 && pDaysTo == 0) return "Certificado digital vence hoje: renove-o para continuar recebendo os documentos.";
-            if (pDaysFrom == pDaysTo) return "Certificado digital vence em " + pDaysFrom + " dias: renove-o para não interromper o recebimento dos documentos.";
-            return "Certificado digital vence entre " + pDaysFrom + " e " + pDaysTo + " dias: renove-o para não interromper o recebimento dos documentos.";
+            if (pDaysFrom == 0 && pDaysTo == 0) return "Certificado digital vence hoje: renove-o para continuar a busca.";
+            if (pDaysFrom == pDaysTo) return "Certificado digital vence em " + pDaysFrom + " dias: renove-o a tempo.";
+            return "Certificado digital vence entre " + pDaysFrom + " e " + pDaysTo + " dias: renove-o a tempo.";
         }
 
         /// <summary>One line a company: name, CNPJ and the certificate's last day.</summary>

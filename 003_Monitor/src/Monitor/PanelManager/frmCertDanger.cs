@@ -17,7 +17,7 @@ namespace Monitor.PanelManager
 
         protected override string funcGetTitle(int pDaysFrom, int pDaysTo)
         {
-            return "Certificado digital vencido: a busca de documentos na SEFAZ está parada para estas empresas até a troca do certificado.";
+            return "Certificado digital vencido: a busca na SEFAZ está parada até a troca.";
         }
     }
 }

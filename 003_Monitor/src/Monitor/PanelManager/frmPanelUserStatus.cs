@@ -11,7 +11,7 @@ namespace Monitor.PanelManager
     public class frmPanelUserStatus : Form
     {
         private readonly PictureBox picImage = new PictureBox { Location = new Point(16, 12), Size = new Size(20, 20), SizeMode = PictureBoxSizeMode.Zoom };
-        private readonly Label lbMessage01 = new Label { Location = new Point(44, 6), AutoSize = true, Font = new Font("Verdana", 8.25F, FontStyle.Bold) };
+        private readonly Label lbMessage01 = new Label { Name = "lbMessage01", Location = new Point(44, 6), AutoSize = true, Font = new Font("Verdana", 8.25F, FontStyle.Bold) };
         private readonly Label lbMessage02 = new Label { Location = new Point(44, 24), AutoSize = true, Font = new Font("Verdana", 8.25F) };
         private readonly ProgressBar pbProgress = new ProgressBar { Size = new Size(160, 14), Style = ProgressBarStyle.Marquee, Anchor = AnchorStyles.Top | AnchorStyles.Right };
         private readonly LinkLabel lkbButton = new LinkLabel { AutoSize = true, Font = new Font("Verdana", 8.25F), Anchor = AnchorStyles.Top | AnchorStyles.Right };

@@ -316,5 +316,14 @@ namespace screen.fiscal.io
             string varManif = varclsDFeCodes.GetEventDesc(pDocument.Model, pDocument.ManifCode);
             return clsFunction.IsEmpty(varManif) ? varStatus : varStatus + " - " + varManif;
         }
+
+        /// <summary>Closes the onboarding dialogs still open (after the onboarding ends).</summary>
+        public static void funcCloseOnboardForms()
+        {
+            foreach (Form varForm in Application.OpenForms.OfType<frmOnboard>().ToList())
+            {
+                varForm.Close();
+            }
+        }
     }
 }

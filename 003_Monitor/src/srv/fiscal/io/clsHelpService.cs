@@ -128,5 +128,56 @@ namespace srv.fiscal.io
         {
             return Task.FromResult(funcOpenSetting("HelpStorageUrl", "storage_limit", pOwner));
         }
+
+        /// <summary>The help center's article on the SEFAZ's "consumo indevido" (queries too often).</summary>
+        public static bool funcCallConsumoIndevidoHelp()
+        {
+            return funcOpenSetting("HelpCenterUrl", "tip_consumo_indevido");
+        }
+
+        /// <summary>The help center's article on the documents' status queries.</summary>
+        public static bool funcCallConsStatusDFeHelp()
+        {
+            return funcOpenSetting("HelpCenterUrl", "tip_cons_status_dfe");
+        }
+
+        /// <summary>The help center's article on the EDI Proceda files.</summary>
+        public static bool funcCallEdiProcedaHelp()
+        {
+            return funcOpenSetting("HelpCenterUrl", "tip_edi_proceda");
+        }
+
+        /// <summary>The help center's article on the recipient's manifestations.</summary>
+        public static bool funcCallEventManifestDFeHelp()
+        {
+            return funcOpenSetting("HelpCenterUrl", "tip_event_manifest_dfe");
+        }
+
+        /// <summary>The help center's article on the plugins.</summary>
+        public static bool funcCallPluginHelp()
+        {
+            return funcOpenSetting("HelpCenterUrl", "tip_plugin");
+        }
+
+        /// <summary>The vendor's licence manager (the account's plan and balances).</summary>
+        public static Task<bool> funcCallLicenseManagerAsync(IWin32Window pOwner)
+        {
+            return Task.FromResult(funcOpenSetting("HelpLicenseUrl", "license_manager", pOwner));
+        }
+
+        /// <summary>The prices of the credits, for a balance used up.</summary>
+        public static Task<bool> funcCallCreditPricePageAsync(IWin32Window pOwner)
+        {
+            return Task.FromResult(funcOpenSetting("HelpPriceUrl", "credit_price", pOwner));
+        }
+
+        /// <summary>
+        /// The help center's search for a term: the setting's address (e.g. "https://help.vendor/search?q=")
+        /// followed by the term.
+        /// </summary>
+        public static bool funcCallHelpSearch(string pTerm, IWin32Window pOwner)
+        {
+            return !clsFunction.IsEmpty(pTerm) && funcOpenSetting("HelpSearchUrl", "help_search", pOwner, Uri.EscapeDataString(pTerm.Trim()));
+        }
     }
 }

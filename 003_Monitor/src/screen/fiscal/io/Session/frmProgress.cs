@@ -9,7 +9,7 @@ namespace screen.fiscal.io
     /// </summary>
     public class frmProgress : Form
     {
-        private readonly Label lbMessage = new Label { Location = new Point(20, 20), Size = new Size(380, 40), Font = new Font("Verdana", 9.75F) };
+        private readonly Label lbMessage = new Label { Name = "lbMessage", Location = new Point(20, 20), Size = new Size(380, 40), Font = new Font("Verdana", 9.75F) };
         private readonly ProgressBar pbProgress = new ProgressBar { Location = new Point(20, 70), Size = new Size(380, 18), Style = ProgressBarStyle.Marquee };
 
         public frmProgress(string pMessage)
