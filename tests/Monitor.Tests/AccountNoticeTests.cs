@@ -138,6 +138,7 @@ namespace Monitor.Tests
             {
                 new clsDataFilial().funcInsert(new Filial { CNPJ = varItem.Value, Nome = "EMPRESA " + varItem.Key, Estado = "35", Certificado = MakeCertificate(varItem.Value, varItem.Key), StoreName = "My", StoreLocation = "CurrentUser" });
             }
+            clsSingleCertificates.Instance.funcGetList(true); // the store read again, as the start does, with the new certificates
             var varService = new clsCertAlertService();
             Assert.True(varService.funcIsToCertBannerAsync(-40, -1).Result);
             Assert.False(varService.funcIsToCertBannerAsync(0, 0).Result);
