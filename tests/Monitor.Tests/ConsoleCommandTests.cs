@@ -28,21 +28,6 @@ namespace Monitor.Tests
 
         private static Document Doc(string pKey) => new clsDataDoc().funcGetItemByChave(pKey);
 
-        private static void Prepare()
-        {
-            TestDatabase.Use("SQLLITE");
-            Filial varFilial = TestCompany.Create(false);
-            foreach (string varFile in Directory.GetFiles(TestCompany.DataFolder, "0*.xml").OrderBy(f => f))
-            {
-                XmlDocument varXml = clsXmlHandler.funcGetFile(varFile);
-                new clsXmlFactory().funcGetClass(varFilial, new clsDataConfig().funcGetItemByKey(), varXml, false).funcSaveXmlObj(varXml, null, string.Empty, true);
-            }
-            new clsDataFeature().funcInsert(new Feature { FeatId = FeatAll, FeatExtId = FeatAll, FeatDescTecn = "Feature " + FeatAll, FeatType = "FREE" });
-            var varParam = new clsDataParameter();
-            varParam.funcSet("BeginDate", "01/11/2026");
-            varParam.funcSet("EndDate", "31/12/2026");
-        }
-
         [Fact]
         public void ConsoleTakesTheTypedCommandOnEnterAndDropsItOnEsc() => UiThread.Run(() =>
         {
@@ -69,7 +54,7 @@ namespace Monitor.Tests
         [Fact]
         public void CommandsRepairTheDocumentsAndCreateTheirTasks() => UiThread.Run(() =>
         {
-            Prepare();
+            DocumentTabTests.Prepare();
             var varCmd = new clsCmdService();
             var varDataDoc = new clsDataDoc();
 
@@ -142,7 +127,7 @@ namespace Monitor.Tests
         [Fact]
         public void FillDocBinaryKeepsTheFolderXmlOfTheSelectedTab() => UiThread.Run(() =>
         {
-            Prepare();
+            DocumentTabTests.Prepare();
             var varPanel = new Panel();
             var varManager = new clsTabManager();
             // Without a selected tab the command does nothing.

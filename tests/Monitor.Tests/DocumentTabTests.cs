@@ -23,7 +23,8 @@ namespace Monitor.Tests
         private const string FeatCanc = "MON-FUNC-200";
 
         /// <summary>Imports every fiscal file and writes the catalogue rows of the features.</summary>
-        private static void Prepare(string pFeatType = "FREE", string pDbaType = "SQLLITE")
+        /// <summary>The test company with the fiscal files imported, its features and the view's dates.</summary>
+        internal static void Prepare(string pFeatType = "FREE", string pDbaType = "SQLLITE")
         {
             TestDatabase.Use(pDbaType);
             Filial varFilial = TestCompany.Create(false);

@@ -20,21 +20,6 @@ namespace Monitor.Tests
         private const string KeyNFeOut = "35261212345678000195550010000015871730518465";
         private const string FeatAll = "MON-FUNC-140";
 
-        private static void Prepare()
-        {
-            TestDatabase.Use("SQLLITE");
-            Filial varFilial = TestCompany.Create(false);
-            foreach (string varFile in Directory.GetFiles(TestCompany.DataFolder, "0*.xml").OrderBy(f => f))
-            {
-                XmlDocument varXml = clsXmlHandler.funcGetFile(varFile);
-                new clsXmlFactory().funcGetClass(varFilial, new clsDataConfig().funcGetItemByKey(), varXml, false).funcSaveXmlObj(varXml, null, string.Empty, true);
-            }
-            new clsDataFeature().funcInsert(new Feature { FeatId = FeatAll, FeatExtId = FeatAll, FeatDescTecn = "Feature " + FeatAll, FeatType = "FREE" });
-            var varParam = new clsDataParameter();
-            varParam.funcSet("BeginDate", "01/11/2026");
-            varParam.funcSet("EndDate", "31/12/2026");
-        }
-
         private static T Wait<T>(Task<T> pTask)
         {
             UiThread.Until(() => pTask.IsCompleted);
@@ -57,7 +42,7 @@ namespace Monitor.Tests
         [Fact]
         public void TagsAndDecisionFlowsTagTheDocumentsAndNotesComeAndGo() => UiThread.Run(() =>
         {
-            Prepare();
+            DocumentTabTests.Prepare();
             // The main form's menu reads the buffered tags: frmTags drops the buffer when it saves.
             Assert.Empty(Wait(new clsDataTag().funcGetListAsync(true)));
             using (var varTags = new frmTags())

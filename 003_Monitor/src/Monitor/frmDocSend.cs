@@ -32,7 +32,8 @@ namespace Monitor
             lblDocs.Text = $"Documentos ({_DocList.Count}):";
         }
 
-        private static List<string> funcGetMailList(string pText)
+        /// <summary>The addresses of a To/Cc box, split by ';' or ','.</summary>
+        internal static List<string> funcGetMailList(string pText)
         {
             return clsFunction.funcGetValue(pText).Split(new[] { ';', ',' }, StringSplitOptions.RemoveEmptyEntries)
                 .Select(r => clsFunction.funcFixEmail(r)).Where(r => r.Length > 0).ToList();

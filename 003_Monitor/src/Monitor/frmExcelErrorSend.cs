@@ -43,16 +43,10 @@ namespace Monitor
                 string.Join(Environment.NewLine, _GroupList.Select(r => $"{r.Status}: {r.Quant}"));
         }
 
-        private static List<string> funcGetMailList(string pText)
-        {
-            return clsFunction.funcGetValue(pText).Split(new[] { ';', ',' }, StringSplitOptions.RemoveEmptyEntries)
-                .Select(r => clsFunction.funcFixEmail(r)).Where(r => r.Length > 0).ToList();
-        }
-
         private async void btnSend_Click(object sender, EventArgs e)
         {
-            List<string> varToList = funcGetMailList(txtTo.Text);
-            List<string> varCcList = funcGetMailList(txtCc.Text);
+            List<string> varToList = frmDocSend.funcGetMailList(txtTo.Text);
+            List<string> varCcList = frmDocSend.funcGetMailList(txtCc.Text);
             string varInvalid = varToList.Concat(varCcList).FirstOrDefault(r => !clsFunction.funcIsValidEmail(r));
             if (varToList.Count == 0 || varInvalid != null)
             {
