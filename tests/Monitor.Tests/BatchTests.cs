@@ -125,7 +125,7 @@ namespace Monitor.Tests
 
             // Errors: a document with no stored XML, a company not recorded, a stored XML that is gone
             Document varGone = Doc(KeyNFeOut);
-            varGone.Chave = KeyNFeOut.Substring(0, 25) + "999999999" + KeyNFeOut.Substring(34); // no test stores it
+            varGone.Chave = KeyCTe;
             Document varUnknown = Doc(KeyNFeOut);
             varUnknown.Filial = "99999999000191";
             varReturn = Wait(varService.funcReloadDocsAsync(new List<Document> { Doc(KeyNFeIn), varUnknown, varGone }, false));

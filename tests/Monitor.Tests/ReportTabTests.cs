@@ -123,7 +123,7 @@ namespace Monitor.Tests
             var varValidator = new clsValidatorService();
             Assert.False(Wait(varValidator.funcExecuteAsync(new List<Document> { varDoc })).HasError);
             Assert.Equal("", varValidator.funcGetDesc(varDoc));
-            varDoc.Chave = KeyNFeOut.Substring(0, 25) + "999999999" + KeyNFeOut.Substring(34); // no test stores it
+            varDoc.Chave = KeyNFeOut;
             new clsDataDoc().funcInsert(varDoc);
             Assert.True(Wait(varValidator.funcExecuteAsync(new List<Document> { varDoc })).HasError);
             Assert.Equal("XML não encontrado", varValidator.funcGetDesc(varDoc));
@@ -133,7 +133,6 @@ namespace Monitor.Tests
             // company of the installation stays.
             varDoc.Filial = clsDataGeral.funcGetFilialDummnyIdnt();
             varDoc.DestinID = TestCompany.Cnpj;
-            varDoc.Chave = KeyNFeOut;
             new clsDataDoc().funcInsert(varDoc);
             var varStranger = new Document { Filial = varDoc.Filial, Chave = KeyCTe, EmitID = "99999999000191" };
             new clsDataDoc().funcInsert(varStranger);

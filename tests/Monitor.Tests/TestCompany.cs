@@ -60,6 +60,9 @@ namespace Monitor.Tests
         /// <summary>The company in the database, in São Paulo, with its certificate when asked.</summary>
         public static Filial Create(bool pWithCertificate = true)
         {
+            // Its folder goes with the database: no XML of an earlier test is found as stored
+            string varFolder = clsFunction.funcFixFilePath(new clsFileManager().funcGetFolderPath(Cnpj, false));
+            if (Directory.Exists(varFolder)) Directory.Delete(varFolder, true);
             var varFilial = new Filial { CNPJ = Cnpj, Nome = "EMPRESA TESTE LTDA", Estado = "35" };
             if (pWithCertificate)
             {
