@@ -191,6 +191,13 @@ namespace Monitor
             return IsEqual(pValue, pValue1, ignoreCase) || IsEqual(pValue, pValue2, ignoreCase);
         }
         /// <summary>
+        /// Whether the text is the same as any of three others.
+        /// </summary>
+        public static bool IsEqual(string pValue, string pValue1, string pValue2, string pValue3, bool ignoreCase = false)
+        {
+            return IsEqual(pValue, pValue1, pValue2, ignoreCase) || IsEqual(pValue, pValue3, ignoreCase);
+        }
+        /// <summary>
         /// Whether two texts hold the same whole number, e.g. "1" and "001".
         /// </summary>
         public static bool IsEqualInt(string pValue1, string pValue2)

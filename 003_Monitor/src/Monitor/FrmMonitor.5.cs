@@ -39,16 +39,16 @@ namespace Monitor
 
             if (varDlgResult.Equals(DialogResult.OK) == false) { return; }
 
-            string varCommandRaw = util.zalsaria.clsFunction.funcGetValue(varfrmSpecialCmd.funcGetCommand(), "");
+            string varCommandRaw = clsFunction.funcGetValue(varfrmSpecialCmd.funcGetCommand(), "");
             string varCommand = varCommandRaw.ToLower();
 
             varfrmSpecialCmd.Dispose();
             varfrmSpecialCmd = null;
-            if (util.zalsaria.clsFunction.IsEmpty(varCommand)) { return; }
+            if (clsFunction.IsEmpty(varCommand)) { return; }
 
             clsBalanceService.BalanceModel varBalanceModel = await _clsBalanceService.funcGetBalanceAsync(clsBalanceService.consMetStorageOpen, false);
 
-            if (util.zalsaria.clsFunction.IsEqual(varCommand, "sqllite", "message01", false))
+            if (clsFunction.IsEqual(varCommand, "sqllite", "message01", false))
             {
                 clsTaskStatus varTaskStatus = new clsTaskStatus();
                 varTaskStatus.Show = true;
@@ -64,12 +64,12 @@ namespace Monitor
             }
             else if (varCommand.Equals("message12"))
             {
-                using (screen.zalsaria.frmLimitReached varfrmLimitReached = new screen.zalsaria.frmLimitReached())
+                using (screen.fiscal.io.frmLimitReached varfrmLimitReached = new screen.fiscal.io.frmLimitReached())
                 {
                     varfrmLimitReached.ShowDialog();
                 }
             }
-            else if (util.zalsaria.clsFunction.IsEqual(varCommand, "storage70perc", "message14", false))
+            else if (clsFunction.IsEqual(varCommand, "storage70perc", "message14", false))
             {
                 clsTaskStatus varTaskStatus = new clsTaskStatus();
                 varTaskStatus.Show = true;
@@ -78,7 +78,7 @@ namespace Monitor
                 varTaskStatus.FormName = enPanelName.frmTaskStatusMsg05;
                 funcSetTaskStatus(varTaskStatus);
             }
-            else if (util.zalsaria.clsFunction.IsEqual(varCommand, "storage85perc", "message15", false))
+            else if (clsFunction.IsEqual(varCommand, "storage85perc", "message15", false))
             {
                 clsTaskStatus varTaskStatus = new clsTaskStatus();
                 varTaskStatus.Show = true;
@@ -87,7 +87,7 @@ namespace Monitor
                 varTaskStatus.FormName = enPanelName.frmTaskStatusMsg05;
                 funcSetTaskStatus(varTaskStatus);
             }
-            else if (util.zalsaria.clsFunction.IsEqual(varCommand, "storage95perc", "message16", false))
+            else if (clsFunction.IsEqual(varCommand, "storage95perc", "message16", false))
             {
                 clsTaskStatus varTaskStatus = new clsTaskStatus();
                 varTaskStatus.Show = true;
@@ -97,7 +97,7 @@ namespace Monitor
                 varTaskStatus.FormName = enPanelName.frmTaskStatusMsg05;
                 funcSetTaskStatus(varTaskStatus);
             }
-            else if (util.zalsaria.clsFunction.IsEqual(varCommand, "storage100perc", "storagefull", "message17", false))
+            else if (clsFunction.IsEqual(varCommand, "storage100perc", "storagefull", "message17", false))
             {
                 clsTaskStatus varTaskStatus = new clsTaskStatus();
                 varTaskStatus.Show = true;
@@ -111,7 +111,7 @@ namespace Monitor
             {
                 clsDataConfig _clsDataConfig = new clsDataConfig();
                 clsDataNpsSurvey _clsDataNpsSurvey = new clsDataNpsSurvey();
-                Configuration varConfiguration = await _clsDataConfig.funcGetItemByKeyAsync("", true);
+                Configuration varConfiguration = await _clsDataConfig.funcGetItemByKeyAsync("");
                 List<NpsSurvey> varNpsSurveyList = await _clsDataNpsSurvey.funcGetNotAwnserListAsync(varConfiguration.InstallId);
                 NpsSurvey varObjActived = varNpsSurveyList?.FirstOrDefault();
                 varObjActived = varObjActived ?? new NpsSurvey();
@@ -133,9 +133,9 @@ namespace Monitor
                 {
                     varfrmOnboard.ShowDialog();
                 }
-                screen.zalsaria.clsScreenGeral.funcCloseOnboardForms();
+                screen.fiscal.io.clsScreenGeral.funcCloseOnboardForms();
                 _clsMetricService.funcSyncAsync(true);
-                await new clsDataConfig().funcGetItemByKeyAsync("", true);
+                await new clsDataConfig().funcGetItemByKeyAsync("");
                 await funcStartTimerTaskRunAsync();
                 await funcSyncUpdateScreenAsync(true, true);
             }
@@ -148,7 +148,7 @@ namespace Monitor
             }
             else if (varCommand.Equals("license"))
             {
-                screen.zalsaria.frmLicense varfrmLicense = new screen.zalsaria.frmLicense();
+                screen.fiscal.io.frmLicense varfrmLicense = new screen.fiscal.io.frmLicense();
                 varfrmLicense.ShowDialog(this);
                 varfrmLicense.Dispose();
             }
@@ -164,7 +164,7 @@ namespace Monitor
 
                 if (varReturn.HasError)
                 {
-                    screen.zalsaria.clsScreenGeral.funcShowUserMessage(this, varReturn, false);
+                    screen.fiscal.io.clsScreenGeral.funcShowUserMessage(this, varReturn, false);
                 }
 
                 funcSetTaskStatus(new clsTaskStatus(false));
@@ -216,7 +216,7 @@ namespace Monitor
 
                 if (varclsReturnFunc.HasError)
                 {
-                    screen.zalsaria.clsScreenGeral.funcShowUserMessage(this, varclsReturnFunc, false);
+                    screen.fiscal.io.clsScreenGeral.funcShowUserMessage(this, varclsReturnFunc, false);
                 }
                 funcSetTaskStatus(new clsTaskStatus(false));
             }
@@ -233,7 +233,7 @@ namespace Monitor
 
                 if (varclsReturnFunc.HasError)
                 {
-                    screen.zalsaria.clsScreenGeral.funcShowUserMessage(this, varclsReturnFunc, false);
+                    screen.fiscal.io.clsScreenGeral.funcShowUserMessage(this, varclsReturnFunc, false);
                 }
 
                 funcSetTaskStatus(new clsTaskStatus(false));
@@ -251,7 +251,7 @@ namespace Monitor
                 clsReturn varclsReturnFunc = await new clsValidatorService().funcExecuteAsync(varDocumentList);
                 if (varclsReturnFunc.HasError)
                 {
-                    screen.zalsaria.clsScreenGeral.funcShowUserMessage(this, varclsReturnFunc, false);
+                    screen.fiscal.io.clsScreenGeral.funcShowUserMessage(this, varclsReturnFunc, false);
                 }
 
                 funcSetTaskStatus(new clsTaskStatus(false));
@@ -302,13 +302,13 @@ namespace Monitor
             }
             else if (varCommand.Equals("server"))
             {
-                manager.zalsaria.frmServerManager varfrmServer = new manager.zalsaria.frmServerManager();
+                frmServerManager varfrmServer = new frmServerManager();
                 varfrmServer.ShowDialog(this);
                 await funcSyncUpdateScreenAsync(true, true);
             }
             else if (varCommand.Equals("workflow"))
             {
-                manager.zalsaria.frmWorkFlowManager varfrmSpecialist = new manager.zalsaria.frmWorkFlowManager("");
+                manager.fiscal.io.frmWorkFlowManager varfrmSpecialist = new manager.fiscal.io.frmWorkFlowManager("");
                 varfrmSpecialist.ShowDialog(this);
             }
             else if (varCommand.Equals("connect"))
@@ -338,10 +338,10 @@ namespace Monitor
             else if (varCommand.Equals("getsatlead"))
             {
                 funcSetTaskStatus(new clsTaskStatus("Obtendo lista de software houses ..."));
-                clsReturn varclsReturnFunc = await screen.zalsaria.clsScreenGeral.funcGetSatLeadListAsync();
+                clsReturn varclsReturnFunc = await screen.fiscal.io.clsScreenGeral.funcGetSatLeadListAsync();
                 if (varclsReturnFunc.HasError)
                 {
-                    screen.zalsaria.clsScreenGeral.funcShowUserMessage(this, varclsReturnFunc, false);
+                    screen.fiscal.io.clsScreenGeral.funcShowUserMessage(this, varclsReturnFunc, false);
                 }
                 funcSetTaskStatus(new clsTaskStatus(false));
             }
@@ -392,7 +392,7 @@ namespace Monitor
 
                 if (varclsReturnFunc?.HasError ?? false)
                 {
-                    screen.zalsaria.clsScreenGeral.funcShowUserMessage(this, varclsReturnFunc, false);
+                    screen.fiscal.io.clsScreenGeral.funcShowUserMessage(this, varclsReturnFunc, false);
                 }
 
                 funcSetTaskStatus(new clsTaskStatus(false));
@@ -445,7 +445,7 @@ namespace Monitor
                 clsReturn varclsReturnFunc = await varclsCmdService.funcFixAuditTablesAsync();
                 if (varclsReturnFunc.HasError)
                 {
-                    screen.zalsaria.clsScreenGeral.funcShowUserMessage(this, varclsReturnFunc, false);
+                    screen.fiscal.io.clsScreenGeral.funcShowUserMessage(this, varclsReturnFunc, false);
                 }
                 funcSetTaskStatus(new clsTaskStatus(false));
                 funcSetTaskStatus(new clsTaskStatus(false));
@@ -747,7 +747,7 @@ namespace Monitor
 
                 funcStopTimerTaskRun();
                 funcSetTaskStatus(new clsTaskStatus("Definindo banco de dados como local..."));
-                await new manager.zalsaria.clsDbaWizard(null).funcSetLocalDbaAsync();
+                await new clsDbaWizard(null).funcSetLocalDbaAsync();
                 await funcSyncUpdateScreenAsync(true, true);
                 await funcStartTimerTaskRunAsync();
                 MessageBox.Show(this, "Zalsaria Monitor conectado no banco de dados local.", "Operação Realizada", MessageBoxButtons.OK, MessageBoxIcon.Information);
@@ -776,14 +776,14 @@ namespace Monitor
             }
             else if (varCommand.Equals("change"))
             {
-                using (manager.zalsaria.frmChangeManager _frmChangeManager = new manager.zalsaria.frmChangeManager(null))
+                using (manager.fiscal.io.frmChangeManager _frmChangeManager = new manager.fiscal.io.frmChangeManager(null))
                 {
                     _frmChangeManager.ShowDialog(this);
                 }
             }
             else if (varCommand.Equals("dbamanager"))
             {
-                using (manager.zalsaria.frmDbaManager varfrmDbaManager = new manager.zalsaria.frmDbaManager(false))
+                using (manager.fiscal.io.frmDbaManager varfrmDbaManager = new manager.fiscal.io.frmDbaManager(false))
                 {
                     varfrmDbaManager.TopMost = false;
                     varfrmDbaManager.ShowDialog(this);
@@ -792,7 +792,7 @@ namespace Monitor
             }
             else if (varCommand.Equals("access"))
             {
-                using (manager.zalsaria.frmAuthManager varfrmAuthManager = new manager.zalsaria.frmAuthManager())
+                using (manager.fiscal.io.frmAuthManager varfrmAuthManager = new manager.fiscal.io.frmAuthManager())
                 {
                     varfrmAuthManager.TopMost = false;
                     varfrmAuthManager.ShowDialog(this);
@@ -838,7 +838,7 @@ namespace Monitor
             {
                 funcSetTaskStatus(new clsTaskStatus($"Realizando migração para o SqlServer LocalDba..,"));
                 funcStopTimerTaskRun();
-                manager.zalsaria.frmLocalMigration varFrmMigration = new manager.zalsaria.frmLocalMigration();
+                manager.fiscal.io.frmLocalMigration varFrmMigration = new manager.fiscal.io.frmLocalMigration();
                 varFrmMigration.ShowDialog(this);
 
                 bool varIsDbaHasError = false;
@@ -873,7 +873,7 @@ namespace Monitor
             {
                 funcSetTaskStatus(new clsTaskStatus($"Iniciando etapas de migração de dados..."));
                 funcStopTimerTaskRun();
-                using (manager.zalsaria.frmDatabase varfrmMigration = new manager.zalsaria.frmDatabase())
+                using (manager.fiscal.io.frmDatabase varfrmMigration = new manager.fiscal.io.frmDatabase())
                 {
                     varfrmMigration.ShowDialog(this);
                 }

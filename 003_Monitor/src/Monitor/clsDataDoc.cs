@@ -99,6 +99,15 @@ namespace Monitor
         {
             return await Task.Run(() => funcGetItemByKey(pFilial, pChave));
         }
+        /// <summary>How many companies keep a document of the access key.</summary>
+        public async Task<long> funcGetTotalByDocKeyAsync(string pChave)
+        {
+            return (await base.funcGetByFilter<Document>("Chave = @pChave", "", 0, 0, new { pChave })).Count;
+        }
+        public async Task<int> funcDeleteAsync(Document pObject)
+        {
+            return await Task.Run(() => funcDelete(pObject));
+        }
         /// <summary>The documents' access keys, each once.</summary>
         public List<string> funcGetDocKeyList(List<Document> pDocList)
         {

@@ -141,6 +141,13 @@ namespace Monitor
             await funcResetBufferAsync();
             return varCount;
         }
+        /// <summary>Updates the company's row; with pResetBuffer the companies kept on screen are read again.</summary>
+        public async Task<int> funcUpdateAsync(Filial pObject, bool pResetBuffer)
+        {
+            int varCount = funcUpdate(pObject);
+            if (pResetBuffer) { await funcResetBufferAsync(); }
+            return varCount;
+        }
         /// <summary>
         /// A new company made from another: its state, environment, certificate and scan settings,
         /// with no CNPJ/CPF (the user gives the new one) and no scan progress (NSUs, last scans).

@@ -212,6 +212,16 @@ namespace Monitor
             }
             return true;
         }
+
+        /// <summary>Sets each parameter of the list, as funcSetAsync does one.</summary>
+        public async System.Threading.Tasks.Task<bool> funcSetAsync(List<Parameter> pParamList, bool pMaskField = false)
+        {
+            foreach (Parameter varParam in pParamList)
+            {
+                await funcSetAsync(varParam.Code, varParam.Value, pMaskField);
+            }
+            return true;
+        }
         #endregion
 
         /// <summary>Empties this instance's cache (funcBufferData), so funcGet reads again.</summary>

@@ -53,5 +53,16 @@ namespace Monitor
             Progress = true;
             Message01 = pMessage01;
         }
+
+        /// <summary>
+        /// The status of a finished step: its first message, shown as an error when it has one.
+        /// </summary>
+        public clsTaskStatus(clsReturn pReturn)
+        {
+            Show = true;
+            Error = pReturn.HasError;
+            Message01 = pReturn.FirstMessage();
+            Return = pReturn;
+        }
     }
 }

@@ -171,7 +171,7 @@ namespace Monitor
                 timerBannerCheck.Enabled = false;
                 timerBannerCheck.Stop();
 
-                Configuration varclsConfig = await varclsDataConfig.funcGetItemByKeyAsync("", true);
+                Configuration varclsConfig = await varclsDataConfig.funcGetItemByKeyAsync("");
                 await varclsUserUsageService.funcRegisterAsync(false);
 
                 // The tray notice is checked on every tick, before any of the focus or startup
@@ -391,7 +391,7 @@ namespace Monitor
             if (pConfiguration == null)
             {
                 clsDataConfig varclsDataConfig = new clsDataConfig();
-                pConfiguration = await varclsDataConfig.funcGetItemByKeyAsync("", true);
+                pConfiguration = await varclsDataConfig.funcGetItemByKeyAsync("");
             }
 
             clsDataNpsSurvey varclsDataNpsSurvey = new clsDataNpsSurvey();

@@ -61,35 +61,35 @@ namespace Monitor
                     // every other state stops it.
                     if (clsFunction.Contains(varFeatType, "LOCK"))
                     {
-                        picBackupSet.Image = Properties.Resources.image_warning;
+                        picBackupSet.Image = Resources.image_warning;
                         lbkBckDate.ForeColor = Color.Salmon;
                         lkbBackupSet.Text = "Backup inativo";
                         timerBackupAdv.Enabled = true;
                     }
                     else if (clsFunction.IsEmpty(varclsConfig.BackupActive))
                     {
-                        picBackupSet.Image = Properties.Resources.image_warning;
+                        picBackupSet.Image = Resources.image_warning;
                         lbkBckDate.ForeColor = Color.Salmon;
                         lkbBackupSet.Text = "Backup inativo";
                         timerBackupAdv.Enabled = true;
                     }
                     else if (varDiffMinutes > 120)
                     {
-                        picBackupSet.Image = Properties.Resources.image_ok;
+                        picBackupSet.Image = Resources.image_ok;
                         lbkBckDate.ForeColor = Color.Teal;
                         lkbBackupSet.Text = "Backup pendente";
                         timerBackupAdv.Enabled = false;
                     }
                     else if (clsFunction.IsEmpty(varTaskConfig.LastRun))
                     {
-                        picBackupSet.Image = Properties.Resources.image_ok;
+                        picBackupSet.Image = Resources.image_ok;
                         lkbBackupSet.Text = "Backup planejado";
                         lbkBckDate.ForeColor = Color.Teal;
                         timerBackupAdv.Enabled = false;
                     }
                     else
                     {
-                        picBackupSet.Image = Properties.Resources.image_ok;
+                        picBackupSet.Image = Resources.image_ok;
                         lbkBckDate.ForeColor = Color.Teal;
                         lkbBackupSet.Text = "Backup realizado";
                         timerBackupAdv.Enabled = false;
@@ -477,7 +477,7 @@ namespace Monitor
                 string varsOrderByIdxp = await _clsDataParam.funcGetAsync("FILIAL_ORDERBY_IDENT");
                 this.tsmOrderByIdent.Checked = clsFunction.funcConvStrToBool(varsOrderByIdxp);
                 funcSetTaskStatus(new clsTaskStatus("Carregando a lista de empresas..."));
-                var varclsFiliais = await funcLoadFiliaisAsync(pShowStatus: true);
+                var varclsFiliais = await funcLoadFiliaisAsync();
                 if (varclsFiliais.HasError) { varclsReturnFunc.AddRange(varclsFiliais); }
                 funcSetTaskStatus(new clsTaskStatus("Carregando funcionalidades da tela..."));
                 await funcShowSearchInteligentAsync();

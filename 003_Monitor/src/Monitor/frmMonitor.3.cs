@@ -1,5 +1,6 @@
 using data.fiscal.io;
 using manager.fiscal.io;
+using plugin.fiscal.io;
 using screen.fiscal.io;
 using srv.fiscal.io;
 using System;
@@ -257,7 +258,7 @@ namespace Monitor
                 return;
             }
 
-            using (frmConfig varfrmConfig = new frmConfig(manager.zalsaria.frmConfig.enTabConfig.varTabConfig))
+            using (frmConfig varfrmConfig = new frmConfig(manager.fiscal.io.frmConfig.enTabConfig.varTabConfig))
             {
                 varfrmConfig.ShowDialog(this);
             }
@@ -359,7 +360,7 @@ namespace Monitor
 
                 foreach (var varSender in varSenders)
                 {
-                    var varToolStripMenuItem = new ToolStripMenuItem() { Name = varSender.ID, Text = varSender.Name };
+                    var varToolStripMenuItem = new ToolStripMenuItem() { Name = varSender.ID, Text = varSender.Description };
                     varToolStripMenuItem.Click += new EventHandler(tsbIntegrate_Click);
                     tsbIntegrations.DropDownItems.Add(varToolStripMenuItem);
                 }
@@ -811,7 +812,7 @@ namespace Monitor
                 return;
             }
 
-            frmConfig varfrmConfig = new frmConfig(manager.zalsaria.frmConfig.enTabConfig.varTabPlugins);
+            frmConfig varfrmConfig = new frmConfig(manager.fiscal.io.frmConfig.enTabConfig.varTabPlugins);
             varfrmConfig.ShowDialog(this);
             varfrmConfig.Dispose();
 

@@ -62,7 +62,7 @@ namespace Monitor
                 return true;
             }
 
-            Configuration varclsConfig = await new clsDataConfig().funcGetItemByKeyAsync("", true);
+            Configuration varclsConfig = await new clsDataConfig().funcGetItemByKeyAsync("");
 
             string varIsOnboardDone = await _clsDataParam.funcGetAsync("INITIAL_ONBOARD", true, false, false);
             // A visible startup panel or a missing user e-mail forces the onboarding path even if
@@ -183,7 +183,7 @@ namespace Monitor
 
             // The config is read again because the dialog may have stored the user e-mail, and the
             // completion check below needs that value.
-            varclsConfig = await new clsDataConfig().funcGetItemByKeyAsync("", true);
+            varclsConfig = await new clsDataConfig().funcGetItemByKeyAsync("");
 
             await funcStartTimerTaskRunAsync();
 
@@ -421,9 +421,9 @@ namespace Monitor
                 await funcOpenTabPageAsync("TabBatch");
             }
 
-            funcDefineOnBoardScreen();
+            funcDefineOnBoardScreen(null);
 
-            funcCallBackgroundWorkers(true);
+            funcCallBackgroundWorkers(true, false);
 
         }
 

@@ -21,24 +21,24 @@ namespace Monitor
             var varclsDFeCodes = new clsDFeCodes();
 
             //
-            var varclsPanelTask = new util.fiscal.io.clsTaskStatus();
+            var varclsPanelTask = new clsTaskStatus();
             // Stays empty when the term names no known type, and the method then returns an empty
             // result without touching the UI.
             string varDocType = string.Empty;
             //
 
             // Prepara o tipo de documento.
-            if (util.fiscal.io.clsFunction.Contains(pSearchTerm, "nfe"))
+            if (clsFunction.Contains(pSearchTerm, "nfe"))
                 varDocType = "nfe";
-            else if (util.fiscal.io.clsFunction.Contains(pSearchTerm, "cte"))
+            else if (clsFunction.Contains(pSearchTerm, "cte"))
                 varDocType = "cte";
-            else if (util.fiscal.io.clsFunction.Contains(pSearchTerm, "mdfe"))
+            else if (clsFunction.Contains(pSearchTerm, "mdfe"))
                 varDocType = "mdfe";
-            else if (util.fiscal.io.clsFunction.Contains(pSearchTerm, "nfse"))
+            else if (clsFunction.Contains(pSearchTerm, "nfse"))
                 varDocType = "nfse";
 
             //
-            if (util.fiscal.io.clsFunction.IsEmpty(varDocType))
+            if (clsFunction.IsEmpty(varDocType))
                 return varclsReturnFunc;
 
             //
@@ -77,10 +77,10 @@ namespace Monitor
             }
 
             //
-            int IntStartRange = util.fiscal.io.clsFunction.funcConvStrToInt(varIntStartRange);
+            int IntStartRange = clsFunction.funcConvStrToInt(varIntStartRange);
             // If the end converts to a value below the start, the range loop below runs zero times
             // and the result stays empty.
-            int IntEndRange = util.fiscal.io.clsFunction.funcConvStrToInt(varIntEndRange);
+            int IntEndRange = clsFunction.funcConvStrToInt(varIntEndRange);
 
             //
             var varclsFilial = await funcGetFilialSelectedAsync();
@@ -88,7 +88,7 @@ namespace Monitor
             if (varclsFilial == null)
             {
                 //
-                varclsPanelTask = new util.fiscal.io.clsTaskStatus();
+                varclsPanelTask = new clsTaskStatus();
                 //
                 varclsPanelTask.Show = true;
                 // With no company selected, the warning stays on screen and nothing is queried.
@@ -104,7 +104,7 @@ namespace Monitor
             }
 
             //
-            funcSetTaskStatus(new util.fiscal.io.clsTaskStatus("Consulta " + varDocType.ToUpper() + "(s) e Evento(s) na SEFAZ ..."));
+            funcSetTaskStatus(new clsTaskStatus("Consulta " + varDocType.ToUpper() + "(s) e Evento(s) na SEFAZ ..."));
             //
             var varclsNsuScanFactory = new srv.fiscal.io.clsNsuScanFactory();
             //
@@ -118,7 +118,7 @@ namespace Monitor
                 {
                     //
                     if (varNSUNumber % 10 == 0)
-                        funcSetTaskStatus(new util.fiscal.io.clsTaskStatus("Consultando NSU "+varNSUNumber+" ..."));
+                        funcSetTaskStatus(new clsTaskStatus("Consultando NSU "+varNSUNumber+" ..."));
                     //
                     var varclsReturn = await varclsHandler.funcExecuteAsync(string.Empty, varNSUNumber.ToString());
                     //
@@ -139,7 +139,7 @@ namespace Monitor
             //
 
             //
-            funcSetTaskStatus(new util.fiscal.io.clsTaskStatus(false));
+            funcSetTaskStatus(new clsTaskStatus(false));
 
             //
             // Verifica se existem objetos a serem enviados para o MongoDB.
@@ -149,7 +149,7 @@ namespace Monitor
             if (varclsDFeObjects == null)
                 varclsDFeObjects = new srv.fiscal.io.clsDFeObjects();
             //
-            varclsPanelTask = new util.fiscal.io.clsTaskStatus();
+            varclsPanelTask = new clsTaskStatus();
             // Progress is switched off so the panel shows a final message instead of a running
             // task.
             varclsPanelTask.Show = true;
@@ -231,7 +231,7 @@ namespace Monitor
             var varclsDFeCodes = new clsDFeCodes();
 
             //
-            var varclsPanelTask = new util.fiscal.io.clsTaskStatus();
+            var varclsPanelTask = new clsTaskStatus();
             // Stays empty when the term matches no known type, and the method then returns an
             // empty result.
             string varDocType = string.Empty;
@@ -278,7 +278,7 @@ namespace Monitor
             }
 
             //
-            if (util.fiscal.io.clsFunction.IsEmpty(varDocType))
+            if (clsFunction.IsEmpty(varDocType))
                 return varclsReturnFunc;
 
             //
@@ -287,7 +287,7 @@ namespace Monitor
             if(varclsFilial == null)
             {
                 //
-                varclsPanelTask = new util.fiscal.io.clsTaskStatus();
+                varclsPanelTask = new clsTaskStatus();
                 //
                 varclsPanelTask.Show = true;
                 // With no company selected, the method stops here with a warning and nothing is
@@ -303,17 +303,17 @@ namespace Monitor
                 //
             }
             //
-            funcSetTaskStatus(new util.fiscal.io.clsTaskStatus("Buscando " + varDocType.ToUpper() + "(s) e Evento(s) na SEFAZ ..."));
+            funcSetTaskStatus(new clsTaskStatus("Buscando " + varDocType.ToUpper() + "(s) e Evento(s) na SEFAZ ..."));
 
             //
             // Baixa os arquivos da SEFAZ
             //
             varclsFilial = await clsMonGeral.funcSetCertificateAsync(this, varclsFilial,false);
             //
-            if (util.fiscal.io.clsFunction.IsEmpty(varclsFilial.Certificado))
+            if (clsFunction.IsEmpty(varclsFilial.Certificado))
             {
                 //
-                varclsPanelTask = new util.fiscal.io.clsTaskStatus();
+                varclsPanelTask = new clsTaskStatus();
                 //
                 varclsPanelTask.Show = true;
                 // Without a certificate the SEFAZ query cannot run, so the method stops before any
@@ -350,7 +350,7 @@ namespace Monitor
             {
                 // Outside admin mode a failure here is ignored and the scan result is still shown.
                 // In admin mode the exception is rethrown.
-                if (util.fiscal.io.clsFunction.IsAdmin)
+                if (clsFunction.IsAdmin)
                     throw;
             }
 
@@ -362,7 +362,7 @@ namespace Monitor
             if (varclsDFeObjects == null)
                 varclsDFeObjects = new srv.fiscal.io.clsDFeObjects();
             //
-            varclsPanelTask = new util.fiscal.io.clsTaskStatus();
+            varclsPanelTask = new clsTaskStatus();
             // Progress is turned off so the panel shows the final status.
             varclsPanelTask.Show = true;
             varclsPanelTask.Progress = false;
@@ -433,13 +433,13 @@ namespace Monitor
         private async Task<clsReturn> funcFixNsuDocListAsync()
         {
             //
-            var varclsDataFilial = new data.fiscal.io.clsDataFilial();
+            var varclsDataFilial = new clsDataFilial();
             // Used to read each listed document and, when needed, to delete it.
-            var varclsDataDoc = new data.fiscal.io.clsDataDoc();
+            var varclsDataDoc = new clsDataDoc();
             // Collects only error messages that are not turned into deletions.
             var varclsReturnFunc = new clsReturn();
             // Reused as the per-document progress message.
-            var varclsPanelTask = new util.fiscal.io.clsTaskStatus();
+            var varclsPanelTask = new clsTaskStatus();
             //
             if (varclsTabManager == null)
                 return varclsReturnFunc;
@@ -481,28 +481,28 @@ namespace Monitor
                     {
                         //
                         if (
-                                !util.fiscal.io.clsFunction.IsEqual(varclsDocItem.Filial, varclsDocItem.TomaID) &&
-                                !util.fiscal.io.clsFunction.IsEqual(varclsDocItem.Filial, varclsDocItem.EmitID) &&
-                                !util.fiscal.io.clsFunction.IsEqual(varclsDocItem.Filial, varclsDocItem.DestinID) &&
-                                !util.fiscal.io.clsFunction.IsEqual(varclsDocItem.Filial, varclsDocItem.TranspID) &&
-                                !util.fiscal.io.clsFunction.IsEqual(varclsDocItem.Filial, varclsDocItem.RecebeID) &&
-                                !util.fiscal.io.clsFunction.IsEqual(varclsDocItem.Filial, varclsDocItem.RemeteID) &&
-                                !util.fiscal.io.clsFunction.IsEqual(varclsDocItem.Filial, varclsDocItem.ExpediID) &&
+                                !clsFunction.IsEqual(varclsDocItem.Filial, varclsDocItem.TomaID) &&
+                                !clsFunction.IsEqual(varclsDocItem.Filial, varclsDocItem.EmitID) &&
+                                !clsFunction.IsEqual(varclsDocItem.Filial, varclsDocItem.DestinID) &&
+                                !clsFunction.IsEqual(varclsDocItem.Filial, varclsDocItem.TranspID) &&
+                                !clsFunction.IsEqual(varclsDocItem.Filial, varclsDocItem.RecebeID) &&
+                                !clsFunction.IsEqual(varclsDocItem.Filial, varclsDocItem.RemeteID) &&
+                                !clsFunction.IsEqual(varclsDocItem.Filial, varclsDocItem.ExpediID) &&
                                 !varclsDocItem.Chave.Contains(varclsDocItem.Filial)
                             )
                         {
                             //
-                            var varNSUGov = util.fiscal.io.clsFunction.funcGetValue(varclsDocItem.NSUGov, "");
+                            var varNSUGov = clsFunction.funcGetValue(varclsDocItem.NSUGov, "");
                             //
-                            if (!util.fiscal.io.clsFunction.IsEmpty(varNSUGov))
+                            if (!clsFunction.IsEmpty(varNSUGov))
                             {
                                 //
-                                varclsPanelTask = new util.fiscal.io.clsTaskStatus(string.Format("[ {0} de {1} ] - Consulta DFe {2}-{3} na SEFAZ ...", varCounter, varTotal, varlsItem.Num, varlsItem.Serie));
+                                varclsPanelTask = new clsTaskStatus(string.Format("[ {0} de {1} ] - Consulta DFe {2}-{3} na SEFAZ ...", varCounter, varTotal, varlsItem.Num, varlsItem.Serie));
                                 //
                                 funcSetTaskStatus(varclsPanelTask);
 
                                 //
-                                var varDocType = util.fiscal.io.clsFunction.funcGetDocType(varclsDocItem.Model, true);
+                                var varDocType = clsFunction.funcGetDocType(varclsDocItem.Model, true);
                                 //
                                 var varIntNSUScan = varclsFactory.funcGetClass(varDocType, varclsFilial);
                                 //
@@ -515,15 +515,15 @@ namespace Monitor
                                     var varObject = varReturn.GetObject("Object");
                                     //
                                     if (varObject == null)
-                                        varObject = new data.fiscal.io.Document();
+                                        varObject = new Document();
 
                                     //
                                     if (varObject.GetType().Equals(varclsDocItem.GetType()))
                                     {
                                         //
-                                        var varDocGov = (data.fiscal.io.Document)varObject;
+                                        var varDocGov = (Document)varObject;
                                         //
-                                        if(util.fiscal.io.clsFunction.IsEqual(varclsDocItem.Chave, varDocGov.Chave))
+                                        if(clsFunction.IsEqual(varclsDocItem.Chave, varDocGov.Chave))
                                         {
                                             // The NSU still points to this same key, so the
                                             // document is kept and the next one is checked.
@@ -596,7 +596,7 @@ namespace Monitor
             }
 
             //
-            funcSetTaskStatus(new util.fiscal.io.clsTaskStatus(false));
+            funcSetTaskStatus(new clsTaskStatus(false));
 
             //
             if (!varclsReturnFunc.HasError)
@@ -608,7 +608,7 @@ namespace Monitor
             //
             // Exibe mensagem para o usuário
             //
-            varclsPanelTask = new util.fiscal.io.clsTaskStatus();
+            varclsPanelTask = new clsTaskStatus();
             // The panel keeps the collected errors for the detail link.
             varclsPanelTask.Return = varclsReturnFunc;
             // The panel is made visible here.
@@ -677,11 +677,11 @@ namespace Monitor
                 return;
             }
             //
-            funcSetTaskStatus(new util.fiscal.io.clsTaskStatus(false));
+            funcSetTaskStatus(new clsTaskStatus(false));
             //
             var varL = varclsReturn.FirstMessage();
             //
-            if (util.fiscal.io.clsFunction.IsEmpty(varL))
+            if (clsFunction.IsEmpty(varL))
                 varL = "Impressão realizada com sucesso.";
             //
             System.Windows.Forms.MessageBox.Show(varL, "Impressão de Documentos", MessageBoxButtons.OK, MessageBoxIcon.Information);
@@ -725,7 +725,7 @@ namespace Monitor
 
             // Processamento de saída, para limpar a tela, finalizar a mascara de cursor
 
-            varclsPanelManager.funcSet(new util.fiscal.io.clsTaskStatus(false));
+            varclsPanelManager.funcSet(new clsTaskStatus(false));
 
             // The banner check runs whether or not the export failed.
             funcShowBannerNFSeIfLocked();
@@ -746,7 +746,7 @@ namespace Monitor
         {
             // Rebuilt on each call. For example, 37.5 shows as "37.50%" because the "F" format
             // uses two decimals.
-            var varclsPanelTask = new util.fiscal.io.clsTaskStatus();
+            var varclsPanelTask = new clsTaskStatus();
             // The panel is made visible for the update.
             varclsPanelTask.Show = true;
             // Keeps the panel in progress mode while the export runs.
@@ -765,16 +765,16 @@ namespace Monitor
             // 
             var varclsWorkProcSrv = new srv.fiscal.io.clsWorkProcService();
             // Used only to create the scanner for the selected company.
-            var varclsDataFilial = new data.fiscal.io.clsDataFilial();
+            var varclsDataFilial = new clsDataFilial();
             // Reads the saved scan interval.
-            var varclsDataConfig = new data.fiscal.io.clsDataConfig();
+            var varclsDataConfig = new clsDataConfig();
             //
             try
             {
                 //
                 varLoadingConfig = true;
                 //
-                var varclsConfig = await varclsDataConfig.funcGetItemByKeyAsync(string.Empty, true);
+                var varclsConfig = await varclsDataConfig.funcGetItemByKeyAsync(string.Empty);
                 //
                 _IsFiscalServer = _HasFiscalServer = false;
                 //
@@ -802,9 +802,9 @@ namespace Monitor
                 }
 
                 //
-                var varDocScanType = util.fiscal.io.clsFunction.funcGetValue(varclsConfig.DocScanType, "");
+                var varDocScanType = clsFunction.funcGetValue(varclsConfig.DocScanType, "");
                 //
-                if (util.fiscal.io.clsFunction.IsEmpty(varDocScanType))
+                if (clsFunction.IsEmpty(varDocScanType))
                     varDocScanType = "EACH_1HOUR";
 
                 //
@@ -860,7 +860,7 @@ namespace Monitor
             {
                 // Outside admin mode startup errors are swallowed and the method still returns
                 // true.
-                if (util.fiscal.io.clsFunction.IsAdmin)
+                if (clsFunction.IsAdmin)
                     throw;
             }
             finally

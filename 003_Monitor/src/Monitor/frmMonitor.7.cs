@@ -115,7 +115,7 @@ namespace Monitor
                 varTaskStatus.Show = true;
                 varTaskStatus.Progress = true;
 
-                Configuration varclsConfig = await varclsDataConfig.funcGetItemByKeyAsync("", true);
+                Configuration varclsConfig = await varclsDataConfig.funcGetItemByKeyAsync("");
                 // The metric sync runs only when the contact or installation id is missing. Its
                 // errors are added to the result and do not stop the scan.
                 if (clsFunction.IsEmpty(varclsConfig.ContactId) || clsFunction.IsEmpty(varclsConfig.InstallId))
@@ -357,7 +357,7 @@ namespace Monitor
                 varclsReturnFunc = await varclsFilialManager.funcLoadAsync(pUseBuffer, pclsFilial);
 
                 // The returned "Object" flag turns off branch sorting while it is true.
-                bool varIsBack = varclsReturnFunc.GetObject<bool>("Object");
+                bool varIsBack = varclsReturnFunc.GetObject("Object") is true;
                 tsbSortFilial.Enabled = !varIsBack;
                 _LastFilialNode = trvFilial.SelectedNode;
 
@@ -378,7 +378,7 @@ namespace Monitor
             try
             {
                 clsDataConfig varclsDataConfig = new clsDataConfig();
-                Configuration varConfiguration = await varclsDataConfig.funcGetItemByKeyAsync("", true);
+                Configuration varConfiguration = await varclsDataConfig.funcGetItemByKeyAsync("");
 
                 string varDocType = clsFunction.funcGetDocType(pModel, false);
                 string varInOrOut = pScanOut == true ? "OUT" : "IN";
@@ -828,7 +828,7 @@ namespace Monitor
                 return;
             }
 
-            List<data.fiscal.io.FilialView> varFilialList = await funcGetFilialListAsync(true);
+            List<FilialView> varFilialList = await funcGetFilialListAsync(true);
             await funcScanDocsByUserAction(varFilialList, true, false, true);
         }
 
@@ -906,7 +906,7 @@ namespace Monitor
                 }
 
                 varclsTaskManager = new clsTaskManager(varclsTracer);
-                await varclsTaskManager.funcExecuteByLocalAsync(data.fiscal.io.clsDataTaskAction.enProcType.ObjectsTask);
+                await varclsTaskManager.funcExecuteByLocalAsync(clsDataTaskAction.enProcType.ObjectsTask);
 
                 return;
             }
@@ -977,7 +977,7 @@ namespace Monitor
                 }
 
                 varclsTaskManager = new clsTaskManager(varclsTracer);
-                await varclsTaskManager.funcExecuteByLocalAsync(data.fiscal.io.clsDataTaskAction.enProcType.SystemMtrc);
+                await varclsTaskManager.funcExecuteByLocalAsync(clsDataTaskAction.enProcType.SystemMtrc);
 
                 return;
             }

@@ -20,7 +20,7 @@ namespace Monitor {
 
   // References
   using DocViewer = screen.fiscal.io.frmDocViewer;
-  using Filial = manager.fiscal.io.frmFilial;
+  using frmFilial = manager.fiscal.io.frmFilial;
 
   public partial class frmMonitor : Form {
     #region Corpo Formulário [FormClosing*]
@@ -175,12 +175,12 @@ namespace Monitor {
 
       await varclsUserUsageService.funcRegisterAsync();
       if (pShowCompany) {
-        Filial varfrmFilial = new(await funcGetFilialSelectedAsync()) { TopMost = true };
+        frmFilial varfrmFilial = new(await funcGetFilialSelectedAsync()) { TopMost = true };
         varfrmFilial.ShowDialog(this);
         varfrmFilial.Dispose();
       }
 
-      await funcLoadFiliaisAsync(pStartup: true);
+      await funcLoadFiliaisAsync();
       string varAppPriority = await _clsDataParam.funcGetAsync("ClientThreadPrior", pNullAccept: true, pMaskField: false, pSecondCrypt: false);
       // The ClientThreadPrior parameter sets the priority, with High as the fallback. The form
       // counts as idle only when setting the priority failed.
@@ -257,7 +257,7 @@ namespace Monitor {
       clsDataConfig varclsDataConfig = new();
       Configuration varclsConfiguration = await varclsDataConfig.funcGetItemByKeyAsync();
       varclsConfiguration.DocScanType = varDocScanType;
-      Configuration varclsDataConfiguration = await varclsDataConfig.funcUpdateAsync(varclsConfiguration);
+      await varclsDataConfig.funcUpdateAsync(varclsConfiguration);
       return true;
     }
 
@@ -272,7 +272,7 @@ namespace Monitor {
 
       // Settings changed in the config dialog can alter the schedule, so the screen and the timer
       // task are refreshed after it closes.
-      await funcSyncUpdateScreenAsync(pCheckNotify: false, pScanNotify: false);
+      await funcSyncUpdateScreenAsync(false, false);
       await funcStartTimerTaskRunAsync();
     }
 
@@ -281,13 +281,13 @@ namespace Monitor {
         return;
       }
 
-      manager.fiscal.io.frmChannelManager varfrmCham = new(pRetryRunning: "");
+      frmChannelManager varfrmCham = new(pUserAction: "");
       varfrmCham.ShowDialog(this);
       varfrmCham.Dispose();
 
       await funcLoadConsFiscalAsync(); // Recarrega os dados para mudanças de IP e porta na tela principal
-      // pStartup: true restarts the workers with the reloaded IP and port values.
-      funcCallBackgroundWorkers(pStartup: true, pScanNotify: true);
+      // The workers run again with the reloaded IP and port values.
+      funcCallBackgroundWorkers(true, true);
     }
 
     private async void tsmShowTaskManager_Click(object sender, EventArgs e) {
@@ -300,7 +300,7 @@ namespace Monitor {
       varfrmTmgr.Dispose();
 
       await funcLoadConsFiscalAsync(); // Recarrega os dados para mudanças de IP e porta na tela principal
-      funcCallBackgroundWorkers(pStartup: true, pScanNotify: true);
+      funcCallBackgroundWorkers(true, true);
     }
 
     private void tsmSair_Click(object sender, EventArgs e) {
@@ -368,7 +368,7 @@ namespace Monitor {
           notifyScan.ShowBalloonTip(150);
           notifyScan.Tag = "CADEMP";
         } else {
-          varclsReturn = await funcScanDocsByUserAction(pCBReports: null, pIsUserAction: false, pCheckAutoScan: pCheckAutoScan, pShowMsg: false);
+          varclsReturn = await funcScanDocsByUserAction(null, false, pCheckAutoScan, false);
         }
 
         clsDataConfig varclsDataConfig = new();
@@ -376,7 +376,7 @@ namespace Monitor {
         // The timestamp includes the UTC offset, for example 2024-03-05T14:00:00-03:00, so it can
         // be compared without knowing the local zone.
         varclsConfig.LastDocScan = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:sszzz");
-        Configuration varclsRetConfig = await varclsDataConfig.funcUpdateAsync(varclsConfig);
+        await varclsDataConfig.funcUpdateAsync(varclsConfig);
 
         notifyScan.Text = "Fiscal.io Monitor";
       } catch (Exception Ex) {
@@ -404,7 +404,7 @@ namespace Monitor {
         return;
       }
 
-      List<Document> varListAuxDocument = await funcGetDocListAsync(varDocTabData);
+      List<Document> varListAuxDocument = await funcGetDocListAsync(varDocTabData, false, true);
       await clsMonGeral.funcDocViewerAsync(this, varListAuxDocument, pShowPDF: pShowPDF, pShowXML: pShowXML, pShowEDI: pShowEDI);
       funcShowBannerNFSeIfLocked();
     }

@@ -207,7 +207,7 @@ namespace Monitor
 
             // The screen refresh is forced even when the metric sync reported an error, and the
             // success message is still shown.
-            await this.funcSyncUpdateScreenAsync(autoUpdate: true, force: true);
+            await this.funcSyncUpdateScreenAsync(true, true);
 
             this.funcSetTaskStatus(new clsTaskStatus(false));
             MessageBox.Show("Sincronização de licenças executada com sucesso!", "Operação realizada com sucesso", MessageBoxButtons.OK, MessageBoxIcon.Information);

@@ -367,7 +367,7 @@ namespace Monitor
             // 
             // tsmEditFilial
             // 
-            tsmEditFilial.Image = Properties.Resources.image_edit_object;
+            tsmEditFilial.Image = Resources.image_edit_object;
             tsmEditFilial.Name = "tsmEditFilial";
             tsmEditFilial.Size = new System.Drawing.Size(162, 26);
             tsmEditFilial.Text = "Alterar item";
@@ -380,7 +380,7 @@ namespace Monitor
             // 
             // tsmAddFilial
             // 
-            tsmAddFilial.Image = Properties.Resources.image_add_object;
+            tsmAddFilial.Image = Resources.image_add_object;
             tsmAddFilial.Name = "tsmAddFilial";
             tsmAddFilial.Size = new System.Drawing.Size(162, 26);
             tsmAddFilial.Text = "Incluir item";
@@ -393,7 +393,7 @@ namespace Monitor
             // 
             // tsmCopyFilial
             // 
-            tsmCopyFilial.Image = Properties.Resources.image_copy;
+            tsmCopyFilial.Image = Resources.image_copy;
             tsmCopyFilial.Name = "tsmCopyFilial";
             tsmCopyFilial.Size = new System.Drawing.Size(162, 26);
             tsmCopyFilial.Text = "Copiar Item";
@@ -406,7 +406,7 @@ namespace Monitor
             // 
             // tsmDelFilial
             // 
-            tsmDelFilial.Image = Properties.Resources.image_delete_object;
+            tsmDelFilial.Image = Resources.image_delete_object;
             tsmDelFilial.Name = "tsmDelFilial";
             tsmDelFilial.Size = new System.Drawing.Size(162, 26);
             tsmDelFilial.Text = "Excluir item";
@@ -453,7 +453,7 @@ namespace Monitor
             // 
             // picTaskManager
             // 
-            picTaskManager.Image = Properties.Resources.image_schedule;
+            picTaskManager.Image = Resources.image_schedule;
             picTaskManager.Location = new System.Drawing.Point(5, 29);
             picTaskManager.Name = "picTaskManager";
             picTaskManager.Size = new System.Drawing.Size(20, 20);
@@ -475,7 +475,7 @@ namespace Monitor
             // 
             // picIntegration
             // 
-            picIntegration.Image = Properties.Resources.image_process_done;
+            picIntegration.Image = Resources.image_process_done;
             picIntegration.Location = new System.Drawing.Point(5, 5);
             picIntegration.Name = "picIntegration";
             picIntegration.Size = new System.Drawing.Size(20, 20);
@@ -538,7 +538,7 @@ namespace Monitor
             // 
             // picTimerScan
             // 
-            picTimerScan.Image = Properties.Resources.image_past;
+            picTimerScan.Image = Resources.image_past;
             picTimerScan.Location = new System.Drawing.Point(6, 11);
             picTimerScan.Name = "picTimerScan";
             picTimerScan.Size = new System.Drawing.Size(20, 20);
@@ -590,7 +590,7 @@ namespace Monitor
             // 
             // picBackupSet
             // 
-            picBackupSet.Image = Properties.Resources.image_ok;
+            picBackupSet.Image = Resources.image_ok;
             picBackupSet.Location = new System.Drawing.Point(5, 7);
             picBackupSet.Name = "picBackupSet";
             picBackupSet.Size = new System.Drawing.Size(20, 20);
@@ -613,7 +613,7 @@ namespace Monitor
             // 
             tslLicenseAgreement.BackColor = System.Drawing.SystemColors.Control;
             tslLicenseAgreement.Font = new System.Drawing.Font("Verdana", 8.25F);
-            tslLicenseAgreement.Image = Properties.Resources.image_agreement;
+            tslLicenseAgreement.Image = Resources.image_agreement;
             tslLicenseAgreement.IsLink = true;
             tslLicenseAgreement.Name = "tslLicenseAgreement";
             tslLicenseAgreement.Size = new System.Drawing.Size(226, 20);
@@ -638,7 +638,7 @@ namespace Monitor
             // tsbRefreshFilial
             // 
             tsbRefreshFilial.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Image;
-            tsbRefreshFilial.Image = Properties.Resources.image_refresh;
+            tsbRefreshFilial.Image = Resources.image_refresh;
             tsbRefreshFilial.ImageTransparentColor = System.Drawing.Color.Magenta;
             tsbRefreshFilial.Name = "tsbRefreshFilial";
             tsbRefreshFilial.Size = new System.Drawing.Size(29, 24);
@@ -648,7 +648,7 @@ namespace Monitor
             // tsbAddFilial
             // 
             tsbAddFilial.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Image;
-            tsbAddFilial.Image = Properties.Resources.image_add_object;
+            tsbAddFilial.Image = Resources.image_add_object;
             tsbAddFilial.ImageTransparentColor = System.Drawing.Color.Magenta;
             tsbAddFilial.Name = "tsbAddFilial";
             tsbAddFilial.Size = new System.Drawing.Size(29, 24);
@@ -658,7 +658,7 @@ namespace Monitor
             // tsbEdtFilial
             // 
             tsbEdtFilial.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Image;
-            tsbEdtFilial.Image = Properties.Resources.image_edit_object;
+            tsbEdtFilial.Image = Resources.image_edit_object;
             tsbEdtFilial.ImageTransparentColor = System.Drawing.Color.Magenta;
             tsbEdtFilial.Name = "tsbEdtFilial";
             tsbEdtFilial.Size = new System.Drawing.Size(29, 24);
@@ -668,7 +668,7 @@ namespace Monitor
             // tsbExcFilial
             // 
             tsbExcFilial.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Image;
-            tsbExcFilial.Image = Properties.Resources.image_delete_object;
+            tsbExcFilial.Image = Resources.image_delete_object;
             tsbExcFilial.ImageTransparentColor = System.Drawing.Color.Magenta;
             tsbExcFilial.Name = "tsbExcFilial";
             tsbExcFilial.Size = new System.Drawing.Size(29, 24);
@@ -678,7 +678,7 @@ namespace Monitor
             // tsbSortFilial
             // 
             tsbSortFilial.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Image;
-            tsbSortFilial.Image = Properties.Resources.image_sorter;
+            tsbSortFilial.Image = Resources.image_sorter;
             tsbSortFilial.ImageTransparentColor = System.Drawing.Color.Magenta;
             tsbSortFilial.Name = "tsbSortFilial";
             tsbSortFilial.Size = new System.Drawing.Size(29, 24);
@@ -688,7 +688,7 @@ namespace Monitor
             // tsbFilterFilial
             // 
             tsbFilterFilial.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Image;
-            tsbFilterFilial.Image = Properties.Resources.image_filter_on;
+            tsbFilterFilial.Image = Resources.image_filter_on;
             tsbFilterFilial.ImageTransparentColor = System.Drawing.Color.Magenta;
             tsbFilterFilial.Name = "tsbFilterFilial";
             tsbFilterFilial.Size = new System.Drawing.Size(29, 24);
@@ -698,7 +698,7 @@ namespace Monitor
             // tsbSearch
             // 
             tsbSearch.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Image;
-            tsbSearch.Image = Properties.Resources.image_search;
+            tsbSearch.Image = Resources.image_search;
             tsbSearch.ImageTransparentColor = System.Drawing.Color.Magenta;
             tsbSearch.Name = "tsbSearch";
             tsbSearch.Size = new System.Drawing.Size(29, 24);
@@ -713,7 +713,7 @@ namespace Monitor
             // tsbManager
             // 
             tsbManager.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Image;
-            tsbManager.Image = Properties.Resources.image_filial_manager;
+            tsbManager.Image = Resources.image_filial_manager;
             tsbManager.ImageTransparentColor = System.Drawing.Color.Magenta;
             tsbManager.Name = "tsbManager";
             tsbManager.Size = new System.Drawing.Size(29, 24);
@@ -754,7 +754,7 @@ namespace Monitor
             // 
             // tsmShowMonitor
             // 
-            tsmShowMonitor.Image = Properties.Resources.image_download;
+            tsmShowMonitor.Image = Resources.image_download;
             tsmShowMonitor.Name = "tsmShowMonitor";
             tsmShowMonitor.Size = new System.Drawing.Size(240, 26);
             tsmShowMonitor.Text = "Abrir Monitor";
@@ -907,7 +907,7 @@ namespace Monitor
             btDFeDownload.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
             btDFeDownload.Font = new System.Drawing.Font("Tahoma", 9F, System.Drawing.FontStyle.Bold);
             btDFeDownload.ForeColor = System.Drawing.Color.White;
-            btDFeDownload.Image = Properties.Resources.dfe_approved;
+            btDFeDownload.Image = Resources.dfe_approved;
             btDFeDownload.ImageAlign = System.Drawing.ContentAlignment.MiddleLeft;
             btDFeDownload.Location = new System.Drawing.Point(402, 513);
             btDFeDownload.Name = "btDFeDownload";
@@ -1030,7 +1030,7 @@ namespace Monitor
             btSrvDisagree.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
             btSrvDisagree.Font = new System.Drawing.Font("Tahoma", 9F, System.Drawing.FontStyle.Bold);
             btSrvDisagree.ForeColor = System.Drawing.Color.White;
-            btSrvDisagree.Image = Properties.Resources.dfe_disagree;
+            btSrvDisagree.Image = Resources.dfe_disagree;
             btSrvDisagree.ImageAlign = System.Drawing.ContentAlignment.MiddleLeft;
             btSrvDisagree.Location = new System.Drawing.Point(214, 393);
             btSrvDisagree.Name = "btSrvDisagree";
@@ -1186,7 +1186,7 @@ namespace Monitor
             // tsbChave
             // 
             tsbChave.AutoSize = false;
-            tsbChave.Image = Properties.Resources.image_barcode;
+            tsbChave.Image = Resources.image_barcode;
             tsbChave.ImageTransparentColor = System.Drawing.Color.Magenta;
             tsbChave.Margin = new System.Windows.Forms.Padding(0, 1, 0, 0);
             tsbChave.Name = "tsbChave";
@@ -1226,7 +1226,7 @@ namespace Monitor
             // 
             tsbSearchHelp.AutoSize = false;
             tsbSearchHelp.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Image;
-            tsbSearchHelp.Image = Properties.Resources.image_help;
+            tsbSearchHelp.Image = Resources.image_help;
             tsbSearchHelp.ImageTransparentColor = System.Drawing.Color.Magenta;
             tsbSearchHelp.Name = "tsbSearchHelp";
             tsbSearchHelp.Size = new System.Drawing.Size(22, 22);
@@ -1317,7 +1317,7 @@ namespace Monitor
             // 
             tsbAtualizar01.AutoSize = false;
             tsbAtualizar01.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Image;
-            tsbAtualizar01.Image = Properties.Resources.image_refresh;
+            tsbAtualizar01.Image = Resources.image_refresh;
             tsbAtualizar01.ImageTransparentColor = System.Drawing.Color.Magenta;
             tsbAtualizar01.Name = "tsbAtualizar01";
             tsbAtualizar01.Size = new System.Drawing.Size(22, 22);
@@ -1335,7 +1335,7 @@ namespace Monitor
             // 
             tsbDataColapse.AutoSize = false;
             tsbDataColapse.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Image;
-            tsbDataColapse.Image = Properties.Resources.image_colapse;
+            tsbDataColapse.Image = Resources.image_colapse;
             tsbDataColapse.ImageTransparentColor = System.Drawing.Color.Magenta;
             tsbDataColapse.Name = "tsbDataColapse";
             tsbDataColapse.Size = new System.Drawing.Size(22, 22);
@@ -1351,7 +1351,7 @@ namespace Monitor
             // 
             tsbFullScreen.AutoSize = false;
             tsbFullScreen.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Image;
-            tsbFullScreen.Image = Properties.Resources.image_fullscreen;
+            tsbFullScreen.Image = Resources.image_fullscreen;
             tsbFullScreen.ImageTransparentColor = System.Drawing.Color.Magenta;
             tsbFullScreen.Name = "tsbFullScreen";
             tsbFullScreen.Size = new System.Drawing.Size(22, 22);
@@ -1405,7 +1405,7 @@ namespace Monitor
             // 
             stsPageWarn.BackColor = System.Drawing.SystemColors.Info;
             stsPageWarn.BorderSides = System.Windows.Forms.ToolStripStatusLabelBorderSides.All;
-            stsPageWarn.Image = Properties.Resources.image_warning;
+            stsPageWarn.Image = Resources.image_warning;
             stsPageWarn.ImageAlign = System.Drawing.ContentAlignment.MiddleLeft;
             stsPageWarn.Name = "stsPageWarn";
             stsPageWarn.Padding = new System.Windows.Forms.Padding(3, 0, 3, 0);
@@ -1425,7 +1425,7 @@ namespace Monitor
             // stsWhatNew
             // 
             stsWhatNew.Font = new System.Drawing.Font("Segoe UI", 9F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, 0);
-            stsWhatNew.Image = Properties.Resources.image_megafone;
+            stsWhatNew.Image = Resources.image_megafone;
             stsWhatNew.IsLink = true;
             stsWhatNew.LinkBehavior = System.Windows.Forms.LinkBehavior.NeverUnderline;
             stsWhatNew.LinkVisited = true;
@@ -1444,7 +1444,7 @@ namespace Monitor
             // 
             // stsYoutube
             // 
-            stsYoutube.Image = Properties.Resources.image_youtube;
+            stsYoutube.Image = Resources.image_youtube;
             stsYoutube.ImageAlign = System.Drawing.ContentAlignment.MiddleLeft;
             stsYoutube.ImageScaling = System.Windows.Forms.ToolStripItemImageScaling.None;
             stsYoutube.IsLink = true;
@@ -1459,7 +1459,7 @@ namespace Monitor
             // 
             // stsHelpCenter
             // 
-            stsHelpCenter.Image = Properties.Resources.image_premium;
+            stsHelpCenter.Image = Resources.image_premium;
             stsHelpCenter.ImageAlign = System.Drawing.ContentAlignment.MiddleLeft;
             stsHelpCenter.ImageScaling = System.Windows.Forms.ToolStripItemImageScaling.None;
             stsHelpCenter.IsLink = true;
@@ -1553,7 +1553,7 @@ namespace Monitor
             // 
             // picStorage
             // 
-            picStorage.Image = Properties.Resources.image_backup_data;
+            picStorage.Image = Resources.image_backup_data;
             picStorage.Location = new System.Drawing.Point(5, 137);
             picStorage.Name = "picStorage";
             picStorage.Size = new System.Drawing.Size(17, 18);
@@ -1633,7 +1633,7 @@ namespace Monitor
             // 
             // picUserData
             // 
-            picUserData.Image = Properties.Resources.image_userdata;
+            picUserData.Image = Resources.image_userdata;
             picUserData.Location = new System.Drawing.Point(5, 4);
             picUserData.Name = "picUserData";
             picUserData.Size = new System.Drawing.Size(19, 19);
@@ -1681,7 +1681,7 @@ namespace Monitor
             // picSupportChat
             // 
             picSupportChat.Anchor = System.Windows.Forms.AnchorStyles.Bottom;
-            picSupportChat.Image = Properties.Resources.image_support;
+            picSupportChat.Image = Resources.image_support;
             picSupportChat.Location = new System.Drawing.Point(7, 165);
             picSupportChat.Name = "picSupportChat";
             picSupportChat.Size = new System.Drawing.Size(34, 32);
@@ -1755,7 +1755,7 @@ namespace Monitor
             // 
             // tsbSupport
             // 
-            tsbSupport.Image = Properties.Resources.image_support;
+            tsbSupport.Image = Resources.image_support;
             tsbSupport.ImageTransparentColor = System.Drawing.Color.Magenta;
             tsbSupport.Name = "tsbSupport";
             tsbSupport.Size = new System.Drawing.Size(89, 24);
@@ -1771,7 +1771,7 @@ namespace Monitor
             // 
             toolStripBtnFilterClear.BackColor = System.Drawing.Color.Transparent;
             toolStripBtnFilterClear.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Image;
-            toolStripBtnFilterClear.Image = Properties.Resources.image_filter_clear;
+            toolStripBtnFilterClear.Image = Resources.image_filter_clear;
             toolStripBtnFilterClear.ImageTransparentColor = System.Drawing.Color.Magenta;
             toolStripBtnFilterClear.Name = "toolStripBtnFilterClear";
             toolStripBtnFilterClear.Size = new System.Drawing.Size(29, 24);
@@ -1786,7 +1786,7 @@ namespace Monitor
             // tsbSyncronize
             // 
             tsbSyncronize.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Image;
-            tsbSyncronize.Image = Properties.Resources.image_sync_license;
+            tsbSyncronize.Image = Resources.image_sync_license;
             tsbSyncronize.ImageTransparentColor = System.Drawing.Color.Magenta;
             tsbSyncronize.Name = "tsbSyncronize";
             tsbSyncronize.Size = new System.Drawing.Size(29, 24);
@@ -1808,7 +1808,7 @@ namespace Monitor
             // 
             // tsmOrderByDesct
             // 
-            tsmOrderByDesct.Image = Properties.Resources.image_sorter;
+            tsmOrderByDesct.Image = Resources.image_sorter;
             tsmOrderByDesct.Name = "tsmOrderByDesct";
             tsmOrderByDesct.Size = new System.Drawing.Size(237, 26);
             tsmOrderByDesct.Text = "Ordenar por Nome";
@@ -1816,7 +1816,7 @@ namespace Monitor
             // 
             // tsmOrderByIdent
             // 
-            tsmOrderByIdent.Image = Properties.Resources.image_sorter;
+            tsmOrderByIdent.Image = Resources.image_sorter;
             tsmOrderByIdent.Name = "tsmOrderByIdent";
             tsmOrderByIdent.Size = new System.Drawing.Size(237, 26);
             tsmOrderByIdent.Text = "Ordenar por CNPJ/CPF";
@@ -1865,7 +1865,7 @@ namespace Monitor
             // tsbBuscarDocsAll
             // 
             tsbBuscarDocsAll.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Image;
-            tsbBuscarDocsAll.Image = Properties.Resources.image_scan_all;
+            tsbBuscarDocsAll.Image = Resources.image_scan_all;
             tsbBuscarDocsAll.ImageTransparentColor = System.Drawing.Color.Magenta;
             tsbBuscarDocsAll.Name = "tsbBuscarDocsAll";
             tsbBuscarDocsAll.Size = new System.Drawing.Size(29, 24);
@@ -1881,7 +1881,7 @@ namespace Monitor
             // tsmDownDFeMenu
             // 
             tsmDownDFeMenu.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] { tsbDowDFeStart, toolStripSeparator42, tsbDowDFeBatch_Click });
-            tsmDownDFeMenu.Image = Properties.Resources.image_xml_blue;
+            tsmDownDFeMenu.Image = Resources.image_xml_blue;
             tsmDownDFeMenu.Name = "tsmDownDFeMenu";
             tsmDownDFeMenu.Size = new System.Drawing.Size(167, 24);
             tsmDownDFeMenu.Tag = "#NOT-TABPARTNER-#NOT-TABDOCJUMP";
@@ -1889,7 +1889,7 @@ namespace Monitor
             // 
             // tsbDowDFeStart
             // 
-            tsbDowDFeStart.Image = Properties.Resources.image_download_cloud;
+            tsbDowDFeStart.Image = Resources.image_download_cloud;
             tsbDowDFeStart.Name = "tsbDowDFeStart";
             tsbDowDFeStart.Size = new System.Drawing.Size(263, 26);
             tsbDowDFeStart.Text = "Iniciar Download de XML";
@@ -1902,7 +1902,7 @@ namespace Monitor
             // 
             // tsbDowDFeBatch_Click
             // 
-            tsbDowDFeBatch_Click.Image = Properties.Resources.image_schedule;
+            tsbDowDFeBatch_Click.Image = Resources.image_schedule;
             tsbDowDFeBatch_Click.Name = "tsbDowDFeBatch_Click";
             tsbDowDFeBatch_Click.Size = new System.Drawing.Size(263, 26);
             tsbDowDFeBatch_Click.Text = "Lotes de Processamento";
@@ -1927,7 +1927,7 @@ namespace Monitor
             // 
             // tsbEventoCTeDesacordo
             // 
-            tsbEventoCTeDesacordo.Image = Properties.Resources.dfe_disagree;
+            tsbEventoCTeDesacordo.Image = Resources.dfe_disagree;
             tsbEventoCTeDesacordo.Name = "tsbEventoCTeDesacordo";
             tsbEventoCTeDesacordo.Size = new System.Drawing.Size(347, 26);
             tsbEventoCTeDesacordo.Text = "CTe : Desacordo do serviço";
@@ -1935,7 +1935,7 @@ namespace Monitor
             // 
             // tsbEventoCTeDesacordoCanc
             // 
-            tsbEventoCTeDesacordoCanc.Image = Properties.Resources.dfe_canceled;
+            tsbEventoCTeDesacordoCanc.Image = Resources.dfe_canceled;
             tsbEventoCTeDesacordoCanc.Name = "tsbEventoCTeDesacordoCanc";
             tsbEventoCTeDesacordoCanc.Size = new System.Drawing.Size(347, 26);
             tsbEventoCTeDesacordoCanc.Text = "CTe : Cancelar Desacordo do serviço";
@@ -1948,7 +1948,7 @@ namespace Monitor
             // 
             // tsbEventosNFeConfirmacao
             // 
-            tsbEventosNFeConfirmacao.Image = Properties.Resources.dfe_confirm;
+            tsbEventosNFeConfirmacao.Image = Resources.dfe_confirm;
             tsbEventosNFeConfirmacao.Name = "tsbEventosNFeConfirmacao";
             tsbEventosNFeConfirmacao.Size = new System.Drawing.Size(347, 26);
             tsbEventosNFeConfirmacao.Text = "NFe : Confirmação da operação";
@@ -1956,7 +1956,7 @@ namespace Monitor
             // 
             // tsbEventosNFeNaoRealizada
             // 
-            tsbEventosNFeNaoRealizada.Image = Properties.Resources.dfe_disagree;
+            tsbEventosNFeNaoRealizada.Image = Resources.dfe_disagree;
             tsbEventosNFeNaoRealizada.Name = "tsbEventosNFeNaoRealizada";
             tsbEventosNFeNaoRealizada.Size = new System.Drawing.Size(347, 26);
             tsbEventosNFeNaoRealizada.Text = "NFe : Operação não realizada";
@@ -1964,7 +1964,7 @@ namespace Monitor
             // 
             // tsbEventosNFeDesconhecida
             // 
-            tsbEventosNFeDesconhecida.Image = Properties.Resources.dfe_unknow;
+            tsbEventosNFeDesconhecida.Image = Resources.dfe_unknow;
             tsbEventosNFeDesconhecida.Name = "tsbEventosNFeDesconhecida";
             tsbEventosNFeDesconhecida.Size = new System.Drawing.Size(347, 26);
             tsbEventosNFeDesconhecida.Text = "NFe : Operação desconhecida";
@@ -1972,7 +1972,7 @@ namespace Monitor
             // 
             // tsbEventosNFeCiencia
             // 
-            tsbEventosNFeCiencia.Image = Properties.Resources.dfe_acknow;
+            tsbEventosNFeCiencia.Image = Resources.dfe_acknow;
             tsbEventosNFeCiencia.Name = "tsbEventosNFeCiencia";
             tsbEventosNFeCiencia.Size = new System.Drawing.Size(347, 26);
             tsbEventosNFeCiencia.Text = "NFe : Ciência da operação";
@@ -1985,7 +1985,7 @@ namespace Monitor
             // 
             // tsbEventosNFSeConfirmacao
             // 
-            tsbEventosNFSeConfirmacao.Image = Properties.Resources.dfe_confirm;
+            tsbEventosNFSeConfirmacao.Image = Resources.dfe_confirm;
             tsbEventosNFSeConfirmacao.Name = "tsbEventosNFSeConfirmacao";
             tsbEventosNFSeConfirmacao.Size = new System.Drawing.Size(347, 26);
             tsbEventosNFSeConfirmacao.Text = "NFSe : Confirmação do Tomador";
@@ -1993,7 +1993,7 @@ namespace Monitor
             // 
             // tsbEventosNFSeRecusa
             // 
-            tsbEventosNFSeRecusa.Image = Properties.Resources.dfe_disagree;
+            tsbEventosNFSeRecusa.Image = Resources.dfe_disagree;
             tsbEventosNFSeRecusa.Name = "tsbEventosNFSeRecusa";
             tsbEventosNFSeRecusa.Size = new System.Drawing.Size(347, 26);
             tsbEventosNFSeRecusa.Text = "NFSe : Recusa do Tomador";
@@ -2006,7 +2006,7 @@ namespace Monitor
             // 
             // tsbEventsDFeHelp
             // 
-            tsbEventsDFeHelp.Image = Properties.Resources.image_help;
+            tsbEventsDFeHelp.Image = Resources.image_help;
             tsbEventsDFeHelp.Name = "tsbEventsDFeHelp";
             tsbEventsDFeHelp.Size = new System.Drawing.Size(347, 26);
             tsbEventsDFeHelp.Text = "Ajuda";
@@ -2021,7 +2021,7 @@ namespace Monitor
             // tsbDFeConsStatus
             // 
             tsbDFeConsStatus.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] { tsbConsStatusDFeSimple, tsbConsStatusDFeFull, tssSepCons01, tsbConsExtSyst, tssSepCons02, tsbConsStatusDFeHelp });
-            tsbDFeConsStatus.Image = Properties.Resources.image_confirmation;
+            tsbDFeConsStatus.Image = Resources.image_confirmation;
             tsbDFeConsStatus.ImageTransparentColor = System.Drawing.Color.Magenta;
             tsbDFeConsStatus.Name = "tsbDFeConsStatus";
             tsbDFeConsStatus.Size = new System.Drawing.Size(156, 24);
@@ -2031,7 +2031,7 @@ namespace Monitor
             // 
             // tsbConsStatusDFeSimple
             // 
-            tsbConsStatusDFeSimple.Image = Properties.Resources.dfe_approved;
+            tsbConsStatusDFeSimple.Image = Resources.dfe_approved;
             tsbConsStatusDFeSimple.Name = "tsbConsStatusDFeSimple";
             tsbConsStatusDFeSimple.Size = new System.Drawing.Size(297, 26);
             tsbConsStatusDFeSimple.Text = "[Sefaz] Consulta Simples";
@@ -2054,7 +2054,7 @@ namespace Monitor
             // 
             // tsbConsExtSyst
             // 
-            tsbConsExtSyst.Image = Properties.Resources.image_lancfiscal;
+            tsbConsExtSyst.Image = Resources.image_lancfiscal;
             tsbConsExtSyst.Name = "tsbConsExtSyst";
             tsbConsExtSyst.Size = new System.Drawing.Size(297, 26);
             tsbConsExtSyst.Text = "[Fiscal] Consulta Escrituração";
@@ -2068,7 +2068,7 @@ namespace Monitor
             // 
             // tsbConsStatusDFeHelp
             // 
-            tsbConsStatusDFeHelp.Image = Properties.Resources.image_help;
+            tsbConsStatusDFeHelp.Image = Resources.image_help;
             tsbConsStatusDFeHelp.Name = "tsbConsStatusDFeHelp";
             tsbConsStatusDFeHelp.Size = new System.Drawing.Size(297, 26);
             tsbConsStatusDFeHelp.Text = "Ajuda";
@@ -2082,7 +2082,7 @@ namespace Monitor
             // 
             // tsbTags
             // 
-            tsbTags.Image = Properties.Resources.image_tag;
+            tsbTags.Image = Resources.image_tag;
             tsbTags.ImageTransparentColor = System.Drawing.Color.Magenta;
             tsbTags.Name = "tsbTags";
             tsbTags.Size = new System.Drawing.Size(100, 24);
@@ -2098,7 +2098,7 @@ namespace Monitor
             // 
             // tsbAuditor
             // 
-            tsbAuditor.Image = Properties.Resources.image_audit;
+            tsbAuditor.Image = Resources.image_audit;
             tsbAuditor.ImageTransparentColor = System.Drawing.Color.Magenta;
             tsbAuditor.Name = "tsbAuditor";
             tsbAuditor.Size = new System.Drawing.Size(84, 24);
@@ -2114,7 +2114,7 @@ namespace Monitor
             // tsbHandlerEdiFile
             // 
             tsbHandlerEdiFile.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] { tsbViewEdiAll, toolStripSeparator31, tsbBaixarNotFis, tsbBaixarConemb, toolStripSeparator30, tsbEdiProcedaHelp });
-            tsbHandlerEdiFile.Image = Properties.Resources.image_ediproceda;
+            tsbHandlerEdiFile.Image = Resources.image_ediproceda;
             tsbHandlerEdiFile.ImageTransparentColor = System.Drawing.Color.Magenta;
             tsbHandlerEdiFile.Name = "tsbHandlerEdiFile";
             tsbHandlerEdiFile.Size = new System.Drawing.Size(67, 24);
@@ -2154,7 +2154,7 @@ namespace Monitor
             // 
             // tsbEdiProcedaHelp
             // 
-            tsbEdiProcedaHelp.Image = Properties.Resources.image_help;
+            tsbEdiProcedaHelp.Image = Resources.image_help;
             tsbEdiProcedaHelp.Name = "tsbEdiProcedaHelp";
             tsbEdiProcedaHelp.Size = new System.Drawing.Size(342, 26);
             tsbEdiProcedaHelp.Text = "Ajuda";
@@ -2168,7 +2168,7 @@ namespace Monitor
             // 
             // tsbUploadXml
             // 
-            tsbUploadXml.Image = Properties.Resources.image_import;
+            tsbUploadXml.Image = Resources.image_import;
             tsbUploadXml.ImageTransparentColor = System.Drawing.Color.Magenta;
             tsbUploadXml.Name = "tsbUploadXml";
             tsbUploadXml.Size = new System.Drawing.Size(94, 24);
@@ -2185,7 +2185,7 @@ namespace Monitor
             // 
             // tsbExport
             // 
-            tsbExport.Image = Properties.Resources.image_export;
+            tsbExport.Image = Resources.image_export;
             tsbExport.ImageTransparentColor = System.Drawing.Color.Magenta;
             tsbExport.Name = "tsbExport";
             tsbExport.Size = new System.Drawing.Size(94, 24);
@@ -2217,7 +2217,7 @@ namespace Monitor
             // 
             // tsbImprimir
             // 
-            tsbImprimir.Image = Properties.Resources.image_printer;
+            tsbImprimir.Image = Resources.image_printer;
             tsbImprimir.ImageTransparentColor = System.Drawing.Color.Magenta;
             tsbImprimir.Name = "tsbImprimir";
             tsbImprimir.Size = new System.Drawing.Size(29, 24);
@@ -2233,7 +2233,7 @@ namespace Monitor
             // 
             // tsbSendDoc
             // 
-            tsbSendDoc.Image = Properties.Resources.image_email;
+            tsbSendDoc.Image = Resources.image_email;
             tsbSendDoc.ImageTransparentColor = System.Drawing.Color.Magenta;
             tsbSendDoc.Name = "tsbSendDoc";
             tsbSendDoc.Size = new System.Drawing.Size(75, 24);
@@ -2262,7 +2262,7 @@ namespace Monitor
             // 
             // tsbMonTools
             // 
-            tsbMonTools.Image = Properties.Resources.image_mon_tools;
+            tsbMonTools.Image = Resources.image_mon_tools;
             tsbMonTools.ImageTransparentColor = System.Drawing.Color.Magenta;
             tsbMonTools.Name = "tsbMonTools";
             tsbMonTools.Size = new System.Drawing.Size(119, 24);
@@ -2276,7 +2276,7 @@ namespace Monitor
             // 
             // tsbPlugins
             // 
-            tsbPlugins.Image = Properties.Resources.image_plugin;
+            tsbPlugins.Image = Resources.image_plugin;
             tsbPlugins.ImageTransparentColor = System.Drawing.Color.Magenta;
             tsbPlugins.Name = "tsbPlugins";
             tsbPlugins.Size = new System.Drawing.Size(116, 24);
@@ -2290,7 +2290,7 @@ namespace Monitor
             // 
             // portariaBtn
             // 
-            portariaBtn.Image = Properties.Resources.controle_de_processos_fill_24x24;
+            portariaBtn.Image = Resources.controle_de_processos_fill_24x24;
             portariaBtn.ImageTransparentColor = System.Drawing.Color.Magenta;
             portariaBtn.Name = "portariaBtn";
             portariaBtn.Size = new System.Drawing.Size(190, 24);
@@ -2304,7 +2304,7 @@ namespace Monitor
             // 
             // tsbCertManager
             // 
-            tsbCertManager.Image = Properties.Resources.editor_choice20x21;
+            tsbCertManager.Image = Resources.editor_choice20x21;
             tsbCertManager.ImageAlign = System.Drawing.ContentAlignment.BottomLeft;
             tsbCertManager.ImageTransparentColor = System.Drawing.Color.Magenta;
             tsbCertManager.Name = "tsbCertManager";

@@ -638,7 +638,7 @@ namespace Monitor
 
             // This call is not awaited, so the totals may still be calculating while the tab data
             // reloads.
-            funcCalcRepTotalAsync(varclsDataFilter);
+            funcCalcRepTotalAsync(varclsDataFilter, false);
             await funcLoadTabViewDataAsync(true, true, true, false, null, true);
 
             //Atualizar o icone
@@ -727,18 +727,18 @@ namespace Monitor
         {
             // When the feature type contains "LOCK", a sales action is shown instead of the branch
             // search.
-            if (clsFunction.Contains(await varclsFeatService.funcGetFeatTypeAsync(), "LOCK"))
+            if (clsFunction.Contains(await varclsFeatService.funcGetFeatTypeAsync(clsFeatureService.consFeatSelectiveSearch), "LOCK"))
             {
                 clsManGeral varclsManagerGeral = new clsManGeral();
 
-                await varclsManagerGeral.funcGetSalesActionAsync(this);
+                await varclsManagerGeral.funcGetSalesActionAsync(this, clsFeatureService.consFeatSelectiveSearch);
 
                 return;
             }
 
             var varList = await funcGetFilialListAsync(false);
 
-            var varForm = new frmFilialMultiSelect(varList, true, true, true);
+            var varForm = new frmFilialMultiSelect(varList, true, true);
             DialogResult varDR = varForm.ShowDialog();
             if (varDR.Equals(DialogResult.Cancel))
             {
@@ -776,7 +776,7 @@ namespace Monitor
         {
             try
             {
-                if (util.fiscal.io.clsFunction.IsEmpty(pBannerId))
+                if (clsFunction.IsEmpty(pBannerId))
                 {
                     System.Windows.Forms.MessageBox.Show(this,
                         "Informe o ID do banner. Exemplo: banner:MKT001",
@@ -786,11 +786,11 @@ namespace Monitor
                     return;
                 }
 
-                funcSetTaskStatus(new util.fiscal.io.clsTaskStatus("Sincronizando banner da API..."));
+                funcSetTaskStatus(new clsTaskStatus("Sincronizando banner da API..."));
 
-                util.fiscal.io.clsReturn varReturn = await new srv.fiscal.io.clsMktBannerSyncService().funcSyncByIdAsync(pBannerId);
+                clsReturn varReturn = await new srv.fiscal.io.clsMktBannerSyncService().funcSyncByIdAsync(pBannerId);
 
-                funcSetTaskStatus(new util.fiscal.io.clsTaskStatus(false));
+                funcSetTaskStatus(new clsTaskStatus(false));
 
                 if (varReturn.HasError)
                 {
@@ -824,7 +824,7 @@ namespace Monitor
 
                 if ("BANNER".Equals(varBanner.mbLocal))
                 {
-                    util.fiscal.io.clsTaskStatus varStatus = new util.fiscal.io.clsTaskStatus(true);
+                    clsTaskStatus varStatus = new clsTaskStatus(true);
                     varStatus.Reload = true;
                     varStatus.FormName = util.fiscal.io.enPanelName.MKT_BANNER_IN_CHANNEL;
                     varStatus.ObjectItem = varBanner;
@@ -850,9 +850,9 @@ namespace Monitor
             {
                 // The status is cleared first so it does not stay stuck on "syncing". Admins then
                 // get the original exception rethrown, while other users only see a warning.
-                funcSetTaskStatus(new util.fiscal.io.clsTaskStatus(false));
+                funcSetTaskStatus(new clsTaskStatus(false));
 
-                if (util.fiscal.io.clsFunction.IsAdmin)
+                if (clsFunction.IsAdmin)
                 {
                     throw;
                 }

@@ -1,0 +1,38 @@
+using Monitor.Services;
+using System;
+using System.Linq;
+using System.Windows.Forms;
+
+namespace Monitor
+{
+    /// <summary>
+    /// The program's start: one instance per database (clsNamedPipeService), then the main form.
+    /// </summary>
+    internal static class Program
+    {
+        /// <summary>Started by the auto-start entry, which passes "/startup".</summary>
+        public static bool LaunchedViaStartup;
+        /// <summary>The start offers the local database migration (frmLocalMigration).</summary>
+        public static bool MustRunDbaOptimize;
+        /// <summary>The documents are not loaded until the user refreshes.</summary>
+        public static bool NotLoadDataInStart;
+
+        [STAThread]
+        private static void Main(string[] pArgs)
+        {
+            LaunchedViaStartup = pArgs.Any(r => clsFunction.IsEqual(r, "/startup", true));
+            Application.EnableVisualStyles();
+            Application.SetCompatibleTextRenderingDefault(false);
+
+            // The service holds the instance's lock and serves the later starts until the form closes.
+            using (clsNamedPipeService varclsNamedPipeService = new clsNamedPipeService())
+            {
+                if (varclsNamedPipeService.funcHandleStartup(clsNamedPipeService.funcGetLockId()).GetAwaiter().GetResult() != StartupResult.Run)
+                {
+                    return;
+                }
+                Application.Run(new frmMonitor());
+            }
+        }
+    }
+}
