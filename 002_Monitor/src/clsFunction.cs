@@ -635,5 +635,173 @@ namespace Monitor
         {
             return System.Threading.Tasks.Task.Run(() => new clsDataBatchHead().funcGetListAsync()).Result.Any(r => funcConvStrToLong(r.BthItems) > 0);
         }
+
+        /// <summary>
+        /// The part of the main screen waiting to be shown again: "ALL" (features and filters),
+        /// "BALANCE" (the plan's balance) or "BACKUP" (the backup notice); empty when none. The
+        /// main form's user task timer reads it and the screen it names clears it.
+        /// </summary>
+        public static string IsToUpdateScreen
+        {
+            get { return _ToUpdateScreen; }
+        }
+        private static volatile string _ToUpdateScreen = string.Empty;
+        /// <summary>
+        /// Marks the part of the main screen to show again (see IsToUpdateScreen); no value clears
+        /// the mark.
+        /// </summary>
+        public static void funcSetToUpdateScreen(string pValue = "")
+        {
+            _ToUpdateScreen = funcGetValue(pValue);
+        }
+        /// <summary>
+        /// Sets the program's process priority: the class asked for, or a lower one that the text
+        /// names (the "ClientThreadPrior" parameter: Idle, BelowNormal, Normal, AboveNormal, High
+        /// or RealTime). The setting thus chooses the priority of the working screen (High when it
+        /// names none) and never lifts the program above what is asked, so Idle always rests it.
+        /// True when the priority is set, false when the system refuses it.
+        /// </summary>
+        public static bool funcSetProcessPriority(string pPriorityText, System.Diagnostics.ProcessPriorityClass pPriority)
+        {
+            System.Diagnostics.ProcessPriorityClass varPriority = pPriority;
+            System.Diagnostics.ProcessPriorityClass varSetting;
+            if (Enum.TryParse(funcGetValue(pPriorityText).Trim(), true, out varSetting) && Enum.IsDefined(typeof(System.Diagnostics.ProcessPriorityClass), varSetting)
+                && funcGetPriorityRank(varSetting) < funcGetPriorityRank(pPriority))
+            {
+                varPriority = varSetting;
+            }
+            try
+            {
+                using (System.Diagnostics.Process varProcess = System.Diagnostics.Process.GetCurrentProcess())
+                {
+                    varProcess.PriorityClass = varPriority;
+                }
+                return true;
+            }
+            catch
+            {
+                return false;
+            }
+        }
+        /// <summary>
+        /// Sets the class asked for, whatever the setting names.
+        /// </summary>
+        public static bool funcSetProcessPriority(System.Diagnostics.ProcessPriorityClass pPriority)
+        {
+            return funcSetProcessPriority(string.Empty, pPriority);
+        }
+        /// <summary>
+        /// The priority classes from the lowest to the highest (their numbers are not in order).
+        /// </summary>
+        private static int funcGetPriorityRank(System.Diagnostics.ProcessPriorityClass pPriority)
+        {
+            return Array.IndexOf(new[] { System.Diagnostics.ProcessPriorityClass.Idle, System.Diagnostics.ProcessPriorityClass.BelowNormal,
+                System.Diagnostics.ProcessPriorityClass.Normal, System.Diagnostics.ProcessPriorityClass.AboveNormal,
+                System.Diagnostics.ProcessPriorityClass.High, System.Diagnostics.ProcessPriorityClass.RealTime }, pPriority);
+        }
+        /// <summary>
+        /// True when the text holds more than blanks.
+        /// </summary>
+        public static bool IsNotEmpty(string pValue)
+        {
+            return !IsEmpty(pValue);
+        }
+        /// <summary>
+        /// A date typed by the user ("1/2/26", "01022026", "01/02/2026", "2026-02-01", ...) as the
+        /// screens show it: "dd/MM/yyyy", or "dd/MM/yyyy HH:mm:ss" without pDateOnly. A text that is
+        /// no date is given back as typed.
+        /// </summary>
+        public static string funcFormatData(string pValue, bool pDateOnly)
+        {
+            DateTime varDate;
+            if (!DateTime.TryParseExact(funcGetValue(pValue).Trim(),
+                    new[] { "d/M/yyyy", "d/M/yy", "ddMMyyyy", "ddMMyy", "d-M-yyyy", "d.M.yyyy", "d/M/yyyy H:mm", "d/M/yyyy H:mm:ss",
+                            "yyyy.MM.dd", "yyyy-MM-dd", "yyyy-MM-ddTHH:mm:ss", "yyyy-MM-dd HH:mm:ss" },
+                    System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out varDate))
+            {
+                return pValue;
+            }
+            return varDate.ToString(pDateOnly ? "dd/MM/yyyy" : "dd/MM/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
+        }
+        /// <summary>
+        /// The name the user knows a model's document by: CT-e (57, and 67 for the CT-e OS),
+        /// MDF-e (58), NFC-e (65), NF-e otherwise.
+        /// </summary>
+        public static string funcGetDocName(string pModel)
+        {
+            switch (pModel)
+            {
+                case "57": case "67": return "CT-e";
+                case "58": return "MDF-e";
+                case "65": return "NFC-e";
+                default: return "NF-e";
+            }
+        }
+        /// <summary>
+        /// The number in the text, read as funcConvStrToDec reads it; 0 when it is empty or no
+        /// number.
+        /// </summary>
+        public static double funcConvStrToDouble(string pValue)
+        {
+            return (double)funcConvStrToDec(pValue);
+        }
+        /// <summary>
+        /// The SQL tracer: while it is on, every statement the database engines run is written,
+        /// with the engine's name, to the tracer file "SqlTracer.txt" of the profile's "Tracer"
+        /// folder (clsTraceService). It is this process's switch; the "sqltrace" console commands
+        /// also keep it in the SQL-TRACE-ACTIVE parameter.
+        /// </summary>
+        public static void funcEnableSqlTracer()
+        {
+            lock (_SqlTracerLock)
+            {
+                if (_SqlTracer == null)
+                {
+                    _SqlTracer = new clsTraceService();
+                }
+            }
+        }
+        public static void funcDisableSqlTracer()
+        {
+            lock (_SqlTracerLock)
+            {
+                _SqlTracer = null;
+            }
+        }
+        /// <summary>
+        /// Writes a statement to the SQL tracer's file while the tracer is on; nothing otherwise.
+        /// </summary>
+        public static void funcTraceSql(string pDbaType, string pStringSql)
+        {
+            if (_SqlTracer == null)
+            {
+                return;
+            }
+            lock (_SqlTracerLock)
+            {
+                _SqlTracer?.funcTrace(consSqlTracerId, pDbaType, pStringSql);
+            }
+        }
+        public const string consSqlTracerId = "SqlTracer";
+        private static volatile clsTraceService _SqlTracer;
+        private static readonly object _SqlTracerLock = new object();
+        /// <summary>
+        /// The short notice shown at the start when the database is held by another process: the
+        /// local database file is open in another Monitor window or session.
+        /// </summary>
+        public static string funcAlertFileInUseResume()
+        {
+            return "O banco de dados do Fiscal.io Monitor está em uso por outro programa." + Environment.NewLine +
+                   "Feche as outras janelas do Monitor nesta máquina (inclusive de outros usuários) e abra o programa novamente.";
+        }
+        /// <summary>
+        /// Whether the window of the handle is the one the user is working in: a form of this
+        /// program, the active one and not minimised.
+        /// </summary>
+        public static bool funcIsMainAScreen(IntPtr pHandle)
+        {
+            System.Windows.Forms.Form varForm = System.Windows.Forms.Control.FromHandle(pHandle) as System.Windows.Forms.Form;
+            return varForm != null && varForm.WindowState != System.Windows.Forms.FormWindowState.Minimized && System.Windows.Forms.Form.ActiveForm == varForm;
+        }
     }
 }

@@ -218,6 +218,14 @@ namespace Monitor {
         [Key, Column(Order = 0)]
         public string Code { get; set; }
         public string Value { get; set; }
+
+        public Parameter() { }
+
+        public Parameter(string pCode, string pValue)
+        {
+            Code = pCode;
+            Value = pValue;
+        }
     }
 
     /// <summary>

@@ -169,6 +169,20 @@ namespace Monitor
         {
             return GetObject(pField) as T;
         }
+        /// <summary>
+        /// Whether a message carries the number, e.g. a SEFAZ status "656" or "138".
+        /// </summary>
+        public bool funcHasNumber(string pNumber)
+        {
+            return Messages.Any(r => clsFunction.IsEqual(r.Number, pNumber));
+        }
+        /// <summary>
+        /// Whether a message points at the help topic, e.g. "DBA-ALREADY-IN-USE".
+        /// </summary>
+        public bool HasUserHelp(string pUserHelp)
+        {
+            return !clsFunction.IsEmpty(pUserHelp) && Messages.Any(r => clsFunction.IsEqual(r.UserHelp, pUserHelp, true));
+        }
     }
 
     /// <summary>
@@ -187,6 +201,16 @@ namespace Monitor
             Message = pMessage;
             Number = pNumber;
             TExpection = pException;
+        }
+        /// <summary>
+        /// The help topic that tells the user what to do about the message (empty for none).
+        /// </summary>
+        public String UserHelp;
+
+        public clsMessage(String pType, String pNumber, String pMessage, Exception pException, String pUserHelp)
+            : this(pType, pNumber, pMessage, pException)
+        {
+            UserHelp = pUserHelp;
         }
     }
     /// <summary>

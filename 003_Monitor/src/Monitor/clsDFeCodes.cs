@@ -117,18 +117,7 @@ namespace Monitor
             {
                 return string.Empty;
             }
-            return string.Format(varDesc, funcGetDocName(pModel));
-        }
-
-        private static string funcGetDocName(string pModel)
-        {
-            switch (pModel)
-            {
-                case "57": case "67": return "CT-e";
-                case "58": return "MDF-e";
-                case "65": return "NFC-e";
-                default: return "NF-e";
-            }
+            return string.Format(varDesc, clsFunction.funcGetDocName(pModel));
         }
     }
 }

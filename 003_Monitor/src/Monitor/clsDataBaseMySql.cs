@@ -224,6 +224,7 @@ namespace Monitor
         
         public override async Task<object> funcEscalarAsync(string pStringSql)
         {
+            clsFunction.funcTraceSql(_DbaType, pStringSql);
             lock (varObjLock)
             {
                     MySqlCommand varSqlCommand = new MySqlCommand(pStringSql, SingleConnection);
@@ -233,6 +234,7 @@ namespace Monitor
         }
         public override async Task<IEnumerable<T>> funcQueryAsync<T>(string pStringSql, object pParam = null)
         {
+            clsFunction.funcTraceSql(_DbaType, pStringSql);
             lock (varObjLock)
             {
                 return SingleConnection.QueryAsync<T>(pStringSql, pParam).Result;
@@ -240,6 +242,7 @@ namespace Monitor
         }
         public override async Task<int> funcExecuteNonQueryAsync( string pStringSql)
         {
+            clsFunction.funcTraceSql(_DbaType, pStringSql);
             lock (varObjLock)
             {
                 MySqlCommand varSqlCommand = new MySqlCommand(pStringSql, SingleConnection);
@@ -248,6 +251,7 @@ namespace Monitor
         }
         public override async Task<int> funcExecuteAsync(string pStringSql, object pObjectList)
         {
+            clsFunction.funcTraceSql(_DbaType, pStringSql);
             lock (varObjLock)
             {
                 return SingleConnection.ExecuteAsync(pStringSql, pObjectList).Result;
@@ -255,6 +259,7 @@ namespace Monitor
         }
         public override async Task<int> funcExecuteNonQueryAsync(List<clsObjectType> pParamList, string pStringSql)
         {
+            clsFunction.funcTraceSql(_DbaType, pStringSql);
             lock (varObjLock)
             {
                     MySqlCommand varSqlCommand = new MySqlCommand(pStringSql, SingleConnection);

@@ -238,6 +238,7 @@ namespace Monitor
 
         public override async Task<object> funcEscalarAsync(string pStringSql)
         {
+            clsFunction.funcTraceSql(_DbaType, pStringSql);
             lock (varObjLock)
             {
                 NpgsqlCommand varSqlCommand = new NpgsqlCommand(pStringSql, SingleConnection);
@@ -249,6 +250,7 @@ namespace Monitor
         }
         public override async Task<IEnumerable<T>> funcQueryAsync<T>(string pStringSql, object pParam = null)
         {
+            clsFunction.funcTraceSql(_DbaType, pStringSql);
             lock (varObjLock)
             {
                 return SingleConnection.Query<T>(pStringSql, pParam);
@@ -256,6 +258,7 @@ namespace Monitor
         }
         public override async Task<int> funcExecuteNonQueryAsync(string pStringSql)
         {
+            clsFunction.funcTraceSql(_DbaType, pStringSql);
             lock (varObjLock)
             {
                 NpgsqlCommand varSqlCommand = new NpgsqlCommand(pStringSql, SingleConnection);
@@ -264,6 +267,7 @@ namespace Monitor
         }
         public override async Task<int> funcExecuteAsync(string pStringSql, object pObjectList)
         {
+            clsFunction.funcTraceSql(_DbaType, pStringSql);
             lock (varObjLock)
             {
                 return SingleConnection.Execute(pStringSql, pObjectList);
@@ -271,6 +275,7 @@ namespace Monitor
         }
         public override async Task<int> funcExecuteNonQueryAsync(List<clsObjectType> pParamList, string pStringSql)
         {
+            clsFunction.funcTraceSql(_DbaType, pStringSql);
             lock (varObjLock)
             {
                 {

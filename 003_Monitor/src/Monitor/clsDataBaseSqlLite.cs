@@ -283,6 +283,7 @@ namespace Monitor
         //------------------------------------------------------------------------------        
         public override async Task<object> funcEscalarAsync(string pStringSql)
         {
+            clsFunction.funcTraceSql(_DbaType, pStringSql);
             // The lock plus blocking .Result keeps commands from different threads from
             // overlapping on the single connection.
             lock (varObjLock)
@@ -294,6 +295,7 @@ namespace Monitor
         //------------------------------------------------------------------------------
         public override async Task<IEnumerable<T>> funcQueryAsync<T>(string pStringSql, object pParam = null)
         {
+            clsFunction.funcTraceSql(_DbaType, pStringSql);
             lock (varObjLock)
             {
                 return SingleConnection.QueryAsync<T>(pStringSql, pParam).Result;
@@ -302,6 +304,7 @@ namespace Monitor
         //------------------------------------------------------------------------------
         public override async Task<int> funcExecuteNonQueryAsync(string pStringSql)
         {
+            clsFunction.funcTraceSql(_DbaType, pStringSql);
             lock (varObjLock)
             {
                 DbCommand varCommand = new SQLiteCommand(SingleConnection);
@@ -312,6 +315,7 @@ namespace Monitor
         //------------------------------------------------------------------------------
         public override async Task<int> funcExecuteAsync(string pStringSql, object pObjectList)
         {
+            clsFunction.funcTraceSql(_DbaType, pStringSql);
             lock (varObjLock)
             {
                 return SingleConnection.ExecuteAsync(pStringSql, pObjectList).Result;
@@ -320,6 +324,7 @@ namespace Monitor
         //------------------------------------------------------------------------------
         public override async Task<int> funcExecuteNonQueryAsync(List<clsObjectType> pParamList, string pStringSql)
         {
+            clsFunction.funcTraceSql(_DbaType, pStringSql);
             lock (varObjLock)
             {
                 SQLiteCommand varCommand = new SQLiteCommand(SingleConnection);

@@ -53,5 +53,15 @@ namespace Monitor
             Progress = true;
             Message01 = pMessage01;
         }
+
+        /// <summary>
+        /// A notice that asks for the user's attention without being an error (shown in the
+        /// warning colours).
+        /// </summary>
+        public Boolean Warning = false;
+        /// <summary>
+        /// The report features' totals, for the StatusRep panel.
+        /// </summary>
+        public System.Collections.Generic.List<clsObjData> TotalList = new System.Collections.Generic.List<clsObjData>();
     }
 }

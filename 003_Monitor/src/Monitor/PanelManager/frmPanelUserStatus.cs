@@ -32,8 +32,8 @@ namespace Monitor.PanelManager
         public void funcSet(clsTaskStatus pTaskStatus)
         {
             Tag = pTaskStatus;
-            BackColor = pTaskStatus.Error ? Color.FromArgb(253, 237, 237) : Color.FromArgb(229, 246, 253);
-            lbMessage01.ForeColor = lbMessage02.ForeColor = pTaskStatus.Error ? Color.FromArgb(95, 33, 32) : Color.FromArgb(1, 67, 97);
+            BackColor = pTaskStatus.Error ? Color.FromArgb(253, 237, 237) : pTaskStatus.Warning ? Color.FromArgb(255, 244, 229) : Color.FromArgb(229, 246, 253);
+            lbMessage01.ForeColor = lbMessage02.ForeColor = pTaskStatus.Error ? Color.FromArgb(95, 33, 32) : pTaskStatus.Warning ? Color.FromArgb(102, 60, 0) : Color.FromArgb(1, 67, 97);
             picImage.Image = pTaskStatus.Image;
             lbMessage01.Text = pTaskStatus.Message01;
             lbMessage02.Text = pTaskStatus.Message02;

@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using Monitor;
@@ -67,6 +68,10 @@ namespace manager.fiscal.io
             {
                 this.tcConfig.SelectedTab = this.tpDatabase;
             }
+            else if (pTabConfig == enTabConfig.varTabPlugins)
+            {
+                this.tcConfig.SelectedTab = this.tpPlugins;
+            }
             else
             {
                 this.tcConfig.SelectedTab = this.tpGeral;
@@ -97,6 +102,7 @@ namespace manager.fiscal.io
             this.txDbaFileStore.Text  = clsFunction.IsEqual(clsFunction.funcGetDbaFileStore(this.varConfiguration), "FOLDER") ? "Pasta" : "Banco de dados";
             this.txDbaFileFolder.Text = this.varConfiguration.DbaFileFolder;
             this.txDbaFileFolder.Enabled = clsFunction.IsEqual(clsFunction.funcGetDbaFileStore(this.varConfiguration), "FOLDER");
+            funcLoadPlugins();
         }
 
         //----------------------------------------------------
@@ -200,9 +206,11 @@ namespace manager.fiscal.io
             this.tpProxy  = new TabPage("Proxy") { Name = "tpProxy", Padding = new Padding(3) };
             this.tpGeral    = new TabPage("Geral") { Name = "tpGeral", Padding = new Padding(3) };
             this.tpDatabase = new TabPage("Banco de dados") { Name = "tpDatabase", Padding = new Padding(3) };
+            this.tpPlugins  = new TabPage("Plugins") { Name = "tpPlugins", Padding = new Padding(3) };
             this.tcConfig.TabPages.Add(this.tpGeral);
             this.tcConfig.TabPages.Add(this.tpDatabase);
             this.tcConfig.TabPages.Add(this.tpProxy);
+            this.tcConfig.TabPages.Add(this.tpPlugins);
 
             this.tpGeral.Controls.Add(new Label { Text = "Busca de documentos:", Location = new Point(16, 43), AutoSize = true });
             this.cbDocScanType = new ComboBox { Location = new Point(160, 40), Width = 200, DropDownStyle = ComboBoxStyle.DropDownList };
@@ -232,6 +240,13 @@ namespace manager.fiscal.io
             this.txSenha.UseSystemPasswordChar = true;
             this.txDominio      = funcAddField("Domínio:", 160, 180);
 
+            this.lbPluginFolder = new Label { Location = new Point(16, 12), Size = new Size(380, 30) };
+            this.lvPlugins = new ListView { Name = "lvPlugins", Location = new Point(16, 45), Size = new Size(380, 145), View = View.Details, FullRowSelect = true, HeaderStyle = ColumnHeaderStyle.Nonclickable };
+            this.lvPlugins.Columns.Add("Plugin", 130);
+            this.lvPlugins.Columns.Add("Botões", 245);
+            this.tpPlugins.Controls.Add(this.lbPluginFolder);
+            this.tpPlugins.Controls.Add(this.lvPlugins);
+
             this.btSalvar   = new Button { Text = "Salvar", Location = new Point(276, 252), Size = new Size(75, 25) };
             this.btCancelar = new Button { Text = "Cancelar", Location = new Point(357, 252), Size = new Size(75, 25) };
             this.btSalvar.Click   += new EventHandler(this.btSalvar_Click);
@@ -250,6 +265,34 @@ namespace manager.fiscal.io
             this.StartPosition   = FormStartPosition.CenterParent;
             this.Text            = "Configurações";
             this.Load           += new EventHandler(this.frmConfig_Load);
+        }
+
+        private TabPage tpPlugins;
+        private Label lbPluginFolder;
+        private ListView lvPlugins;
+
+        //----------------------------------------------------
+        /// <summary>
+        /// The plugins page: the extensions found in the profile's "Plugins" folder
+        /// (plugin.fiscal.io.clsPluginService), each with the buttons it adds to the plugins menu.
+        /// </summary>
+        private void funcLoadPlugins()
+        {
+            this.lvPlugins.Items.Clear();
+            try
+            {
+                this.lbPluginFolder.Text = "Plugins instalados na pasta: " + clsFunction.funcFixFilePath(new clsFileManager().funcGetFolderPath(plugin.fiscal.io.clsPluginService.consPluginFolder, true));
+                foreach (plugin.fiscal.io.intPlugin varPlugin in new plugin.fiscal.io.clsPluginService().funcGetPluginList())
+                {
+                    ListViewItem varItem = new ListViewItem(varPlugin.Name) { Tag = varPlugin };
+                    varItem.SubItems.Add(string.Join(", ", (varPlugin.ButtonList ?? new System.Collections.Generic.List<plugin.fiscal.io.intPluginButton>()).Select(r => r.ibName)));
+                    this.lvPlugins.Items.Add(varItem);
+                }
+            }
+            catch (Exception ex)
+            {
+                this.lbPluginFolder.Text = "Não foi possível ler os plugins: " + ex.Message;
+            }
         }
     }
 }
