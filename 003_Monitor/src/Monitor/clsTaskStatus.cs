@@ -64,5 +64,15 @@ namespace Monitor
             Message01 = pReturn.FirstMessage();
             Return = pReturn;
         }
+
+        /// <summary>
+        /// A notice that asks for the user's attention without being an error (shown in the
+        /// warning colours).
+        /// </summary>
+        public Boolean Warning = false;
+        /// <summary>
+        /// The report features' totals, for the StatusRep panel.
+        /// </summary>
+        public System.Collections.Generic.List<clsObjData> TotalList = new System.Collections.Generic.List<clsObjData>();
     }
 }

@@ -360,7 +360,7 @@ namespace Monitor
 
                 foreach (var varSender in varSenders)
                 {
-                    var varToolStripMenuItem = new ToolStripMenuItem() { Name = varSender.ID, Text = varSender.Description };
+                    var varToolStripMenuItem = new ToolStripMenuItem() { Name = varSender.ID, Text = clsFunction.funcGetValue(varSender.Description, varSender.ID) };
                     varToolStripMenuItem.Click += new EventHandler(tsbIntegrate_Click);
                     tsbIntegrations.DropDownItems.Add(varToolStripMenuItem);
                 }
