@@ -635,5 +635,8 @@ namespace Monitor
         {
             return System.Threading.Tasks.Task.Run(() => new clsDataBatchHead().funcGetListAsync()).Result.Any(r => funcConvStrToLong(r.BthItems) > 0);
         }
+
+        /// <summary>The NFS-e's model (95).</summary>
+        public static bool funcIsNFSe(string pModel) { return pModel == "95"; }
     }
 }

@@ -86,5 +86,8 @@ namespace Monitor
         /// The last manifestation event (tpEvento) stored for the document.
         /// </summary>
         public string ManifCode { get; set; }
+
+        /// <summary>Where the document came from: "SEFAZ" for the SEFAZ distribution.</summary>
+        public string DFeSource { get; set; }
     }
 }

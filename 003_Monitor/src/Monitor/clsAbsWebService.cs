@@ -301,5 +301,19 @@ namespace Monitor
 
         protected string funcGetNSUNumber(XmlNode pDocZip) =>
             clsFunction.funcConvStrToInt(pDocZip.Attributes?["NSU"]?.Value).ToString();
+
+        /// <summary>
+        /// Tells the status event what the SEFAZ answered in a round (its first message); a
+        /// refusal for "Consumo Indevido" (656) is kept on the company with its time (ScanMDFeFault
+        /// for MDF-e, ScanNFeFault for the others), which holds its scans back for one hour.
+        /// </summary>
+        protected void funcSetScanStatus(EventStatusProcessEventArgs pArguments, clsReturn pclsRound, string pDocType)
+        {
+            pArguments.Message = pclsRound.FirstMessage();
+            if (!pclsRound.Messages.Exists(r => r.Number == "656")) return;
+            string varNow = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:sszzz");
+            if (clsFunction.IsEqual(pDocType, "MDFe")) { _Filial.ScanMDFeFault = varNow; } else { _Filial.ScanNFeFault = varNow; }
+            new clsDataFilial().funcUpdate(_Filial);
+        }
     }
 }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using System.Runtime.CompilerServices;
 
@@ -51,5 +52,10 @@ namespace Monitor
        };
         }
 
+        /// <summary>funcExecute of the documents off the calling thread.</summary>
+        public Task<clsReturn> funcExecuteAsync(List<Document> pDocList)
+        {
+            return Task.Run(() => funcExecute(pDocList));
+        }
     }
 }

@@ -140,6 +140,7 @@ namespace Monitor
                     // 150, max 200 shows half done.
                     varArguments = funcGetNumbers(varArguments, varFirstNSU, varUltNSU, varMaxNSU);
                     varFirstNSU = varArguments.NSU_FirstOne;
+                    funcSetScanStatus(varArguments, varclsRet, "CTe");
                     OnEventStatusProcess(varArguments);
 
                     if (clsFunction.IsAdmin)

@@ -130,5 +130,9 @@ namespace Monitor
                 default: return "NF-e";
             }
         }
+
+        /// <summary>The NFS-e (national standard) taker's events: confirmation and refusal.</summary>
+        public string GetNFSeConfirm() => "203202";
+        public string GetNFSeDisagree() => "203206";
     }
 }

@@ -120,5 +120,25 @@ namespace Monitor
         {
             return "o";
         }
+
+        /// <summary>
+        /// Sets right a document of the placeholder company: it goes to the company of the
+        /// installation it names (clsManGeral.funcTransferFilialAsync); when that company already
+        /// holds the key, the placeholder's copy is removed. A document of no company stays.
+        /// </summary>
+        public static async System.Threading.Tasks.Task funcClearDummyDocAsync(Document pDocument)
+        {
+            if (pDocument == null || !clsFunction.IsEqual(pDocument.Filial, funcGetFilialDummnyIdnt())) { return; }
+            var varMoved = await new manager.fiscal.io.clsManGeral().funcTransferFilialAsync(new System.Collections.Generic.List<Document> { pDocument });
+            if (varMoved.ContainsKey(pDocument.Chave)) { return; }
+            clsDataDoc varclsDataDoc = new clsDataDoc();
+            await System.Threading.Tasks.Task.Run(() =>
+            {
+                if (varclsDataDoc.funcGetListByChave(pDocument.Chave).Exists(r => !clsFunction.IsEqual(r.Filial, pDocument.Filial)))
+                {
+                    varclsDataDoc.funcDelete(pDocument);
+                }
+            });
+        }
     }
 }

@@ -123,6 +123,7 @@ namespace Monitor
                     varArguments.ScanReturn = varclsReturnFinal;
                     varArguments = funcGetNumbers(varArguments, varFirstNSU, varUltNSU, varMaxNSU);
                     varFirstNSU = varArguments.NSU_FirstOne;
+                    funcSetScanStatus(varArguments, varclsReturn, "MDFe");
                     OnEventStatusProcess(varArguments);
 
                     if (clsFunction.IsAdmin)

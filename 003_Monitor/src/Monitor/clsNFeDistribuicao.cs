@@ -150,6 +150,7 @@ namespace Monitor
                     varFirstNSU = varArguments.NSU_FirstOne;
 
                     //Mostra o Status
+                    funcSetScanStatus(varArguments, varReturnAsync, "NFe");
                     this.OnEventStatusProcess(varArguments);
 
                     if (clsFunction.IsAdmin)

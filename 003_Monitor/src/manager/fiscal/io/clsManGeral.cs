@@ -76,5 +76,17 @@ namespace manager.fiscal.io
             }
             return varclsReturnFunc;
         }
+
+        /// <summary>
+        /// Whether this workstation scans the SEFAZ itself: always without a fiscal server, and
+        /// on the fiscal server; on the other workstations only for a company (pFilial) whose
+        /// certificate is an A3 (a card or token on this workstation, which the server cannot use).
+        /// </summary>
+        public static async Task<bool> funcMustScanLocalAsync(bool pHasFiscalServer, Filial pFilial = null)
+        {
+            if (!pHasFiscalServer) return true;
+            if (await new srv.fiscal.io.clsWorkProcService().funcIsFiscalServerAsync()) return true;
+            return pFilial != null && clsFunction.IsEqual(pFilial.CertifType, "A3");
+        }
 }
 }

@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
+using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using Monitor;
@@ -26,14 +28,7 @@ namespace manager.fiscal.io
         }
 
         /// <summary>The scan intervals the main form's timer knows (Configuration.DocScanType).</summary>
-        private static readonly string[][] consScanTypeList =
-        {
-            new[] { "EACH_1HOUR", "A cada 1 hora" },
-            new[] { "EACH_2HOUR", "A cada 2 horas" },
-            new[] { "EACH_3HOUR", "A cada 3 horas" },
-            new[] { "EACH_6HOUR", "A cada 6 horas" },
-            new[] { "SCAN_DISAB", "Busca desativada" }
-        };
+        private List<srv.fiscal.io.clsSrvGeral.clsTimeItem> varScanTypeList = new List<srv.fiscal.io.clsSrvGeral.clsTimeItem>();
 
         private Configuration varConfiguration;
 
@@ -89,7 +84,9 @@ namespace manager.fiscal.io
             this.txSenha.Text        = this.varConfiguration.Senha;
             this.txDominio.Text      = this.varConfiguration.Dominio;
 
-            this.cbDocScanType.SelectedIndex = Math.Max(0, Array.FindIndex(consScanTypeList, r => clsFunction.IsEqual(r[0], this.varConfiguration.DocScanType)));
+            this.varScanTypeList = srv.fiscal.io.clsSrvGeral.funcGetTimeList(await new srv.fiscal.io.clsWorkProcService().funcHasFiscalServerAsync(), true);
+            this.cbDocScanType.Items.AddRange(this.varScanTypeList.Select(r => (object)r.Name).ToArray());
+            this.cbDocScanType.SelectedIndex = Math.Max(0, this.varScanTypeList.FindIndex(r => clsFunction.IsEqual(r.Value, this.varConfiguration.DocScanType)));
             this.chkParallel.Checked = clsFunction.funcConvStrToBool(this.varConfiguration.ParallelProcess);
             this.nuThreads.Value     = Math.Min(this.nuThreads.Maximum, Math.Max(this.nuThreads.Minimum, clsFunction.funcConvStrToInt(this.varConfiguration.ParallelThreads)));
             this.nuThreads.Enabled   = this.chkParallel.Checked;
@@ -125,7 +122,7 @@ namespace manager.fiscal.io
                 return;
             }
 
-            this.varConfiguration.DocScanType     = consScanTypeList[Math.Max(0, this.cbDocScanType.SelectedIndex)][0];
+            this.varConfiguration.DocScanType     = this.varScanTypeList[Math.Max(0, this.cbDocScanType.SelectedIndex)].Value;
             this.varConfiguration.ParallelProcess = clsFunction.funcConvBoolToStr(this.chkParallel.Checked);
             this.varConfiguration.ParallelThreads = this.chkParallel.Checked ? ((int)this.nuThreads.Value).ToString() : string.Empty;
             if (this.txDbaFileFolder.Enabled)
@@ -206,10 +203,6 @@ namespace manager.fiscal.io
 
             this.tpGeral.Controls.Add(new Label { Text = "Busca de documentos:", Location = new Point(16, 43), AutoSize = true });
             this.cbDocScanType = new ComboBox { Location = new Point(160, 40), Width = 200, DropDownStyle = ComboBoxStyle.DropDownList };
-            foreach (string[] varScanType in consScanTypeList)
-            {
-                this.cbDocScanType.Items.Add(varScanType[1]);
-            }
             this.tpGeral.Controls.Add(this.cbDocScanType);
             this.chkParallel = new CheckBox { Text = "Processamento paralelo", Location = new Point(16, 80), AutoSize = true };
             this.chkParallel.CheckedChanged += new EventHandler(this.chkParallel_CheckedChanged);
