@@ -810,5 +810,8 @@ namespace Monitor
             System.Windows.Forms.Form varForm = System.Windows.Forms.Control.FromHandle(pHandle) as System.Windows.Forms.Form;
             return varForm != null && varForm.WindowState != System.Windows.Forms.FormWindowState.Minimized && System.Windows.Forms.Form.ActiveForm == varForm;
         }
+
+        /// <summary>The NFS-e's model (95).</summary>
+        public static bool funcIsNFSe(string pModel) { return pModel == "95"; }
     }
 }

@@ -119,5 +119,9 @@ namespace Monitor
             }
             return string.Format(varDesc, clsFunction.funcGetDocName(pModel));
         }
+
+        /// <summary>The NFS-e (national standard) taker's events: confirmation and refusal.</summary>
+        public string GetNFSeConfirm() => "203202";
+        public string GetNFSeDisagree() => "203206";
     }
 }
