@@ -106,9 +106,9 @@ namespace Monitor
             //
             funcSetTaskStatus(new clsTaskStatus("Consulta " + varDocType.ToUpper() + "(s) e Evento(s) na SEFAZ ..."));
             //
-            var varclsNsuScanFactory = new srv.fiscal.io.clsNsuScanFactory();
+            var varclsNsuScanFactory = new clsNSUScanFactory();
             //
-            var varclsHandler = varclsNsuScanFactory.funcGetClass(varDocType, varclsFilial);
+            var varclsHandler = varclsNsuScanFactory.funcGetClass(varDocType, varclsFilial, string.Empty);
 
             // 
             if (IntStartRange != 0)
@@ -120,7 +120,7 @@ namespace Monitor
                     if (varNSUNumber % 10 == 0)
                         funcSetTaskStatus(new clsTaskStatus("Consultando NSU "+varNSUNumber+" ..."));
                     //
-                    var varclsReturn = await varclsHandler.funcExecuteAsync(string.Empty, varNSUNumber.ToString());
+                    var varclsReturn = await varclsNsuScanFactory.funcGetClass(varDocType, varclsFilial, varNSUNumber.ToString()).funcExecuteAsync();
                     //
                     varclsReturnFunc.AddRange(varclsReturn);
                     //
@@ -133,7 +133,7 @@ namespace Monitor
             else
             {
                 //
-                varclsReturnFunc = await varclsHandler.funcExecuteAsync(string.Empty);
+                varclsReturnFunc = await varclsHandler.funcExecuteAsync();
                 //
             }
             //
@@ -452,7 +452,7 @@ namespace Monitor
             var varDocList = await funcGetDocListAsync(varTabData, false, true, true, true);
 
             //
-            var varclsFactory = new srv.fiscal.io.clsNsuScanFactory();
+            var varclsFactory = new clsNSUScanFactory();
 
             //
             var varTotal = varDocList.Count;
@@ -504,9 +504,9 @@ namespace Monitor
                                 //
                                 var varDocType = clsFunction.funcGetDocType(varclsDocItem.Model, true);
                                 //
-                                var varIntNSUScan = varclsFactory.funcGetClass(varDocType, varclsFilial);
+                                var varIntNSUScan = varclsFactory.funcGetClass(varDocType, varclsFilial, varNSUGov);
                                 //
-                                var varReturn = await varIntNSUScan.funcExecuteAsync(string.Empty, varNSUGov);
+                                var varReturn = await varIntNSUScan.funcExecuteAsync();
 
                                 // O Documento foi encontrado no Gov, verifica se a chave bate
                                 if (varReturn.funcHasNumber("138"))

@@ -401,7 +401,7 @@ namespace Monitor
                 // A new scanner object is created for each call, so attaching the handler here
                 // does not stack handlers on an existing object.
                 varclsDocScan.EventStatusProcess += funcEventStatusProcess;
-                varclsReturnFunc = await varclsDocScan.funcExecuteAsync(null);
+                varclsReturnFunc = await varclsDocScan.funcExecuteAsync();
             }
             catch (Exception varError)
             {
