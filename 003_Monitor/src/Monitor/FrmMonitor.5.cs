@@ -335,6 +335,7 @@ namespace Monitor
 
                 funcSetTaskStatus(new clsTaskStatus(false));
             }
+#if false // clsScreenGeral.funcGetSatLeadListAsync is in no file of the program, and nothing tells where the list comes from (README).
             else if (varCommand.Equals("getsatlead"))
             {
                 funcSetTaskStatus(new clsTaskStatus("Obtendo lista de software houses ..."));
@@ -345,6 +346,7 @@ namespace Monitor
                 }
                 funcSetTaskStatus(new clsTaskStatus(false));
             }
+#endif
             else if (varCommand.Equals("fixtomador"))
             {
 
@@ -819,6 +821,7 @@ namespace Monitor
                     funcSetTaskStatus(new clsTaskStatus(false));
                 }
             }
+#if false // Commands.FixElneliaCommand is in no file of the program, and nothing tells what it fixes (README).
             else if (varCommand.Equals("fixelneliaorder"))
             {
                 await new Commands.FixElneliaCommand
@@ -826,6 +829,7 @@ namespace Monitor
                     varclsPanelManager = this.varclsPanelManager
                 }.RunAsync();
             }
+#endif
             else if (varCommand.StartsWith("filldocbinary"))
             {
                 await new Commands.FillDocBinaryCommand(varCommand.EndsWith("log"))
