@@ -635,5 +635,76 @@ namespace Monitor
         {
             return System.Threading.Tasks.Task.Run(() => new clsDataBatchHead().funcGetListAsync()).Result.Any(r => funcConvStrToLong(r.BthItems) > 0);
         }
+
+        /// <summary>
+        /// Ends the other copies of this program on the machine (another user's session holding
+        /// the database): each is killed, and HasError tells that one could not be ended (no
+        /// rights over it). A copy is a process running the same program file.
+        /// </summary>
+        public static clsResult funcKillMonitorOpenedByOtherUser()
+        {
+            clsResult varResult = new clsResult();
+            foreach (System.Diagnostics.Process varProcess in funcGetOtherMonitorProcesses())
+            {
+                try
+                {
+                    varProcess.Kill();
+                    if (!varProcess.WaitForExit(10000))
+                    {
+                        varResult.HasError = true;
+                    }
+                }
+                catch (Exception)
+                {
+                    // Ended meanwhile counts as ended; no rights over it does not.
+                    try { varResult.HasError |= !varProcess.HasExited; } catch { varResult.HasError = true; }
+                }
+            }
+            return varResult;
+        }
+
+        /// <summary>
+        /// The processes running this program's file, but this one. On Windows they carry the
+        /// program's name (another user's process may not show its path, so the name decides);
+        /// under Mono they are "mono" processes, told apart by their command line.
+        /// </summary>
+        private static List<System.Diagnostics.Process> funcGetOtherMonitorProcesses()
+        {
+            List<System.Diagnostics.Process> varList = new List<System.Diagnostics.Process>();
+            int varOwnId = System.Diagnostics.Process.GetCurrentProcess().Id;
+            string varProgram = typeof(clsFunction).Assembly.Location;
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+            {
+                foreach (System.Diagnostics.Process varProcess in System.Diagnostics.Process.GetProcessesByName(System.IO.Path.GetFileNameWithoutExtension(varProgram)))
+                {
+                    if (varProcess.Id != varOwnId)
+                    {
+                        varList.Add(varProcess);
+                    }
+                }
+                return varList;
+            }
+            foreach (string varFolder in System.IO.Directory.GetDirectories("/proc"))
+            {
+                int varId;
+                if (!int.TryParse(System.IO.Path.GetFileName(varFolder), out varId) || varId == varOwnId)
+                {
+                    continue;
+                }
+                try
+                {
+                    string[] varArgs = System.IO.File.ReadAllText(System.IO.Path.Combine(varFolder, "cmdline")).Split('\0');
+                    if (varArgs.Any(r => r.Equals(varProgram) || (r.EndsWith(System.IO.Path.GetFileName(varProgram)) && System.IO.Path.GetFullPath(r).Equals(varProgram))))
+                    {
+                        varList.Add(System.Diagnostics.Process.GetProcessById(varId));
+                    }
+                }
+                catch (Exception)
+                {
+                    // A process that ended meanwhile is not listed.
+                }
+            }
+            return varList;
+        }
     }
 }

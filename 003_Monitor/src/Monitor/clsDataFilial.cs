@@ -194,5 +194,11 @@ namespace Monitor
                 throw;
             }
         }
+
+        /// <summary>Fills the companies kept for every instance (the buffer funcGetListAsync(true) reads).</summary>
+        public async Task funcBufferDataAsync()
+        {
+            await funcGetListAsync(false);
+        }
     }
 }

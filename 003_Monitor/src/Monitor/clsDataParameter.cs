@@ -219,5 +219,11 @@ namespace Monitor
         {
             varParamList = new List<Parameter>();
         }
+
+        /// <summary>funcBufferData without blocking the thread: this instance's cache for funcGet(pCode, true).</summary>
+        public async System.Threading.Tasks.Task funcBufferDataAsync()
+        {
+            varParamList = await funcGetByFilter<Parameter>();
+        }
     }
 }

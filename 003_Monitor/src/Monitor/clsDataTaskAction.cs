@@ -192,5 +192,29 @@ namespace Monitor
                 throw;
             }
         }
+
+        /// <summary>
+        /// The two kinds of rows the main form's timers run apart: ObjectsTask, the rows of the
+        /// documents and channels (SystemAct empty), and SystemMtrc, the program's own rows
+        /// (SystemAct "X": update check, document lists, XML reloads, downloads).
+        /// </summary>
+        public enum enProcType
+        {
+            ObjectsTask,
+            SystemMtrc
+        }
+
+        /// <summary>The pending rows of one kind (see enProcType).</summary>
+        public List<TaskAction> funcGetPendentList(enProcType pProcType)
+        {
+            string varFilter = "( Finished = '' OR Finished IS NULL ) and " + (pProcType == enProcType.SystemMtrc ? "SystemAct = 'X'" : "( SystemAct IS NULL OR SystemAct <> 'X' )");
+            return funcGetByFilter<TaskAction>(varFilter, "").Result;
+        }
+
+        /// <summary>Deletes the pending rows (the console's "resettask"); finished rows are kept.</summary>
+        public async System.Threading.Tasks.Task<int> funcDeletePendentAsync()
+        {
+            return await _clsDataBase.funcExecuteAsync("Delete from TaskAction Where Finished = '' OR Finished IS NULL", null);
+        }
     }
 }

@@ -21,12 +21,13 @@ namespace Monitor
 
         /// <summary>
         /// A row is skipped when it is not due: with no NextRun it must be at least one whole day
-        /// past LastRun; otherwise NextRun must be in the past.
+        /// past LastRun; otherwise NextRun must be in the past. With pProcType only the rows of
+        /// that kind run (clsDataTaskAction.enProcType).
         /// </summary>
-        public void funcExecute()
+        public void funcExecute(clsDataTaskAction.enProcType? pProcType = null)
         {
             clsDataTaskAction clsDatAct = new clsDataTaskAction();
-            List<TaskAction> clsActionList = clsDatAct.funcGetPendentList();
+            List<TaskAction> clsActionList = pProcType == null ? clsDatAct.funcGetPendentList() : clsDatAct.funcGetPendentList(pProcType.Value);
 
             foreach (TaskAction item in clsActionList)
             {              

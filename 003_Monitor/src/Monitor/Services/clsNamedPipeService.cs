@@ -1,8 +1,8 @@
-using data.zalsaria;
-using screen.zalsaria.SalesManager;
+using data.fiscal.io;
+using screen.fiscal.io.SalesManager;
 using Monitor.Models;
 using NLog;
-using screen.zalsaria;
+using screen.fiscal.io;
 using System;
 using System.Collections.Generic;
 using System.IO.Pipes;
@@ -13,7 +13,7 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using util.zalsaria;
+using util.fiscal.io;
 
 
 namespace Monitor.Services
@@ -28,7 +28,14 @@ namespace Monitor.Services
 
         public void Dispose()
         {
-            _mutex?.ReleaseMutex();
+            try
+            {
+                _mutex?.ReleaseMutex();
+            }
+            catch (ApplicationException)
+            {
+                // Not owned by this thread (a start that left, or one taken over on another thread): nothing to release.
+            }
             _mutex?.Dispose();
         }
 
@@ -497,7 +504,9 @@ namespace Monitor.Services
         private void funcSendMessage(System.IO.StreamWriter pWriter, NamedPipeServerStream pPipeServer, string pMessage)
         {
             pWriter.WriteLine(pMessage);
-            pPipeServer.WaitForPipeDrain();
+            // Mono's pipes (Unix sockets) keep what was written for the reader and have no drain.
+            if (funcIsWindows())
+                pPipeServer.WaitForPipeDrain();
         }
 
         /// <summary>
@@ -558,6 +567,11 @@ namespace Monitor.Services
             );
             varPipeSecurity.AddAccessRule(varAccessRule);
 
+            // Mono's pipes (Unix sockets) take no access rules and carry bytes only; the commands
+            // are lines, read the same way in either mode.
+            if (!funcIsWindows())
+                return new NamedPipeServerStream(pPipeName, PipeDirection.InOut, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
+
             // Aceita apenas 1 conexão por vez
             return new NamedPipeServerStream(
                 pPipeName,
@@ -613,32 +627,43 @@ namespace Monitor.Services
         /// </summary>
         private string funcSendCommand(string pPipeName, string pCommand)
         {
-            try
+            for (int varTry = 0; ; varTry++)
             {
-                using (var varclsServerStream = new System.IO.Pipes.NamedPipeClientStream(".", pPipeName, System.IO.Pipes.PipeDirection.InOut))
+                try
                 {
-                    varclsServerStream.Connect(2000); // Timeout de 2s
-
-                    if (varclsServerStream.IsConnected)
+                    using (var varclsServerStream = new System.IO.Pipes.NamedPipeClientStream(".", pPipeName, System.IO.Pipes.PipeDirection.InOut))
                     {
-                        // Envia o comando
-                        using (var varclsWriter = new System.IO.StreamWriter(varclsServerStream, Encoding.UTF8, 1024, true))
-                        {
-                            varclsWriter.AutoFlush = true;
-                            varclsWriter.WriteLine(pCommand);
-                        }
+                        varclsServerStream.Connect(2000); // Timeout de 2s
 
-                        // Aguarda e recebe a resposta
-                        using (var varclsReader = new System.IO.StreamReader(varclsServerStream))
+                        if (varclsServerStream.IsConnected)
                         {
-                            return varclsReader.ReadLine();
+                            // Envia o comando
+                            using (var varclsWriter = new System.IO.StreamWriter(varclsServerStream, Encoding.UTF8, 1024, true))
+                            {
+                                varclsWriter.AutoFlush = true;
+                                varclsWriter.WriteLine(pCommand);
+                            }
+
+                            // Aguarda e recebe a resposta
+                            using (var varclsReader = new System.IO.StreamReader(varclsServerStream))
+                            {
+                                return varclsReader.ReadLine();
+                            }
                         }
                     }
                 }
-            }
-            catch
-            {
-                // Ignora erros de comunicação
+                catch (System.IO.IOException) when (varTry < 2)
+                {
+                    // Mono's pipes (Unix sockets) reset a connection made while the other instance
+                    // is closing its previous one, before it reads anything: tried again.
+                    Thread.Sleep(100);
+                    continue;
+                }
+                catch
+                {
+                    // Ignora erros de comunicação
+                }
+                break;
             }
 
             return "ERROR:COMM_FAILED";
@@ -679,7 +704,7 @@ namespace Monitor.Services
                 {
                     try
                     {
-                        clsResultQuery varResult = await varDatabaseClass?.funcOpenAsync();
+                        clsReturn varResult = await varDatabaseClass?.funcOpenAsync();
 
                         if (!varResult.HasError)
                         {
@@ -697,6 +722,38 @@ namespace Monitor.Services
             }
 
             return false;
+        }
+
+        private static bool funcIsWindows()
+        {
+            return Environment.OSVersion.Platform == PlatformID.Win32NT;
+        }
+
+        /// <summary>
+        /// The lock id of the database in use, for funcHandleStartup: the copies of the program
+        /// that work on the same database share it (the local SQLite file, or a server's engine,
+        /// address, port and database name; the login is left out, so two users of one server
+        /// database meet). A hash, so no path or address shows in the names.
+        /// </summary>
+        public static string funcGetConnectionLockId()
+        {
+            clsDbaFactory varDbaFactory = new clsDbaFactory();
+            string varKey;
+            if (varDbaFactory.funcIsLocalDba())
+            {
+                varKey = "SQLLITE|" + new clsFileManager().funcGetDataBaseName().ToUpperInvariant();
+            }
+            else
+            {
+                var varBuilder = new System.Data.Common.DbConnectionStringBuilder { ConnectionString = varDbaFactory.funcGetDbaCStr() };
+                Func<string[], string> varGet = pNames => pNames.Where(r => varBuilder.ContainsKey(r)).Select(r => Convert.ToString(varBuilder[r])).FirstOrDefault() ?? string.Empty;
+                varKey = string.Join("|", varDbaFactory.funcGetDbaType(), varGet(new[] { "Server", "Host", "Data Source" }).ToUpperInvariant(), varGet(new[] { "Port" }), varDbaFactory.funcGetDbaDesc().ToUpperInvariant());
+            }
+            using (var varSha = System.Security.Cryptography.SHA256.Create())
+            {
+                byte[] varHash = varSha.ComputeHash(Encoding.UTF8.GetBytes(varKey));
+                return "ZalsariaMonitor_" + BitConverter.ToString(varHash, 0, 16).Replace("-", "");
+            }
         }
     }
 }
