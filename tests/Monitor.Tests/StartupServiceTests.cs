@@ -28,6 +28,9 @@ namespace Monitor.Tests
             Assert.Empty(new clsDataTaskAction().funcGetList());
             Assert.Contains("Abrindo o banco de dados...", varMessages);
 
+            TestDatabase.Check(varService.funcLoadCertificatesAsync(true, true).Result);
+            Assert.Contains(varMessages, r => r.EndsWith("certificado(s) digital(is) encontrado(s)."));
+
             TestDatabase.Check(varService.funcExecuteBackgroundTasks().Result);
             TestDatabase.Check(varService.funcExecuteBackgroundTasks().Result); // a second start keeps the row
             TaskAction varUpdate = new clsDataTaskAction().funcGetList().Single();
