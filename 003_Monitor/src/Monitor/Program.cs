@@ -1,3 +1,4 @@
+using Monitor.Models;
 using Monitor.Services;
 using System;
 using System.Linq;
@@ -27,7 +28,7 @@ namespace Monitor
             // The service holds the instance's lock and serves the later starts until the form closes.
             using (clsNamedPipeService varclsNamedPipeService = new clsNamedPipeService())
             {
-                if (varclsNamedPipeService.funcHandleStartup(clsNamedPipeService.funcGetLockId()).GetAwaiter().GetResult() != StartupResult.Run)
+                if (varclsNamedPipeService.funcHandleStartup(clsNamedPipeService.funcGetConnectionLockId()).GetAwaiter().GetResult() != StartupResult.Run)
                 {
                     return;
                 }
