@@ -635,5 +635,64 @@ namespace Monitor
         {
             return System.Threading.Tasks.Task.Run(() => new clsDataBatchHead().funcGetListAsync()).Result.Any(r => funcConvStrToLong(r.BthItems) > 0);
         }
+        /// <summary>
+        /// The program is locked to the invoice tabs: the vendor's billing holds an open invoice
+        /// past the overdue panel's days (clsInvoiceAlertService.funcHasLocker).
+        /// </summary>
+        public static bool HasInvoiceLocker
+        {
+            get { return srv.fiscal.io.clsInvoiceAlertService.funcHasLocker(); }
+        }
+        /// <summary>
+        /// False when the storage balance of the plan is used up (the full level of
+        /// clsFeatureService.funcIsToShowBannerStorageAsync); with no balance known, true.
+        /// </summary>
+        public static bool HasStorageSpace
+        {
+            get
+            {
+                srv.fiscal.io.clsBalanceService.BalanceModel varBalance = null;
+                try
+                {
+                    varBalance = System.Threading.Tasks.Task.Run(() => new srv.fiscal.io.clsBalanceService().funcGetBalanceAsync(srv.fiscal.io.clsBalanceService.consMetStorageOpen, false)).Result;
+                }
+                catch (Exception)
+                {
+                    // The vendor did not answer (e.g. the request timed out): no balance is known.
+                }
+                bool varHasLimit = varBalance != null && (varBalance.IsLocalDbaLimit ? varBalance.MustAlert : varBalance.TotalPlan > 0);
+                return !varHasLimit || varBalance.TotalBalc > 0;
+            }
+        }
+        /// <summary>The demonstration mode of this session, in the user's registry profile ("X"); the console keeps it in the DEMO-MODE parameter too.</summary>
+        public static void funcDefineAsDemoMode()
+        {
+            funcSetRegisterValue("IsDemoMode", "X");
+        }
+        public static void funcRemoveAsDemoMode()
+        {
+            funcSetRegisterValue("IsDemoMode", string.Empty);
+        }
+        /// <summary>The support profile that IsAdmin reads.</summary>
+        public static void funcDefineAsAdmin()
+        {
+            funcSetRegisterValue("IsAdmin", "X");
+        }
+        public static void funcRemoveAsAdmin()
+        {
+            funcSetRegisterValue("IsAdmin", string.Empty);
+        }
+        /// <summary>
+        /// The console's "compactstorage" mark in the user's registry profile ("X"). It releases
+        /// nothing: the storage release stays with the plan (IsStorageManager).
+        /// </summary>
+        public static void funcDefineCompactStorage()
+        {
+            funcSetRegisterValue("CompactStorage", "X");
+        }
+        public static void funcRemoveCompactStorage()
+        {
+            funcSetRegisterValue("CompactStorage", string.Empty);
+        }
     }
 }

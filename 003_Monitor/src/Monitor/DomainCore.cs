@@ -191,6 +191,8 @@ namespace Monitor {
         public string monitor_event_757575 { get; set; }
         public string monitor_event_858585 { get; set; }
         public string monitor_first_intent { get; set; }
+        public string monitor_onboard_date { get; set; }
+        public string monitor_aha_moment { get; set; }
 
         public List<MetricModelItem> FeatureList { get; set; }
     }

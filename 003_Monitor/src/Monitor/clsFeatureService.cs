@@ -307,6 +307,24 @@ namespace Monitor
             }
             return System.Threading.Tasks.Task.FromResult(varLevel != null);
         }
+
+        /// <summary>
+        /// True when this machine keeps its data in the local SQLite file and the catalogue holds
+        /// the multi-user database (consFeatMultiUserDatabase) locked for the plan: the banner
+        /// offers the database on a server, which several computers share.
+        /// </summary>
+        public System.Threading.Tasks.Task<bool> funcIsToShowBannerSqlLiteAsync()
+        {
+            return System.Threading.Tasks.Task.Run(() =>
+            {
+                if (!"SQLLITE".Equals(new clsDbaFactory().funcGetDbaType()))
+                {
+                    return false;
+                }
+                clsFeatStatus varclsFeatStatus = funcGet(consFeatMultiUserDatabase);
+                return varclsFeatStatus != null && varclsFeatStatus.ftStatus == enFeatStatus.ftLocked;
+            });
+        }
     }
 
     /// <summary>

@@ -438,6 +438,16 @@ namespace Monitor
 
                 try
                 {
+                    varMetricData.monitor_onboard_date = await varclsDataParam.funcGetAsync(consParOnboardDone, true, false);
+                    varMetricData.monitor_aha_moment = await varclsDataParam.funcGetAsync(consParAhaMoment, true, false);
+                }
+                catch
+                {
+                    varMetricData.monitor_onboard_date = varMetricData.monitor_aha_moment = string.Empty;
+                }
+
+                try
+                {
                     varMetricData.FeatureList = await funcGetFeatMetricListAsync();
                     // Stored only when this block succeeds; on failure the list is reset but the
                     // model never reaches the result.
@@ -698,6 +708,49 @@ namespace Monitor
             }
 
             return varAutoStartup;
+        }
+
+        private const string consParOnboardDone = "ONBOARD_DONE_DATE";
+        private const string consParAhaMoment = "AHA_MOMENT";
+
+        /// <summary>
+        /// Records once the day the onboarding was completed, which the metrics then carry
+        /// (monitor_onboard_date); true when it was recorded by this call.
+        /// </summary>
+        public async Task<bool> funcTrySetOnboardAsDoneAsync()
+        {
+            return await funcTrySetOnceAsync(consParOnboardDone, DateTime.Now.ToString("yyyy-MM-dd"));
+        }
+
+        /// <summary>
+        /// Records once the first moment the program showed its worth (e.g. "SCAN_DOCS": the first
+        /// scan that brought documents) as "moment;yyyy-MM-dd", which the metrics then carry
+        /// (monitor_aha_moment); a later moment leaves the first one as it was.
+        /// </summary>
+        public async Task<bool> funcTrySetAhaMomentAsync(string pMoment)
+        {
+            if (clsFunction.IsEmpty(pMoment))
+            {
+                return false;
+            }
+            return await funcTrySetOnceAsync(consParAhaMoment, pMoment + ";" + DateTime.Now.ToString("yyyy-MM-dd"));
+        }
+
+        /// <summary>Stores the parameter when it holds nothing yet; a failure only means false.</summary>
+        private async Task<bool> funcTrySetOnceAsync(string pCode, string pValue)
+        {
+            try
+            {
+                if (!clsFunction.IsEmpty(await varclsDataParam.funcGetAsync(pCode, true, false)))
+                {
+                    return false;
+                }
+                return await varclsDataParam.funcSetAsync(pCode, pValue);
+            }
+            catch
+            {
+                return false;
+            }
         }
     }
 }

@@ -139,7 +139,7 @@ namespace Monitor
             try
             {
 
-                var varConfig = new clsDataConfig().funcGetItemByKey();
+                var varConfig = _clsConfig ?? new clsDataConfig().funcGetItemByKey();
 
                 if (string.IsNullOrEmpty(varConfig.InstallId))
                 {
@@ -367,6 +367,37 @@ namespace Monitor
             }
 
             return varReturn;
+        }
+
+        /// <summary>The configuration whose installation funcSync asks the catalogue for; without it, this machine's row.</summary>
+        private readonly Configuration _clsConfig;
+
+        public clsSoftwareService()
+        {
+        }
+
+        public clsSoftwareService(Configuration pclsConfig)
+        {
+            _clsConfig = pclsConfig;
+        }
+
+        /// <summary>
+        /// The line the main form shows for a paid plan: "Plano assinado : " and the names of the
+        /// software's products the catalogue sent as "PAYED", e.g. "Plano assinado : Ouro".
+        /// </summary>
+        public Task<string> funcGetPayedMessageAsync(Software pSoftware)
+        {
+            return Task.Run(() =>
+            {
+                Software varSoftware = pSoftware ?? new clsDataSoftware().funcGetItemByExtId(clsFunction.funcGetSoftExtId());
+                if (varSoftware == null)
+                {
+                    return string.Empty;
+                }
+                var varPlanList = new clsDataProduct().funcGetListBySoftware(varSoftware.SoftId)
+                    .Where(r => "PAYED".Equals(r.ProdType)).Select(r => clsFunction.funcGetValue(r.ProdDesc, r.ProdExtId)).Where(r => !clsFunction.IsEmpty(r)).ToList();
+                return varPlanList.Count == 0 ? string.Empty : "Plano assinado : " + string.Join(", ", varPlanList);
+            });
         }
     }
 

@@ -145,6 +145,10 @@ namespace Monitor
                 {
                     clsRtn = new srv.fiscal.io.clsBackupService().funcRunBackupAsync(item.DocType).Result;
                 }
+                else if (item.Action.Equals(clsTaskScheduler.consActionLicenseSync))
+                {
+                    clsRtn = new clsMetricService().funcSyncAsync(false).Result;
+                }
 
 
                 #endregion

@@ -135,5 +135,38 @@ namespace Monitor
             }
             return varTaskAction;
         }
+
+        /// <summary>The licence sync (the vendor's hard sync of clsMetricService) that the task runner runs.</summary>
+        public const string consActionLicenseSync = "LICENSE-SYNC";
+
+        /// <summary>
+        /// Schedules the licence sync every day (1440 minutes), the first time at the runner's next
+        /// pass; a task already scheduled keeps its next run.
+        /// </summary>
+        public async Task<clsReturn> funcAddTaskActionToLicenseSyncAsync()
+        {
+            clsReturn varclsReturnFunc = new clsReturn();
+            try
+            {
+                clsDataTaskAction varclsDataTaskAction = new clsDataTaskAction();
+                if (varclsDataTaskAction.funcGetItemByKey(consActionLicenseSync, string.Empty, string.Empty, string.Empty) == null)
+                {
+                    varclsDataTaskAction.funcInsert(new TaskAction
+                    {
+                        Action = consActionLicenseSync,
+                        DocType = string.Empty,
+                        DocKey = string.Empty,
+                        Channel = string.Empty,
+                        NextRun = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:sszzz"),
+                        Frequency = "1440"
+                    });
+                }
+            }
+            catch (Exception ex)
+            {
+                varclsReturnFunc.AddException(ex);
+            }
+            return varclsReturnFunc;
+        }
 }
 }

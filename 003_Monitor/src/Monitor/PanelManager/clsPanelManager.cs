@@ -97,6 +97,14 @@ namespace Monitor
                     return new frmPanelInvoiceOverdue((int)varParams[0], (int)varParams[1]);
                 case enPanelName.TabCertBannerA5D5:
                     return new frmCertAlert((int)varParams[0], (int)varParams[1]);
+                case enPanelName.frmTaskStatusMsg03:
+                    return new frmTaskStatusMsg03();
+                case enPanelName.frmTaskStatusMsg05:
+                    return new frmTaskStatusMsg05((srv.fiscal.io.clsBalanceService.BalanceModel)varParams[0]);
+                case enPanelName.frmTaskStatusMsg06:
+                    return new frmTaskStatusMsg06((srv.fiscal.io.clsBalanceService.BalanceModel)varParams[0]);
+                case enPanelName.frmTaskStatusMsg07:
+                    return new frmTaskStatusMsg07();
                 default:
                     return null;
             }

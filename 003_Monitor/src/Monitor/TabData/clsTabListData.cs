@@ -101,5 +101,12 @@ namespace Monitor
         {
             lsvData.AutoResizeColumns(ColumnHeaderAutoResizeStyle.ColumnContent);
         }
+
+        /// <summary>The rows the tab lists now: the selected ones, or all of them when none is selected.</summary>
+        protected List<object> funcGetListedRows()
+        {
+            IEnumerable<ListViewItem> varItems = lsvData.SelectedItems.Count > 0 ? lsvData.SelectedItems.Cast<ListViewItem>() : lsvData.Items.Cast<ListViewItem>();
+            return varItems.Select(r => r.Tag).ToList();
+        }
     }
 }

@@ -147,7 +147,9 @@ namespace srv.fiscal.io
                 {
                     return new List<InvoiceModel>();
                 }
-                return JsonConvert.DeserializeObject<List<InvoiceModel>>(await varResponse.Content.ReadAsStringAsync()) ?? new List<InvoiceModel>();
+                List<InvoiceModel> varList = JsonConvert.DeserializeObject<List<InvoiceModel>>(await varResponse.Content.ReadAsStringAsync()) ?? new List<InvoiceModel>();
+                _HasLocker = funcIsLocker(varList);
+                return varList;
             }
             catch (HttpRequestException)
             {
@@ -209,6 +211,40 @@ namespace srv.fiscal.io
             return DateTime.TryParseExact(clsFunction.funcGetValue(pValue).Trim(), "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime varDate)
                 ? varDate
                 : clsFunction.funcGetDateTime(pValue).Date;
+        }
+
+        /// <summary>The locker: an open invoice this many days past due, after the overdue panel's days.</summary>
+        public const int consLockerDays = consOverdueEndDays + 1;
+        /// <summary>What the billing's last answer said of the locker; null until one came.</summary>
+        private static bool? _HasLocker;
+
+        /// <summary>
+        /// True while the billing's last answer held an open invoice consLockerDays or more past
+        /// due. The invoices are asked for once when no answer came yet (the banner timer and the
+        /// invoice tabs ask again); a billing that does not answer leaves the last state as it was.
+        /// </summary>
+        public static bool funcHasLocker()
+        {
+            if (_HasLocker == null)
+            {
+                try
+                {
+                    Configuration varConfig = new clsDataConfig().funcGetItemByKey();
+                    Task.Run(() => new clsInvoiceAlertService(varConfig).funcGetInvoiceListAsync(varConfig?.InstallId)).Wait();
+                }
+                catch (Exception)
+                {
+                    // No answer (e.g. the request timed out): nothing is known of the locker yet.
+                }
+                _HasLocker = _HasLocker ?? false;
+            }
+            return _HasLocker == true;
+        }
+
+        private static bool funcIsLocker(List<InvoiceModel> pInvoices)
+        {
+            return pInvoices.Any(r => consStatusOpen.Equals(r.InvStatus, StringComparison.OrdinalIgnoreCase)
+                && funcGetDate(r.InvDueDate) != DateTime.MinValue && (DateTime.Today - funcGetDate(r.InvDueDate)).Days >= consLockerDays);
         }
     }
 }
