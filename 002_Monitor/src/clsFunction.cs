@@ -882,6 +882,7 @@ namespace Monitor
                 }
             }
             return varList;
+        }
 
         /// <summary>
         /// The program is locked to the invoice tabs: the vendor's billing holds an open invoice

@@ -159,12 +159,6 @@ namespace Monitor
             var clsDataFilial_ = new clsDataFilial();
             await clsDataFilial_.funcResetBufferAsync();
 
-            var clsDataChannel_ = new clsDataChannel();
-            await clsDataChannel_.funcResetBufferAsync();
-
-            var clsDataChannelFilial_ = new clsDataChannelFilial();
-            await clsDataChannelFilial_.funcResetBufferAsync();
-
             var clsDataChannelHttpHeader_ = new clsDataChannelHttpHeader();
             await clsDataChannelHttpHeader_.funcResetBufferAsync();
 
