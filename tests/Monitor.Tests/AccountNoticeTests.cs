@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Security.Cryptography.X509Certificates;
 using System.Windows.Forms;
 using data.fiscal.io;
 using Monitor.PanelManager;
@@ -24,6 +25,46 @@ namespace Monitor.Tests
 
         private static T Find<T>(Control pForm, string pName) where T : Control => (T)pForm.Controls.Find(pName, true).FirstOrDefault()
             ?? (T)pForm.GetType().GetField(pName, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(pForm);
+
+        /// <summary>A certificate of pCnpj (as TestCompany's: CNPJ in the subject and alternative name, A1 policy) valid until pDays days from today (negative: expired), in Mono's My store, or only in the file pPfx (password 1234); gives its serial.</summary>
+        private static string MakeCertificate(string pCnpj, int pDays, string pPfx = null)
+        {
+            string varFolder = Path.Combine(Path.GetTempPath(), "acct-cert-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(varFolder);
+            File.WriteAllText(Path.Combine(varFolder, "index.txt"), "");
+            File.WriteAllText(Path.Combine(varFolder, "serial"), Guid.NewGuid().ToString("N").Substring(0, 16) + "\n");
+            File.WriteAllText(Path.Combine(varFolder, "ca.cnf"), "[ca]\ndefault_ca=c\n[c]\ndatabase=index.txt\nnew_certs_dir=.\nserial=serial\ndefault_md=sha256\npolicy=p\nunique_subject=no\nx509_extensions=ext\n[p]\ncommonName=supplied\n" +
+                "[ext]\nsubjectAltName=otherName:2.16.76.1.3.3;OCTETSTRING:" + pCnpj + "\ncertificatePolicies=2.16.76.1.2.1.1\nextendedKeyUsage=clientAuth,emailProtection,2.16.76.1.2.1.1\n" +
+                "[req]\ndistinguished_name=dn\nprompt=no\n[dn]\nCN=EMPRESA " + pDays + " DIAS:" + pCnpj + "\n");
+            string varEnd = DateTime.UtcNow.Date.AddDays(pDays).AddHours(12).ToString("yyyyMMddHHmmss") + "Z";
+            string varStart = DateTime.UtcNow.Date.AddDays(-90).ToString("yyyyMMddHHmmss") + "Z";
+            Run(varFolder, "openssl", "req -new -newkey rsa:2048 -nodes -keyout key.pem -out req.csr -config ca.cnf");
+            Run(varFolder, "openssl", "ca -selfsign -batch -config ca.cnf -keyfile key.pem -in req.csr -out cert.pem -startdate " + varStart + " -enddate " + varEnd);
+            Run(varFolder, "openssl", "pkcs12 -export -in cert.pem -inkey key.pem -out cert.pfx -passout pass:1234 -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1");
+            if (pPfx != null) File.Copy(Path.Combine(varFolder, "cert.pfx"), pPfx, true);
+            else Run(varFolder, "certmgr", "-add -c -p 1234 My cert.pfx");
+            var varPfx = new X509Certificate2(Path.Combine(varFolder, "cert.pfx"), "1234");
+            string varSerial = varPfx.SerialNumber;
+            Directory.Delete(varFolder, true);
+            if (pPfx != null) return varPfx.HasPrivateKey ? varSerial : MakeCertificate(pCnpj, pDays, pPfx);
+            // Mono's store reads some keys (about one in thirty: a parameter with a leading zero byte) without the private key, and the program skips such a certificate: another is made
+            var varStore = new X509Store(StoreName.My, StoreLocation.CurrentUser);
+            varStore.Open(OpenFlags.ReadOnly);
+            bool varHasKey = varStore.Certificates.Find(X509FindType.FindBySerialNumber, varSerial, false).Cast<X509Certificate2>().Any(r => r.HasPrivateKey);
+            varStore.Close();
+            return varHasKey ? varSerial : MakeCertificate(pCnpj, pDays, pPfx);
+        }
+
+        private static void Run(string pFolder, string pFile, string pArguments)
+        {
+            var varInfo = new ProcessStartInfo(pFile, pArguments) { WorkingDirectory = pFolder, UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
+            using (var varProcess = Process.Start(varInfo))
+            {
+                string varOutput = varProcess.StandardOutput.ReadToEnd() + varProcess.StandardError.ReadToEnd();
+                varProcess.WaitForExit();
+                if (varProcess.ExitCode != 0) throw new Exception(pFile + " " + pArguments + ": " + varOutput);
+            }
+        }
 
         private static DialogResult Answer(Form pForm, string pButtonText)
         {
@@ -95,6 +136,79 @@ namespace Monitor.Tests
                 varServer.Dispose();
                 foreach (string varSetting in VendorSettings) clsFunction.funcSetRegisterValue(varSetting, string.Empty);
             }
+        }
+
+        [Fact]
+        public void CertificateNearOrPastExpiryBringsItsNoticeWhileTheStoresAreReadAgain()
+        {
+            TestDatabase.Use("SQLLITE");
+            var varDays = new Dictionary<int, string> { { 5, "11111111000191" }, { 15, "22222222000191" }, { 30, "33333333000191" }, { -10, "44444444000191" } };
+            foreach (var varItem in varDays)
+            {
+                new clsDataFilial().funcInsert(new Filial { CNPJ = varItem.Value, Nome = "EMPRESA " + varItem.Key, Estado = "35", Certificado = MakeCertificate(varItem.Value, varItem.Key), StoreName = "My", StoreLocation = "CurrentUser" });
+            }
+            clsSingleCertificates.Instance.funcGetList(true); // the store read again, as the start does, with the new certificates
+
+            // The certificate tab and the company screen read the stores again on their own threads while the notices look up
+            bool varDone = false;
+            var varReload = System.Threading.Tasks.Task.Run(() => { for (int i = 0; i < 50 && !varDone; i++) clsSingleCertificates.Instance.funcGetList(true); });
+            try
+            {
+                var varService = new clsCertAlertService();
+                for (int varRound = 0; varRound < 3; varRound++)
+                {
+                    foreach (var varItem in varDays)
+                    {
+                        Assert.Equal(new[] { varItem.Value }, varService.funcGetCertListAsync(varItem.Key, varItem.Key).Result.Select(r => r.Key.CNPJ));
+                    }
+                    Assert.True(varService.funcIsToCertBannerAsync(-40, -1).Result);
+                    Assert.False(varService.funcIsToCertBannerAsync(0, 0).Result);
+                }
+
+                // 5, 15 and 30 days before the notice names that company; expired, the danger notice
+                UiThread.Run(() =>
+                {
+                    foreach (int varLeft in new[] { 5, 15, 30, -10 })
+                    {
+                        using (frmCertAlert varAlert = varLeft < 0 ? new frmCertDanger(-40, -1) : new frmCertAlert(varLeft, varLeft))
+                        {
+                            varAlert.Show();
+                            UiThread.Until(() => Find<Label>(varAlert, "lbCompanies").Text != "");
+                            Assert.Equal("EMPRESA " + varLeft + " (" + varDays[varLeft] + ") - válido até " + DateTime.Today.AddDays(varLeft).ToString("dd/MM/yyyy"), Find<Label>(varAlert, "lbCompanies").Text);
+                        }
+                    }
+                });
+            }
+            finally
+            {
+                varDone = true;
+                varReload.Wait();
+            }
+        }
+
+        [Fact]
+        public void CertificateFileKeptInTheDatabaseIsReadBackAndJoinsTheCertificates()
+        {
+            TestDatabase.Use("SQLLITE");
+            string varPfx = Path.GetTempFileName();
+            string varSerial = MakeCertificate("55555555000191", 200, varPfx);
+            var varContent = new CertContent { Serial = varSerial, Password = new clsSecurity().funcEncryptTextSymetric("1234"), Content = new MemoryStream(File.ReadAllBytes(varPfx)) };
+            Certificate varCertificate = srv.fiscal.io.clsSrvGeral.funcGetCertificateAsync(varContent).Result;
+            Assert.Equal(("55555555000191", ETipoCertificado.A1, false), (varCertificate.CNPJ + varCertificate.CPF, varCertificate.Tipo, varCertificate.Expirado)); // Mono prints the CNPJ's name as hex: it is read as the holder's CPF
+
+            // Kept with its holder, read back by its serial, kept once when pasted again
+            new clsDataCertContent().funcInsertAsync(varContent, varCertificate).Wait();
+            new clsDataCertContent().funcInsertAsync(varContent, varCertificate).Wait();
+            CertContent varKept = new clsDataCertContent().funcGetListAsync().Result.Single();
+            Assert.Equal(File.ReadAllBytes(varPfx), new clsDataCertContent().funcGetItemByKeyAsync(varSerial).Result.Content.ToArray());
+            Assert.Equal(("55555555000191", "1234"), (varKept.CNPJ + varKept.CPF, new clsSecurity().funcDecryptSymetric(varKept.Password)));
+            Assert.Null(new clsDataCertContent().funcGetItemByKeyAsync("00").Result);
+            File.Delete(varPfx);
+
+            // The certificates read again hold it, and the company that names it signs with it
+            List<Certificate> varList = clsSingleCertificates.Instance.funcGetListAsync(System.Threading.CancellationToken.None, null, true).Result;
+            Assert.Equal("CertContent", varList.Single(r => r.SerialNumber == varSerial).StoreName);
+            Assert.Equal(varSerial, clsSingleCertificates.Instance.funcGetItem(new Filial { CNPJ = "55555555000191", Certificado = varSerial }, false, false).SerialNumber);
         }
 
         [Fact]

@@ -125,5 +125,16 @@ namespace Monitor
                 }
             }
         }
+
+        /// <summary>
+        /// The company with a certificate to sign with (clsFunction.funcSetCertificate, off the
+        /// screen's thread): pReload reads the stores again first. The same object comes back, its
+        /// certificate saved when one of its CNPJ/CPF was chosen, unchanged when none was found
+        /// (a company that never had one keeps its Certificado empty, for the caller to skip it).
+        /// </summary>
+        public static async Task<T> funcSetCertificateAsync<T>(IWin32Window pOwner, T pFilial, bool pReload) where T : Filial
+        {
+            return (T)await Task.Run(() => clsFunction.funcSetCertificate(pOwner, pFilial, false, pReload));
+        }
     }
 }

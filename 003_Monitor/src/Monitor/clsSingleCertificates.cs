@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
+using System.Threading;
 using System.Threading.Tasks;
 // ReSharper disable PossibleMultipleEnumeration
 
@@ -10,7 +12,9 @@ namespace Monitor
 {
     /// <summary>
     /// Process-wide cache of signing certificates. The base-class fields are scratch state
-    /// overwritten for each certificate, so concurrent loads share and race on them.
+    /// overwritten for each certificate, and the cache is reloaded and read from several threads:
+    /// the members that load, add or look up hold the instance's lock (Synchronized), so a
+    /// lookup waits for a reload instead of missing a certificate that is being read again.
     /// </summary>
     public sealed class clsSingleCertificates : clsBaseAssinatura
     {
@@ -91,6 +95,7 @@ namespace Monitor
         /// load time. pExpired also filters the returned copy, so false hides expired entries even
         /// if they were cached earlier.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public List<Certificate> funcGetList(bool pReload = false, bool pExpired = true, bool pPrivateKey=false)
         {
             var list = new List<Certificate>();
@@ -119,7 +124,7 @@ namespace Monitor
         /// <summary>
         /// Listed store/location pairs are read synchronously, or every pair when the list is
         /// empty. The unlisted pairs are then read on a background task, which adds to _List
-        /// without locking.
+        /// under the instance's lock.
         /// </summary>
         private void funcLoadList(bool pExpired = true, bool pPrivateKey = false,
             List<clsStoreLocat> pStoreList = null)
@@ -239,6 +244,7 @@ namespace Monitor
         /// pPrivateKey is true, when it has neither CPF nor CNPJ, or when its serial number is
         /// already cached.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void funcAddCertificate(X509Store pX509Store, X509Certificate2 pCertificate, bool pExpired=true, bool pPrivateKey = false)
         {
             if (!pCertificate.HasPrivateKey)
@@ -337,6 +343,7 @@ namespace Monitor
         /// Looks up by serial number, then by CNPJ/CPF. Returns null when nothing is found, or when
         /// pIncludeWithoutPrivateKey is false and the cached entry's key could not be loaded.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public X509Certificate2 funcGetItem(Filial pclsFilial, bool pIncludeExpired, bool pIncludeWithoutPrivateKey = true)
         {
             // first, try with serial number
@@ -405,6 +412,7 @@ namespace Monitor
             return null;
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public Certificate funcGetCertificate(Filial pclsFilial, bool pIncludeExpired)
         {
             if (string.IsNullOrEmpty(pclsFilial.Certificado))
@@ -491,6 +499,42 @@ namespace Monitor
             }
 
             return varItem.CertificadoInfo;
+        }
+
+        /// <summary>
+        /// funcGetList off the caller's thread; with pReload the stores are read again (pStoreList
+        /// as at Initialize: the listed pairs first, the rest in the background, every pair when
+        /// null or empty), and the certificate files kept in the database (clsDataCertContent) are
+        /// added, their StoreName "CertContent".
+        /// </summary>
+        public Task<List<Certificate>> funcGetListAsync(CancellationToken pToken, List<clsStoreLocat> pStoreList, bool pReload)
+        {
+            return Task.Run(() =>
+            {
+                if (pReload)
+                {
+                    // a file whose password no longer opens it is left out
+                    var varFileList = new List<X509Certificate2>();
+                    foreach (CertContent varContent in new clsDataCertContent().funcGetListAsync().Result)
+                    {
+                        pToken.ThrowIfCancellationRequested();
+                        try
+                        {
+                            varFileList.Add(new X509Certificate2(varContent.Content.ToArray(), new clsSecurity().funcDecryptSymetric(varContent.Password, false), X509KeyStorageFlags.Exportable));
+                        }
+                        catch (CryptographicException)
+                        {
+                        }
+                    }
+                    lock (this)
+                    {
+                        _List.Clear();
+                        funcLoadList(true, false, pStoreList);
+                        varFileList.ForEach(r => funcAddCertificate(new X509Store("CertContent", StoreLocation.CurrentUser), r));
+                    }
+                }
+                return funcGetList();
+            }, pToken);
         }
 
         #endregion
