@@ -539,7 +539,7 @@ namespace Monitor
                 varclsCertContent.Serial = varX509.SerialNumber;
                 Certificate varclsCertificate = await clsSrvGeral.funcGetCertificateAsync(varclsCertContent);
                 await varclsDataContent.funcInsertAsync(varclsCertContent, varclsCertificate);
-                await (new clsSingleCertificates()).funcGetListAsync(new CancellationToken(), null, true);
+                await clsSingleCertificates.Instance.funcGetListAsync(new CancellationToken(), null, true);
                 MessageBox.Show(this, "Comando executado com sucesso", "Operação Realizada", MessageBoxButtons.OK, MessageBoxIcon.Information);
             }
             else if (varCommand.Equals("savecert"))

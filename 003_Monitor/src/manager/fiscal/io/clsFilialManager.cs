@@ -161,6 +161,8 @@ namespace manager.fiscal.io
 
                 // the combo of the collapsed panel: one item per node, in the tree's order
                 _ComboBox.ComboBox.DataSource = null;
+                // a hidden tool-strip combo has no binding context of its own under Mono, and without one it lists nothing
+                _ComboBox.ComboBox.BindingContext = _ComboBox.ComboBox.BindingContext ?? new BindingContext();
                 _ComboBox.ComboBox.ValueMember = "Value";
                 _ComboBox.ComboBox.DisplayMember = "Name";
                 _ComboBox.ComboBox.DataSource = _TreeView.Nodes.Cast<TreeNode>().Select(r => new clsObjectType { Name = r.Text, Value = funcGetValue(r) }).ToList();
