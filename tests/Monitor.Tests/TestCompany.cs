@@ -41,9 +41,8 @@ namespace Monitor.Tests
             Run(varFolder, "openssl", "req -x509 -newkey rsa:2048 -nodes -keyout key.pem -out cert.pem -days 365 -config cert.cnf");
             Run(varFolder, "openssl", "pkcs12 -export -in cert.pem -inkey key.pem -out cert.pfx -passout pass:1234 -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1");
             Run(varFolder, "certmgr", "-add -c -p 1234 My cert.pfx");
-            _Serial = new X509Certificate2(Path.Combine(varFolder, "cert.pfx"), "1234").SerialNumber;
             Directory.Delete(varFolder, true);
-            return _Serial;
+            return CertificateSerial(); // the store's copy, when Mono read its key (about one key in thirty it reads without)
         }
 
         private static void Run(string pFolder, string pFile, string pArguments)

@@ -128,13 +128,21 @@ namespace Monitor
 
         /// <summary>
         /// The company with a certificate to sign with (clsFunction.funcSetCertificate, off the
-        /// screen's thread): pReload reads the stores again first. The same object comes back, its
-        /// certificate saved when one of its CNPJ/CPF was chosen, unchanged when none was found
-        /// (a company that never had one keeps its Certificado empty, for the caller to skip it).
+        /// screen's thread): pReload reads the stores again first, whole, as the expiry notices
+        /// look up expired certificates too. The same object comes back, its certificate saved
+        /// when one of its CNPJ/CPF was chosen, unchanged when none was found (a company that
+        /// never had one keeps its Certificado empty, for the caller to skip it).
         /// </summary>
         public static async Task<T> funcSetCertificateAsync<T>(IWin32Window pOwner, T pFilial, bool pReload) where T : Filial
         {
-            return (T)await Task.Run(() => clsFunction.funcSetCertificate(pOwner, pFilial, false, pReload));
+            return (T)await Task.Run(() =>
+            {
+                if (pReload)
+                {
+                    clsSingleCertificates.Instance.funcGetList(true);
+                }
+                return clsFunction.funcSetCertificate(pOwner, pFilial, false, false);
+            });
         }
     }
 }
