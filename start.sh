@@ -26,7 +26,8 @@ k.SetValue(\"MauticUrl\", \"http://127.0.0.1:$VENDOR_PORT/api/\"); k.Close();"
 # the local database (SQLite) is made by the program's first start
 DATABASE=bin/Monitor/SLFProfile/Database/DorveMex.sqlite
 ( for i in $(seq 120); do
-    if [ -f "$DATABASE" ] && sqlite3 "$DATABASE" "UPDATE WebService SET WBSADR = 'http://127.0.0.1:$SEFAZ_PORT/' || WBSIDN" 2>/dev/null; then break; fi
+    n=$(sqlite3 "$DATABASE" "UPDATE WebService SET WBSADR = 'http://127.0.0.1:$SEFAZ_PORT/' || WBSIDN; SELECT changes();" 2>/dev/null || true)
+    if [ "${n:-0}" -gt 0 ]; then break; fi
     sleep 1
   done ) &
 

@@ -38,7 +38,7 @@ namespace Monitor.Tests
                     Assert.Equal(StartupResult.Exit, varSecondStart.Result);
                     Assert.True(varForm.Visible);
                 }
-                varForm.Dispose();
+                StartTests.Close(varForm);
             });
         }
 

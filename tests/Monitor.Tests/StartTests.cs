@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 
@@ -16,7 +17,8 @@ namespace Monitor.Tests
             TestDatabase.Use("SQLLITE");
             UiThread.Run(() =>
             {
-                using (var varForm = new frmMonitor())
+                var varForm = new frmMonitor();
+                try
                 {
                     varForm.Show();
                     Control varToolbar = varForm.Controls.Find("toolbarCompanies", true).Single();
@@ -26,7 +28,24 @@ namespace Monitor.Tests
                     var varCompanies = (TreeView)varForm.Controls.Find("trvFilial", true).Single();
                     Assert.Equal("Todas as empresas", varCompanies.Nodes[0].Text);
                 }
+                finally
+                {
+                    Close(varForm);
+                }
             });
+        }
+
+        /// <summary>
+        /// Disposes a main form made by a test with its timers (System.Timers, which the form's
+        /// disposal leaves running): the program itself ends with its process.
+        /// </summary>
+        internal static void Close(frmMonitor pForm)
+        {
+            foreach (var varField in typeof(frmMonitor).GetFields(BindingFlags.Instance | BindingFlags.NonPublic).Where(r => r.FieldType == typeof(System.Timers.Timer)))
+            {
+                ((System.Timers.Timer)varField.GetValue(pForm))?.Dispose();
+            }
+            pForm.Dispose();
         }
     }
 }

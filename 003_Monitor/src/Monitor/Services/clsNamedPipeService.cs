@@ -50,6 +50,9 @@ namespace Monitor.Services
             string varPipeName = $@"Global\{pConnectionLockId}_Pipe";
 
             _mutex = funcCreateMutex(varMutexName, out bool varIsFirstInstance);
+            // Mono's named mutexes are not shared between processes: there the first instance is the one that answers on the pipe.
+            if (varIsFirstInstance && !funcIsWindows())
+                varIsFirstInstance = funcSendCommand(varPipeName, GetUsernameCommand).Equals("ERROR:COMM_FAILED");
 
             if (varIsFirstInstance)
                 return await funcHandleFirstInstanceAsync(varPipeName);
