@@ -202,7 +202,7 @@ namespace Monitor
                 if (clsScreenGeral.funcHasFormOpenAsModal()) return;
 
                 if (!this.ContainsFocus) return;
-                if (!SystemInformation.UserInteractive) return;
+                if (!SystemInformation.UserInteractive && Type.GetType("Mono.Runtime") == null) return; // Mono reports no session as user-interactive
                 if (this.pnStartup.Visible) return;
 
                 if (clsFunction.IsEmpty(varclsConfig.FirstAccessDate)) return;

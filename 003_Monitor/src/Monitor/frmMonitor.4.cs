@@ -29,7 +29,8 @@ namespace Monitor
             // startup code never pop the locker, storage panel or onboarding dialog.
             if (!Visible) { return true; }
             if (!ContainsFocus) { return true; }
-            if (!SystemInformation.UserInteractive) { return true; }
+            // Mono reports no session as user-interactive, so there a shown, focused form is taken as one.
+            if (!SystemInformation.UserInteractive && Type.GetType("Mono.Runtime") == null) { return true; }
 
             // The invoice lock is checked before storage, so when both apply the user sees only
             // the locker tab. The non-short-circuit & still reads both operands, but the result is
