@@ -826,18 +826,36 @@ namespace Monitor
                 try
                 {
                     varProcess.Kill();
-                    if (!varProcess.WaitForExit(10000))
-                    {
-                        varResult.HasError = true;
-                    }
                 }
                 catch (Exception)
                 {
-                    // Ended meanwhile counts as ended; no rights over it does not.
-                    try { varResult.HasError |= !varProcess.HasExited; } catch { varResult.HasError = true; }
+                    // Ended meanwhile counts as ended; no rights over it does not (the wait below tells).
                 }
+                varResult.HasError |= !funcWaitForExit(varProcess.Id, 10000);
             }
             return varResult;
+        }
+
+        /// <summary>
+        /// Whether the process is gone within the time. Mono's Process.WaitForExit and HasExited
+        /// do not follow a process this one did not start, so the process is looked up again.
+        /// </summary>
+        private static bool funcWaitForExit(int pProcessId, int pMilliseconds)
+        {
+            DateTime varLimit = DateTime.Now.AddMilliseconds(pMilliseconds);
+            do
+            {
+                try
+                {
+                    if (System.Diagnostics.Process.GetProcessById(pProcessId).HasExited) { return true; }
+                }
+                catch (ArgumentException)
+                {
+                    return true;
+                }
+                System.Threading.Thread.Sleep(100);
+            } while (DateTime.Now < varLimit);
+            return false;
         }
 
         /// <summary>

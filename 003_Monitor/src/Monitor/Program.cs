@@ -24,6 +24,9 @@ namespace Monitor
             LaunchedViaStartup = pArgs.Any(r => clsFunction.IsEqual(r, "/startup", true));
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
+            // Mono's WinForms posts every await's continuation to the thread that first made its synchronisation
+            // context: this one, before the single-instance service shows its dialogs on threads of their own.
+            System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(WindowsFormsSynchronizationContext).TypeHandle);
 
             // The service holds the instance's lock and serves the later starts until the form closes.
             using (clsNamedPipeService varclsNamedPipeService = new clsNamedPipeService())

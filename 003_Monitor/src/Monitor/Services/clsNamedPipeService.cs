@@ -50,9 +50,13 @@ namespace Monitor.Services
             string varPipeName = $@"Global\{pConnectionLockId}_Pipe";
 
             _mutex = funcCreateMutex(varMutexName, out bool varIsFirstInstance);
-            // Mono's named mutexes are not shared between processes: there the first instance is the one that answers on the pipe.
-            if (varIsFirstInstance && !funcIsWindows())
-                varIsFirstInstance = funcSendCommand(varPipeName, GetUsernameCommand).Equals("ERROR:COMM_FAILED");
+            // Mono's named mutexes are not shared between processes: there the first instance is the one that answers on the pipe,
+            // and a later one gives its own mutex up, as it would not hold the shared one.
+            if (varIsFirstInstance && !funcIsWindows() && !funcSendCommand(varPipeName, GetUsernameCommand).Equals("ERROR:COMM_FAILED"))
+            {
+                varIsFirstInstance = false;
+                _mutex.ReleaseMutex();
+            }
 
             if (varIsFirstInstance)
                 return await funcHandleFirstInstanceAsync(varPipeName);
