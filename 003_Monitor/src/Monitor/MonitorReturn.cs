@@ -107,12 +107,14 @@ namespace Monitor
             }
         }
         /// <summary>
-        /// Takes the messages of another result, and its user's cancel.
+        /// Takes the messages and values (e.g. a scan's counters) of another result, and its
+        /// user's cancel.
         /// </summary>
         public void AddRange(clsReturn pclsReturn)
         {
             if (pclsReturn == null) return;
             AddRange(pclsReturn.Messages);
+            AddRange(pclsReturn.Values);
             UserCancel = UserCancel || pclsReturn.UserCancel;
         }
         public void AddRange(List<clsValue> pValueList)
