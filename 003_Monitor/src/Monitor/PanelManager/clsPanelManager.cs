@@ -99,10 +99,14 @@ namespace Monitor
                     return new frmCertAlert((int)varParams[0], (int)varParams[1]);
                 case enPanelName.frmTaskStatusMsg03:
                     return new frmTaskStatusMsg03();
+                case enPanelName.TabStorageBannerALERT:
                 case enPanelName.frmTaskStatusMsg05:
                     return new frmTaskStatusMsg05((srv.fiscal.io.clsBalanceService.BalanceModel)varParams[0]);
+                case enPanelName.Storage:
+                case enPanelName.TabStorageBannerFULL:
                 case enPanelName.frmTaskStatusMsg06:
                     return new frmTaskStatusMsg06((srv.fiscal.io.clsBalanceService.BalanceModel)varParams[0]);
+                case enPanelName.TabSqlLiteBanner:
                 case enPanelName.frmTaskStatusMsg07:
                     return new frmTaskStatusMsg07();
                 default:
