@@ -55,10 +55,20 @@ namespace Monitor
                     funcRaise("Atualizando a estrutura do banco de dados...");
                     varclsReturnFunc = await varclsDataBase.funcInitializeAsync(false);
                 }
+                // the SQL tracer the console turned on stays on at the next starts
+                if (!varclsReturnFunc.HasError && clsFunction.IsEqual(await new clsDataParameter().funcGetAsync("SQL-TRACE-ACTIVE", true), "X"))
+                {
+                    clsFunction.funcEnableSqlTracer();
+                }
             }
             catch (Exception ex)
             {
                 varclsReturnFunc.AddException(ex);
+            }
+            // a database file held by another process (SQLite's "database is locked", a file in use) gets the help topic the main form names
+            if (varclsReturnFunc.Messages.Any(r => r.TExpection is System.IO.IOException || clsFunction.Contains(r.Message, "locked", true)))
+            {
+                varclsReturnFunc.AddMessage(new clsMessage("E", "999", clsFunction.funcAlertFileInUseResume(), null, "DBA-ALREADY-IN-USE"));
             }
             funcRaise(varclsReturnFunc);
             return varclsReturnFunc;
