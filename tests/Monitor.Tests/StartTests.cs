@@ -46,9 +46,15 @@ namespace Monitor.Tests
             new clsDataParameter().funcSet("FIRST_INTENTION", "X");
             new clsDataParameter().funcSet("YOUTUBE_ONBOARDING", "X");
             using (var varSefaz = new Stubs.Sefaz.SefazServer(TestCompany.DataFolder))
+            using (var varVendor = new Stubs.VendorApi.VendorApiServer())
             {
                 varSefaz.Start();
                 TestCompany.PointServices(varSefaz.BaseUrl);
+                varVendor.Start(); // the vendor's services the start and the scan call, on loopback
+                foreach (string varSetting in new[] { "ApiAuthUrl", "ApiUrl", "ApiUrlPublic", "ApiUrlBase" })
+                {
+                    clsFunction.funcSetRegisterValue(varSetting, varVendor.BaseUrl);
+                }
                 UiThread.Run(() =>
                 {
                     var varForm = new frmMonitor();
