@@ -252,21 +252,27 @@ namespace Monitor.Tests
                     string varMetric = srv.fiscal.io.clsBalanceService.consMetDowQuerySpec;
                     Func<bool> varConfirm = () =>
                     {
-                        using (var varTimer = new System.Windows.Forms.Timer { Interval = 100 })
+                        // the user's yes, given when the question's dialog is idle (Mono's WinForms timers
+                        // can fail when a form of an earlier test is gone)
+                        EventHandler varAnswer = (s, e) =>
                         {
-                            varTimer.Tick += (s, e) =>
+                            foreach (var varDialog in System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().Where(f => f.Visible && f.Modal).ToList())
                             {
-                                foreach (var varDialog in System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().Where(f => f.Visible && f.Modal).ToList())
-                                {
-                                    varDialog.DialogResult = System.Windows.Forms.DialogResult.Yes;
-                                    varDialog.Close();
-                                }
-                            };
-                            varTimer.Start();
+                                varDialog.DialogResult = System.Windows.Forms.DialogResult.Yes;
+                                varDialog.Close();
+                            }
+                        };
+                        System.Windows.Forms.Application.Idle += varAnswer;
+                        try
+                        {
                             var varTask = new manager.fiscal.io.clsBalanceManager().funcConfirmConfigAsync(varMetric);
                             while (!varTask.IsCompleted)
                                 System.Windows.Forms.Application.DoEvents();
                             return varTask.Result;
+                        }
+                        finally
+                        {
+                            System.Windows.Forms.Application.Idle -= varAnswer;
                         }
                     };
 
