@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography.X509Certificates;
@@ -38,11 +37,11 @@ namespace Monitor.Tests
                 "[req]\ndistinguished_name=dn\nprompt=no\n[dn]\nCN=EMPRESA " + pDays + " DIAS:" + pCnpj + "\n");
             string varEnd = DateTime.UtcNow.Date.AddDays(pDays).AddHours(12).ToString("yyyyMMddHHmmss") + "Z";
             string varStart = DateTime.UtcNow.Date.AddDays(-90).ToString("yyyyMMddHHmmss") + "Z";
-            Run(varFolder, "openssl", "req -new -newkey rsa:2048 -nodes -keyout key.pem -out req.csr -config ca.cnf");
-            Run(varFolder, "openssl", "ca -selfsign -batch -config ca.cnf -keyfile key.pem -in req.csr -out cert.pem -startdate " + varStart + " -enddate " + varEnd);
-            Run(varFolder, "openssl", "pkcs12 -export -in cert.pem -inkey key.pem -out cert.pfx -passout pass:1234 -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1");
+            TestCompany.Run(varFolder, "openssl", "req -new -newkey rsa:2048 -nodes -keyout key.pem -out req.csr -config ca.cnf");
+            TestCompany.Run(varFolder, "openssl", "ca -selfsign -batch -config ca.cnf -keyfile key.pem -in req.csr -out cert.pem -startdate " + varStart + " -enddate " + varEnd);
+            TestCompany.Run(varFolder, "openssl", "pkcs12 -export -in cert.pem -inkey key.pem -out cert.pfx -passout pass:1234 -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1");
             if (pPfx != null) File.Copy(Path.Combine(varFolder, "cert.pfx"), pPfx, true);
-            else Run(varFolder, "certmgr", "-add -c -p 1234 My cert.pfx");
+            else TestCompany.Run(varFolder, "certmgr", "-add -c -p 1234 My cert.pfx");
             var varPfx = new X509Certificate2(Path.Combine(varFolder, "cert.pfx"), "1234");
             string varSerial = varPfx.SerialNumber;
             Directory.Delete(varFolder, true);
@@ -53,17 +52,6 @@ namespace Monitor.Tests
             bool varHasKey = varStore.Certificates.Find(X509FindType.FindBySerialNumber, varSerial, false).Cast<X509Certificate2>().Any(r => r.HasPrivateKey);
             varStore.Close();
             return varHasKey ? varSerial : MakeCertificate(pCnpj, pDays, pPfx);
-        }
-
-        private static void Run(string pFolder, string pFile, string pArguments)
-        {
-            var varInfo = new ProcessStartInfo(pFile, pArguments) { WorkingDirectory = pFolder, UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
-            using (var varProcess = Process.Start(varInfo))
-            {
-                string varOutput = varProcess.StandardOutput.ReadToEnd() + varProcess.StandardError.ReadToEnd();
-                varProcess.WaitForExit();
-                if (varProcess.ExitCode != 0) throw new Exception(pFile + " " + pArguments + ": " + varOutput);
-            }
         }
 
         private static DialogResult Answer(Form pForm, string pButtonText)

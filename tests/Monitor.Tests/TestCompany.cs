@@ -45,7 +45,7 @@ namespace Monitor.Tests
             return CertificateSerial(); // the store's copy, when Mono read its key (about one key in thirty it reads without)
         }
 
-        private static void Run(string pFolder, string pFile, string pArguments)
+        internal static void Run(string pFolder, string pFile, string pArguments)
         {
             var varInfo = new ProcessStartInfo(pFile, pArguments) { WorkingDirectory = pFolder, UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
             using (var varProcess = Process.Start(varInfo))

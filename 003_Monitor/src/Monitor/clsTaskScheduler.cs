@@ -148,10 +148,9 @@ namespace Monitor
             clsReturn varclsReturnFunc = new clsReturn();
             try
             {
-                clsDataTaskAction varclsDataTaskAction = new clsDataTaskAction();
-                if (varclsDataTaskAction.funcGetItemByKey(consActionLicenseSync, string.Empty, string.Empty, string.Empty) == null)
+                if (new clsDataTaskAction().funcGetItemByKey(consActionLicenseSync, string.Empty, string.Empty, string.Empty) == null)
                 {
-                    varclsDataTaskAction.funcInsert(new TaskAction
+                    funcSave(new TaskAction
                     {
                         Action = consActionLicenseSync,
                         DocType = string.Empty,
