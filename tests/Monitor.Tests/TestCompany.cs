@@ -42,6 +42,7 @@ namespace Monitor.Tests
             Run(varFolder, "openssl", "pkcs12 -export -in cert.pem -inkey key.pem -out cert.pfx -passout pass:1234 -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1");
             Run(varFolder, "certmgr", "-add -c -p 1234 My cert.pfx");
             Directory.Delete(varFolder, true);
+            clsSingleCertificates.Instance.funcGetList(true); // a cache read before the certificate was made knows it now
             return CertificateSerial(); // the store's copy, when Mono read its key (about one key in thirty it reads without)
         }
 
