@@ -8,8 +8,8 @@ namespace Monitor.Tests
 {
     /// <summary>
     /// The account and plan rules the main form leans on, through the vendor stand-in (unpaid, no
-    /// invoices unless a test bills the installation): the invoice locker, the daily licence sync
-    /// with the onboarding and first-value marks it reports, and the local database banner.
+    /// invoices unless a test bills the installation): the invoice locker, the daily licence sync,
+    /// the onboarding and first-value marks the metric sync reports, and the local database banner.
     /// </summary>
     public class AccountPlanTests
     {
@@ -69,7 +69,7 @@ namespace Monitor.Tests
         }
 
         [Fact]
-        public void LicenceSyncIsScheduledOnceADayAndReportsTheFirstOnboardingAndValueMarks()
+        public void LicenceSyncIsScheduledOnceADayAndTheMetricSyncReportsTheFirstOnboardingAndValueMarks()
         {
             try
             {
@@ -88,6 +88,7 @@ namespace Monitor.Tests
                     Assert.Equal("1440", varTask.Frequency);
 
                     new clsTaskRunner(new clsDataConfig().funcGetItemByKey(), new clsTraceService()).funcExecute();
+                    varMetric.funcSyncAsync(true).Wait();
 
                     var varItems = varServer.Posts("usability").Single()["UstItems"].ToDictionary(r => (string)r["UstParam"], r => (string)r["UstValue"]);
                     string varToday = DateTime.Now.ToString("yyyy-MM-dd");

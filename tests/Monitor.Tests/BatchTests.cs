@@ -93,6 +93,28 @@ namespace Monitor.Tests
         });
 
         [Fact]
+        public void LicencePassMakesABatchOfAStoredSummaryAndDownloadsItsXml() => UiThread.Run(() =>
+        {
+            TestDatabase.Use("SQLLITE");
+            Filial varFilial = TestCompany.Create(true);
+            // A summary-only NF-e (resNFe) of the received NF-e 01, which the SEFAZ holds whole
+            var varXml = clsXmlHandler.funcGetStr(File.ReadAllText(Path.Combine(TestCompany.DataFolder, "06-resnfe.xml")).Replace(KeySummary, KeyNFeIn));
+            new clsXmlFactory().funcGetClass(varFilial, new clsDataConfig().funcGetItemByKey(), varXml, false).funcSaveXmlObj(varXml, null, string.Empty, true);
+            Assert.Equal("", Doc(KeyNFeIn).HasXml ?? "");
+
+            var varServer = new SefazServer(TestCompany.DataFolder);
+            varServer.Start();
+            using (varServer)
+            {
+                TestCompany.PointServices(varServer.BaseUrl);
+                Wait(new clsApiManager().funcLicenseSyncDataAsync());
+                BatchHead varBatch = Assert.Single(Batches());
+                Assert.Equal(new[] { "WEB-000001", "0" }, new[] { varBatch.BthId, varBatch.BthItems });
+                Assert.Equal("X", Doc(KeyNFeIn).HasXml);
+            }
+        });
+
+        [Fact]
         public void DocumentsAreRebuiltFromTheirStoredXmlWithTheirEventsWhenAsked() => UiThread.Run(() =>
         {
             TestDatabase.Use("SQLLITE");

@@ -13,6 +13,7 @@ namespace Monitor {
         private const string consApiService = "v1/contact";
 
         //############################################################################
+        public System.Threading.Tasks.Task<clsReturn> funcSyncAsync() => System.Threading.Tasks.Task.Run(() => funcSync());
         public clsReturn funcSync() {
             // Order matters: check the stored id, then look up by email, then save.
             clsReturn varclsReturn = new clsReturn();

@@ -13,6 +13,7 @@ namespace Monitor {
         private const string consApiService = "v1/device";
 
         //############################################################################
+        public System.Threading.Tasks.Task<clsReturn> funcSyncAsync() => System.Threading.Tasks.Task.Run(() => funcSync());
         public clsReturn funcSync() {
             // Lookup order: stored DevId first, then DevSerial, then save.
             clsReturn varclsReturn = new clsReturn();

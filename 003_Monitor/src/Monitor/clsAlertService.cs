@@ -12,6 +12,7 @@ namespace Monitor
     {
         private Monitor.clsDataAlert varclsDataAlert = new Monitor.clsDataAlert();
         private const string consApiService = "v1/alert";
+        public System.Threading.Tasks.Task<clsReturn> funcSyncAsync() => System.Threading.Tasks.Task.Run(() => funcSync());
         public clsReturn funcSync()
         {
             clsReturn functionReturn = new clsReturn();

@@ -41,6 +41,19 @@ namespace Monitor
             _Handler = new HttpClientHandler();
             _Handler.Proxy = clsWebProxy.funcGetWebProxy();
         }
+        /// <summary>
+        /// The date of the API's server: the Date header of its answer to the API's base address
+        /// (whatever the answer's status); null when the answer carries none.
+        /// </summary>
+        public static async System.Threading.Tasks.Task<DateTimeOffset?> funcGetServerDateAsync()
+        {
+            using (HttpClient varClient = new HttpClient(new HttpClientHandler { Proxy = clsWebProxy.funcGetWebProxy() }))
+            using (HttpResponseMessage varResponse = await varClient.GetAsync(consApiURL))
+            {
+                return varResponse.Headers.Date;
+            }
+        }
+
         protected HttpClient funcGetHttpClient()
         {
             try

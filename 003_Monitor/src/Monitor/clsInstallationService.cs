@@ -14,6 +14,7 @@ namespace Monitor
     {
         private const string consApiService = "v1/installation";
 
+        public System.Threading.Tasks.Task<clsReturn> funcSyncAsync() => System.Threading.Tasks.Task.Run(() => funcSync());
         /// <summary>
         /// Lookup errors end the sync early with an empty, error-free result, so callers cannot
         /// tell this case from success.

@@ -237,6 +237,7 @@ namespace Monitor
 
             return functionReturn;
         }
+        public System.Threading.Tasks.Task<clsReturn> funcSyncAsync() => System.Threading.Tasks.Task.Run(() => funcSync());
         public clsReturn funcSync()
         {
             clsReturn functionReturn = new clsReturn();

@@ -12,6 +12,7 @@ namespace Monitor
 {
     public class clsMauticService : clsAbsMautic
     {
+        public System.Threading.Tasks.Task<clsReturn> funcSyncAsync(MetricModel pclsMetricData) => System.Threading.Tasks.Task.Run(() => funcSync(pclsMetricData));
         public clsReturn funcSync(MetricModel pclsMetricData)
         {
             clsReturn clsResult = new clsReturn();

@@ -28,16 +28,17 @@ namespace Monitor
         }
 
         /// <summary>
-        /// Sends the metrics to the vendor: a soft sync only to the CRM and usability; otherwise
-        /// the hard sync, which also records the device, contact, installation and licences.
+        /// Sends the metrics to the vendor through clsApiManager: a soft sync to the CRM and
+        /// usability (with the trial and the measures); otherwise the hard sync, which also records
+        /// the device, contact, installation and licences and downloads the missing XML in batches.
         /// </summary>
         public async Task<clsReturn> funcSyncAsync(bool pSoftSync)
         {
             System.Threading.Interlocked.Increment(ref _RunningSyncs);
             try
             {
-                clsFiscalApiManager varclsFiscalApiManager = new clsFiscalApiManager();
-                return pSoftSync ? await varclsFiscalApiManager.funcSoftSyncDataAsync() : await varclsFiscalApiManager.funcHardSyncDataAsync();
+                clsApiManager varclsApiManager = new clsApiManager();
+                return pSoftSync ? await varclsApiManager.funcSoftSyncDataAsync() : await varclsApiManager.funcHardSyncDataAsync();
             }
             finally
             {

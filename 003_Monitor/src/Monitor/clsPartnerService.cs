@@ -8,6 +8,7 @@ namespace Monitor
     public class clsPartnerService : clsFiscalApi
     {
         private const string consApiService = "v1/partner";
+        public System.Threading.Tasks.Task<clsReturn> funcSyncAsync() => System.Threading.Tasks.Task.Run(() => funcSync());
         public clsReturn funcSync()
         {
             clsReturn functionReturn = new clsReturn();
@@ -47,6 +48,7 @@ namespace Monitor
 
             return functionReturn;
         }
+        public System.Threading.Tasks.Task<clsReturn> funcGetAsync(string pPubKey) => System.Threading.Tasks.Task.Run(() => funcGet(pPubKey));
         public clsReturn funcGet(string pPubKey)
         {
             clsReturn functionReturn = new clsReturn();

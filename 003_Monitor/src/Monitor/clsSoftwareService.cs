@@ -132,6 +132,7 @@ namespace Monitor
         }
 
         //----------------------------------------------------------------------
+        public Task<clsReturn> funcSyncAsync() => Task.Run(() => funcSync());
         public clsReturn funcSync()
         {
             var varReturn = new clsReturn();

@@ -148,7 +148,7 @@ namespace Monitor
                 }
                 else if (item.Action.Equals(clsTaskScheduler.consActionLicenseSync))
                 {
-                    clsRtn = new clsMetricService().funcSyncAsync(false).Result;
+                    clsRtn = new clsApiManager().funcLicenseSyncDataAsync().Result;
                 }
 
 

@@ -10,6 +10,7 @@ namespace Monitor
     {
         const string consApiService = "v1/trial";
 
+        public System.Threading.Tasks.Task<clsReturn> funcSyncAsync(bool pRequestTrial = false) => System.Threading.Tasks.Task.Run(() => funcSync(pRequestTrial));
         /// <summary>
         /// Order matters: remote lookup first, then remote creation, then the local window. Only a
         /// trial found at the end is written back to the local configuration.

@@ -16,6 +16,7 @@ namespace Monitor
         const string consApiService = "v1/usability";
 
         //--------------------------------------------------------------------
+        public System.Threading.Tasks.Task<clsReturn> funcSyncAsync(MetricModel pclsMetricData) => System.Threading.Tasks.Task.Run(() => funcSync(pclsMetricData));
         public clsReturn funcSync(MetricModel pclsMetricData)
         {
             var varReturn = new clsReturn();

@@ -210,6 +210,31 @@ namespace srv.fiscal.io
         }
 
         /// <summary>
+        /// The vendor API's date (clsFiscalApi.funcGetServerDateAsync), kept for the program in the
+        /// parameter SERVER_DATE as this machine's local time. A failure is a message of the result
+        /// and keeps the date kept before.
+        /// </summary>
+        public static async Task<clsReturn> funcSyncServerDateAsync()
+        {
+            clsReturn varclsReturn = new clsReturn();
+            try
+            {
+                DateTimeOffset? varDate = await clsFiscalApi.funcGetServerDateAsync();
+                if (varDate == null)
+                {
+                    varclsReturn.AddMessage(new clsMessage("W", "9999", "A Api não informou a sua data."));
+                    return varclsReturn;
+                }
+                await new clsDataParameter().funcSetAsync("SERVER_DATE", varDate.Value.ToLocalTime().ToString("yyyy-MM-ddTHH:mm:sszzz"));
+            }
+            catch (Exception ex)
+            {
+                varclsReturn.AddException(ex);
+            }
+            return varclsReturn;
+        }
+
+        /// <summary>
         /// Whether a timed banner (e.g. "NPS-SURVEY") is to be shown now: at most once every
         /// pDays days. A yes keeps today as its last showing (parameter "BANNER-TIMER-" + id).
         /// </summary>
