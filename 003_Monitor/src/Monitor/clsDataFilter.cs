@@ -176,8 +176,9 @@ namespace Monitor
         }
 
         /// <summary>
-        /// Builds the feature tree: "RootReports" with each report feature of the catalogue (its
-        /// node named by the FeatExtId, as clsFeatureService makes it), "RootGroupBy" with the
+        /// Builds the feature tree: "RootReports" with the document list (every stored document),
+        /// each report feature and the export remittance report of the catalogue (its node named
+        /// by the FeatExtId, as clsFeatureService makes it), "RootGroupBy" with the
         /// group-by features of the catalogue and the free groupings, the chosen one marked, and
         /// "RootFilterBy" with the
         /// document filter, a node per model checked as the parameters keep it, and the audit
@@ -186,7 +187,8 @@ namespace Monitor
         public async Task<T> funcCreateAsync<T>(T pTreeView) where T : TreeView
         {
             clsFeatureService varclsFeatService = new clsFeatureService();
-            List<TreeNode> varReportList = await Task.Run(() => _ReportStatusList.Keys.Select(varclsFeatService.funcGetNode).Where(r => r != null).ToList());
+            IEnumerable<string> varReportFeatList = new[] { clsFeatureService.consShowAllDocsKey }.Concat(_ReportStatusList.Keys).Concat(new[] { clsFeatureService.consReportExpDueControl });
+            List<TreeNode> varReportList = await Task.Run(() => varReportFeatList.Select(varclsFeatService.funcGetNode).Where(r => r != null).ToList());
             string[] varGroupByFeatList = { clsFeatureService.consGroupByFilialKey, clsFeatureService.consGroupByModelKey, clsFeatureService.consGroupByNatOperKey, clsFeatureService.consGroupByCFOP, clsFeatureService.consGroupByTpDocKey };
             List<TreeNode> varGroupByList = await Task.Run(() => varGroupByFeatList.Select(varclsFeatService.funcGetNode).Where(r => r != null).ToList());
             varGroupByList.AddRange(_GroupByFreeList.Select(r => new TreeNode(r.Value) { Name = r.Key, Tag = "FREE" }));
