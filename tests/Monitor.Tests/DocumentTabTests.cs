@@ -135,6 +135,20 @@ namespace Monitor.Tests
         });
 
         [Fact]
+        public void TheFeatureTreeOpensTheListOfEveryStoredDocument() => UiThread.Run(() =>
+        {
+            Prepare();
+            new clsDataFeature().funcInsert(new Feature { FeatId = "F330", FeatExtId = clsFeatureService.consReportExpDueControl, FeatDescTecn = "Exportação indireta", FeatType = "LOCKED" });
+            // As the main form: the tree made for the toolbar's filter; a report node's name opens its tab.
+            TreeNodeCollection varReports = Wait(Filter().funcCreateAsync(new TreeView())).Nodes["RootReports"].Nodes;
+            Assert.NotNull(varReports[clsFeatureService.consReportExpDueControl]);
+            var varManager = new clsTabManager();
+            Wait(varManager.AddAsync(varReports[FeatAll].Name).ContinueWith(t => true));
+            Wait(varManager.Get(FeatAll).funcLoadDataAsync(Filter()));
+            Assert.Equal(6, varManager.Get(FeatAll).funcGetTotalDocs());
+        });
+
+        [Fact]
         public void OpenTabsComeBackSelectedAsBeforeAndAClosedTabDoesNot() => UiThread.Run(() =>
         {
             Prepare();
