@@ -182,12 +182,10 @@ namespace Monitor.Tests
             Wait(varTab.funcLoadDataAsync(Filter(KeyNFeIn)));
             Assert.Equal(1, varTab.funcGetTotalDocs());
 
-            varTab.funcSearchText("nada disso", true);
+            varTab.funcSearchText("nada disso", false);
             Assert.Equal(0, varTab.funcGetTotalDocs());
-            varTab.funcSearchText("4521 " + KeyNFeIn.Substring(0, 10), true);
-            Assert.Equal(1, varTab.funcGetTotalDocs());
             varTab.funcSearchText("4521 " + KeyNFeIn.Substring(0, 10), false);
-            Assert.Equal(0, varTab.funcGetTotalDocs());
+            Assert.Equal(1, varTab.funcGetTotalDocs());
             varTab.funcSearchText("", false);
 
             Assert.True(Wait(varTab.funcSetTagAsync("T1", false, false)));
@@ -217,6 +215,22 @@ namespace Monitor.Tests
             WithDialog(async () => { await clsMonGeral.funcDocViewerAsync(null, Wait(varTab.funcGetDocListAsync(false, false, true)), false, true); return true; },
                 f => { varXmlText = f.Controls.OfType<TabControl>().Single().TabPages[1].Controls.OfType<TextBox>().Single().Text; f.Close(); });
             Assert.Contains(KeyNFeIn, varXmlText);
+        });
+
+        [Fact]
+        public void WithTheSearchLockedTheFreePlanSearchesTheNumberOnly() => UiThread.Run(() =>
+        {
+            Prepare();
+            var varManager = new clsTabManager();
+            Wait(varManager.AddAsync(FeatAll).ContinueWith(t => true));
+            intDocTabData varTab = varManager.Get(FeatAll);
+            Wait(varTab.funcLoadDataAsync(Filter()));
+            // The main form passes the gate's answer: true while the intelligent search is locked.
+            Assert.Equal("LOCKED", Wait(new clsFeatureService().funcGetFeatTypeAsync(clsFeatureService.consSearchInteligent)));
+            varTab.funcSearchText("4521", true);
+            Assert.Equal(new[] { KeyNFeIn }, Rows(varTab).Items.Cast<ListViewItem>().Select(r => r.SubItems[11].Text));
+            varTab.funcSearchText("ALFA", true);
+            Assert.Equal(0, varTab.funcGetTotalDocs());
         });
 
         [Fact]

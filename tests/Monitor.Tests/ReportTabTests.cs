@@ -90,7 +90,7 @@ namespace Monitor.Tests
 
             varTab.funcSearchText("nada disso", false);
             UiThread.Until(() => varRows.Items.Count == 0);
-            varTab.funcSearchText("1587 BETA", true);
+            varTab.funcSearchText("1587 BETA", false);
             UiThread.Until(() => varRows.Items.Count == 1);
 
             string varCsv = Path.GetTempFileName();

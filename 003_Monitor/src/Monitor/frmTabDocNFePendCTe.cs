@@ -857,13 +857,17 @@ namespace Monitor
         /// <summary>The groups shown or the rows in one list.</summary>
         public void funcColapseExpand() => lsvTabDocNFePendCTe.ShowGroups = !lsvTabDocNFePendCTe.ShowGroups;
 
-        /// <summary>Lists again the loaded documents with a field holding the text (each of its words).</summary>
+        /// <summary>
+        /// Lists again the loaded documents holding the text: while the intelligent search is
+        /// locked (pSearchInteligent, the free plan), in the number; otherwise each of its words in
+        /// any field.
+        /// </summary>
         public async void funcSearchText(string pSearchText, bool pSearchInteligent)
         {
             if (_LastFilter == null) { return; }
             string varText = clsFunction.funcGetValue(pSearchText, "").Trim();
-            string[] varWordList = pSearchInteligent ? varText.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries) : new[] { varText };
-            await funcShowDataAsync(_LastFilter, _DocList.Where(d => varWordList.All(w => typeof(Document).GetProperties()
+            string[] varWordList = pSearchInteligent ? new[] { varText } : varText.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            await funcShowDataAsync(_LastFilter, _DocList.Where(d => varWordList.All(w => typeof(Document).GetProperties().Where(p => !pSearchInteligent || p.Name == nameof(Document.Num))
                 .Any(p => (p.GetValue(d) as string)?.IndexOf(w, StringComparison.OrdinalIgnoreCase) >= 0))).ToList());
         }
 

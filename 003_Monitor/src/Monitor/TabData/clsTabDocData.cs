@@ -171,8 +171,9 @@ namespace Monitor
         }
 
         /// <summary>
-        /// Lists only the documents whose row holds the text: as typed, or, with the intelligent
-        /// search, every word of it in any order. An empty text lists them all again.
+        /// Lists only the documents whose row holds the text: while the intelligent search is
+        /// locked (pSearchInteligent, the free plan), the text as typed in the number only;
+        /// otherwise every word of it in any order. An empty text lists them all again.
         /// </summary>
         public void funcSearchText(string pSearchText, bool pSearchInteligent)
         {
@@ -182,10 +183,10 @@ namespace Monitor
                 funcShowList(_DocList);
                 return;
             }
-            string[] varWordList = pSearchInteligent ? varText.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries) : new[] { varText };
+            string[] varWordList = pSearchInteligent ? new[] { varText } : varText.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
             funcShowList(_DocList.Where(d =>
             {
-                string varRow = string.Join(" ", funcFillItem(new ListViewItem(), d).SubItems.Cast<ListViewItem.ListViewSubItem>().Select(r => r.Text));
+                string varRow = pSearchInteligent ? clsFunction.funcGetValue(d.Num, "") : string.Join(" ", funcFillItem(new ListViewItem(), d).SubItems.Cast<ListViewItem.ListViewSubItem>().Select(r => r.Text));
                 return varWordList.All(w => varRow.IndexOf(w, StringComparison.OrdinalIgnoreCase) >= 0);
             }).ToList());
         }
