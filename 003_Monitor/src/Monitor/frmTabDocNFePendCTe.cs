@@ -336,11 +336,11 @@ namespace Monitor
             var varDocList = await new clsDataDoc().funcGetListByFullSqlAsync(varSqlStr, varLimit, _SqlTabData.Parameters);
             (_IsLoaded, _LastFilter, _DocList) = (true, pclsDataFilter, varDocList);
 
-            //#Inicia os dados do Tab Principal com os valores que possuem o filtro aplicado.
-            setTabDataValuesBasedOnFilter();
-
             //##Processa a exibição do agrupamento
             varclsReturn = await funcShowDataAsync(pclsDataFilter, varDocList);
+
+            //#Inicia os dados do Tab Principal com os valores que possuem o filtro aplicado.
+            setTabDataValuesBasedOnFilter();
 
             return varclsReturn;
         }
