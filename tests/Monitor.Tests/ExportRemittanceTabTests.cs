@@ -129,6 +129,32 @@ namespace Monitor.Tests
         });
 
         [Fact]
+        public void TheStatusesComeFromTheItemsOfTheImportedRemittances() => UiThread.Run(() =>
+        {
+            TestDatabase.Use("SQLLITE");
+            Filial varFilial = TestCompany.Create(false);
+            new clsDataFeature().funcInsert(new Feature { FeatId = Feat, FeatExtId = Feat, FeatDescTecn = "Exportação indireta", FeatType = "FREE" });
+            new clsDataParameter().funcSet("BeginDate", DateTime.Today.AddDays(-300).ToString("dd/MM/yyyy"));
+            new clsDataParameter().funcSet("EndDate", DateTime.Today.ToString("dd/MM/yyyy"));
+            // 02-nfe-emitida.xml as remittances the company issued (one item of 50 at 98,00): in time, past the deadline, endorsed whole.
+            string varText = File.ReadAllText(Path.Combine(TestCompany.DataFolder, "02-nfe-emitida.xml")).Replace("<CFOP>6102</CFOP>", "<CFOP>6501</CFOP>");
+            int[] varDays = { 30, 200, 11 };
+            string Key(int pIndex) => "3526121234567800019555001000001587173051846" + pIndex;
+            for (int i = 0; i < varDays.Length; i++)
+            {
+                var varXml = new System.Xml.XmlDocument();
+                varXml.LoadXml(varText.Replace("35261212345678000195550010000015871730518465", Key(i)).Replace("2026-12-01T10:20", DateTime.Today.AddDays(-varDays[i]).ToString("yyyy-MM-dd") + "T10:20"));
+                new clsXmlFactory().funcGetClass(varFilial, new clsDataConfig().funcGetItemByKey(), varXml, false).funcSaveXmlObj(varXml, null, string.Empty);
+            }
+            new clsDataEvent790700().funcInsert(new Event790700 { Chave = Key(2), tpEvento = "790700", nSeqEvento = "1", nDue = DueNum, nItem = "1", nItemDue = "1", qItem = "50", dtAverbacao = DateTime.Today.ToString("yyyy-MM-dd") });
+
+            frmTabExpIndRem varTab = Open();
+            Assert.Equal(new[] { "WARNING", "ERROR", "SUCCESS" }, Enumerable.Range(0, 3).Select(i => Rows(varTab).Single(r => r.Chave == Key(i)).Status));
+            clsOlvIndRem varItem = Rows(varTab).Single(r => r.Chave == Key(0)).Children.Single();
+            Assert.Equal(new decimal?[] { 50, 0, 50 }, new[] { varItem.QtRem, varItem.QtAverb, varItem.QtDif02 });
+        });
+
+        [Fact]
         public void TheTreeGoesToACsvFileAndARowOpensItsDocument() => UiThread.Run(() =>
         {
             Prepare("FREE", true);

@@ -84,6 +84,7 @@ namespace Monitor
                 {
                     new clsDataDoc().funcUpdate(clsDataDocument);
                 }
+                funcSaveDocItemList(pXmlObject, clsDataDocument.Chave);
                 // The status is saved after the insert or update, so it always refers to a row
                 // that exists.
                 funcSaveDocStatus(clsDataDocument);
@@ -337,6 +338,36 @@ namespace Monitor
                 new clsDataDocHeadText().funcInsert(clsDocText);
             }
             return clsDocument;
+        }
+        /// <summary>
+        /// Keeps each item (det/prod) of the NF-e in DocItem with what the export remittance
+        /// report reads: product, NCM, CFOP, and the taxable unit, quantities and unit prices.
+        /// </summary>
+        private void funcSaveDocItemList(XmlDocument pXmlDocument, string pChave)
+        {
+            data.fiscal.io.clsDataDocItem varclsDataDocItem = new data.fiscal.io.clsDataDocItem();
+            foreach (XmlElement varDet in pXmlDocument.GetElementsByTagName("det"))
+            {
+                XmlElement varProd = varDet["prod"];
+                if (varProd == null)
+                {
+                    continue;
+                }
+                varclsDataDocItem.funcInsert(new data.fiscal.io.DocItem
+                {
+                    Chave = pChave,
+                    nItem = varDet.GetAttribute("nItem"),
+                    cProd = varProd["cProd"]?.InnerText,
+                    xProd = varProd["xProd"]?.InnerText,
+                    NCM = varProd["NCM"]?.InnerText,
+                    CFOP = varProd["CFOP"]?.InnerText,
+                    qCom = _clsHelper.funcGetValor(varProd["qCom"]?.InnerText),
+                    vUnCom = _clsHelper.funcGetValor(varProd["vUnCom"]?.InnerText),
+                    uTrib = varProd["uTrib"]?.InnerText,
+                    qTrib = _clsHelper.funcGetValor(varProd["qTrib"]?.InnerText),
+                    vUnTrib = _clsHelper.funcGetValor(varProd["vUnTrib"]?.InnerText)
+                });
+            }
         }
         /// <summary>
         /// Every header node matching pTagHeader is reparsed on its own. A node that fails to load,

@@ -91,5 +91,11 @@ namespace data.fiscal.io
             return (await funcGetByFilter<DocItem>("Chave in @pKeyList", "", 0, 0, new { pKeyList }))
                 .OrderBy(r => r.Chave).ThenBy(r => clsFunction.funcConvStrToInt(r.nItem)).ToList();
         }
+
+        /// <summary>Adds the item; one already kept for the key and number stays as it is.</summary>
+        public int funcInsert(DocItem pObject)
+        {
+            return funcInsertByObject(typeof(DocItem), pObject);
+        }
     }
 }
