@@ -339,9 +339,6 @@ namespace Monitor
             //##Processa a exibição do agrupamento
             varclsReturn = await funcShowDataAsync(pclsDataFilter, varDocList);
 
-            //#Inicia os dados do Tab Principal com os valores que possuem o filtro aplicado.
-            setTabDataValuesBasedOnFilter();
-
             return varclsReturn;
         }
 
@@ -567,6 +564,9 @@ namespace Monitor
             tlpProgress.Maximum = 0;
             tlpProgress.Value = 0;
             Application.DoEvents();
+
+            //#Inicia os dados do Tab Principal com os valores que possuem o filtro aplicado.
+            setTabDataValuesBasedOnFilter();
 
             return varclsReturn;
         }
