@@ -135,6 +135,20 @@ namespace Monitor.Tests
         });
 
         [Fact]
+        public void TheFeatureTreeOpensTheListOfEveryStoredDocument() => UiThread.Run(() =>
+        {
+            Prepare();
+            new clsDataFeature().funcInsert(new Feature { FeatId = "F330", FeatExtId = clsFeatureService.consReportExpDueControl, FeatDescTecn = "Exportação indireta", FeatType = "LOCKED" });
+            // As the main form: the tree made for the toolbar's filter; a report node's name opens its tab.
+            TreeNodeCollection varReports = Wait(Filter().funcCreateAsync(new TreeView())).Nodes["RootReports"].Nodes;
+            Assert.NotNull(varReports[clsFeatureService.consReportExpDueControl]);
+            var varManager = new clsTabManager();
+            Wait(varManager.AddAsync(varReports[FeatAll].Name).ContinueWith(t => true));
+            Wait(varManager.Get(FeatAll).funcLoadDataAsync(Filter()));
+            Assert.Equal(6, varManager.Get(FeatAll).funcGetTotalDocs());
+        });
+
+        [Fact]
         public void OpenTabsComeBackSelectedAsBeforeAndAClosedTabDoesNot() => UiThread.Run(() =>
         {
             Prepare();
@@ -168,12 +182,10 @@ namespace Monitor.Tests
             Wait(varTab.funcLoadDataAsync(Filter(KeyNFeIn)));
             Assert.Equal(1, varTab.funcGetTotalDocs());
 
-            varTab.funcSearchText("nada disso", true);
+            varTab.funcSearchText("nada disso", false);
             Assert.Equal(0, varTab.funcGetTotalDocs());
-            varTab.funcSearchText("4521 " + KeyNFeIn.Substring(0, 10), true);
-            Assert.Equal(1, varTab.funcGetTotalDocs());
             varTab.funcSearchText("4521 " + KeyNFeIn.Substring(0, 10), false);
-            Assert.Equal(0, varTab.funcGetTotalDocs());
+            Assert.Equal(1, varTab.funcGetTotalDocs());
             varTab.funcSearchText("", false);
 
             Assert.True(Wait(varTab.funcSetTagAsync("T1", false, false)));
@@ -203,6 +215,22 @@ namespace Monitor.Tests
             WithDialog(async () => { await clsMonGeral.funcDocViewerAsync(null, Wait(varTab.funcGetDocListAsync(false, false, true)), false, true); return true; },
                 f => { varXmlText = f.Controls.OfType<TabControl>().Single().TabPages[1].Controls.OfType<TextBox>().Single().Text; f.Close(); });
             Assert.Contains(KeyNFeIn, varXmlText);
+        });
+
+        [Fact]
+        public void WithTheSearchLockedTheFreePlanSearchesTheNumberOnly() => UiThread.Run(() =>
+        {
+            Prepare();
+            var varManager = new clsTabManager();
+            Wait(varManager.AddAsync(FeatAll).ContinueWith(t => true));
+            intDocTabData varTab = varManager.Get(FeatAll);
+            Wait(varTab.funcLoadDataAsync(Filter()));
+            // The main form passes the gate's answer: true while the intelligent search is locked.
+            Assert.Equal("LOCKED", Wait(new clsFeatureService().funcGetFeatTypeAsync(clsFeatureService.consSearchInteligent)));
+            varTab.funcSearchText("4521", true);
+            Assert.Equal(new[] { KeyNFeIn }, Rows(varTab).Items.Cast<ListViewItem>().Select(r => r.SubItems[11].Text));
+            varTab.funcSearchText("ALFA", true);
+            Assert.Equal(0, varTab.funcGetTotalDocs());
         });
 
         [Fact]
