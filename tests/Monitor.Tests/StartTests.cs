@@ -35,6 +35,30 @@ namespace Monitor.Tests
             });
         }
 
+        [Fact]
+        public void TrayIconClickWithMonosEventShowsTheWindow()
+        {
+            TestDatabase.Use("SQLLITE");
+            UiThread.Run(() =>
+            {
+                var varForm = new frmMonitor();
+                try
+                {
+                    varForm.Show();
+                    Control varToolbar = varForm.Controls.Find("toolbarCompanies", true).Single();
+                    UiThread.Until(() => varToolbar.Enabled);
+                    varForm.Hide();
+                    // Mono's NotifyIcon raises Click with a plain EventArgs
+                    typeof(frmMonitor).GetMethod("notifyScan_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(varForm, new object[] { null, System.EventArgs.Empty });
+                    Assert.True(varForm.Visible);
+                }
+                finally
+                {
+                    Close(varForm);
+                }
+            });
+        }
+
         /// <summary>
         /// Disposes a main form made by a test with its timers (System.Timers, which the form's
         /// disposal leaves running): the program itself ends with its process.

@@ -188,9 +188,10 @@ namespace Monitor {
     }
 
     private void notifyScan_Click(object sender, EventArgs e) {
-      // The cast holds because NotifyIcon.Click passes MouseEventArgs. Right-click is left for the
+      // On Windows NotifyIcon.Click passes MouseEventArgs; Mono passes a plain EventArgs for either
+      // button, after it has opened the context menu on a right-click. Right-click is left for the
       // context menu.
-      if (((MouseEventArgs)e).Button.Equals(MouseButtons.Left)) {
+      if (e is MouseEventArgs varMouse ? varMouse.Button.Equals(MouseButtons.Left) : !contextMenuScan.Visible) {
         funcShowScreen();
       }
     }
