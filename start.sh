@@ -1,8 +1,10 @@
 #!/usr/bin/env bash
 # Starts Monitor.exe on this machine with the stand-ins of stubs/, so that it reaches no outside
 # host: builds the program and the stand-ins, starts the vendor's stand-in (VENDOR_PORT, 8090)
-# with the plans and features of stubs/VendorApiServer/catalogue.json, and the SEFAZ stand-in
-# (SEFAZ_PORT, 8085, serving the XML files of SEFAZ_FOLDER), points the program's settings at
+# with the plans and features of stubs/VendorApiServer/catalogue.json, keeping what it records in
+# bin/Monitor/VendorApiRecords.json beside the profile (so that a later start finds the same
+# installation), and the SEFAZ stand-in (SEFAZ_PORT, 8085, serving the XML files of
+# SEFAZ_FOLDER), points the program's settings at
 # them, and points the database's SEFAZ addresses at the SEFAZ stand-in once the program has made
 # its database. The program runs in Brazilian Portuguese (LANG pt_BR, as its money and dates
 # expect). Arguments go to the program (e.g. /startup).
@@ -17,7 +19,7 @@ dotnet build -v q -nologo Monitor.csproj -o bin/Monitor
 dotnet build -v q -nologo stubs/VendorApiServer/VendorApiServer.csproj
 dotnet build -v q -nologo stubs/SefazServer/SefazServer.csproj
 
-mono stubs/VendorApiServer/bin/Debug/net48/VendorApiServer.exe "$VENDOR_PORT" stubs/VendorApiServer/catalogue.json < /dev/null & VENDOR=$!
+mono stubs/VendorApiServer/bin/Debug/net48/VendorApiServer.exe "$VENDOR_PORT" stubs/VendorApiServer/catalogue.json bin/Monitor/VendorApiRecords.json < /dev/null & VENDOR=$!
 mono stubs/SefazServer/bin/Debug/net48/SefazServer.exe "$SEFAZ_FOLDER" "$SEFAZ_PORT" < /dev/null & SEFAZ=$!
 trap 'kill $VENDOR $SEFAZ 2>/dev/null' EXIT
 

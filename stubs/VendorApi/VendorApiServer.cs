@@ -212,6 +212,8 @@ namespace Stubs.VendorApi
                     ContentType = varRequest.ContentType ?? string.Empty
                 };
                 Answer varAnswer = Dispatch(varCall, varRequest.Headers["Authorization"]);
+                if (varCall.Method != "GET")
+                    SaveRecords();
                 pContext.Response.StatusCode = varAnswer.Status;
                 pContext.Response.ContentType = varAnswer.ContentType;
                 foreach (KeyValuePair<string, string> varHeader in varAnswer.Headers)
@@ -546,7 +548,8 @@ namespace Stubs.VendorApi
         /// <summary>
         /// The installation's program as the installation may use it: free products and features
         /// stay "FREE"; a paid one is "PAYED" only when the installation has paid for it (a feature
-        /// through a paid product linked to it) and "LOCKED" otherwise. No trial: SoftTrial is "0".
+        /// through a paid product linked to it) and "LOCKED" otherwise. SoftTrial is the catalogue's
+        /// trial period in days ("0", none, when it gives none); asking for the trial is refused.
         /// </summary>
         private Answer Software(Call pCall)
         {
@@ -592,7 +595,7 @@ namespace Stubs.VendorApi
                     ["SoftId"] = varSoftware.SoftId,
                     ["SoftDesc"] = varSoftware.SoftDesc,
                     ["SoftExtId"] = varSoftware.SoftExtId,
-                    ["SoftTrial"] = "0",
+                    ["SoftTrial"] = varSoftware.SoftTrial ?? "0",
                     ["DataSync"] = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture),
                     ["Products"] = varProducts,
                     ["Features"] = varFeatures,

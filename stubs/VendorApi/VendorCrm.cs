@@ -102,6 +102,30 @@ namespace Stubs.VendorApi
             }
         }
 
+        /// <summary>What the CRM holds, for the server's records file (VendorApiServer.KeepRecords).</summary>
+        internal JObject Records()
+        {
+            lock (_Sync)
+                return new JObject { ["NextId"] = _NextId, ["TagIds"] = JObject.FromObject(_TagIds), ["Contacts"] = JArray.FromObject(_Contacts) };
+        }
+
+        /// <summary>Takes back what Records() gave.</summary>
+        internal void Restore(JObject pRecords)
+        {
+            lock (_Sync)
+            {
+                _NextId = (int)pRecords["NextId"];
+                foreach (JProperty varTag in ((JObject)pRecords["TagIds"]).Properties())
+                    _TagIds[varTag.Name] = (int)varTag.Value;
+                foreach (JObject varHeld in pRecords["Contacts"].OfType<JObject>())
+                {
+                    Contact varContact = varHeld.ToObject<Contact>();
+                    varContact.Fields.Merge(varHeld["Fields"]);
+                    _Contacts.Add(varContact);
+                }
+            }
+        }
+
         private static bool Matches(Contact pContact, string pSearch)
         {
             if (pSearch.Length == 0)

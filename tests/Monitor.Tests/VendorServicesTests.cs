@@ -293,6 +293,29 @@ namespace Monitor.Tests
         }
 
         [Fact]
+        public void VendorRestartedOnItsRecordsFileKnowsTheInstallation()
+        {
+            TestDatabase.Use("SQLLITE");
+            new clsDataConfig().funcInsert(new Configuration { ID = clsFingerPrint.Value(), UserEmail = "fiscal@empresa.test" });
+            string varRecords = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "vendor-records-" + Guid.NewGuid().ToString("N") + ".json");
+            using (VendorApiServer varServer = StartVendor())
+            {
+                varServer.KeepRecords(varRecords);
+                Assert.False(new clsInstallationService().funcSync().HasError);
+            }
+            using (VendorApiServer varServer = StartVendor())
+            {
+                varServer.KeepRecords(varRecords);
+                Assert.NotNull(new srv.fiscal.io.clsBalanceService().funcGetBalanceAsync(srv.fiscal.io.clsBalanceService.consMetStorageOpen).Result);
+            }
+            System.IO.File.Delete(varRecords);
+            foreach (string varSetting in new[] { "ApiAuthUrl", "ApiUrl", "ApiUrlPublic", "ApiUrlBase" })
+            {
+                clsFunction.funcSetRegisterValue(varSetting, string.Empty);
+            }
+        }
+
+        [Fact]
         public void StorageBannerRisesWithThePlansUseAndTheKeptBalanceWaitsForARequest()
         {
             TestDatabase.Use("SQLLITE");
