@@ -164,7 +164,9 @@ namespace Monitor
                 {
                     btnSignature.Visible = true;
                 }
-                clsBalanceService.BalanceModel varclsBalance = await varclsBalanceService.funcGetBalanceAsync(clsBalanceService.consMetDowQuerySpec);
+                // With no answer from the vendor (no installation recorded yet) the figures are an
+                // empty model's, as for the storage below.
+                clsBalanceService.BalanceModel varclsBalance = await varclsBalanceService.funcGetBalanceAsync(clsBalanceService.consMetDowQuerySpec) ?? new clsBalanceService.BalanceModel();
                 lkbBalance.Text = "Créditos especiais : ";
                 if (!clsFunction.IsEmpty(varclsBalance.MeaUnit))
                 {

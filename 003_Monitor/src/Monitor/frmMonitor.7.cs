@@ -301,7 +301,9 @@ namespace Monitor
                     funcShowNotifyDocScanStatus(varclsReturnFunc);
                 }
 
-                // The stored time is ISO 8601 local time with its UTC offset.
+                // The stored time is ISO 8601 local time with its UTC offset. The configuration is
+                // read again: the metric sync above may have written the contact and installation ids.
+                varclsConfig = await varclsDataConfig.funcGetItemByKeyAsync("");
                 varclsConfig.LastDocScan = System.DateTime.Now.ToString("yyyy-MM-ddTHH:mm:sszzz");
                 await varclsDataConfig.funcUpdateAsync(varclsConfig);
 
