@@ -13,6 +13,8 @@ namespace Stubs.VendorApi
         public string SoftDesc { get; set; }
         /// <summary>The id the installation record names (the program's is "MON-DFE").</summary>
         public string SoftExtId { get; set; }
+        /// <summary>The trial period the program offers, in days ("0" or none: no trial). The trial itself is always refused.</summary>
+        public string SoftTrial { get; set; }
         public List<CatalogueProduct> Products { get; set; } = new List<CatalogueProduct>();
         public List<CatalogueFeature> Features { get; set; } = new List<CatalogueFeature>();
         public List<CatalogueLink> FeatureProduct { get; set; } = new List<CatalogueLink>();
