@@ -125,6 +125,22 @@ namespace Monitor.Tests
         }
 
         [Fact]
+        public void ProposesNoCertificateWithTheCnpjEmpty()
+        {
+            UiThread.Run(() =>
+            {
+                TestDatabase.Use("SQLLITE");
+                TestCompany.CertificateSerial();
+                var varForm = new frmFilial(null);
+                varForm.Show();
+                UiThread.Until(() => Find<bool>(varForm, "varLoaded"));
+                typeof(frmFilial).GetMethod("txCNPJ_Leave", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(varForm, new object[] { null, EventArgs.Empty });
+                Assert.Equal(0, Find<ComboBox>(varForm, "cbCertificado").SelectedIndex);
+                varForm.Close();
+            });
+        }
+
+        [Fact]
         public void RefusesAWrongCheckDigitAMissingNameAndACompanyAlreadyRecorded()
         {
             UiThread.Run(() =>

@@ -101,12 +101,12 @@ namespace manager.fiscal.io
             return new string(clsFunction.funcGetValue(pValue).Where(char.IsDigit).ToArray());
         }
 
-        /// <summary>With no certificate chosen, the one of the stores with the CNPJ/CPF typed that lasts longest.</summary>
+        /// <summary>With no certificate chosen and a CNPJ/CPF typed, the one of the stores with that CNPJ/CPF that lasts longest.</summary>
         private void txCNPJ_Leave(object sender, EventArgs e)
         {
-            if (cbCertificado.SelectedIndex > 0)
-                return;
             string varDoc = funcGetDigits(txCNPJ.Text);
+            if (cbCertificado.SelectedIndex > 0 || varDoc.Length == 0)
+                return;
             Certificate varCert = cbCertificado.Items.Cast<clsObjectType>().Select(r => r.Object as Certificate)
                 .Where(r => r != null && !r.Expirado && (r.CNPJ == varDoc || r.CPF == varDoc))
                 .OrderByDescending(r => r.CertificadoInfo.NotAfter).FirstOrDefault();
