@@ -182,7 +182,7 @@ namespace Monitor.Tests
             string varSerial = MakeCertificate("55555555000191", 200, varPfx);
             var varContent = new CertContent { Serial = varSerial, Password = new clsSecurity().funcEncryptTextSymetric("1234"), Content = new MemoryStream(File.ReadAllBytes(varPfx)) };
             Certificate varCertificate = srv.fiscal.io.clsSrvGeral.funcGetCertificateAsync(varContent).Result;
-            Assert.Equal(("55555555000191", ETipoCertificado.A1, false), (varCertificate.CNPJ + varCertificate.CPF, varCertificate.Tipo, varCertificate.Expirado)); // Mono prints the CNPJ's name as hex: it is read as the holder's CPF
+            Assert.Equal(("55555555000191", ETipoCertificado.A1, false), (varCertificate.CNPJ, varCertificate.Tipo, varCertificate.Expirado));
 
             // Kept with its holder, read back by its serial, kept once when pasted again
             new clsDataCertContent().funcInsertAsync(varContent, varCertificate).Wait();

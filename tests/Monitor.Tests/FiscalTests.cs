@@ -244,11 +244,12 @@ namespace Monitor.Tests
             Import(varFilial, "01-nfe-recebida.xml");
             using (StartSefaz())
             {
-                // The company's CNPJ has no certificate under it in the stores (the test one names it as its holder's CPF)
-                clsReturn varReturn = new clsDocScanFactory().funcGetClass("55", varFilial).funcExecuteAsync().Result;
+                // A company whose CNPJ has no certificate under it in the stores
+                var varNoCertificate = new Filial { CNPJ = "11222333000181", Nome = "SEM CERTIFICADO", Estado = "35" };
+                clsReturn varReturn = new clsDocScanFactory().funcGetClass("55", varNoCertificate).funcExecuteAsync().Result;
                 Assert.Contains(varReturn.Messages, r => r.Type == "E" && r.Message.Contains("Certificado"));
-                Event varEvent = new clsEventTemplate().Get(varFilial, Doc(KeyNFeIn), clsEventTemplate.enEvent.CienciaOperacao);
-                Assert.True(new clsDocEventFactory().funcGetClass("55", varFilial, varEvent).funcExecuteAsync().Result.HasError);
+                Event varEvent = new clsEventTemplate().Get(varNoCertificate, Doc(KeyNFeIn), clsEventTemplate.enEvent.CienciaOperacao);
+                Assert.True(new clsDocEventFactory().funcGetClass("55", varNoCertificate, varEvent).funcExecuteAsync().Result.HasError);
 
                 varFilial.Certificado = TestCompany.CertificateSerial();
                 var varServices = new clsDataWebService();
@@ -264,7 +265,7 @@ namespace Monitor.Tests
             TestCompany.CertificateSerial();
             List<Certificate> varList = clsSingleCertificates.Instance.funcGetList(true);
             Certificate varCertificate = varList.Single(r => r.SerialNumber == TestCompany.CertificateSerial());
-            Assert.Equal(TestCompany.Cnpj, varCertificate.CPF);
+            Assert.Equal((TestCompany.Cnpj, ""), (varCertificate.CNPJ, varCertificate.CPF));
             Assert.Equal(ETipoCertificado.A1, varCertificate.Tipo);
             Assert.False(varCertificate.Expirado);
         }

@@ -315,10 +315,18 @@ namespace Monitor
 
             string alt = xAl.Format(false);
             // A CNPJ marker in the alternative name decides the holder is a company; otherwise the
-            // CPF is taken from the subject.
+            // CPF is taken from the subject. Mono prints the marker as "Unknown (160)=" and the
+            // other name's bytes in hex (its OID 2.16.76.1.3.3 as 0605604C010303): there the CNPJ
+            // is the subject's, where the CPF would be.
             if (!string.IsNullOrEmpty(alt) && alt.Contains("2.16.76.1.3.3"))
             { //RFC822 Name   
                 funcGetCNPJ(pCert);
+            }
+            else if (!string.IsNullOrEmpty(alt) && alt.Contains("Unknown (160)=0605604C010303"))
+            {
+                ECNPJ = funcGetCPF(pCert);
+                ECPF = string.Empty;
+                TipoPessoa = ETipoPessoa.PessoaJuridica;
             }
             else
             {
