@@ -42,7 +42,7 @@ namespace Stubs.VendorApi
             {
                 if (System.IO.File.Exists(pFile))
                 {
-                    Records varHeld = JsonConvert.DeserializeObject<Records>(System.IO.File.ReadAllText(pFile));
+                    Records varHeld = JsonConvert.DeserializeObject<Records>(System.IO.File.ReadAllText(pFile), new JsonSerializerSettings { DateParseHandling = DateParseHandling.None });
                     _Installations.AddRange(varHeld.Installations);
                     _Contacts.AddRange(varHeld.Contacts);
                     _Devices.AddRange(varHeld.Devices);
