@@ -69,6 +69,7 @@ namespace Monitor
         private void tabContent_MouseClick(object sender, MouseEventArgs e)
         {
             TabControl tab = (TabControl)sender;
+            if (tab.SelectedIndex < 0) return; // no tab open: no close icon to hit
 
             Point loc = e.Location;
             int width = 0;
