@@ -46,12 +46,12 @@ namespace Monitor.Tests
         public void FailedTaskIsTriedAgainUntilItsLimitThenClosed()
         {
             TestDatabase.Use("SQLLITE");
-            TestCompany.Create(false);
+            // A company whose CNPJ has no certificate in the stores: the NSU query fails each time
+            new clsDataFilial().funcInsert(new Filial { CNPJ = "11222333000181", Nome = "SEM CERTIFICADO", Estado = "35" });
             var varData = new clsDataTaskAction();
-            // Without a certificate the NSU query fails each time
             varData.funcInsert(new TaskAction
             {
-                Action = "CONSULTA-NSU-FALTANTE", DocType = "NFe", DocKey = "2", Filial = TestCompany.Cnpj,
+                Action = "CONSULTA-NSU-FALTANTE", DocType = "NFe", DocKey = "2", Filial = "11222333000181",
                 NextRun = DateTime.Now.AddMinutes(-1).ToString("yyyy-MM-ddTHH:mm:sszzz"), Times = "2", NextAction = "FINISH",
             });
 
