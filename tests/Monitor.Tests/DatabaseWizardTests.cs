@@ -36,6 +36,10 @@ namespace Monitor.Tests
                 DbaPassword = new clsSecurity().funcEncryptTextSymetric(TestDatabase.Password),
                 DbaName = TestDatabase.Name
             });
+            string driverFile = Path.Combine(Path.GetTempPath(), "cnh-migracao.pdf");
+            File.WriteAllText(driverFile, "%PDF");
+            new clsDataDocBinary().funcPut(driverFile); // a stored file of no company folder
+            new data.fiscal.io.clsDataExtSyst().funcSaveAsync(new data.fiscal.io.ExtSyst { Name = "ERP Fiscal" }).Wait();
             var companyFolder = new clsFileManager().funcGetFolderPath(Cnpj, true);
             File.WriteAllText(clsFunction.funcFixFilePath(companyFolder + "\\35200111222333000181550010000000011000000001-procNFe.xml"), "<nfeProc/>");
 
@@ -54,6 +58,8 @@ namespace Monitor.Tests
             Assert.Equal("Comércio Ltda", new clsDataFilial().funcGetItemByKey(Cnpj).Nome);
             Assert.Equal(2, new clsDataDoc().funcGetTotalAsync().Result);
             Assert.True(new clsDataDocBinary().funcIsExist("35200111222333000181550010000000011000000001-procNFe.xml"));
+            Assert.True(new clsDataDocBinary().funcIsExist(driverFile));
+            Assert.Equal("ERP Fiscal", new data.fiscal.io.clsDataExtSyst().funcGetListAsync().Result.Single().Name);
             new clsDataDoc().funcInsert(new Document { Filial = Cnpj, Chave = "35200111222333000181550010000000031000000003", Model = "55" });
 
             Migrate("SQLLITE");

@@ -72,6 +72,13 @@ namespace Monitor {
         public string Reason { get; set; }
     }
 
+    /// <summary>A stored file (DocBinary): its lower-cased file name and its content.</summary>
+    public class DocBinary {
+        [Key]
+        public string DocName { get; set; }
+        public byte[] Content { get; set; }
+    }
+
     /// <summary>
     /// The pair is the whole key, so each DocKey and RefKey pair can be linked only once.
     /// </summary>

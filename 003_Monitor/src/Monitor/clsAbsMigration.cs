@@ -1,5 +1,6 @@
 using System;
 using System.Data.Common;
+using System.Linq;
 
 namespace Monitor
 {
@@ -48,8 +49,10 @@ namespace Monitor
             string _sql = String.Empty;
             clsDataConfig obj = new clsDataConfig();
 
-            // Servers may give the table names in lower case.
-            Type destTypes = Type.GetType("Monitor." + pObjName, false, true);
+            // Servers may give the table names in lower case; the classes of the gatehouse, Comex
+            // and external system tables live in the data.* namespaces.
+            Type destTypes = Type.GetType("Monitor." + pObjName, false, true)
+                ?? typeof(clsAbsMigration).Assembly.GetTypes().FirstOrDefault(r => r.Name.Equals(pObjName, StringComparison.OrdinalIgnoreCase) && (r.Namespace ?? "").StartsWith("data."));
             if (destTypes == null) return string.Empty;
 
             _sql = obj.funcGetInsertSql(destTypes);

@@ -44,9 +44,9 @@ namespace Monitor {
                 }
 
                 string varSqlInsert = funcGetInsertSql(pTableName, varDbaType);
-                // No insert statement for this table and destination type means the table is
-                // skipped with an empty result.
+                // A table without its class can't be carried: an error of the result.
                 if (string.IsNullOrEmpty(varSqlInsert)) {
+                    varclsReturnFunc.AddMessage(new clsMessage("E", "9999", "Tabela " + pTableName + " sem classe de dados: não migrada."));
                     return varclsReturnFunc;
                 }
 
