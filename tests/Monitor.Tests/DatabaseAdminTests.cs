@@ -92,6 +92,7 @@ namespace Monitor.Tests
             Field<TextBox>(varForm, "txtUsers").Text = Environment.UserName + Environment.NewLine + "maria";
             CheckedListBox varObjects = Field<CheckedListBox>(varForm, "clbObjects");
             varObjects.SetItemChecked(varObjects.Items.IndexOf("DFE-EXPORT-EXCEL"), true);
+            varObjects.SetItemChecked(varObjects.Items.IndexOf("TAG-MANAGER"), true); // a right the main form checks
             Field<Button>(varForm, "btSave").PerformClick(); // the user would lose the profiles' manager
             UiThread.Until(() => Field<Label>(varForm, "lbStatus").Text.Contains("perderia"));
             varObjects.SetItemChecked(varObjects.Items.IndexOf(frmAuthManager.consAuthManager), true);
@@ -101,6 +102,7 @@ namespace Monitor.Tests
             AuthProfile varGestores = Wait(new clsDataAuthProfile().funcGetListAsync()).Single();
             Assert.Equal(new[] { Environment.UserName, "maria" }, clsDataAuthProfile.funcGetUserList(varGestores));
             Assert.True(Wait(clsScreenGeral.funcHasAccessAsync("DFE-EXPORT-EXCEL", "EXECUTE", false)));
+            Assert.True(Wait(clsScreenGeral.funcHasAccessAsync("TAG-MANAGER")));
             Assert.False(Wait(clsScreenGeral.funcHasAccessAsync("SERVER-MANAGER", false)));
             Assert.False(Wait(new clsDataAuthProfile().funcHasAccessAsync("joao", "DFE-EXPORT-EXCEL", "EXECUTE")));
 

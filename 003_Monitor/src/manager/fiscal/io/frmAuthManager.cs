@@ -22,8 +22,10 @@ namespace manager.fiscal.io
         /// <summary>The rights the program checks (clsScreenGeral.funcHasAccessAsync).</summary>
         public static readonly string[] AuthObjects =
         {
-            "ACCESS-REPORT", "AUDIT-MANAGER", consAuthManager, "CONFIG-MANAGER", "DFE-EXPORT-EXCEL", "DFE-EXPORT-MASS",
-            "DFE-PRINTER-MASS", "DOCNOTE-ASSIGN", "DOWN-MANAGER", "FILIAL-MANAGER", "SERVER-MANAGER", "TAG-ASSIGN", "TAG-SET-ITEM"
+            "ACCESS-REPORT", "AUDIT-MANAGER", consAuthManager, "BACKUP-MANAGER", "CHANNEL-MANAGER", "CONFIG-MANAGER", "DFE-EXPORT-EXCEL",
+            "DFE-EXPORT-MASS", "DFE-IMPORT-MASS", "DFE-PRINTER-MASS", "DOCNOTE-ASSIGN", "DOWN-MANAGER", "DRIVER-MANAGER", "EMAIL-EXECUTE",
+            "EXTSYS-MANAGER", "FILIAL-MANAGER", "PROCESS-MANAGER", "PROCESS-STEP-MANAGER", "SERVER-MANAGER", "STATFISC-RESET",
+            "STORAGE-MANAGER", "TAG-ASSIGN", "TAG-MANAGER", "TAG-SET-ITEM", "TASK-MANAGER", "TRUCK-MANAGER", "WORKFLOW-MANAGER"
         };
 
         private readonly clsDataAuthProfile _clsDataAuthProfile = new clsDataAuthProfile();
