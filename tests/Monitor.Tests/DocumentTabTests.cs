@@ -206,6 +206,22 @@ namespace Monitor.Tests
         });
 
         [Fact]
+        public void ResetDocumentRemovesTheBookkeepingMarkWhenThePlanHoldsTheFiscalConnection() => UiThread.Run(() =>
+        {
+            Prepare();
+            new clsDataFeature().funcInsert(new Feature { FeatId = clsFeatureService.consFeatFiscalConnect, FeatExtId = clsFeatureService.consFeatFiscalConnect, FeatDescTecn = "Escrituração", FeatType = "PAYED" });
+            new clsDataDocStatus().funcInsert(new DocStatus { Filial = TestCompany.Cnpj, Chave = KeyNFeIn, Status = clsAbsAnalizer.consDOC_FISCAL_BOOKED });
+            var varManager = new clsTabManager();
+            Wait(varManager.AddAsync(FeatAll).ContinueWith(t => true));
+            var varTab = (clsTabDocData)varManager.Get(FeatAll);
+            Wait(varTab.funcLoadDataAsync(Filter(KeyNFeIn)));
+
+            Assert.Contains(Rows(varTab).ContextMenuStrip.Items.Cast<ToolStripItem>(), r => r.Text == "Reiniciar documento");
+            Assert.True(WithDialog(() => varTab.funcResetFiscalAsync(false, false), f => f.DialogResult = DialogResult.Yes));
+            Assert.Null(new clsDataDocStatus().funcGetItemByKey(TestCompany.Cnpj, KeyNFeIn, clsAbsAnalizer.consDOC_FISCAL_BOOKED));
+        });
+
+        [Fact]
         public void ALockedFeatureShowsFourDocumentsAndAnOfferThatUnlocksNothing() => UiThread.Run(() =>
         {
             Prepare("LOCKED");

@@ -35,6 +35,7 @@ namespace Monitor
         private clsDataParameter _clsDataParam = new clsDataParameter();
         private clsFeatureService _clsFeatService = new clsFeatureService();
         private bool _HasNFSeFeatEnabled;
+        private bool _HasZalsariaConnect;
         private string _FeatExtId = string.Empty;
         private string _consMarketScreenUser = string.Empty;
 
@@ -95,6 +96,7 @@ namespace Monitor
             // Verifica se a empresa possui ativado o Recurso de NFS-e Nacional.
             var varSalesDataNFSe = await clsScreenGeral.funcHasNFSeNacionalFeatureAsync();
             _HasNFSeFeatEnabled = varSalesDataNFSe;
+            _HasZalsariaConnect = await clsScreenGeral.funcMustShowRegFieldsAsync();
 
             // Not awaited, so tag colours and menu items may still be loading while the rest of
             // Load runs.
@@ -191,7 +193,7 @@ namespace Monitor
                 null,
                 tsbTagCode_Click,
                 tsbDocNote_Click,
-                null,
+                _HasZalsariaConnect ? tsbDocReset_Click : (EventHandler)null,
                 tsbRemoveDocNote_Click);
         }
 
@@ -243,6 +245,22 @@ namespace Monitor
             await funcRefreshListAsync(varDocList, varObjList);
 
             return true;
+        }
+
+        private async void tsbDocReset_Click(object sender, EventArgs e)
+        {
+            var varObjList = funcGetObjList(true, true);
+            var varDocList = await funcGetDocListAsync(varObjList, true);
+            if (varDocList == null) { return; }
+            if (varDocList.Count <= 0) { return; }
+            foreach (string varFilId in clsDataDoc.funcGetFilialList(varDocList))
+            {
+                if (!await clsScreenGeral.funcHasAccessAsync("STATFISC-RESET", "RESET", varFilId, true)) { return; }
+            }
+            string varQuestion = "Tem certeza que deseja reiniciar o status de lançamento fiscal dos documentos selecionados?";
+            if (MessageBox.Show(this, varQuestion, "Pergunta", MessageBoxButtons.YesNo, MessageBoxIcon.Question).Equals(DialogResult.No)) { return; }
+            await _clsDataDoc.funcResetFiscalAsync(varDocList, false);
+            await funcRefreshListAsync(varDocList, varObjList);
         }
 
         private async void tsbRemoveDocNote_Click(object sender, EventArgs e)

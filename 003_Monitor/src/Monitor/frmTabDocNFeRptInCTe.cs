@@ -106,6 +106,7 @@ namespace Monitor
 
             var varbHasNFSeFeatEnabled = await clsScreenGeral.funcHasNFSeNacionalFeatureAsync();
             _HasNFSeFeatEnabled = varbHasNFSeFeatEnabled;
+            _HasZalsariaConnect = await clsScreenGeral.funcMustShowRegFieldsAsync();
 
             await funcLoadTagsAsync();
 

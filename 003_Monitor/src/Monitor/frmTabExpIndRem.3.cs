@@ -22,7 +22,7 @@ namespace Monitor
         /// </summary>
         public async Task<bool> funcLoadTagsAsync()
         {
-            return await clsMonGeral.funcLoadTagsAsync(_HasColors, _TagHsList, contextMenuDocs, tsmCopyDocKey_Click, null, tsbTagCode_Click, tsbDocNote_Click, null, tsbRemoveDocNote_Click);
+            return await clsMonGeral.funcLoadTagsAsync(_HasColors, _TagHsList, contextMenuDocs, tsmCopyDocKey_Click, null, tsbTagCode_Click, tsbDocNote_Click, _HasZalsariaConnect ? tsbDocReset_Click : (EventHandler)null, tsbRemoveDocNote_Click);
         }
 
         private async void tsbDocReset_Click(object sender, EventArgs e)

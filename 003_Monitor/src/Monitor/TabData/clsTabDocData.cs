@@ -36,6 +36,7 @@ namespace Monitor
         private clsDataFilter _clsDataFilter;
         private bool _IsLoaded;
         private bool _IsLocked;
+        private bool _HasZalsariaConnect;
         private bool _Collapsed;
 
         public event EventTabManagerHandler EventTabManager;
@@ -93,6 +94,7 @@ namespace Monitor
                 int varLimit = _IsLocked ? consLockedRows : clsFunction.funcConvStrToInt(_clsDataFilter.PageSize);
                 _DocList = await _clsDataDoc.funcGetListByFilterAsync(_clsDataFilter, clsDataFilter.funcGetStatusList(_Feature.FeatExtId), varLimit);
                 pnMarket.Visible = _IsLocked;
+                _HasZalsariaConnect = await clsScreenGeral.funcMustShowRegFieldsAsync();
                 await funcLoadTagsAsync();
                 funcShowList(_DocList);
                 _IsLoaded = true;
@@ -273,9 +275,26 @@ namespace Monitor
             return true;
         }
 
+        /// <summary>"Reiniciar documento": the chosen documents lose their DOC_FISCAL_BOOKED status once the user confirms.</summary>
+        public async Task<bool> funcResetFiscalAsync(bool pFocused, bool pChecked)
+        {
+            List<ListViewItem> varItemList = funcGetObjList(pFocused, pChecked);
+            List<Document> varDocList = await funcGetDocListAsync(pFocused, pChecked, true);
+            if (varItemList.Count == 0 || varDocList.Count == 0) { return false; }
+            foreach (string varFilId in clsDataDoc.funcGetFilialList(varDocList))
+            {
+                if (!await clsScreenGeral.funcHasAccessAsync("STATFISC-RESET", "RESET", varFilId, true)) { return false; }
+            }
+            string varQuestion = "Tem certeza que deseja reiniciar o status de lançamento fiscal dos documentos selecionados?";
+            if (MessageBox.Show(_TabPage.FindForm(), varQuestion, "Pergunta", MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes) { return false; }
+            await _clsDataDoc.funcResetFiscalAsync(varDocList, false);
+            await funcRefreshListAsync(varItemList);
+            return true;
+        }
+
         public async Task<bool> funcLoadTagsAsync()
         {
-            return await clsMonGeral.funcLoadTagsAsync(_HasColors, _TagHsList, contextMenuDocs, tsmCopyDocKey_Click, null, tsbTagCode_Click, tsbDocNote_Click, null, tsbRemoveDocNote_Click);
+            return await clsMonGeral.funcLoadTagsAsync(_HasColors, _TagHsList, contextMenuDocs, tsmCopyDocKey_Click, null, tsbTagCode_Click, tsbDocNote_Click, _HasZalsariaConnect ? tsbDocReset_Click : (EventHandler)null, tsbRemoveDocNote_Click);
         }
 
         public async Task<clsReturn> funcExportToExcelAsync(Action<decimal> onProgressChange)
@@ -309,6 +328,11 @@ namespace Monitor
         private async void tsbRemoveDocNote_Click(object sender, EventArgs e)
         {
             await funcRemoveDocNoteAsync(true, true);
+        }
+
+        private async void tsbDocReset_Click(object sender, EventArgs e)
+        {
+            await funcResetFiscalAsync(true, true);
         }
 
         private async void tsmCopyDocKey_Click(object sender, EventArgs e)
