@@ -54,7 +54,10 @@ namespace Monitor
                         foreach (Event varclsEvent in varEventList)
                         {
                             string varEvtKey = varclsEvent.Chave + "-" + varclsEvent.tpEvento + "-" + varclsEvent.nSeqEvento;
-                            varclsReturn.AddRange(await Task.Run(() => funcReloadXml(varclsXmlFactory.funcGetEventClass(varclsFilial, varclsConfig, varModel, true), varclsFilial, varclsConfig, varEvtKey)));
+                            intXmlObject varclsEvtClass = varclsXmlFactory.funcGetEventClass(varclsFilial, varclsConfig, varModel, true);
+                            // An event without XML of its own (the download mark 959595) is not read again.
+                            if (varclsEvtClass != null && !await Task.Run(() => varclsEvtClass.funcXmlExist(varEvtKey))) { continue; }
+                            varclsReturn.AddRange(await Task.Run(() => funcReloadXml(varclsEvtClass, varclsFilial, varclsConfig, varEvtKey)));
                         }
                     }
                     varDone++;
