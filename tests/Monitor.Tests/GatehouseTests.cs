@@ -55,6 +55,7 @@ namespace Monitor.Tests
             Wait(new clsDataTruck().funcInsertAsync(new Truck { Placa = Plate, Modelo = "VW 24.280", Transportadora = "GAMA TRANSPORTES" }));
             new clsDataParameter().funcSet("BeginDate", DateTime.Today.ToString("dd/MM/yyyy"));
             new clsDataParameter().funcSet("EndDate", DateTime.Today.ToString("dd/MM/yyyy"));
+            new clsDataFeature().funcInsert(new Feature { FeatId = clsFeatureService.consFeatPortaria, FeatExtId = clsFeatureService.consFeatPortaria, FeatDescTecn = "Portaria", FeatType = "PAYED" });
         }
 
         /// <summary>Shows the registration dialog, waits for its lists and registers what the fields hold.</summary>
@@ -139,6 +140,18 @@ namespace Monitor.Tests
             Assert.False(Wait(clsScreenGeral.funcExportDocTreeToExcelAsync<frmTabPortaria.clsOlvPortaria>(Control<TreeListView>((Form)varTab, "lsvData"), 1, varCsv)).HasError);
             Assert.Contains("Recebimento", File.ReadAllText(varCsv));
             varWindow.Close();
+        });
+
+        [Fact]
+        public void ATabKeptFromAPaidTimeIsLockedWhenTheGatehouseIsLocked() => UiThread.Run(() =>
+        {
+            Prepare();
+            new clsDataFeature().funcUpdate(new Feature { FeatId = clsFeatureService.consFeatPortaria, FeatExtId = clsFeatureService.consFeatPortaria, FeatDescTecn = "Portaria", FeatType = "LOCKED" });
+            new clsDataParameter().funcSet("TabManagerList", "TabPortaria");
+            intDocTabData varTab = Wait(new clsTabManager().ListAsync()).Single();
+            Wait(varTab.funcLoadDataAsync(new clsDataFilter { BeginDate = DateTime.Today.ToString("dd/MM/yyyy"), EndDate = DateTime.Today.ToString("dd/MM/yyyy") }));
+            Assert.True(varTab.IsLocked());
+            Assert.False(Control<ToolStrip>((Form)varTab, "toolStrip1").Enabled); // "Novo Registro"
         });
 
         [Fact]

@@ -153,7 +153,7 @@ namespace Monitor
 
         private async void lsvData_ButtonClick(object sender, CellClickEventArgs e)
         {
-            if (e.Model.GetType() != typeof(clsOlvPortaria)) return;
+            if (_IsLocked || e.Model.GetType() != typeof(clsOlvPortaria)) return;
 
             clsOlvPortaria? varclsObject = (clsOlvPortaria)e.Model;
 
@@ -289,6 +289,9 @@ namespace Monitor
             try
             {
                 _clsDataFilter = pclsDataFilter;
+                // As the other tabs: a tab of a locked feature (kept from a paid time) registers nothing.
+                _IsLocked = clsFunction.Contains(await new clsFeatureService().funcGetFeatTypeAsync(_FeatExtId), "LOCK");
+                toolStrip1.Enabled = !_IsLocked;
 
                 List<SubProcStep> varSubProcStepList = await _clsDataSubProcStep.funcGetListByDateAsync(clsFunction.funcParDate(pclsDataFilter.BeginDate), clsFunction.funcParDate(pclsDataFilter.EndDate));
                 

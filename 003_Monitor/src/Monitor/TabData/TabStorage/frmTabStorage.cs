@@ -60,6 +60,11 @@ namespace Monitor.TabData.TabStorage
         }
         private async void frmTabStorage_Shown(object sender, EventArgs e)
         {
+            await funcLoadPlanAsync();
+        }
+        /// <summary>The plan's check of the release, when the tab is shown and at each load.</summary>
+        private async System.Threading.Tasks.Task funcLoadPlanAsync()
+        {
             await new clsDbaFactory().funcGetClassAsync();
             bool varIsFiscalServer = false;
             bool varHasFiscalServer = await _clsDataWorkProcService.funcHasFiscalServerAsync();
@@ -172,6 +177,7 @@ namespace Monitor.TabData.TabStorage
                 await System.Threading.Tasks.Task.Delay(TimeSpan.FromSeconds(1));
             }
             _clsDataFilter = pclsDataFilter;
+            await funcLoadPlanAsync();
             // A null balance becomes an empty model, so the labels and bar below always have an
             // object to read.
             varclsBalance = await _clsBalanceService.funcGetBalanceAsync(clsBalanceService.consMetStorageOpen, true);
