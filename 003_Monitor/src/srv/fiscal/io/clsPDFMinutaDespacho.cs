@@ -25,6 +25,12 @@ namespace srv.fiscal.io
                 return varclsReturn;
             }
 
+            // The driver, process and company as their rows name them (the ids when a row is gone).
+            Driver varDriver = await new clsDataDriver().funcGetItemByKeyAsync(pSubProc?.stepDriver);
+            Processes varProcess = await new clsDataProcesses().funcGetItemByKeyAsync(pSubProc?.procID);
+            string varFilialId = pSubProc?.Filial ?? pDocList[0].Filial;
+            Filial varFilial = await Task.Run(() => new clsDataFilial().funcGetItemByKey(varFilialId));
+
             FastReport.Report varReport = await Task.Run(() =>
             {
                 var varTable = new DataTable("Documentos");
@@ -42,10 +48,10 @@ namespace srv.fiscal.io
 
                 var varNewReport = new FastReport.Report();
                 varNewReport.ReportInfo.Name = "MINUTA DE DESPACHO";
-                varNewReport.SetParameterValue("Processo", pSubProc?.procID);
+                varNewReport.SetParameterValue("Processo", varProcess?.ProcName ?? pSubProc?.procID);
                 varNewReport.SetParameterValue("Subprocesso", pSubProc?.SubProcID);
-                varNewReport.SetParameterValue("Empresa", pSubProc?.Filial ?? pDocList[0].Filial);
-                varNewReport.SetParameterValue("Motorista", pSubProc?.stepDriver);
+                varNewReport.SetParameterValue("Empresa", varFilial?.Nome ?? varFilialId);
+                varNewReport.SetParameterValue("Motorista", varDriver == null ? pSubProc?.stepDriver : varDriver.Nome + " - " + varDriver.CPF);
                 varNewReport.SetParameterValue("Veículo", pSubProc?.stepTruck);
                 varNewReport.SetParameterValue("Transportadora", varCarrier);
                 varNewReport.SetParameterValue("Documento principal", pDocMain == null ? string.Empty : pDocMain.Num + " - " + pDocMain.Chave);
