@@ -15,10 +15,10 @@ namespace Monitor.Tests
     public class ChannelScreenTests
     {
         /// <summary>A control of the form, also one on a tab page the form has taken off screen.</summary>
-        private static T Find<T>(Form pForm, string pName) where T : Control =>
+        internal static T Find<T>(Form pForm, string pName) where T : Control =>
             (T)(pForm.GetType().GetField(pName, BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(pForm) ?? pForm.Controls.Find(pName, true)[0]);
 
-        private static bool Loaded(frmChannelItem pForm) =>
+        internal static bool Loaded(frmChannelItem pForm) =>
             (bool)typeof(frmChannelItem).GetField("varLoaded", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(pForm) && Find<ListView>(pForm, "lstCompanies").Items.Count > 0;
 
         /// <summary>Clicks a button that opens a modal frmChannelItem, and works that dialog once it has loaded.</summary>

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Windows.Forms;
 using System.Xml;
 using Xunit;
 
@@ -72,31 +73,40 @@ namespace Monitor.Tests
         }
 
         [Fact]
-        public void InboundChannelIsScheduledAndRunsEveryFrequency()
+        public void ReceiverSavedOnTheChannelScreenIsScheduledAndImportsEveryFrequency()
         {
-            TestDatabase.Use("SQLLITE");
-            TestCompany.Create(false);
             string varIn = Path.Combine(Path.GetTempPath(), "monitor-inbound-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(varIn);
             File.Copy(Path.Combine(TestCompany.DataFolder, "01-nfe-recebida.xml"), Path.Combine(varIn, "nfe.xml"));
-            new clsDataChannel().funcInsert(new Channel
+            File.Copy(Path.Combine(TestCompany.DataFolder, "04-cte.xml"), Path.Combine(varIn, "cte.xml"));
+            UiThread.Run(() =>
             {
-                ID = "IN", Description = "Entrada", Proposal = "RECEIV", TypeInt = "FOLDER", Folder_FolderIn = varIn, Folder_ActionIn = "DELE", Frequency = "5",
-                NFeDoc = "X", DocIn = "X", DocOut = "X", ForAllCompanies = "X",
+                TestDatabase.Use("SQLLITE");
+                TestCompany.Create(false);
+                using (var varItem = new frmChannelItem())
+                {
+                    varItem.Show();
+                    UiThread.Until(() => ChannelScreenTests.Loaded(varItem));
+                    ChannelScreenTests.Find<TextBox>(varItem, "txFolder_FolderIn").Text = varIn;
+                    foreach (string varCheck in new[] { "ckNFeDocTom", "ckCTeDocTom", "ckDocIn" })
+                        ChannelScreenTests.Find<CheckBox>(varItem, varCheck).Checked = true;
+                    ChannelScreenTests.Find<Button>(varItem, "btSalvar").PerformClick();
+                }
             });
 
-            new clsChannelManager().funcSyncInbound();
+            string varChannel = new clsDataChannel().funcGetReceivList().Single().ID;
             var varData = new clsDataTaskAction();
-            TaskAction varTask = varData.funcGetItemActionDocTypeChannel("INTEGRAÇÃO", "PASTA-ENTRADA", "IN");
+            TaskAction varTask = varData.funcGetItemActionDocTypeChannel("INTEGRAÇÃO", "PASTA-ENTRADA", varChannel);
             varTask.NextRun = DateTime.Now.AddMinutes(-1).ToString("yyyy-MM-ddTHH:mm:sszzz");
             varData.funcUpdate(varTask);
 
             Run();
 
             Assert.Equal("X", new clsDataDoc().funcGetItemByKey(TestCompany.Cnpj, KeyNFeIn).HasXml);
+            Assert.Equal("X", new clsDataDoc().funcGetItemByKey(TestCompany.Cnpj, "35261134567890000130570010000102331604172831").HasXml);
             Assert.Empty(Directory.GetFiles(varIn));
             // A recurring task stays open for its next run, Frequency minutes later
-            varTask = varData.funcGetItemActionDocTypeChannel("INTEGRAÇÃO", "PASTA-ENTRADA", "IN");
+            varTask = varData.funcGetItemActionDocTypeChannel("INTEGRAÇÃO", "PASTA-ENTRADA", varChannel);
             Assert.True(string.IsNullOrEmpty(varTask.Finished));
             Assert.True(clsFunction.funcGetDateTime(varTask.NextRun) > DateTime.Now.AddMinutes(4));
             Directory.Delete(varIn, true);

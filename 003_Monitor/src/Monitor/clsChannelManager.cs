@@ -64,7 +64,7 @@ namespace Monitor
             }
             if ((varclsTaskAction != null) & pTypeActive)
             {
-                varclsTaskAction.DocKey = pclsChannel.Description;
+                varclsTaskAction.DocKey = clsFunction.funcGetValue(pclsChannel.Description);
                 varclsTaskAction.Frequency = pclsChannel.Frequency;
                 varclsDataTaskAction.funcUpdate(varclsTaskAction);
                 return;
@@ -85,7 +85,7 @@ namespace Monitor
                 {
                     Action = "INTEGRAÇÃO",
                     DocType = pDocType,
-                    DocKey = pclsChannel.Description,
+                    DocKey = clsFunction.funcGetValue(pclsChannel.Description),
                     Channel = pclsChannel.ID,
                     NextRun = DateTime.Now.AddMinutes(2).ToString("yyyy-MM-ddTHH:mm:sszzz"),
                     Frequency = pclsChannel.Frequency,

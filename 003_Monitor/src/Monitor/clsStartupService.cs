@@ -109,7 +109,8 @@ namespace Monitor
         /// <summary>
         /// Schedules the program's own recurring work as TaskAction rows, which the system task
         /// timer runs (clsTaskManager): the update check of clsTaskRunner (SOFTWARE-UPDATE, every
-        /// 30 minutes: installer, software and alert syncs). A row that exists is kept.
+        /// 30 minutes: installer, software and alert syncs) and the receivers' tasks
+        /// (clsChannelManager). A row that exists is kept.
         /// </summary>
         public async Task<clsReturn> funcExecuteBackgroundTasks()
         {
@@ -118,6 +119,7 @@ namespace Monitor
             {
                 funcRaise("Agendando as tarefas do sistema...");
                 await Task.Run(() => new clsTaskRunner(null, null).funAddTasksToCheckForUpdate());
+                await Task.Run(() => new clsChannelManager().funcSyncInbound());
             }
             catch (Exception ex)
             {

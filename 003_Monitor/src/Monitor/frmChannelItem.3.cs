@@ -292,7 +292,8 @@ namespace Monitor
         }
 
         /// <summary>
-        /// Saves the channel (a new one gets its ID here) and the companies checked in the list.
+        /// Saves the channel (a new one gets its ID here) and the companies checked in the list,
+        /// then the receivers' tasks.
         /// </summary>
         private void btSalvar_Click(object sender, EventArgs e)
         {
@@ -325,6 +326,7 @@ namespace Monitor
                 {
                     varclsDataChannelFilial.funcInsert(new ChannelFilial { ChannelId = varclsChannel.ID, FilialId = varItem.Text });
                 }
+                new clsChannelManager().funcSyncInbound();
             }
             catch (Exception ex)
             {

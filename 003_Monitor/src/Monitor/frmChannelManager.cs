@@ -128,6 +128,8 @@ namespace Monitor
             }
             new clsDataChannelFilial().funcDeleteByChannel(varChannel.ID);
             new clsDataChannel().funcDelete(varChannel);
+            new clsDataTaskAction().funcDeleteByChannel(varChannel.ID);
+            new clsChannelManager().funcSyncInbound();
             funcLoadList();
         }
 
