@@ -138,6 +138,9 @@ namespace Monitor.Tests
             List<TaskAction> varTasks = new clsDataTaskAction().funcGetList().Where(t => t.Action == "INTEGRAÇÃO").ToList();
             Assert.Equal(new[] { KeyNFeIn + ".xml", KeyNFeIn + "-110110-1.xml" }, varTasks.Select(t => Path.GetFileName(t.DocKey.Replace('\\', '/'))).OrderBy(k => k));
             Assert.All(varTasks, t => Assert.Equal(("PASTA-SAIDA", "CH1"), (t.DocType, t.Channel)));
+            // The channel screen's filter for every event takes both events of the NF-e
+            varFolder.EventFilter = "Todos";
+            Assert.Equal(2, (int)new clsIntegrationService().funcSendDocsAsync(varDocs, new[] { varFolder }).Result.GetObject("TotalEvts"));
 
             // One channel (its menu item): once it serves the company, it takes the CT-e
             new clsDataChannelFilial().funcInsert(new ChannelFilial { ChannelId = "CH2", FilialId = TestCompany.Cnpj });

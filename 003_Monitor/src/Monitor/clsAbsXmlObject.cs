@@ -486,7 +486,7 @@ namespace Monitor
             }
 
             // funcGetValue must turn null into a string, because Equals is called on the result.
-            if (xEventFilter.Equals("TODOS"))
+            if (xEventFilter.Equals("TODOS", StringComparison.OrdinalIgnoreCase))
             {
                 return true;
             }
@@ -525,7 +525,8 @@ namespace Monitor
 
         private bool funcDocTypeActive(Channel pclsChannel, enContType pType)
         {
-            if (!string.IsNullOrEmpty(pclsChannel.NFeDoc) && pType.Equals(enContType.NFeDoc))
+            // The channel screen keeps the NF-e choice in its recipient and third-party settings.
+            if ((!string.IsNullOrEmpty(pclsChannel.NFeDoc) || !string.IsNullOrEmpty(pclsChannel.NFeDocTom) || !string.IsNullOrEmpty(pclsChannel.NFeDocTer)) && pType.Equals(enContType.NFeDoc))
             {
                 return true;
             }
