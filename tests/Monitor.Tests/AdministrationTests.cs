@@ -183,7 +183,8 @@ namespace Monitor.Tests
                     Assert.True(File.Exists(Path.Combine(varCopy, "XML", "NFe", "35261111222333000181550010000045211482159379.xml")));
                     Assert.Equal(DateTime.Today, clsFunction.funcGetDateTime(Wait(varScheduler.funcGetTaskToBackupSlfProfileUserDataAsync(false)).LastRun).Date);
 
-                    // The screen shows the date of that backup
+                    // Saved again, the task keeps it, and the screen shows the date of that backup
+                    Assert.True(Wait(varForm.funcSaveAsync(true, varDestin)).ActionDone);
                     varForm.Show();
                     UiThread.Until(() => Get<Label>(varForm, "lbLastRun").Text.StartsWith("Último backup: " + DateTime.Today.ToString("dd/MM/yyyy")));
 

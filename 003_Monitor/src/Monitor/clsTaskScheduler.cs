@@ -63,14 +63,15 @@ namespace Monitor
         }
 
         /// <summary>
-        /// A backup runs every day (1440 minutes), the first time at the next runner pass.
+        /// A backup runs every day (1440 minutes), the first time at the next runner pass; a task
+        /// already scheduled keeps its last and next run.
         /// </summary>
         private clsReturn funcAddDailyBackup(string pBackup)
         {
             clsReturn varclsReturnFunc = new clsReturn();
             try
             {
-                funcSave(new TaskAction
+                funcSave(new clsDataTaskAction().funcGetItemByKey(consActionBackup, pBackup, string.Empty, string.Empty) ?? new TaskAction
                 {
                     Action = consActionBackup,
                     DocType = pBackup,
