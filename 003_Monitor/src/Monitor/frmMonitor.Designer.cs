@@ -466,7 +466,7 @@ namespace Monitor
             lkbIntegration03.Anchor = System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left | System.Windows.Forms.AnchorStyles.Right;
             lkbIntegration03.Location = new System.Drawing.Point(29, 9);
             lkbIntegration03.Name = "lkbIntegration03";
-            lkbIntegration03.Size = new System.Drawing.Size(203, 13);
+            lkbIntegration03.Size = new System.Drawing.Size(203, 15);
             lkbIntegration03.TabIndex = 97;
             lkbIntegration03.TabStop = true;
             lkbIntegration03.Text = "Integração: enviar e receber XML";
@@ -488,7 +488,7 @@ namespace Monitor
             lkbTaskManager.Anchor = System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left | System.Windows.Forms.AnchorStyles.Right;
             lkbTaskManager.Location = new System.Drawing.Point(29, 33);
             lkbTaskManager.Name = "lkbTaskManager";
-            lkbTaskManager.Size = new System.Drawing.Size(203, 13);
+            lkbTaskManager.Size = new System.Drawing.Size(203, 15);
             lkbTaskManager.TabIndex = 144;
             lkbTaskManager.TabStop = true;
             lkbTaskManager.Text = "Gerenciar Tarefas";
@@ -581,7 +581,7 @@ namespace Monitor
             // 
             lkbBackupSet.Location = new System.Drawing.Point(29, 5);
             lkbBackupSet.Name = "lkbBackupSet";
-            lkbBackupSet.Size = new System.Drawing.Size(140, 13);
+            lkbBackupSet.Size = new System.Drawing.Size(140, 15);
             lkbBackupSet.TabIndex = 154;
             lkbBackupSet.TabStop = true;
             lkbBackupSet.Text = "Backup realizado";
