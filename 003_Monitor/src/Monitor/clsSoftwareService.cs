@@ -163,6 +163,7 @@ namespace Monitor
                 // The save result is assigned but not passed on, so the caller only sees
                 // exceptions raised before this point.
                 varReturnGet = funcSaveLocalData((SoftwareModel)varObject);
+                clsFunction.funcSetToUpdateScreen("BALANCE"); // the main form shows the plan again
 
                 return varReturn;
             }

@@ -178,6 +178,7 @@ namespace srv.fiscal.io
                         varTask.NextRun = DateTime.Now.AddDays(1).ToString("yyyy-MM-ddTHH:mm:sszzz");
                         varclsDataTaskAction.funcUpdate(varTask);
                     }
+                    clsFunction.funcSetToUpdateScreen("BACKUP");
 
                     varclsReturnFunc.AddValue(new clsValue("BackupFolder", varDestin));
                     varclsReturnFunc.ActionDone = true;
