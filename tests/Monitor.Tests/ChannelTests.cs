@@ -103,11 +103,7 @@ namespace Monitor.Tests
                 Assert.False(varSent.HasError, varSent.FirstErrorMessage());
             }
 
-            // The FTP and SFTP classes keep one connection for all calls; under Mono, FluentFTP's
-            // connection sometimes stalls on the command after a transfer, so each step here starts
-            // on a connection of its own
             var varFtp = new clsFtpFactory().funcGetClass(new clsDataConfig().funcGetItemByKey(), varSender, new clsTraceService());
-            varFtp.funcDisconnect();
 
             Channel varReceiver = NewChannel("FTP", "RECEIV");
             varReceiver.Ftp_Protocol = pProtocol;

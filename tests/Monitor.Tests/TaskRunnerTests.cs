@@ -73,6 +73,35 @@ namespace Monitor.Tests
         }
 
         [Fact]
+        public void FtpReceiverTaskImportsAllItsFiles()
+        {
+            TestDatabase.Use("SQLLITE");
+            TestCompany.Create(false);
+            string varFolder = "/in-runner-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var varChannel = new Channel
+            {
+                ID = "FTPIN", Description = "Entrada", Proposal = "RECEIV", TypeInt = "FTP", Folder_ActionIn = "DELE", Ftp_Protocol = "FTP", Ftp_Server = "127.0.0.1", Ftp_Port = "21",
+                Ftp_UserId = "monitor", Ftp_Password = "monitor", Ftp_FolderIn = varFolder + "/" + TestCompany.Cnpj,
+                NFeDoc = "X", NFeDist = "X", NFeEvt = "X", CTeDoc = "X", CTeDocTom = "X", CTeDocTer = "X", CTeEvt = "X", DocIn = "X", DocOut = "X", ForAllCompanies = "X",
+            };
+            new clsDataChannel().funcInsert(varChannel);
+            intFtpType varFtp = new clsFtpFactory().funcGetClass(new clsDataConfig().funcGetItemByKey(), varChannel, new clsTraceService());
+            varFtp.funcDisconnect(); // the FTP class keeps one connection for all calls: this test starts on its own
+            foreach (string varFile in Directory.GetFiles(TestCompany.DataFolder, "*.xml")) varFtp.funcSendFile(varFolder + "/#CNPJ#", varFile, TestCompany.Cnpj);
+            new clsChannelManager().funcSyncInbound();
+            var varData = new clsDataTaskAction();
+            TaskAction varTask = varData.funcGetItemActionDocTypeChannel("INTEGRAÇÃO", "FTP-ENTRADA", "FTPIN");
+            varTask.NextRun = DateTime.Now.AddMinutes(-1).ToString("yyyy-MM-ddTHH:mm:sszzz");
+            varData.funcUpdate(varTask);
+
+            Run();
+
+            // Every fiscal file is imported and deleted on the server; the one that is not fiscal stays
+            Assert.Equal(new[] { "not-fiscal.xml" }, varFtp.funcGetFileList(varChannel.Ftp_FolderIn));
+            Assert.Equal("X", new clsDataDoc().funcGetItemByKey(TestCompany.Cnpj, KeyNFeIn).HasXml);
+        }
+
+        [Fact]
         public void ReceiverSavedOnTheChannelScreenIsScheduledAndImportsEveryFrequency()
         {
             string varIn = Path.Combine(Path.GetTempPath(), "monitor-inbound-" + Guid.NewGuid().ToString("N"));
