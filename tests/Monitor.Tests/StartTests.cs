@@ -7,7 +7,7 @@ namespace Monitor.Tests
 {
     /// <summary>
     /// The program's start on a fresh profile: the main form opens the new database, loads the
-    /// companies and the feature tree, names the database in its title and frees its toolbars.
+    /// companies and the feature tree, names the database in its title and frees its toolbars; hidden, its tray icon shows it again.
     /// </summary>
     public class StartTests
     {
@@ -27,28 +27,9 @@ namespace Monitor.Tests
                     UiThread.Until(() => varFeatures.Nodes.Count > 0);
                     var varCompanies = (TreeView)varForm.Controls.Find("trvFilial", true).Single();
                     Assert.Equal("Todas as empresas", varCompanies.Nodes[0].Text);
-                }
-                finally
-                {
-                    Close(varForm);
-                }
-            });
-        }
 
-        [Fact]
-        public void TrayIconClickWithMonosEventShowsTheWindow()
-        {
-            TestDatabase.Use("SQLLITE");
-            UiThread.Run(() =>
-            {
-                var varForm = new frmMonitor();
-                try
-                {
-                    varForm.Show();
-                    Control varToolbar = varForm.Controls.Find("toolbarCompanies", true).Single();
-                    UiThread.Until(() => varToolbar.Enabled);
+                    // Closed to the tray, a click on its icon (Mono raises Click with a plain EventArgs) shows it again
                     varForm.Hide();
-                    // Mono's NotifyIcon raises Click with a plain EventArgs
                     typeof(frmMonitor).GetMethod("notifyScan_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(varForm, new object[] { null, System.EventArgs.Empty });
                     Assert.True(varForm.Visible);
                 }
