@@ -40,6 +40,43 @@ namespace Monitor.Tests
             });
         }
 
+        /// <summary>Closing the only tab, one that hid the right panel, shows the panel again with no fault in the tabs' painting.</summary>
+        [Fact]
+        public void ClosingTheLastTabBringsBackTheRightPanelItsTabHid()
+        {
+            TestDatabase.Use("SQLLITE");
+            TestCompany.Create(false);
+            // onboarding done and the document area shown, as once documents exist
+            new clsDataConfig().funcInsert(new Configuration { ID = clsFingerPrint.Value(), UserEmail = "fiscal@empresa.test", NotShowFirstAct = "X" });
+            new clsDataParameter().funcSet("INITIAL_ONBOARD", "DONE");
+            UiThread.Run(() =>
+            {
+                System.Exception varError = null;
+                System.Threading.ThreadExceptionEventHandler varHandler = (s, e) => varError = e.Exception;
+                Application.ThreadException += varHandler;
+                var varForm = new frmMonitor();
+                try
+                {
+                    varForm.Show();
+                    var varTabs = (TabControl)varForm.Controls.Find("tabContent", true).Single();
+                    var varRight = (SplitContainer)varForm.Controls.Find("splitMonitorRight", true).Single();
+                    UiThread.Until(() => varForm.Controls.Find("toolbarCompanies", true).Single().Enabled && varTabs.Visible);
+                    typeof(frmMonitor).GetMethod("funcOpenTabReportAsync", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(varForm, new object[] { "TabCertManager" });
+                    UiThread.Until(() => varRight.Panel2Collapsed);
+
+                    varTabs.TabPages.Remove(varTabs.TabPages[0]);
+                    UiThread.Until(() => !varRight.Panel2Collapsed);
+                    varForm.Refresh();
+                    Assert.Null(varError);
+                }
+                finally
+                {
+                    Application.ThreadException -= varHandler;
+                    Close(varForm);
+                }
+            });
+        }
+
         /// <summary>
         /// Disposes a main form made by a test with its timers (System.Timers, which the form's
         /// disposal leaves running): the program itself ends with its process.

@@ -914,6 +914,7 @@ namespace Monitor
 
             trvFeatures.SelectedNode = null;
 
+            await Task.Yield(); // the tab control still selects the removed page until its removal ends
             if (tabContent.TabPages.Count <= 0)
             {
                 if (splitMonData.Panel1Collapsed || splitMonitorRight.Panel2Collapsed)

@@ -305,6 +305,7 @@ namespace Monitor {
     }
 
     private void tsmSair_Click(object sender, EventArgs e) {
+      notifyScan.Dispose(); notifyMktBanner.Dispose(); // the tray icons leave before the exit, not from their finalizers
       Environment.Exit(0);
     }
 
