@@ -158,12 +158,30 @@ namespace Monitor.Tests
                 Click(varForm, "btnAdd", Pick(varZip));
                 Find<Button>(varForm, "btnImport").PerformClick();
                 UiThread.Until(() => Find<Label>(varForm, "lblStatus").Text.EndsWith("com erro."));
-                Assert.Equal("3 XML importado(s), 1 com erro.", Find<Label>(varForm, "lblStatus").Text);
-                Assert.Equal(new[] { "nfe.xml: Importado (1 XML)", "lote.zip: 2 importado(s); not-fiscal.xml: conteúdo inválido." },
+                Assert.Equal("2 XML importado(s), 2 com erro.", Find<Label>(varForm, "lblStatus").Text);
+                // The MDF-e names no company of the Monitor (warning 888): nothing stored
+                Assert.Equal(new[] { "nfe.xml: Importado (1 XML)", "lote.zip: 1 importado(s); 05-mdfe.xml: Documento de MDFe não pertence a nenhuma empresa cadastrada no Monitor. not-fiscal.xml: conteúdo inválido." },
                     Find<ListView>(varForm, "lsvFiles").Items.Cast<ListViewItem>().Select(i => i.Text + ": " + i.SubItems[1].Text));
             }
             Assert.All(new[] { KeyNFe, KeyCTe }, k => Assert.Equal("X", Doc(k).HasXml));
             // The folder stays: Mono's file dialog opens the next time in the last folder it used
+        });
+
+        [Fact]
+        public void UploadListsASummaryThatStoredNothingWithItsMessage() => UiThread.Run(() =>
+        {
+            Prepare(false);
+            string varXml = Path.Combine(Path.GetTempPath(), "docio_resnfe.xml");
+            File.Copy(Path.Combine(TestCompany.DataFolder, "06-resnfe.xml"), varXml, true);
+            using (var varForm = new frmDocUpload())
+            {
+                varForm.Show();
+                Click(varForm, "btnAdd", Pick(varXml));
+                Find<Button>(varForm, "btnImport").PerformClick();
+                UiThread.Until(() => Find<Label>(varForm, "lblStatus").Text.EndsWith("com erro."));
+                // The issuer is not a company of the Monitor: warning 888, nothing stored
+                Assert.Equal("docio_resnfe.xml: Resumo de NFe não pertence a nenhuma empresa cadastrada no Monitor.", Find<ListView>(varForm, "lsvFiles").Items[0].SubItems[1].Text);
+            }
         });
     }
 }

@@ -112,10 +112,10 @@ namespace Monitor
                 return;
             }
             clsReturn varclsReturn = varclsXmlObj.funcSaveXmlObj(pXmlDoc, null, string.Empty, true);
-            if (varclsReturn.HasError)
+            if (varclsReturn.HasError || varclsReturn.HasWarning)
             {
                 pCount[1]++;
-                pErrors.Add(pName + ": " + varclsReturn.FirstErrorMessage());
+                pErrors.Add(pName + ": " + (varclsReturn.HasError ? varclsReturn.FirstErrorMessage() : varclsReturn.FirstWarningMessage()));
                 return;
             }
             pCount[0]++;
