@@ -102,6 +102,40 @@ namespace Monitor.Tests
         }
 
         [Fact]
+        public void Pop3ReceiverTaskSeesMailSentBetweenItsRunsAndDeletesIt()
+        {
+            TestDatabase.Use("SQLLITE");
+            TestCompany.Create(false);
+            var varChannel = new Channel
+            {
+                ID = "POPIN", Description = "Entrada", Proposal = "RECEIV", TypeInt = "EMAIL", Email_Protocol = "POP3", Email_ServerIn = "127.0.0.1", Email_PortIn = "110",
+                Email_UserId = "monitor", Email_Password = "monitor", Email_MailBox = "INBOX", Email_ActionIn = "DELE", Frequency = "5",
+                NFeDoc = "X", NFeDist = "X", NFeEvt = "X", CTeDoc = "X", CTeDocTom = "X", CTeDocTer = "X", CTeEvt = "X", DocIn = "X", DocOut = "X", ForAllCompanies = "X",
+            };
+            new clsDataChannel().funcInsert(varChannel);
+            new clsChannelManager().funcSyncInbound();
+            var varData = new clsDataTaskAction();
+            intEmailType varPop = new clsEmailFactory().funcGetClass(new clsDataConfig().funcGetItemByKey(), varChannel, new clsTraceService());
+            varPop.funcTestConnection(); // as the channel screen's test, which leaves the shared session open
+
+            foreach (string varFile in new[] { "01-nfe-recebida.xml", "04-cte.xml" })
+            {
+                using (var varMail = new System.Net.Mail.MailMessage("monitor@localhost", "monitor@localhost", varFile, "") { Attachments = { new System.Net.Mail.Attachment(Path.Combine(TestCompany.DataFolder, varFile)) } })
+                    new System.Net.Mail.SmtpClient("127.0.0.1", 25).Send(varMail);
+                System.Threading.Thread.Sleep(2000); // local delivery into the mailbox
+                TaskAction varTask = varData.funcGetItemActionDocTypeChannel("INTEGRAÇÃO", "EMAIL-ENTRADA", "POPIN");
+                varTask.NextRun = DateTime.Now.AddMinutes(-1).ToString("yyyy-MM-ddTHH:mm:sszzz");
+                varData.funcUpdate(varTask);
+                Run();
+            }
+
+            Assert.Equal("X", new clsDataDoc().funcGetItemByKey(TestCompany.Cnpj, KeyNFeIn).HasXml);
+            Assert.Equal("X", new clsDataDoc().funcGetItemByKey(TestCompany.Cnpj, "35261134567890000130570010000102331604172831").HasXml);
+            Assert.Empty(varPop.funcGetMailList());
+            varPop.funcCloseConnection();
+        }
+
+        [Fact]
         public void ReceiverSavedOnTheChannelScreenIsScheduledAndImportsEveryFrequency()
         {
             string varIn = Path.Combine(Path.GetTempPath(), "monitor-inbound-" + Guid.NewGuid().ToString("N"));

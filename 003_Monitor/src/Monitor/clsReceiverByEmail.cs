@@ -26,6 +26,7 @@ namespace Monitor
         public clsReturn funcExecute(string pFilePath, string pFilialId)
         {
             clsReturn objret = new clsReturn();
+            intEmailType objftype = null;
 
             try
             {
@@ -51,7 +52,8 @@ namespace Monitor
                 // channel.
                 clsEmailFactory objNFe = new clsEmailFactory();
 
-                intEmailType objftype = objNFe.funcGetClass(varclsConfig, varclsChannel, varclsTracer);
+                objftype = objNFe.funcGetClass(varclsConfig, varclsChannel, varclsTracer);
+                objftype.funcCloseConnection(); // the session is shared: log in afresh, so the run sees the mailbox as it is now
 
                 varclsTracer.funcTrace(varclsChannel, "Integração via Email", "--> Obtendo a Lista de Emails ...");
                 List<clsMailInfo> emails = objftype.funcGetMailList();
@@ -117,6 +119,7 @@ namespace Monitor
             }
             finally
             {
+                objftype?.funcCloseConnection(); // POP3 commits its deletions when the session ends
                 varclsTracer.funcTrace(varclsChannel, "Integração via Email", "-> Fim ------------------------------------------------------- ");
             }
 
