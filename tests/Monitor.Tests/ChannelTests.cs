@@ -78,6 +78,28 @@ namespace Monitor.Tests
             Directory.Delete(varOut, true);
         }
 
+        /// <summary>One tracer (the main form's, handed to every task run) writes each channel's lines to that channel's own log.</summary>
+        [Fact]
+        public void OneTracerWritesEachChannelsLinesToItsOwnLog()
+        {
+            TestDatabase.Use("SQLLITE");
+            TestCompany.Create(false);
+            var varTracer = new clsTraceService();
+            var varChannels = new[] { NewChannel("FOLDER", "RECEIV"), NewChannel("FOLDER", "RECEIV") };
+            foreach (Channel varChannel in varChannels)
+            {
+                varChannel.Trace_Active = "X";
+                varChannel.Folder_FolderIn = TempFolder();
+                InboundFiles(varChannel.Folder_FolderIn);
+                new clsInterfaceFactory().funcGetClass(new clsDataConfig().funcGetItemByKey(), varChannel, varTracer, "PASTA-ENTRADA").funcExecute(string.Empty, TestCompany.Cnpj);
+            }
+            string[] varLogs = varChannels.Select(r => File.ReadAllText(varTracer.funcGetSource(r))).ToArray();
+            Assert.Contains(varChannels[0].Folder_FolderIn, varLogs[0]);
+            Assert.DoesNotContain(varChannels[1].Folder_FolderIn, varLogs[0]);
+            Assert.Contains(varChannels[1].Folder_FolderIn, varLogs[1]);
+            Assert.Equal(varTracer.funcGetSource(varChannels[1]), new clsTraceService().funcGetSource(varChannels[1]));
+        }
+
         [Theory]
         [InlineData("FTP", 21, "/in-ftp", "/out-ftp")]
         [InlineData("SSH", 22, "/home/monitor/in-sftp", "/home/monitor/out-sftp")]

@@ -40,12 +40,17 @@ namespace Monitor.Tests
             });
         }
 
-        /// <summary>Closing the only tab, one that hid the right panel, shows the panel again with no fault in the tabs' painting.</summary>
+        /// <summary>
+        /// Closing the selected tab shows the tab then selected, as a click on its header does (the
+        /// certificates hide the right panel); closing the only tab, one that hid the right panel,
+        /// shows the panel again with no fault in the tabs' painting.
+        /// </summary>
         [Fact]
-        public void ClosingTheLastTabBringsBackTheRightPanelItsTabHid()
+        public void ClosingATabShowsTheOneThenSelectedAndTheLastBringsBackTheRightPanel()
         {
             TestDatabase.Use("SQLLITE");
             TestCompany.Create(false);
+            new clsDataFeature().funcInsert(new Feature { FeatId = "MON-FUNC-140", FeatExtId = "MON-FUNC-140", FeatDescTecn = "Todos os documentos", FeatType = "FREE" });
             // onboarding done and the document area shown, as once documents exist
             new clsDataConfig().funcInsert(new Configuration { ID = clsFingerPrint.Value(), UserEmail = "fiscal@empresa.test", NotShowFirstAct = "X" });
             new clsDataParameter().funcSet("INITIAL_ONBOARD", "DONE");
@@ -61,8 +66,17 @@ namespace Monitor.Tests
                     var varTabs = (TabControl)varForm.Controls.Find("tabContent", true).Single();
                     var varRight = (SplitContainer)varForm.Controls.Find("splitMonitorRight", true).Single();
                     UiThread.Until(() => varForm.Controls.Find("toolbarCompanies", true).Single().Enabled && varTabs.Visible);
-                    typeof(frmMonitor).GetMethod("funcOpenTabReportAsync", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(varForm, new object[] { "TabCertManager" });
+                    MethodInfo varOpen = typeof(frmMonitor).GetMethod("funcOpenTabReportAsync", BindingFlags.Instance | BindingFlags.NonPublic);
+                    varOpen.Invoke(varForm, new object[] { "TabMON-FUNC-140" });
+                    UiThread.Until(() => varTabs.TabCount == 1);
+                    varOpen.Invoke(varForm, new object[] { "TabCertManager" });
+                    UiThread.Until(() => varTabs.TabCount == 2 && varRight.Panel2Collapsed);
+                    varTabs.SelectedIndex = 0;
+                    UiThread.Until(() => !varRight.Panel2Collapsed);
+
+                    varTabs.TabPages.Remove(varTabs.TabPages[0]);
                     UiThread.Until(() => varRight.Panel2Collapsed);
+                    Assert.True(varTabs.TabPages["TabCertManager"].Visible);
 
                     varTabs.TabPages.Remove(varTabs.TabPages[0]);
                     UiThread.Until(() => !varRight.Panel2Collapsed);

@@ -46,10 +46,6 @@ namespace Monitor
         {
             try
             {
-                if (!String.IsNullOrEmpty(_FileSource))
-                {
-                    return _FileSource;
-                }
                 clsFileManager varclsFileManager = new clsFileManager();
                 _FileSource = varclsFileManager.funcGetFolderPath("Tracer", true);
                 if (!String.IsNullOrEmpty(pclsChannel.ID))
@@ -77,10 +73,6 @@ namespace Monitor
         {
             try
             {
-                if (!String.IsNullOrEmpty(_FileSource))
-                {
-                    return _FileSource;
-                }
                 clsFileManager varclsFileManager = new clsFileManager();
                 _FileSource = varclsFileManager.funcGetFolderPath("Tracer", true);
                 if (!String.IsNullOrEmpty(pTracerId))

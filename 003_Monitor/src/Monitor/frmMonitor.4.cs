@@ -915,6 +915,13 @@ namespace Monitor
             trvFeatures.SelectedNode = null;
 
             await Task.Yield(); // the tab control still selects the removed page until its removal ends
+            if (tabContent.SelectedTab != null && !tabContent.SelectedTab.Visible)
+            {
+                // Mono keeps the removed page's index without showing the page that now stands at it
+                int varSelectedIndex = tabContent.SelectedIndex;
+                tabContent.SelectedIndex = -1;
+                tabContent.SelectedIndex = varSelectedIndex;
+            }
             if (tabContent.TabPages.Count <= 0)
             {
                 if (splitMonData.Panel1Collapsed || splitMonitorRight.Panel2Collapsed)

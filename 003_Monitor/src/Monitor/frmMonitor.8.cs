@@ -305,7 +305,8 @@ namespace Monitor {
     }
 
     private void tsmSair_Click(object sender, EventArgs e) {
-      notifyScan.Dispose(); notifyMktBanner.Dispose(); // the tray icons leave before the exit, not from their finalizers
+      notifyScan.Dispose(); notifyMktBanner.Dispose(); // the tray icons leave before the exit, not from their finalizers (Mono's NotifyIcon joins no container)
+      Dispose(); // so do the form's other components and controls: the toolbars' hosted controls, from their finalizers, lay out a form whose images and X11 connection are gone
       Environment.Exit(0);
     }
 
