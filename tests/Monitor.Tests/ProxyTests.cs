@@ -73,6 +73,21 @@ namespace Monitor.Tests
             }
         }
 
+        [Fact]
+        public void HttpProxyHandsOnTheBytesThatCameWithItsReply()
+        {
+            // A mail server greets first; here the greeting reaches the client in the same packet
+            // as the proxy's 200
+            using (var echo = new EchoServer())
+            using (var proxy = new LoopbackProxy(ProxyType.Http) { Greeting = "220 pronto\r\n" })
+            using (var client = new ProxyFactory().CreateProxy(ProxyType.Http, "127.0.0.1", proxy.Port))
+            using (var socket = client.Connect("127.0.0.1", echo.Port))
+            {
+                socket.ReceiveTimeout = 5000;
+                Assert.Equal("220 pronto", new StreamReader(new NetworkStream(socket)).ReadLine());
+            }
+        }
+
         [Theory]
         [InlineData(ProxyType.Socks4, "rejected or failed")]
         [InlineData(ProxyType.Socks5, "not allowed by proxy destination rule set")]
@@ -152,7 +167,7 @@ namespace Monitor.Tests
         {
             private readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
             private readonly ProxyType _type;
-            public string User, Password;
+            public string User, Password, Greeting = "";
             public bool Refuse;
             public int Port => ((IPEndPoint)_listener.LocalEndpoint).Port;
 
@@ -194,7 +209,7 @@ namespace Monitor.Tests
                             Send(stream, Encoding.ASCII.GetBytes("HTTP/1.0 407 Proxy Authentication Required\r\n\r\n"));
                             return;
                         }
-                        Send(stream, Encoding.ASCII.GetBytes("HTTP/1.0 200 Connection established\r\n\r\n"));
+                        Send(stream, Encoding.ASCII.GetBytes("HTTP/1.0 200 Connection established\r\n\r\n" + Greeting));
                     }
                     else if (_type == ProxyType.Socks4 || _type == ProxyType.Socks4a)
                     {

@@ -31,7 +31,6 @@ namespace Limilabs.Proxy.HttpProxy
         {
             var networkStream = new NetworkStream(socket, false);
             var writer = new StreamWriter(networkStream);
-            var reader = new StreamReader(networkStream);
 
             // HTTP requires CRLF line ends whatever the platform default is.
             writer.NewLine = "\r\n";
@@ -47,7 +46,7 @@ namespace Limilabs.Proxy.HttpProxy
             string line;
 
             // Stops at the blank line that ends the headers, or at null when the stream ends.
-            while (!string.IsNullOrEmpty(line = reader.ReadLine()))
+            while (!string.IsNullOrEmpty(line = ReadLine(networkStream)))
             {
                 responseLines.Add(line);
             }
@@ -59,6 +58,21 @@ namespace Limilabs.Proxy.HttpProxy
             {
                 throw new ProxyException(GetErrorMessage(response));
             }
+        }
+
+        // Reads one byte at a time so no bytes after the headers are taken from the socket.
+        private static string ReadLine(Stream stream)
+        {
+            var bytes = new List<byte>();
+            int b;
+            while ((b = stream.ReadByte()) != -1)
+            {
+                if (b == '\n') break;
+                bytes.Add((byte) b);
+            }
+            if (b == -1 && bytes.Count == 0) return null;
+            if (bytes.Count > 0 && bytes[bytes.Count - 1] == '\r') bytes.RemoveAt(bytes.Count - 1);
+            return Encoding.UTF8.GetString(bytes.ToArray());
         }
 
         private string CreateConnectionCommand(string host, int port)
