@@ -30,16 +30,20 @@ namespace Monitor
             try
             {
                 RegistryKey lobjHKLocalMachine = null;
-                // Order matters: the first path that opens wins, so the current key shadows the
-                // older ones even when the value is only stored in an older key.
+                // Order matters: the first path whose key holds the value wins, so the current key
+                // is preferred and the older ones are used only when it lacks the value.
                 List<string> larrRegisterPath = funcGetRegisterPathList();
                 foreach (string lstrRegisterPath in larrRegisterPath)
                 {
                     // Opened read-only, and the key is not closed afterwards.
-                    lobjHKLocalMachine = Registry.CurrentUser.OpenSubKey(lstrRegisterPath);
-                    if (lobjHKLocalMachine != null)
+                    RegistryKey lobjKey = Registry.CurrentUser.OpenSubKey(lstrRegisterPath);
+                    if (lobjKey != null)
                     {
-                        break;
+                        lobjHKLocalMachine = lobjKey;
+                        if (lobjKey.GetValue(pParameter) != null)
+                        {
+                            break;
+                        }
                     }
                 }
                 if (lobjHKLocalMachine == null)
