@@ -555,7 +555,7 @@ namespace Monitor
                 if (varclsCertContent is null) { return; }
 
                 FolderBrowserDialog varFolderBrowserDialog = new FolderBrowserDialog();
-                varFolderBrowserDialog.ShowDialog(this);
+                if (varFolderBrowserDialog.ShowDialog(this) != DialogResult.OK) { varFolderBrowserDialog.Dispose(); return; }
                 string varFolder = varFolderBrowserDialog.SelectedPath;
                 varFolderBrowserDialog.Dispose();
 
