@@ -126,12 +126,13 @@ namespace Monitor
             }
         }
         /// <summary>
-        /// HasWarning is left as it was even though all messages are removed.
+        /// HasError and HasWarning are reset as all messages are removed.
         /// </summary>
         public void ClearMessages()
         {
             Messages.Clear();
             HasError = false;
+            HasWarning = false;
         }
 
         /// <summary>
