@@ -26,7 +26,7 @@ namespace Monitor {
                     varclsReturnSave = funcGet(varModel.DevId, string.Empty);
                 }
                 if (varclsReturnSave.HasError) {
-                    return varclsReturn;
+                    return varclsReturnSave;
                 }
 
                 object varObject = varclsReturnSave.GetObject("Object");
@@ -38,7 +38,7 @@ namespace Monitor {
                 }
 
                 if (varclsReturnSave.HasError) {
-                    return varclsReturn;
+                    return varclsReturnSave;
                 }
 
                 varObject = varclsReturnSave.GetObject("Object");
