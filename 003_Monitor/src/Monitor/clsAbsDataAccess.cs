@@ -14,7 +14,7 @@ namespace Monitor
     public abstract class clsAbsDataAccess
     {
         protected intDatabase _clsDataBase;
-        protected object varObjLock = new object();
+        protected static readonly object varObjLock = new object();
 
         public clsAbsDataAccess() {
             _clsDataBase = clsSingleTDataBase.Instance();
@@ -30,9 +30,8 @@ namespace Monitor
         {
             try
             {
-                // The lock only orders callers that share this instance; each new data object has
-                // its own lock, so two instances can read the same value and return the same next
-                // ID.
+                // The lock is shared by all instances, so callers in this process read and update
+                // the counter one at a time.
                 lock(varObjLock)
                 {
                     var varStrKey = "strkey-" + pStrKey.ToLower();
