@@ -237,9 +237,12 @@ namespace Monitor
                     // 14 is the length of "2.16.76.1.3.3=". If that exact text is missing but the
                     // prefix is present, IndexOf returns -1 and idx becomes 13.
                     int idx = alt.IndexOf("2.16.76.1.3.3=") + 14;// "2.16.76.1.3.3=".Length;
-                    // If no comma follows, idx2 is -1, Substring throws, and nothing in this
-                    // method catches it.
+                    // If no comma follows, the value runs to the end of the text.
                     int idx2 = alt.IndexOf(",", idx);
+                    if (idx2 == -1)
+                    {
+                        idx2 = alt.Length;
+                    }
                     string[] asciih = (alt.Substring(idx, idx2 - idx)).Split(' ');
 
                     // byte.Parse throws on any token that is not hex, such as an empty token left
@@ -351,7 +354,7 @@ namespace Monitor
 
             string alt = xAl.Format(false);
             // The e-mail is read with funcGetValue02 so that only a ',' ends it.
-            Email = funcGetValue02(alt, "RFC822=");
+            Email = funcGetValue02(alt, "RFC822 Name=");
         }
 
         private void funcGetCidade(System.Security.Cryptography.X509Certificates.X509Certificate2 pCert)
