@@ -84,7 +84,7 @@ namespace Monitor
         }
 
         /// <summary>
-        /// Builds a procEventoCTe holding the first infEvento of the request and the first
+        /// Builds a procEventoCTe holding the first eventoCTe of the request and the first
         /// retEventoCTe of the response; if either is absent that child is simply left out.
         /// </summary>
         private XmlDocument funcGetProcEvento(XmlDocument _DocRequest, XmlDocument _DocResponse)
@@ -108,7 +108,7 @@ namespace Monitor
             varxNode.AppendChild(varxEvento);
             varxNode = varxEvento;
 
-            foreach (XmlElement varxNodeElement in _DocRequest.GetElementsByTagName("infEvento"))
+            foreach (XmlElement varxNodeElement in _DocRequest.GetElementsByTagName("eventoCTe"))
             {
                 varxNode.AppendChild(varxDoc.ImportNode(varxNodeElement, true));
                 break;
