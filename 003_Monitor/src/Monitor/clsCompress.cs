@@ -31,21 +31,15 @@ namespace Monitor
         }
 
         /// <summary>
-        /// Compresses text with GZip and returns it as Base64. Each char is cast to one byte, so
-        /// characters above 255 lose their high bits; for example 'Ā' (256) becomes 0.
+        /// Compresses the text's UTF-8 bytes with GZip and returns them as Base64, the form
+        /// funcUnzipText reads.
         /// </summary>
         public static string funcZipTextToString(string pText)
         {
             try
             {
 
-                // Array length equals the char count because each char yields exactly one byte.
-                byte[] arrData = new byte[pText.Length];
-                Int32 counter = 0;
-                foreach (char c in pText.ToCharArray())
-                {
-                    arrData[counter++] = (byte)c;
-                }
+                byte[] arrData = System.Text.Encoding.UTF8.GetBytes(pText);
 
                 System.IO.MemoryStream ms = new System.IO.MemoryStream();
                 System.IO.Compression.GZipStream zip = new System.IO.Compression.GZipStream(ms, System.IO.Compression.CompressionMode.Compress);
