@@ -26,12 +26,13 @@ namespace Monitor
             }
             get
             {
-                // funcInitialize runs only while no connection is held, and it uses the current
-                // _Connection value.
+                // funcOpen and funcInitialize run only while no connection is held, and
+                // funcInitialize uses the _Connection value that funcOpen sets.
                 if (this._Connection == null)
                 {
                     try
                     {
+                        funcOpen();
                         funcInitialize();
                     }
                     catch (Exception exc)
