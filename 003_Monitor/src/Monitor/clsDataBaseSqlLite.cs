@@ -33,10 +33,14 @@ namespace Monitor
             _DbaName = pDbaName;
 
             // Only an empty connection string falls back to the local file; a supplied string is
-            // not stored by this constructor.
+            // stored as given.
             if (string.IsNullOrEmpty(pConString))
             {
                 _ConString = "Data Source=" + funcGetSqlLiteFile() + "; Version=3; New=False";
+            }
+            else
+            {
+                _ConString = pConString;
             }
         }
         //------------------------------------------------------------------------------
@@ -98,7 +102,7 @@ namespace Monitor
                 // Command text to be executed
                 string pStringSql = "SELECT * FROM sqlite_master WHERE type = 'table';";
                 // Any exception raised synchronously here makes the test report false.
-                this.funcQueryAsync<object>(pStringSql);
+                this.funcQueryAsync<object>(pStringSql).Wait();
 
                 return true;
             }
