@@ -49,8 +49,8 @@ namespace Monitor
                     varMemoryStream.CopyTo(fileOut);
                 }
 
-                // Returns the caller's path, not the fixed path used for writing.
-                return pFileName;
+                // Returns the fixed path used for writing.
+                return strFilePath;
             }
             catch { throw; }
         }
