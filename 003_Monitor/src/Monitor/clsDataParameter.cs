@@ -147,11 +147,10 @@ namespace Monitor
                 }
                 // The read and the write are separate steps. Two concurrent callers can read the
                 // same value, and one increment is then lost.
-                funcSet(pCode, _Valor);
-                return true;
+                return funcSet(pCode, _Valor);
                 
             }
-            catch { return true; }
+            catch { return false; }
         }
 
         public System.Threading.Tasks.Task<bool> funcAddCounterAsync(string pCode, bool pBuffer = false)
@@ -181,10 +180,10 @@ namespace Monitor
                     }
                     return true;
                 }
-                catch (Exception) { return true; }
+                catch (Exception) { return false; }
 
             }
-            catch { return true; }
+            catch { return false; }
         }
 
         /// <summary>
