@@ -540,7 +540,8 @@ namespace Monitor
       varstepInitialize.Tag = "INITIALIZE";
       pListView.Items.Add(varstepInitialize);
 
-      // Tables with _OLD in the name, plus DOCLIST and BATCHITEM, get no step.
+      // Tables with _OLD in the name, plus DOCLIST and BATCHITEM, get no step; TaskAction gets its
+      // step at the end.
       foreach (string varTableName in varTableList)
       {
         if (varTableName.ToUpper().Contains("_OLD"))
@@ -552,6 +553,10 @@ namespace Monitor
           continue;
         }
         if (varTableName.ToUpper().Equals("BATCHITEM"))
+        {
+          continue;
+        }
+        if (varTableName.ToUpper().Equals("TASKACTION"))
         {
           continue;
         }
