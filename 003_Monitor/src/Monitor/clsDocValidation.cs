@@ -6,12 +6,13 @@ namespace Monitor
     public class clsDocValidation
     {
         /// <summary>
-        /// Up to 11 characters goes to CPF validation, otherwise to CNPJ. A formatted CPF such as
-        /// "123.456.789-09" is 14 characters long and is sent to the CNPJ check. Null input throws.
+        /// Up to 11 characters, once '.', '-' and '/' are removed, goes to CPF validation, otherwise
+        /// to CNPJ. A formatted CPF such as "123.456.789-09" is sent to the CPF check. Null input throws.
         /// </summary>
         public bool funcValidate(string pCnpjCpf)
         {
-            return pCnpjCpf.Length <= 11 ? funcValidateCpf(pCnpjCpf) : funcValidateCnpj(pCnpjCpf);
+            var varDigits = pCnpjCpf.Trim().Replace(".", "").Replace("-", "").Replace("/", "");
+            return varDigits.Length <= 11 ? funcValidateCpf(pCnpjCpf) : funcValidateCnpj(pCnpjCpf);
         }
 
         private bool funcValidateCpf(string pCpf)
