@@ -274,13 +274,15 @@ namespace Monitor
                 Smtp varSmtpClient = new Smtp();
                 if (this._LimiProxy != null)
                 {
-                    // With a proxy, the SSL stream is attached to the proxied socket before
-                    // Connect is called.
+                    // With a proxy, the client is attached to the proxied socket instead of
+                    // connecting directly.
                     Socket varSocket = this._LimiProxy.Connect(cntHOST, cntPORT);
-                    varSmtpClient.AttachSSL(varSocket, cntHOST);
+                    varSmtpClient.Attach(varSocket);
                 }
-
-                varSmtpClient.Connect(cntHOST, cntPORT);
+                else
+                {
+                    varSmtpClient.Connect(cntHOST, cntPORT);
+                }
                 // Port 587 expects a plain connection that is upgraded with STARTTLS before the
                 // login is sent.
                 varSmtpClient.StartTLS();
