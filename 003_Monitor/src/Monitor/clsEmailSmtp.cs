@@ -17,10 +17,13 @@ namespace Monitor
 
         /// <summary>
         /// Static, so one SMTP session is shared by every instance and every channel in the
-        /// process. A later channel reuses a session opened with another channel's server while it
-        /// stays connected.
+        /// process. A later channel closes a session opened by another channel and opens its own.
         /// </summary>
         private static Smtp varOutClient;
+
+        private static Channel varOutChannel;
+
+        private static readonly object varOutLock = new object();
 
         public clsEmailSmtp(Configuration pclsConfig, Channel pclsChannel, clsTraceService pclsTraceService)
         {
@@ -31,15 +34,19 @@ namespace Monitor
 
         /// <summary>
         /// Opens or reuses the shared session, then sends. The inner send traps its own errors and
-        /// returns false, but that result is dropped here, so a failed send still returns true.
+        /// returns false, and that result is returned here.
         /// Connection errors are still thrown.
         /// </summary>
         public bool funcSendFile(string pFilePath)
         {
             try
             {
-                this.funcGetConnection();
-                this.funcSendFile(varOutClient, pFilePath);
+                lock (varOutLock)
+                {
+                    this.funcGetConnection();
+                    if (!this.funcSendFile(varOutClient, pFilePath))
+                        return false;
+                }
 
                 return true;
             }
@@ -95,18 +102,21 @@ namespace Monitor
             {
                 // This local variable hides the static one, but funcGetConnection still stores the
                 // session in the static field, so it remains open after the test.
-                Smtp varOutClient = this.funcGetConnection();
-
-                IMail varEmail = new MailBuilder()
+                lock (varOutLock)
                 {
-                    Subject = "Docuplex - Teste de Conexão",
-                    Text = "Conexão realizada com sucesso",
+                    Smtp varOutClient = this.funcGetConnection();
 
-                    From = { new MailBox(this.varclsChannel.Email_MailBox) },
-                    To = { new MailBox(this.varclsChannel.Email_MailBox) }
-                }.Create();
+                    IMail varEmail = new MailBuilder()
+                    {
+                        Subject = "Docuplex - Teste de Conexão",
+                        Text = "Conexão realizada com sucesso",
 
-                varOutClient.SendMessage(varEmail);
+                        From = { new MailBox(this.varclsChannel.Email_MailBox) },
+                        To = { new MailBox(this.varclsChannel.Email_MailBox) }
+                    }.Create();
+
+                    varOutClient.SendMessage(varEmail);
+                }
 
                 return true;
             }
@@ -122,7 +132,10 @@ namespace Monitor
             {
                 // Closes the shared session. Setting the parameter to null inside does not clear
                 // the static field; a later connect sees Connected false and creates a new client.
-                this.funcCloseConnection(varOutClient);
+                lock (varOutLock)
+                {
+                    this.funcCloseConnection(varOutClient);
+                }
 
                 return true;
             }
@@ -172,8 +185,8 @@ namespace Monitor
             }
         }
         /// <summary>
-        /// Returns the shared session when it is still connected. Otherwise it builds a new one in
-        /// this order: optional proxy tunnel, then connect, optional STARTTLS, then login. Throws
+        /// Returns the shared session when it is still connected for this channel. Otherwise it builds
+        /// a new one in this order: proxy tunnel or direct connect, optional STARTTLS, then login. Throws
         /// when the port is not an integer.
         /// </summary>
         private Smtp funcGetConnection()
@@ -181,11 +194,15 @@ namespace Monitor
             this.varclsTracer.funcTrace(this.varclsChannel, _clsConstant.enumCategory.EMAIL, "-> Início de Processamento : funcGetOutbound");
             this.varclsTracer.funcTrace(this.varclsChannel, _clsConstant.enumCategory.EMAIL, "-> Verificando se a conexão já esta estabelecida");
 
-            if (varOutClient != null && varOutClient.Connected == true)
+            if (varOutClient != null && varOutClient.Connected == true && object.ReferenceEquals(varOutChannel, this.varclsChannel))
             {
                 this.varclsTracer.funcTrace(this.varclsChannel, _clsConstant.enumCategory.EMAIL, "-> Conexão já se encontra estabelecida");
                 return varOutClient;
             }
+
+            if (varOutClient != null && varOutClient.Connected == true)
+                varOutClient.Close();
+            varOutChannel = null;
 
             this.varclsTracer.funcTrace(this.varclsChannel, _clsConstant.enumCategory.EMAIL, "-> Criando instância do SMTP");
 
@@ -202,7 +219,7 @@ namespace Monitor
 
                 var proxyConnections = _Proxy.Connect(this.varclsChannel.Email_ServerOut, int.Parse(this.varclsChannel.Email_PortOut));
 
-                // After proxy connect we make a regular connect (SSL or not):
+                // After proxy connect the stream is attached (SSL or not):
 
                 if (!string.IsNullOrEmpty(this.varclsChannel.Email_SslOut))  //SSL
                 {
@@ -219,15 +236,18 @@ namespace Monitor
             // |- Proxy Configuration
 
             //The following connection methods are equivalent from the viewpoint of the client
-            if (!string.IsNullOrEmpty(this.varclsChannel.Email_SslOut))  //SSL
+            if (_Proxy == null)
             {
-                this.varclsTracer.funcTrace(this.varclsChannel, _clsConstant.enumCategory.EMAIL, "-> Abrindo conexão SSL com o servidor de e-mail");
-                varOutClient.Connect(this.varclsChannel.Email_ServerOut, int.Parse(this.varclsChannel.Email_PortOut), true);
-            }
-            else                                                        //not SSL
-            {
-                this.varclsTracer.funcTrace(this.varclsChannel, _clsConstant.enumCategory.EMAIL, "-> Abrindo conexão com o servidor de e-mail");
-                varOutClient.Connect(this.varclsChannel.Email_ServerOut, int.Parse(this.varclsChannel.Email_PortOut));
+                if (!string.IsNullOrEmpty(this.varclsChannel.Email_SslOut))  //SSL
+                {
+                    this.varclsTracer.funcTrace(this.varclsChannel, _clsConstant.enumCategory.EMAIL, "-> Abrindo conexão SSL com o servidor de e-mail");
+                    varOutClient.Connect(this.varclsChannel.Email_ServerOut, int.Parse(this.varclsChannel.Email_PortOut), true);
+                }
+                else                                                        //not SSL
+                {
+                    this.varclsTracer.funcTrace(this.varclsChannel, _clsConstant.enumCategory.EMAIL, "-> Abrindo conexão com o servidor de e-mail");
+                    varOutClient.Connect(this.varclsChannel.Email_ServerOut, int.Parse(this.varclsChannel.Email_PortOut));
+                }
             }
 
 
@@ -243,6 +263,7 @@ namespace Monitor
             // The password is masked in the trace; the user id is logged as is.
             this.varclsTracer.funcTrace(this.varclsChannel, _clsConstant.enumCategory.EMAIL, "-> E-mail Password : ************");
             varOutClient.UseBestLogin(this.varclsChannel.Email_UserId, this.varclsChannel.Email_Password);
+            varOutChannel = this.varclsChannel;
 
             this.varclsTracer.funcTrace(this.varclsChannel, _clsConstant.enumCategory.EMAIL, "-> Fim de Processamento : funcGetOutbound");
 
