@@ -125,7 +125,7 @@ namespace Monitor {
         /// name only, not its folder path.
         /// </summary>
         private async Task<clsReturn> funcCopyFileToDbaAsync(FileInfo pFileIem, intDatabase pDataDestin) {
-            return await Task.Run(() => {
+            return await Task.Run(async () => {
                 var varclsReturn = new clsReturn();
                 try {
                     var varBinData = new MemoryStream();
@@ -133,7 +133,7 @@ namespace Monitor {
                         varBinFile.CopyTo(varBinData);
                     }
 
-                    pDataDestin.funcPutBinaryAsync(pFileIem.Name, varBinData);
+                    await pDataDestin.funcPutBinaryAsync(pFileIem.Name, varBinData);
 
                 } catch (System.Exception varExc) {
                     varclsReturn.AddMessage(new clsMessage("E", "9999", "Error in File " + pFileIem.FullName, varExc));
