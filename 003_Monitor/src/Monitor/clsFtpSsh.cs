@@ -9,7 +9,7 @@ namespace Monitor
 {
     public class clsFtpSsh : clsAbsFtp, intFtpType
     {
-        static SftpClient varFtpClient;
+        SftpClient varFtpClient;
 
         public clsFtpSsh(Configuration pclsConfig, Channel pclsChannel, clsTraceService pclsTraceService)
         {
@@ -347,7 +347,7 @@ namespace Monitor
             catch (Exception varError)
             {
                 varclsTracer.funcTrace(varclsChannel, "Integração via Ftp", "--> Erro ao excluir o arquivo. " + varError.Message);
-                return varclsReturn;
+                throw;
             }
         }
 
@@ -388,7 +388,7 @@ namespace Monitor
             catch (Exception varErrors)
             {
                 varclsTracer.funcTrace(varclsChannel, "Integração via Ftp", "--> Erro ao mover o arquivo. " + varErrors.Message);
-                return varclsReturn;
+                throw;
             }
             return varclsReturn;
         }
