@@ -26,12 +26,12 @@ namespace Monitor
 
                 foreach (Installer varInstaller in varInstallers)
                 {
-                    if (varInstaller.ItrVersionInit.CompareTo(varTargetVersion) > 0)
+                    if (funcCompareVersion(varInstaller.ItrVersionInit, varTargetVersion) > 0)
                     {
                         varInstaller.InstallAction = "DONE";
                         varclsDataInstaller.funcUpdate(varInstaller);
                     }
-                    else if (varInstaller.ItrVersionEnd.CompareTo(varTargetVersion) < 0)
+                    else if (funcCompareVersion(varInstaller.ItrVersionEnd, varTargetVersion) < 0)
                     {
                         varInstaller.InstallAction = "DONE";
                         varclsDataInstaller.funcUpdate(varInstaller);
@@ -55,6 +55,13 @@ namespace Monitor
             }
 
             return functionReturn;
+        }
+        private static int funcCompareVersion(string pVersionA, string pVersionB)
+        {
+            Version varVersionA, varVersionB;
+            if (Version.TryParse(pVersionA, out varVersionA) && Version.TryParse(pVersionB, out varVersionB))
+                return varVersionA.CompareTo(varVersionB);
+            return pVersionA.CompareTo(pVersionB);
         }
         private void funcSendEmailToSupport(Installer pclsInstaller)
         {
@@ -343,7 +350,7 @@ namespace Monitor
                                 try
                                 {
                                     using (HttpResponseMessage varHttpResponse = await varHttpClient.GetAsync(varInstaller.ItrSetupLink, HttpCompletionOption.ResponseHeadersRead))
-                                    using (Stream varStreamToReadFrom = await varHttpResponse.Content.ReadAsStreamAsync())
+                                    using (Stream varStreamToReadFrom = await varHttpResponse.EnsureSuccessStatusCode().Content.ReadAsStreamAsync())
                                     using (Stream streamToWriteTo = File.Open(varInstaller.LocalInstaller, FileMode.Create))
                                     {
                                         await varStreamToReadFrom.CopyToAsync(streamToWriteTo);
