@@ -147,9 +147,9 @@ namespace Monitor
                         varclsDataFilial.funcUpdate(_Filial);
                     }
 
-                    // Continues while the service still has higher NSUs, e.g. ultNSU 50 and maxNSU
-                    // 200 loops again; equal values end the scan.
-                    varEndLoop = varMaxNSU > varUltNSU ? false : true;
+                    // Continues while the service still has higher NSUs and this pass moved past the
+                    // stored NSU, e.g. ultNSU 50 and maxNSU 200 loops again; equal values end the scan.
+                    varEndLoop = varMaxNSU > varUltNSU && varUltNSU > varLstNSU ? false : true;
                 }
                 catch
                 {
