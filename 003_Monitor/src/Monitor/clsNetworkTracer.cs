@@ -12,7 +12,7 @@ namespace Monitor
     /// <summary>
     /// Captures the internal System.Net trace sources into Tracer.txt while active. On stop it
     /// restores every level, listener, filter and the enabled flag it changed. The file listener is
-    /// created once in the constructor and closed by funcStopTracer.
+    /// created in the constructor, and funcStopTracer closes it and creates a fresh one.
     /// </summary>
     public class clsNetworkTracer
     {
@@ -264,6 +264,7 @@ namespace Monitor
                 {
                     varTraceFilter.Key.Filter = varTraceFilter.Value;
                 }
+                _TraceSourceFilters.Clear();
 
                 _IsEnabledField.SetValue(null, _WasEnabled);
 
@@ -274,6 +275,10 @@ namespace Monitor
                 _TraceFileListener.Close();
 
                 _TracerContent = System.IO.File.ReadAllText(_TracerFileName);
+
+                _TracerFileStream = System.IO.File.Create(_TracerFileName);
+                _TraceFileListener = new TextWriterTraceListener(_TracerFileStream);
+                _TraceListenerList[0] = _TraceFileListener;
 
                 _TracerActive = false;
                 return true;
