@@ -54,8 +54,10 @@ namespace Monitor
                         if (!funcProcessFile("Diretório", file)) { continue; }
 
                         // Realiza a Ação porterior ao processamento com os arquivos da pasta Entrada / Entradas
-                        if (varclsChannel.Folder_ActionIn.Equals("DELE")) { funcDeleteFile(file); }
-                        else { funcMoveFile(file); }
+                        bool blnDone;
+                        if (varclsChannel.Folder_ActionIn.Equals("DELE")) { blnDone = funcDeleteFile(file); }
+                        else { blnDone = funcMoveFile(file); }
+                        if (!blnDone) { throw new IOException("Não foi possível mover ou excluir o arquivo após o processamento: " + file); }
                     }
                     catch (Exception ex)
                     {
