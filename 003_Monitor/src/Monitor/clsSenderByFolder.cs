@@ -96,8 +96,14 @@ namespace Monitor
                 strdestinyreturn = clsFunction.funcDynamicValue(strdestinyreturn, pFilePath, pFilialId);
                 if (Directory.Exists(clsFunction.funcFixFilePath(strdestinyreturn))) { return strdestinyreturn; }
 
-                // Empty segments are skipped, so a UNC path beginning with two backslashes is
-                // rebuilt as a relative path. Each level is created from left to right.
+                if (strdestinyreturn.StartsWith(@"\\"))
+                {
+                    Directory.CreateDirectory(strdestinyreturn);
+                    return strdestinyreturn;
+                }
+
+                // Empty segments are skipped; a UNC path beginning with two backslashes is
+                // created above. Each level is created from left to right.
                 string[] strdestiny = strdestinyreturn.Split('\\');
                 string strdestinyrev = string.Empty;
                 foreach (var item in strdestiny)
