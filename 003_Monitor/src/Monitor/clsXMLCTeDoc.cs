@@ -63,6 +63,7 @@ namespace Monitor
                     // Every property of Document is cast to string, so adding a non-string
                     // property to Document makes this loop throw InvalidCastException.
                     PropertyInfo[] properties = typeof(Document).GetProperties();
+                    bool isDBWithoutXml = string.IsNullOrEmpty(pclsDocumentDB.HasXml);
 
                     foreach (var property in properties)
                     {
@@ -72,7 +73,7 @@ namespace Monitor
                         // If the stored row has no XML yet, every non-empty value from the XML
                         // overwrites the stored one; otherwise only empty stored fields are
                         // filled, so existing data is kept.
-                        if (string.IsNullOrEmpty(pclsDocumentDB.HasXml) && !string.IsNullOrEmpty(pDocumentValue))
+                        if (isDBWithoutXml && !string.IsNullOrEmpty(pDocumentValue))
                         {
                             property.SetValue(pclsDocumentDB, pDocumentValue);
                         }
@@ -159,7 +160,7 @@ namespace Monitor
             //Ler os dados do cabeçalho do documento
             clsDocument.Chave = _clsHelper.Get(pXmlDocument, "infProt", "chCTe", clsXmlHelper.enReturn.InnerTXT);//Nó chCTe pode ser <chCTe></chCTe> vazio no enviCTe (TAGS.xlsx)
             // The key is taken from infProt/chCTe first; when that is empty, the Id attribute of
-            // infCte is used, so the value may carry whatever prefix that attribute has.
+            // infCte is used, which GetAtribute gives without its "CTe" prefix.
             if (string.IsNullOrEmpty(clsDocument.Chave))
             {
                 clsDocument.Chave = _clsHelper.GetAtribute(pXmlDocument, "infCte", "Id");
