@@ -110,7 +110,7 @@ namespace Monitor
                 foreach (Document doc in funcGetDocList(lclsEvent.Chave))
                 {
                     // Cancelling events force cStat 101 with its description; other events clear
-                    // Canceled on every listed document.
+                    // Canceled only on documents whose cStat is not 101.
                     if (_clsDFeCodes.IsDocCancel(lclsEvent.tpEvento))
                     {
                         //Faz o update do status do documento do evento.
@@ -118,7 +118,7 @@ namespace Monitor
                         doc.cStat = "101";
                         doc.xMotivo = _clsDFeCodes.GetStatusDesc(doc.Model, doc.cStat);
                     }
-                    else
+                    else if (doc.cStat != "101")
                     {
                         doc.Canceled = "";
                     }
@@ -126,10 +126,10 @@ namespace Monitor
                     //Trata a questão do documento que teve evento de cancelamento.
                     if (_clsDFeCodes.IsEventCancel(lclsEvent.tpEvento))
                     {
-                        // HasCancelEvent follows only the current event type.
+                        // HasCancelEvent is set by a cancel event and kept for later events.
                         doc.HasCancelEvent = "X";
                     }
-                    else
+                    else if (doc.HasCancelEvent != "X")
                     {
                         doc.HasCancelEvent = "";
                     }
