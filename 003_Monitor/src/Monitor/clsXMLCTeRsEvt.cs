@@ -79,7 +79,8 @@ namespace Monitor
                 funcSaveEvtStatus(_clsFilial, clsDataEvento);
                 List<Document> clsDocs = funcGetDocList(clsDataEvento.Chave);
                 // A cancel-type event sets 101 and canceled on each document with this key. Any
-                // other event clears the canceled flag but leaves cStat unchanged.
+                // other event clears the canceled flag unless the document already has status 101,
+                // and keeps a cancel-event mark set earlier.
                 foreach (Document clsDoc in clsDocs)
                 {
                     //Marcar o documento para saber que ele tem evento (Cancelamento, CCe, etc)
@@ -89,11 +90,11 @@ namespace Monitor
                         clsDoc.cStat = "101";
                         clsDoc.xMotivo = _clsDFeCodes.GetStatusDesc(clsDoc.Model, clsDoc.cStat);
                     }
-                    else
+                    else if (clsDoc.cStat != "101")
                     {
                         clsDoc.Canceled = "";
                     }
-                    if (_clsDFeCodes.IsEventCancel(clsDataEvento.tpEvento))
+                    if (_clsDFeCodes.IsEventCancel(clsDataEvento.tpEvento) || clsDoc.HasCancelEvent == "X")
                     {
                         clsDoc.HasCancelEvent = "X";
                     }
