@@ -160,7 +160,7 @@ namespace Monitor
 
                     return enTypeXML.NFE_DOCNT;
                 }
-                else if (xmlInnerText.Contains("infEvento") && xmlInnerText.Contains("chNFe"))
+                else if (xmlInnerText.Contains("infEvento") && xmlInnerText.Contains("chNFe") && !xmlInnerText.Contains("chMDFe"))
                 {
                     string strDocModel = clsFunction.funcGetDFeModel(_clsHelper.Get(pXMLDocument, "", "chNFe", clsXmlHelper.enReturn.InnerTXT));
                     if (clsFunction.funcIsNFCe(strDocModel))
