@@ -84,19 +84,19 @@ namespace Monitor
                 foreach (var lvDoc in lvListDoc) //OBS: Lista Pode Vir Vazia!!
                 {
                     // A cancelling event type forces status 101 and clears nothing else; any other
-                    // type clears the Canceled flag, even if a previous event had set it.
+                    // type clears the Canceled flag only when the document is not at status 101.
                     if (_clsDFeCodes.IsDocCancel(_Event.tpEvento))
                     {
                         lvDoc.Canceled = "X";
                         lvDoc.cStat = "101";
                         lvDoc.xMotivo = _clsDFeCodes.GetStatusDesc(lvDoc.Model, lvDoc.cStat);//monitor-100522-HMG-Arquitetura
                     }
-                    else
+                    else if (lvDoc.cStat != "101")
                         lvDoc.Canceled = "";
 
                     if (_clsDFeCodes.IsEventCancel(_Event.tpEvento))
                         lvDoc.HasCancelEvent = "X";
-                    else
+                    else if (lvDoc.cStat != "101")
                         lvDoc.HasCancelEvent = "";
 
                     lvDoc.HasEvent = "X";
