@@ -80,20 +80,20 @@ namespace Monitor
                 // Documents with this key may not exist yet; the event is still stored.
                 foreach (var lvDoc in lvListDoc) //OBS: Lista Pode Vir Vazia!!
                 {
-                    // A cancelling type sets status 101; any other type clears the Canceled flag,
-                    // including one set earlier.
+                    // A cancelling type sets status 101; any other type clears the Canceled flag
+                    // unless the document already has status 101.
                     if (_clsDFeCodes.IsDocCancel(_Event.tpEvento))
                     {
                         lvDoc.Canceled = "X";
                         lvDoc.cStat = "101";
                         lvDoc.xMotivo = _clsDFeCodes.GetStatusDesc(lvDoc.Model, lvDoc.cStat);//monitor-100522-HMG-Arquitetura
                     }
-                    else
+                    else if (lvDoc.cStat != "101")
                         lvDoc.Canceled = "";
 
                     if (_clsDFeCodes.IsEventCancel(_Event.tpEvento))
                         lvDoc.HasCancelEvent = "X";
-                    else
+                    else if (lvDoc.cStat != "101")
                         lvDoc.HasCancelEvent = "";
 
                     lvDoc.HasEvent = "X";
