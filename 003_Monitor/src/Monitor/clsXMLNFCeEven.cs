@@ -113,8 +113,8 @@ namespace Monitor
                     // Caso seja um evento de documento cancelado (Manifestação do destinatário nao é um cancelamento).
                     if (this._clsDFeCodes.IsDocCancel(clsEvent.tpEvento))
                     {
-                        // Any event that is not a cancellation clears Canceled, so the last event
-                        // processed decides this flag.
+                        // Any event that is not a cancellation clears Canceled, unless the document
+                        // already has the cancelled status.
                         clsDocTemp.Canceled = "X";
 
                         // Força o status na base de dados mesmo o XML já sendo autorizado.
@@ -123,7 +123,7 @@ namespace Monitor
                         // Atualiza o texto do status da NF-e Autorizada que foi cancelada.
                         clsDocTemp.xMotivo = this._clsDFeCodes.GetStatusDesc(clsDocTemp.Model, clsDocTemp.cStat);
                     }
-                    else
+                    else if (clsDocTemp.cStat != "101")
                     {
                         clsDocTemp.Canceled = string.Empty;
                     }
