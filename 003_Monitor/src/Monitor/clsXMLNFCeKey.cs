@@ -242,6 +242,7 @@ namespace Monitor
             }
 
             clsDoc.Valor = pDocData.Valor;
+            clsDoc.HasEvent = pDocData.HasEvent;
 
             // Number is positions 25–33 and series 22–24, with leading zeros stripped: "000001234"
             // gives "1234". Non-numeric digits there make Convert throw.
