@@ -89,8 +89,8 @@ namespace Monitor
                 foreach (Document varclsPorDocumento in this.funcGetDocList(varclsPorEvento.Chave))
                 {
                     // A cancelling event type forces status 101 with its description for the
-                    // document's model. Any other type clears the Canceled flag, so the last event
-                    // processed decides the flag.
+                    // document's model. Any other type clears the Canceled flag unless the document
+                    // already carries the cancelled status 101.
                     if (this._clsDFeCodes.IsDocCancel(varclsPorEvento.tpEvento))
                     {
                         varclsPorDocumento.Canceled = "X";
@@ -98,7 +98,7 @@ namespace Monitor
                         varclsPorDocumento.cStat = "101";
                         varclsPorDocumento.xMotivo = this._clsDFeCodes.GetStatusDesc(varclsPorDocumento.Model, varclsPorDocumento.cStat);
                     }
-                    else
+                    else if (varclsPorDocumento.cStat != "101")
                         varclsPorDocumento.Canceled = "";
 
                     // HasCancelEvent is tracked apart from Canceled because the event-cancel and
