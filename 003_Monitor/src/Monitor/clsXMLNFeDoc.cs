@@ -135,8 +135,8 @@ namespace Monitor
             Document clsDocument = new Document();
 
             #region Atribuições Documento
-            // The protocol's chNFe is preferred. The fallback infNFe Id attribute is used as read,
-            // without removing any prefix.
+            // The protocol's chNFe is preferred. The fallback infNFe Id attribute comes without its
+            // "NFe" prefix, which GetAtribute drops.
             clsDocument.Chave = _clsHelper.Get(pXmlDocument, "infProt", "chNFe", clsXmlHelper.enReturn.InnerTXT);
             if (String.IsNullOrEmpty(clsDocument.Chave))
             {
@@ -229,9 +229,9 @@ namespace Monitor
                 clsDocument.xMunIni = _clsHelper.Get(pXmlDocument, "enderEmit", "xMun", clsXmlHelper.enReturn.InnerTXT);
                 clsDocument.UFIni = _clsHelper.Get(pXmlDocument, "enderEmit", "UF", clsXmlHelper.enReturn.InnerTXT);
             }
-            clsDocument.cMunFim = _clsHelper.Get(pXmlDocument, "entrega", "cMunFim", clsXmlHelper.enReturn.InnerTXT);
-            clsDocument.xMunFim = _clsHelper.Get(pXmlDocument, "entrega", "xMunFim", clsXmlHelper.enReturn.InnerTXT);
-            clsDocument.UFFim = _clsHelper.Get(pXmlDocument, "entrega", "UFFim", clsXmlHelper.enReturn.InnerTXT);
+            clsDocument.cMunFim = _clsHelper.Get(pXmlDocument, "entrega", "cMun", clsXmlHelper.enReturn.InnerTXT);
+            clsDocument.xMunFim = _clsHelper.Get(pXmlDocument, "entrega", "xMun", clsXmlHelper.enReturn.InnerTXT);
+            clsDocument.UFFim = _clsHelper.Get(pXmlDocument, "entrega", "UF", clsXmlHelper.enReturn.InnerTXT);
             if (String.IsNullOrEmpty(clsDocument.cMunFim))
             {
                 clsDocument.cMunFim = _clsHelper.Get(pXmlDocument, "enderDest", "cMun", clsXmlHelper.enReturn.InnerTXT);
