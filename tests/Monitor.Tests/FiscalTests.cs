@@ -61,6 +61,10 @@ namespace Monitor.Tests
 
             // The cancellation event cancels the document it names; the others are stored as events
             Assert.Equal(new[] { "X", "101" }, new[] { Doc(KeyNFeOut).Canceled, Doc(KeyNFeOut).cStat });
+            // A later correction of the cancelled NF-e leaves it cancelled
+            XmlDocument varCCe = clsXmlHandler.funcGetStr(File.ReadAllText(Path.Combine(TestCompany.DataFolder, "07-evento-nfe-cce.xml")).Replace(KeyNFeIn, KeyNFeOut));
+            new clsXmlFactory().funcGetClass(varFilial, null, varCCe, false).funcSaveXmlObj(varCCe, null, string.Empty, true);
+            Assert.Equal(new[] { "X", "101" }, new[] { Doc(KeyNFeOut).Canceled, Doc(KeyNFeOut).cStat });
             Assert.NotNull(new clsDataEvent().funcGetItemByChaveTpEvento(KeyNFeIn, "110110"));
             Assert.NotNull(new clsDataEvent().funcGetItemByChaveTpEvento(KeyCTe, "610110"));
             Assert.Contains(new clsDataDocLink().funcGetListRefKey(KeyNFeIn), r => r.DocKey == KeyCTe);

@@ -123,7 +123,7 @@ namespace Monitor
                 foreach (Document doc in funcGetDocList(lclsEvent.Chave))
                 {
                     // Cancelling events set cStat 101 with its description; other events clear
-                    // Canceled, so the latest event wins.
+                    // Canceled only when the document is not already cancelled (cStat 101).
                     if (_clsDFeCodes.IsDocCancel(lclsEvent.tpEvento))
                     {
                         //Faz o update do status do documento do evento.
@@ -131,7 +131,7 @@ namespace Monitor
                         doc.cStat = "101";
                         doc.xMotivo = _clsDFeCodes.GetStatusDesc(doc.Model, doc.cStat);
                     }
-                    else
+                    else if (!"101".Equals(doc.cStat))
                     {
                         doc.Canceled = "";
                     }
