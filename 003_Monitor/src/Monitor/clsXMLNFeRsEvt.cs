@@ -124,7 +124,7 @@ namespace Monitor
                 foreach (Document doc in funcGetDocList(lclsEvent.Chave))
                 {
                     // A document-cancelling event forces cStat 101 and its description; any other
-                    // event clears Canceled, so the last event processed decides the flag.
+                    // event keeps Canceled when the document is already cancelled (cStat 101).
                     if (_clsDFeCodes.IsDocCancel(lclsEvent.tpEvento))
                     {
                         //Faz o update do status do documento do evento.
@@ -132,9 +132,9 @@ namespace Monitor
                         doc.cStat = "101";
                         doc.xMotivo = _clsDFeCodes.GetStatusDesc(doc.Model, doc.cStat);
                     }
-                    else
+                    else if (!"101".Equals(doc.cStat))
                     {
-                        // Canceled is reset even when a document was cancelled earlier, because
+                        // Canceled is reset only when the document was not cancelled earlier;
                         // every listed document is rewritten on each event.
                         doc.Canceled = "";
                     }
