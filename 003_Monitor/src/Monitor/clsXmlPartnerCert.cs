@@ -34,6 +34,10 @@ namespace Monitor
                 varXmlDocument.LoadXml(pXmlObject);
 
                 Partner varPartner = funcReadData(varXmlDocument);
+                if (varPartner == null)
+                {
+                    return varRetorno;
+                }
                 if (this.funcExistInBuffer(varPartner, enSource.SrcCert))
                 {
                     return varRetorno;
@@ -53,6 +57,8 @@ namespace Monitor
                     // Copies every non-empty property value from the certificate data onto the
                     // stored record, so empty values keep what is stored. The cast requires every
                     // public property of Partner to be a string.
+                    string varEmailCertOld = varPartnerFinded.EmailCert;
+                    string varEmailOld = varPartnerFinded.Email;
                     System.Reflection.PropertyInfo[] varPropertyInfoList = typeof(Partner).GetProperties();
                     foreach (System.Reflection.PropertyInfo varPropertyInfo in varPropertyInfoList)
                     {
@@ -63,16 +69,16 @@ namespace Monitor
                         }
                     }
 
-                    varPartnerFinded.EmailCert = this.funcDefineEmail(varPartnerFinded.EmailCert, varPartner.EmailCert);
+                    varPartnerFinded.EmailCert = this.funcDefineEmail(varEmailCertOld, varPartner.EmailCert);
 
                     // Falls back to the certificate e-mail when the stored record has no main
                     // e-mail.
-                    if (string.IsNullOrEmpty(varPartnerFinded.Email))
+                    if (string.IsNullOrEmpty(varEmailOld))
                     {
-                        varPartnerFinded.Email = varPartnerFinded.EmailCert;
+                        varEmailOld = varPartnerFinded.EmailCert;
                     }
 
-                    varPartnerFinded.Email = this.funcDefineEmail(varPartnerFinded.Email, varPartner.Email);
+                    varPartnerFinded.Email = this.funcDefineEmail(varEmailOld, varPartner.Email);
                     
                     varPartner = varPartnerFinded;
                 }
