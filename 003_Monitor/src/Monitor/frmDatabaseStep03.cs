@@ -183,10 +183,12 @@ namespace Monitor
                         if (varExistDba == true && this.ckDbaRecreate.Checked == true)
                         {
                             clsReturn varclsReturnDelete = await varclsDatabase.funcDeleteDataBaseAsync();
+
+                            varclsReturnFunc.AddRange(varclsReturnDelete.Messages);
                             
-                            // Treated as absent from here on, so the create branch below runs
-                            // right after the delete.
-                            varExistDba = false;
+                            // Treated as absent from here on when the delete succeeds, so the
+                            // create branch below runs right after the delete.
+                            varExistDba = varclsReturnDelete.HasError;
                         }
 
                         if (varExistDba == false)
