@@ -279,6 +279,7 @@ namespace Monitor
             if (varclsReturn == null)
             {
                 funcSetTaskStatus(new clsTaskStatus(false));
+                return;
             }
             // The message box opens only when the result holds at least one message. The status
             // panel is cleared either way.
@@ -300,6 +301,7 @@ namespace Monitor
             if (varclsReturn == null)
             {
                 funcSetTaskStatus(new clsTaskStatus(false));
+                return;
             }
             // The help is opened only when there is at least one message. The status panel is
             // cleared either way.
