@@ -559,6 +559,7 @@ namespace Monitor
                     if (!await clsScreenGeral.funcHasAccessAsync("ACCESS-REPORT", "VIEW", varTabData.TabName))
                     {
                         await varclsTabManager.RemoveAsync(varTabData.TabName);
+                        varTabData = null;
                     }
                     else
                     {
