@@ -277,7 +277,10 @@ namespace Monitor
                 else
                 {
                     if (!await screen.fiscal.io.clsScreenGeral.funcHasAccessAsync("CONFIG-MANAGER", true))
+                    {
+                        await funcStartTimerTaskRunAsync();
                         return;
+                    }
 
                     varDialog = new frmConfig(frmConfig.enTabConfig.Database);
                 }
