@@ -52,6 +52,8 @@ namespace Monitor
 
         private bool varStartupError = false;
 
+        private clsReturn varclsReturnStartup = new clsReturn();
+
         private bool _IsShutdownForcedByPipe = false;
 
         private clsTraceService varclsTracer;
@@ -398,11 +400,12 @@ namespace Monitor
                     // Task.Run moves the async work onto the thread pool so its continuations do
                     // not need the UI thread, which is blocked by .Result at this point; awaiting
                     // the same method directly on the UI thread with .Result would deadlock.
-                    _ = Task.Run(async () =>
-                            await funcStartBackGroundObjectsAsync(false)).Result;
+                    varclsReturnStartup.AddRange(Task.Run(async () =>
+                            await funcStartBackGroundObjectsAsync(false)).Result.Messages);
 
-                    _ = Task.Run(async () =>
-                            await funcStartTimerTaskRunAsync()).Result;
+                    if (!varclsReturnStartup.HasError)
+                        varclsReturnStartup.AddRange(Task.Run(async () =>
+                                await funcStartTimerTaskRunAsync()).Result.Messages);
 
                     notifyScan.Visible = true;
 
@@ -483,6 +486,10 @@ namespace Monitor
 
                 varclsReturnFunc.AddRange(varclsReturnBackGround.Messages);
             }
+            else
+            {
+                varclsReturnFunc.AddRange(varclsReturnStartup.Messages);
+            }
 
             if (varclsReturnFunc.HasError)
             {
@@ -519,9 +526,12 @@ namespace Monitor
             }
             //------------------------------
 
-            var varclsReturnTask = await funcStartTimerTaskRunAsync();
+            if (!Program.LaunchedViaStartup)
+            {
+                var varclsReturnTask = await funcStartTimerTaskRunAsync();
 
-            varclsReturnFunc.AddRange(varclsReturnTask.Messages);
+                varclsReturnFunc.AddRange(varclsReturnTask.Messages);
+            }
 
             var varclsReturnObjects = await funcStartForeGroundObjectsAsync();
 
