@@ -452,10 +452,11 @@ namespace Monitor
 
         private bool funcHasCert(string varUserText, TreeNode varNode)
         {
-            // Takes whatever follows the first "CERT:" in the text. If "CERT:" is absent, IndexOf
-            // returns -1 and the substring starts at index 4, so the result is the text minus its
-            // first four characters, not an empty string.
-            string varUserCert = varUserText.Substring(varUserText.IndexOf("CERT:") + "CERT:".Length)?.Trim();
+            // Takes whatever follows the first "CERT:" in the text. If "CERT:" is absent, there is
+            // no certificate text and the method returns false.
+            int varCertIndex = varUserText.IndexOf("CERT:");
+            if (varCertIndex < 0) return false;
+            string varUserCert = varUserText.Substring(varCertIndex + "CERT:".Length)?.Trim();
             if (clsFunction.IsEmpty(varUserCert)) return false;
 
             string varCertText = null;
