@@ -78,14 +78,14 @@ namespace monitor
                 }
             }
 
+            TreeNode varRootProcess = await funcLoadProcessAsync();
+
             // suspende o layout
             this.trvObjects.BeginUpdate();
             // BeginUpdate and EndUpdate must stay paired. An await between them would leave
             // drawing suspended if the load throws.
             this.trvObjects.SuspendLayout();
             this.trvObjects.Nodes.Clear();
-
-            TreeNode varRootProcess = await funcLoadProcessAsync();
 
             // adiciona os nodes no treeview
             this.trvObjects.Nodes.Add(varRootProcess);
@@ -226,6 +226,7 @@ namespace monitor
         private void trvObjects_NodeMouseClick(object sender, TreeNodeMouseClickEventArgs e)
         {
             TreeNode varSelectedNode = e.Node;
+            this.trvObjects.SelectedNode = varSelectedNode;
             TreeNode varParentNode = varSelectedNode.Parent;
 
             // Every item is hidden first, so only the items for the clicked level stay visible.
