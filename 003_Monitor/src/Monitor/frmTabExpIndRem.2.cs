@@ -205,9 +205,12 @@ namespace Monitor
                                         }
 
                                         // DueItemExp may still be null if the item lookup above
-                                        // found nothing. Reading ExpNFe from it then throws, and
-                                        // the catch below ends the loop for all remaining rows of
-                                        // this item.
+                                        // found nothing. Such a row is skipped here, and the
+                                        // remaining rows of this item are still linked.
+                                        if (varModelDueItemRem.DueItemExp == null)
+                                        {
+                                            continue;
+                                        }
                                         varIndexOk = varDocExpListInDueItem.FindIndex(x => clsFunction.IsEqual(x.Chave, varModelDueItemRem.DueItemExp.ExpNFe));
                                         if (varIndexOk >= 0)
                                         {
