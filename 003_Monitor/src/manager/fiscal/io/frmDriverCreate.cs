@@ -19,6 +19,7 @@ namespace manager.fiscal.io
         private string _Operation = string.Empty;
         private bool _ColumnsLoaded = false;
         private List<string> _varPaths = new List<string>();
+        private string _varPendingDeleteDocs = string.Empty;
 
         private System.ComponentModel.IContainer components;
         private Button btConfirmar;
@@ -181,6 +182,10 @@ namespace manager.fiscal.io
                 foreach (var path in _varPaths)
                 {
                     var varDocName = _clsDataDocBinary.funcGetDocName(path);
+                    // A replaced document sent again under the same name is removed first, so the
+                    // new content is kept.
+                    if ((_varPendingDeleteDocs ?? string.Empty).Split(';').Contains(varDocName))
+                        await _clsDataDocBinary.funcDeleteAsync(varDocName);
 
                     // Each file is written to the document store before the driver row is saved.
                     // On the first failure the method returns before the insert or update runs,
@@ -206,6 +211,8 @@ namespace manager.fiscal.io
                 {
                     if (await _clsDataHandler.funcUpdateAsync(varDriverItem) <= 0)
                         varMessage += "Erro ao atualizar motorista no banco de dados.\n";
+                    else
+                        await funcDeleteFromDocBinaryAsync(string.Join(";", (_varPendingDeleteDocs ?? string.Empty).Split(';').Where(d => !(varDriverItem.Anexo ?? string.Empty).Split(';').Contains(d))));
                 }
                 else
                 {
@@ -295,10 +302,9 @@ namespace manager.fiscal.io
                 if (varResult == DialogResult.No)
                     return;
 
-                // Once the user answers Yes, the existing documents are deleted from the store
-                // right away, before the driver is saved. Cancelling the form afterwards does not
-                // restore them.
-                await funcDeleteFromDocBinaryAsync(_clsObjItem?.Anexo);
+                // Once the user answers Yes, the existing documents are marked for removal and are
+                // deleted from the store only after the driver is saved successfully.
+                _varPendingDeleteDocs = _clsObjItem?.Anexo;
                 lbDocs.Text = string.Empty;
                 _clsObjItem.Anexo = string.Empty;
             }
