@@ -90,17 +90,16 @@ namespace manager.fiscal.io
                 lbStatusSave.Text = "Aguarde, salvando os dados...";
                 lbStatusSave.Visible = true;
 
-                // An empty stepID marks a new step. Only this branch checks that the name is
-                // unique before inserting.
+                if (!await funcValidateUnique())
+                {
+                    lbStatusSave.Visible = false;
+                    btSalvar.Enabled = true;
+                    return;
+                }
+
+                // An empty stepID marks a new step.
                 if (clsFunction.IsEmpty(varclsModel.stepID))
                 {
-                    if (!await funcValidateUnique())
-                    {
-                        lbStatusSave.Visible = false;
-                        btSalvar.Enabled = true;
-                        return;
-                    }
-
                     varclsModel = await _clsDataProcStep.funcInsertAsync(varclsModel);
                 }
 
@@ -115,7 +114,11 @@ namespace manager.fiscal.io
             }
             catch (Exception ex)
             {
-                throw new Exception(ex.Message);
+                lbStatusSave.Text = "";
+                lbStatusSave.Visible = false;
+                btSalvar.Enabled = true;
+                MessageBox.Show(ex.Message, "Erro", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return;
             }
 
 
