@@ -91,6 +91,7 @@ namespace WIXSetupCustomAction
                     taskDefinition.Principal.UserId = "SYSTEM";
                     taskDefinition.Principal.LogonType = TaskLogonType.InteractiveToken;
                     TaskService.Instance.RootFolder.RegisterTaskDefinition(taskName, taskDefinition);
+                    return new clsReturn();
                 }
                 catch (Exception ex)
                 {
@@ -107,6 +108,7 @@ namespace WIXSetupCustomAction
                     // registration.
                     taskDefinition.Principal.LogonType = TaskLogonType.InteractiveToken;
                     TaskService.Instance.RootFolder.RegisterTaskDefinition(taskName, taskDefinition);
+                    return new clsReturn();
                 }
 
                 catch (Exception ex)
