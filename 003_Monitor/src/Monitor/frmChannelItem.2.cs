@@ -32,7 +32,6 @@ namespace Monitor
                 // varclsChannel unchanged.
                 Channel varclsTempData = funcGetFormData(new Channel());
                 var varclsFtpClient = new clsFtpFactory().funcGetClass(varclsConfig, varclsTempData, varclsTracer);
-                varclsFtpClient.funcDisconnect(); // the client is shared: log in afresh with the values on screen
                 if (await Task.Run(() => varclsFtpClient.funcTestConnection()) == false)
                     varclsReturnFunc.AddMessage(new clsMessage("E", "999", "O teste de conexão falhou. Por favor, revise os parâmetros cadastrados para conexão."));
                 if (varclsReturnFunc.HasError == false)
