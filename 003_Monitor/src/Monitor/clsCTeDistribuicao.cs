@@ -169,8 +169,9 @@ namespace Monitor
                         new clsDataFilial().funcUpdate(_Filial);
                     }
 
-                    // já chegou no maximo NSU?
-                    varScanFinished = varUltNSU >= varMaxNSU;
+                    // já chegou no maximo NSU? A page that did not move past the stored NSU ends
+                    // the scan too, since the same request would repeat.
+                    varScanFinished = varUltNSU >= varMaxNSU || varUltNSU <= varLstNSU;
                 }
                 catch
                 {

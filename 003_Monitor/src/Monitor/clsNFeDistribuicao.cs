@@ -182,8 +182,9 @@ namespace Monitor
 
 
                     // Keeps looping while the service says more documents exist beyond the last
-                    // returned NSU; e.g. ultNSU 50 and maxNSU 120 requests again from 50.
-                    varDocs = varMaxNSU > varUltNSU ? false : true;
+                    // returned NSU and this round moved past the stored NSU; e.g. ultNSU 50 and
+                    // maxNSU 120 requests again from 50.
+                    varDocs = varMaxNSU > varUltNSU && varUltNSU > varLstNSU ? false : true;
 
                     if (varRepeatCount > 10)
                         varDocs = true;
