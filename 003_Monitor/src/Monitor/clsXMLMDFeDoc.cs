@@ -58,11 +58,12 @@ namespace Monitor
                     // value from the new XML wins; otherwise only fields empty in the database are
                     // filled. Every Document property is cast to string, so a non-string property
                     // would throw here.
+                    bool varDBWithoutXml = string.IsNullOrEmpty(varDocDB.HasXml);
                     foreach (PropertyInfo varProp in typeof(Document).GetProperties())
                     {
                         string varValueOld = (string)varProp.GetValue(varDocHeader);
                         string varValueNew = (string)varProp.GetValue(varDocDB);
-                        if (string.IsNullOrEmpty((string)varDocDB.HasXml) && !string.IsNullOrEmpty(varValueOld))
+                        if (varDBWithoutXml && !string.IsNullOrEmpty(varValueOld))
                         {
                             varProp.SetValue(varDocDB, varValueOld);
                         }

@@ -82,12 +82,13 @@ namespace Monitor
                     // non-empty value from this XML overwrites it; otherwise only empty stored
                     // fields get filled. Every property of Document is cast to string, so adding a
                     // property of another type would throw here.
+                    bool isDBWithoutXml = string.IsNullOrEmpty(clsDocDB.HasXml);
                     foreach (PropertyInfo pi in typeof(Document).GetProperties())
                     {
                         var vlNew = (string)pi.GetValue(clsDoc);
                         var vlOld = (string)pi.GetValue(clsDocDB);
 
-                        if (string.IsNullOrEmpty(clsDocDB.HasXml) && !string.IsNullOrEmpty(vlNew))
+                        if (isDBWithoutXml && !string.IsNullOrEmpty(vlNew))
                         {
                             // Atualiza os valores antigos com os valores do XML atual.
                             pi.SetValue(clsDocDB, vlNew);

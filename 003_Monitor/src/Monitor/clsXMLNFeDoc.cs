@@ -54,6 +54,7 @@ namespace Monitor
                 }
                 else
                 {
+                    bool isDBWithoutXml = String.IsNullOrEmpty(clsDocument.HasXml);
                     foreach (PropertyInfo clsProp in typeof(Document).GetProperties())
                     {
                         string Valor = (string)clsProp.GetValue(clsDataDocument);
@@ -61,7 +62,7 @@ namespace Monitor
                         // While the stored row has no XML, every non-empty parsed value overwrites
                         // it. Once it has XML, parsed values only fill empty fields. Every
                         // Document property must be a string for these casts.
-                        if (String.IsNullOrEmpty(clsDocument.HasXml) && !String.IsNullOrEmpty(Valor))
+                        if (isDBWithoutXml && !String.IsNullOrEmpty(Valor))
                         {
                             clsProp.SetValue(clsDocument, Valor);
                         }
