@@ -208,6 +208,7 @@ namespace Monitor
                 clsDocument.HrAut = _clsHelper.funcGetHora(varDtHoraEvento);
             }
             clsDocument.Valor = pDocData.Valor;
+            clsDocument.HasEvent = pDocData.HasEvent;
             // Characters 25 to 33 hold the number; parsing it drops the leading zeros, so
             // "000001234" becomes "1234".
             clsDocument.Num = clsDocument.Chave.Substring(25, 9);

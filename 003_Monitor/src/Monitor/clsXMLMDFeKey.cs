@@ -171,6 +171,7 @@ namespace Monitor
             }
 
             varDocHeader.Valor = pDocData.Valor;
+            varDocHeader.HasEvent = pDocData.HasEvent;
 
             varDocHeader.Num = varDocHeader.Chave.Substring(25, 9);
             // Leading zeros are dropped, for example "000001234" becomes "1234" and series "001"
