@@ -54,6 +54,7 @@ namespace Monitor
                 }
                 else
                 {
+                    bool isDBWithoutXml = String.IsNullOrEmpty(clsDocument.HasXml);
                     foreach (PropertyInfo clsProp in typeof(Document).GetProperties())
                     {
                         string Valor = (string)clsProp.GetValue(clsDataDocument);
@@ -61,7 +62,7 @@ namespace Monitor
                         // While the stored row has no XML, every non-empty parsed value overwrites
                         // it. Once it has XML, parsed values only fill empty fields. Every
                         // Document property must be a string for these casts.
-                        if (String.IsNullOrEmpty(clsDocument.HasXml) && !String.IsNullOrEmpty(Valor))
+                        if (isDBWithoutXml && !String.IsNullOrEmpty(Valor))
                         {
                             clsProp.SetValue(clsDocument, Valor);
                         }
@@ -135,8 +136,8 @@ namespace Monitor
             Document clsDocument = new Document();
 
             #region Atribuições Documento
-            // The protocol's chNFe is preferred. The fallback infNFe Id attribute is used as read,
-            // without removing any prefix.
+            // The protocol's chNFe is preferred. The fallback infNFe Id attribute comes without its
+            // "NFe" prefix, which GetAtribute drops.
             clsDocument.Chave = _clsHelper.Get(pXmlDocument, "infProt", "chNFe", clsXmlHelper.enReturn.InnerTXT);
             if (String.IsNullOrEmpty(clsDocument.Chave))
             {
@@ -229,9 +230,9 @@ namespace Monitor
                 clsDocument.xMunIni = _clsHelper.Get(pXmlDocument, "enderEmit", "xMun", clsXmlHelper.enReturn.InnerTXT);
                 clsDocument.UFIni = _clsHelper.Get(pXmlDocument, "enderEmit", "UF", clsXmlHelper.enReturn.InnerTXT);
             }
-            clsDocument.cMunFim = _clsHelper.Get(pXmlDocument, "entrega", "cMunFim", clsXmlHelper.enReturn.InnerTXT);
-            clsDocument.xMunFim = _clsHelper.Get(pXmlDocument, "entrega", "xMunFim", clsXmlHelper.enReturn.InnerTXT);
-            clsDocument.UFFim = _clsHelper.Get(pXmlDocument, "entrega", "UFFim", clsXmlHelper.enReturn.InnerTXT);
+            clsDocument.cMunFim = _clsHelper.Get(pXmlDocument, "entrega", "cMun", clsXmlHelper.enReturn.InnerTXT);
+            clsDocument.xMunFim = _clsHelper.Get(pXmlDocument, "entrega", "xMun", clsXmlHelper.enReturn.InnerTXT);
+            clsDocument.UFFim = _clsHelper.Get(pXmlDocument, "entrega", "UF", clsXmlHelper.enReturn.InnerTXT);
             if (String.IsNullOrEmpty(clsDocument.cMunFim))
             {
                 clsDocument.cMunFim = _clsHelper.Get(pXmlDocument, "enderDest", "cMun", clsXmlHelper.enReturn.InnerTXT);
