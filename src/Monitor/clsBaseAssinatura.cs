@@ -33,7 +33,7 @@ namespace Monitor
 
         public string funcGetTitular(System.Security.Cryptography.X509Certificates.X509Certificate2 pCert)
         {
-            Titular = funcGetValue01(pCert.Subject, "CN=");
+            Titular = funcGetValueToColon(pCert.Subject, "CN=");
             return Titular;
         }
 
@@ -42,7 +42,7 @@ namespace Monitor
         /// end of the string. Returns empty when pIdent is absent and the whole content when
         /// Substring throws.
         /// </summary>
-        private string funcGetValue01(string pContent, string pIdent)
+        private string funcGetValueToColon(string pContent, string pIdent)
         {
             string returnValue = string.Empty;
 
@@ -78,10 +78,10 @@ namespace Monitor
         }
 
         /// <summary>
-        /// Like funcGetValue01 but stops only at the next ',' or the end, so a ':' inside the value
+        /// Like funcGetValueToColon but stops only at the next ',' or the end, so a ':' inside the value
         /// is kept.
         /// </summary>
-        private string funcGetValue02(string pContent, string pIdent)
+        private string funcGetValueToComma(string pContent, string pIdent)
         {
             string returnValue = string.Empty;
 
@@ -353,24 +353,24 @@ namespace Monitor
             }
 
             string alt = xAl.Format(false);
-            // The e-mail is read with funcGetValue02 so that only a ',' ends it.
-            Email = funcGetValue02(alt, "RFC822 Name=");
+            // The e-mail is read with funcGetValueToComma so that only a ',' ends it.
+            Email = funcGetValueToComma(alt, "RFC822 Name=");
         }
 
         private void funcGetCidade(System.Security.Cryptography.X509Certificates.X509Certificate2 pCert)
         {
-            Cidade = funcGetValue01(pCert.Subject, "L=");
+            Cidade = funcGetValueToColon(pCert.Subject, "L=");
         }
 
         private void funcGetCodUf(System.Security.Cryptography.X509Certificates.X509Certificate2 pCert)
         {
             // "S=" is the subject's state component.
-            CodUf = funcGetValue01(pCert.Subject, "S=");
+            CodUf = funcGetValueToColon(pCert.Subject, "S=");
         }
 
         private void funcGetCodPais(System.Security.Cryptography.X509Certificates.X509Certificate2 pCert)
         {
-            CodPais = funcGetValue01(pCert.Subject, "C=");
+            CodPais = funcGetValueToColon(pCert.Subject, "C=");
         }
 
         /// <summary>

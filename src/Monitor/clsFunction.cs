@@ -29,7 +29,7 @@ namespace Monitor
         {
             try
             {
-                RegistryKey lobjHKLocalMachine = null;
+                RegistryKey lobjHKCurrentUser = null;
                 // Order matters: the first path whose key holds the value wins, so the current key
                 // is preferred and the older ones are used only when it lacks the value.
                 List<string> larrRegisterPath = funcGetRegisterPathList();
@@ -39,20 +39,20 @@ namespace Monitor
                     RegistryKey lobjKey = Registry.CurrentUser.OpenSubKey(lstrRegisterPath);
                     if (lobjKey != null)
                     {
-                        lobjHKLocalMachine = lobjKey;
+                        lobjHKCurrentUser = lobjKey;
                         if (lobjKey.GetValue(pParameter) != null)
                         {
                             break;
                         }
                     }
                 }
-                if (lobjHKLocalMachine == null)
+                if (lobjHKCurrentUser == null)
                 {
                     return string.Empty;
                 }
                 // Returns null when the key exists but lacks the value; a non-string value makes
                 // the cast throw, which ends up as an empty string.
-                return (String)lobjHKLocalMachine.GetValue(pParameter);
+                return (String)lobjHKCurrentUser.GetValue(pParameter);
             }
             catch
             {
@@ -64,16 +64,16 @@ namespace Monitor
         {
             try
             {
-                string lstrRegisterPath01 = funcGetRegisterPath();
+                string lstrRegisterPath = funcGetRegisterPath();
                 // Opened writable because SetValue on a read-only handle throws; CreateSubKey
                 // covers a missing key, including its missing parent keys.
-                RegistryKey lobjHKLocalMachine = Registry.CurrentUser.OpenSubKey(lstrRegisterPath01, true);
-                if (lobjHKLocalMachine == null)
+                RegistryKey lobjHKCurrentUser = Registry.CurrentUser.OpenSubKey(lstrRegisterPath, true);
+                if (lobjHKCurrentUser == null)
                 {
-                    lobjHKLocalMachine = Registry.CurrentUser.CreateSubKey(lstrRegisterPath01);
+                    lobjHKCurrentUser = Registry.CurrentUser.CreateSubKey(lstrRegisterPath);
                 }
-                lobjHKLocalMachine.SetValue(pParameter,
-                                            pValue);
+                lobjHKCurrentUser.SetValue(pParameter,
+                                           pValue);
                 // Any failure, such as denied access, surfaces only as false.
                 return true;
             }
