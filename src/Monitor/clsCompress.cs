@@ -17,8 +17,6 @@ namespace Monitor
 
                 System.IO.MemoryStream zippedStream = new System.IO.MemoryStream(Convert.FromBase64CharArray(arrText, 0, arrText.Length));
                 System.IO.Compression.GZipStream s = new System.IO.Compression.GZipStream(zippedStream, System.IO.Compression.CompressionMode.Decompress);
-                // writeData is never read.
-                byte[] writeData = new byte[4096];
                 System.IO.StreamReader reader = new System.IO.StreamReader(s);
                 string unzippedString = reader.ReadToEnd();
                 reader.Close();
@@ -50,7 +48,7 @@ namespace Monitor
                 ms.Close();
                 zip.Dispose();
                 ms.Dispose();
-                return compressedString.ToString();
+                return compressedString;
             }
             catch (Exception ex)
             {

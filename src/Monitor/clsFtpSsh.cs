@@ -22,7 +22,6 @@ namespace Monitor
         {
             try
             {
-                clsReturn varclsReturn = new clsReturn();
                 funcDisconnect(varFtpClient);
                 return true;
             }
@@ -36,7 +35,6 @@ namespace Monitor
         {
             try
             {
-                clsReturn varclsReturn = new clsReturn();
                 varFtpClient = funcGetConnection();
                 funcMoveFile(varFtpClient, pFtpDirectory, pFileName, pFtpDestination);
                 return true;
@@ -51,7 +49,6 @@ namespace Monitor
         {
             try
             {
-                clsReturn varclsReturn = new clsReturn();
                 SftpClient varFtpClient = funcGetConnection();
                 funcDeleteFile(varFtpClient, pFtpDirectory, pFileName, pFilialId);
                 return true;
@@ -66,7 +63,6 @@ namespace Monitor
         {
             try
             {
-                clsReturn varclsReturn = new clsReturn();
                 varFtpClient = funcGetConnection();
                 return this.funcGetFileList(varFtpClient, pFtpDirectory);
             }
@@ -80,7 +76,6 @@ namespace Monitor
         {
             try
             {
-                clsReturn varclsReturn = new clsReturn();
                 varFtpClient = funcGetConnection();
                 funcReceiveFile(varFtpClient, pFtpDirectory, pFilePath);
                 return true;
@@ -95,7 +90,6 @@ namespace Monitor
         {
             try
             {
-                clsReturn varclsReturn = new clsReturn();
                 varFtpClient = funcGetConnection();
                 funcSendFile(varFtpClient, pFtpDirectory, pFilePath, pFilialId);
                 return true;
@@ -110,7 +104,6 @@ namespace Monitor
         {
             try
             {
-                clsReturn varclsReturn = new clsReturn();
                 clsFileManager varclsFileManager = new clsFileManager();
                 SftpClient varFtpClient = funcGetConnection();
                 string Filename = varclsFileManager.funcGetFiscalFile();
@@ -130,7 +123,6 @@ namespace Monitor
             try
             {
                 varFtpClient = funcGetConnection();
-                Type varFtpType = varFtpClient.GetType();
                 return varFtpClient.IsConnected;
             }
             catch
@@ -178,11 +170,10 @@ namespace Monitor
         {
             try
             {
-                clsReturn varclsReturn = new clsReturn();
                 List<string> varLstFiles = new List<string>();
                 varclsTracer.funcTrace(varclsChannel, "Integração via Ftp", "-> Início de Processamento : funcGetFileList");
                 varclsTracer.funcTrace(varclsChannel, "Integração via Ftp", "-> Listando arquivos do diretório :" + pFtpDirectory);
-                var varLstItens = varFtpClient.ListDirectory(pFtpDirectory);
+                var varLstItens = pFtpClient.ListDirectory(pFtpDirectory);
                 // Only files: the listing also holds ".", ".." and the folders, such as Processados
                 foreach (var varFile in varLstItens.Where(r => r.IsRegularFile))
                 {
