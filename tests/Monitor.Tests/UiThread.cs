@@ -27,8 +27,14 @@ namespace Monitor.Tests
                     // used, so that is done here before any test can make a control elsewhere
                     System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(System.Windows.Forms.WindowsFormsSynchronizationContext).TypeHandle);
                     varReady.Set();
-                    foreach (Action varAction in varWork.GetConsumingEnumerable())
-                        varAction();
+                    // Between tests it serves its messages, as a program's UI thread does, so that
+                    // what a closed screen left to finish on it (a usage registration holding its
+                    // lock) does not wait for the next screen test
+                    while (true)
+                    {
+                        if (varWork.TryTake(out Action varAction, 20)) varAction();
+                        else try { System.Windows.Forms.Application.DoEvents(); } catch (Exception) { }
+                    }
                 }) { IsBackground = true };
                 varThread.SetApartmentState(ApartmentState.STA);
                 varThread.Start();
