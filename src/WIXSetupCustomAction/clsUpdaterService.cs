@@ -98,9 +98,6 @@ namespace WIXSetupCustomAction
                     result.AddException(ex);
                 }
 
-                if (!result.HasError)
-                    return result;
-
                 try
                 {
                     taskDefinition = funcGetTaskModel(pUpdFile);
@@ -115,11 +112,6 @@ namespace WIXSetupCustomAction
                 {
                     result.AddException(ex);
                 }
-
-                if (!result.HasError)
-                    return result;
-             
-
             }
             catch (Exception ex)
             {
