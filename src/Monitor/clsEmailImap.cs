@@ -6,15 +6,15 @@ using System.Collections.Generic;
 namespace Monitor
 {
     /// <summary>
-    /// IMAP implementation of the mail channel. The static client is shared process-wide across
-    /// instances and channels, the same as in the POP3 class.
+    /// IMAP implementation of the mail channel. Each instance holds the client of its own channel,
+    /// the same as in the POP3 class.
     /// </summary>
     public class clsEmailImap : clsAbsEmail, intEmailType
     {
         /// <summary>Receiving protocols send nothing; SMTP sends.</summary>
         public bool funcSendFile(string pFilePath) => throw new NotSupportedException();
 
-        private static Imap varInClient;
+        private Imap varInClient;
 
         public clsEmailImap(Configuration pclsConfig, Channel pclsChannel, clsTraceService pclsTraceService)
         {
@@ -317,7 +317,7 @@ namespace Monitor
         }
 
         /// <summary>
-        /// Only the local parameter is set to null. The static field keeps the closed client until
+        /// Only the local parameter is set to null. The field keeps the closed client until
         /// funcGetConnection finds it disconnected and replaces it.
         /// </summary>
         private clsReturn funcCloseConnection(Imap pEmailClient)
@@ -367,8 +367,7 @@ namespace Monitor
 
         /// <summary>
         /// Same order as the POP3 connection: proxy socket, connect, optional STARTTLS, then login.
-        /// A connected client is reused without checking which channel's credentials it logged in
-        /// with.
+        /// A connected client of this instance is reused; a failed login closes the client again.
         /// </summary>
         private Imap funcGetConnection()
         {
@@ -395,15 +394,14 @@ namespace Monitor
             {
                 this.varclsTracer.funcTrace(this.varclsChannel, "Integração via Email", "-> Proxy : " + this.varclsConfig.ProxyAddress + ":" + this.varclsConfig.ProxyPort);
 
-                // The proxy tunnel targets the outgoing server and port, but Connect uses the
-                // incoming server and port.
-                System.Net.Sockets.Socket varSocket = varProxy.Connect(this.varclsChannel.Email_ServerOut, Int32.Parse(this.varclsChannel.Email_PortOut));
+                // The proxy tunnel goes to the incoming server and port, in place of Connect.
+                System.Net.Sockets.Socket varSocket = varProxy.Connect(this.varclsChannel.Email_ServerIn, Int32.Parse(this.varclsChannel.Email_PortIn));
 
-                if (!string.IsNullOrEmpty(this.varclsChannel.Email_SslOut))
+                if (!string.IsNullOrEmpty(this.varclsChannel.Email_SslIn))
                 {
                     this.varclsTracer.funcTrace(this.varclsChannel, "Integração via Email", "-> Proxy : Atribuindo conexão SSL");
 
-                    varInClient.AttachSSL(varSocket, this.varclsChannel.Email_ServerOut);
+                    varInClient.AttachSSL(varSocket, this.varclsChannel.Email_ServerIn);
                 }
                 else
                 {
@@ -414,9 +412,8 @@ namespace Monitor
 
 
             }
-
             // Conecta ao servidor
-            if (!string.IsNullOrEmpty(this.varclsChannel.Email_SslIn))
+            else if (!string.IsNullOrEmpty(this.varclsChannel.Email_SslIn))
             {
                 this.varclsTracer.funcTrace(this.varclsChannel, "Integração via Email", "-> Abrindo conexão SSL com o servidor de e-mail");
 
@@ -447,7 +444,15 @@ namespace Monitor
 
             this.varclsTracer.funcTrace(this.varclsChannel, "Integração via Email", "-> E-mail Password : ************");
 
-            varInClient.Login(this.varclsChannel.Email_UserId, this.varclsChannel.Email_Password);
+            try
+            {
+                varInClient.Login(this.varclsChannel.Email_UserId, this.varclsChannel.Email_Password);
+            }
+            catch
+            {
+                varInClient.Close();
+                throw;
+            }
 
             this.varclsTracer.funcTrace(this.varclsChannel, "Integração via Email", "-> Fim de Processamento : funcGetInbound");
 

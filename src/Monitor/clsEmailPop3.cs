@@ -8,8 +8,8 @@ using System.Collections.Generic;
 namespace Monitor
 {
     /// <summary>
-    /// POP3 implementation of the mail channel. The connection is held in a static field, so every
-    /// instance in the process shares one session whichever channel created it.
+    /// POP3 implementation of the mail channel. Each instance holds the session of its own
+    /// channel.
     /// </summary>
     public class clsEmailPop3 : clsAbsEmail, intEmailType
     {
@@ -17,10 +17,9 @@ namespace Monitor
         public bool funcSendFile(string pFilePath) => throw new NotSupportedException();
 
         /// <summary>
-        /// Static and shared: funcCloseConnection closes whatever client the last funcGetConnection
-        /// call created, even if that was another instance.
+        /// funcCloseConnection closes the client that this instance's funcGetConnection created.
         /// </summary>
-        private static Pop3 varInClient;
+        private Pop3 varInClient;
 
         public clsEmailPop3(Configuration pclsConfig, Channel pclsChannel, clsTraceService pclsTraceService)
         {
@@ -37,8 +36,6 @@ namespace Monitor
         {
             try
             {
-                // Reuses the open shared session when there is one, so this test can pass using
-                // credentials from an earlier channel.
                 varInClient = this.funcGetConnection();
                 int varnMessages = varInClient.GetAll().Count;
 
@@ -52,7 +49,7 @@ namespace Monitor
         }
 
         /// <summary>
-        /// Opens or reuses the shared session and downloads every message on the server. Exceptions
+        /// Opens or reuses the session and downloads every message on the server. Exceptions
         /// propagate to the caller unchanged.
         /// </summary>
         public List<clsMailInfo> funcGetMailList()
@@ -223,7 +220,7 @@ namespace Monitor
         }
 
         /// <summary>
-        /// Setting the parameter to null clears only the local copy. The static field still points
+        /// Setting the parameter to null clears only the local copy. The field still points
         /// to the closed client, and funcGetConnection replaces it because Connected is then false.
         /// </summary>
         private clsReturn funcCloseConnection(Pop3 pEmailClient)
@@ -273,8 +270,8 @@ namespace Monitor
 
         /// <summary>
         /// Order matters: attach the proxy socket, connect, optionally upgrade with STARTTLS, then
-        /// log in. Any exception leaves the static field pointing to a client that is only partly
-        /// set up.
+        /// log in. A failed login closes the client again; any other exception leaves the field
+        /// pointing to a client that is only partly set up.
         /// </summary>
         private Pop3 funcGetConnection()
         {
@@ -301,17 +298,17 @@ namespace Monitor
             {
                 this.varclsTracer.funcTrace(this.varclsChannel, "Integração via Email", "-> Proxy : " + this.varclsConfig.ProxyAddress + ":" + this.varclsConfig.ProxyPort);
 
-                // The proxy tunnel uses the outgoing server and port settings, while Connect below
-                // uses the incoming ones. The port strings must parse as integers or Int32.Parse
-                // throws FormatException.
-                System.Net.Sockets.Socket varSocket = varProxy.Connect(this.varclsChannel.Email_ServerOut, Int32.Parse(this.varclsChannel.Email_PortOut));
+                // The proxy tunnel goes to the incoming server and port, and takes the place of
+                // Connect below. The port strings must parse as integers or Int32.Parse throws
+                // FormatException.
+                System.Net.Sockets.Socket varSocket = varProxy.Connect(this.varclsChannel.Email_ServerIn, Int32.Parse(this.varclsChannel.Email_PortIn));
 
                 // Any non-empty value turns SSL on, including "false" or "0".
-                if (!string.IsNullOrEmpty(this.varclsChannel.Email_SslOut))
+                if (!string.IsNullOrEmpty(this.varclsChannel.Email_SslIn))
                 {
                     this.varclsTracer.funcTrace(this.varclsChannel, "Integração via Email", "-> Proxy : Atribuindo conexão SSL");
 
-                    varInClient.AttachSSL(varSocket, this.varclsChannel.Email_ServerOut);
+                    varInClient.AttachSSL(varSocket, this.varclsChannel.Email_ServerIn);
                 }
                 else
                 {
@@ -322,9 +319,8 @@ namespace Monitor
 
 
             }
-
             // Conecta ao servidor
-            if (!string.IsNullOrEmpty(this.varclsChannel.Email_SslIn))
+            else if (!string.IsNullOrEmpty(this.varclsChannel.Email_SslIn))
             {
                 this.varclsTracer.funcTrace(this.varclsChannel, "Integração via Email", "-> Abrindo conexão SSL com o servidor de e-mail");
 
@@ -357,7 +353,15 @@ namespace Monitor
 
             this.varclsTracer.funcTrace(this.varclsChannel, "Integração via Email", "-> E-mail Password : ************");
 
-            varInClient.Login(this.varclsChannel.Email_UserId, this.varclsChannel.Email_Password);
+            try
+            {
+                varInClient.Login(this.varclsChannel.Email_UserId, this.varclsChannel.Email_Password);
+            }
+            catch
+            {
+                varInClient.Close();
+                throw;
+            }
 
             this.varclsTracer.funcTrace(this.varclsChannel, "Integração via Email", "-> Fim de Processamento : funcGetInbound");
 

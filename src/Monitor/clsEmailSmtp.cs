@@ -252,7 +252,7 @@ namespace Monitor
 
 
             //Upgrade existing connection to secure TLS/SSL
-            if (!string.IsNullOrEmpty(this.varclsChannel.Email_TlsIn))
+            if (!string.IsNullOrEmpty(this.varclsChannel.Email_TlsOut))
             {
                 this.varclsTracer.funcTrace(this.varclsChannel, _clsConstant.enumCategory.EMAIL, "-> Iniciando comunicação utilizando TLS");
                 varOutClient.StartTLS();

@@ -53,7 +53,6 @@ namespace Monitor
                 clsEmailFactory objNFe = new clsEmailFactory();
 
                 objftype = objNFe.funcGetClass(varclsConfig, varclsChannel, varclsTracer);
-                objftype.funcCloseConnection(); // the session is shared: log in afresh, so the run sees the mailbox as it is now
 
                 varclsTracer.funcTrace(varclsChannel, "Integração via Email", "--> Obtendo a Lista de Emails ...");
                 List<clsMailInfo> emails = objftype.funcGetMailList();

@@ -354,7 +354,6 @@ namespace Monitor
                 Cursor.Current = Cursors.WaitCursor;
                 Channel varclsTempData = funcGetFormData(new Channel());
                 intEmailType varclsEmailClient = new clsEmailFactory().funcGetClass(varclsConfig, varclsTempData, varclsTracer);
-                varclsEmailClient.funcCloseConnection(); // the session is shared: log in afresh with the values on screen
                 if (await Task.Run(() => varclsEmailClient.funcTestConnection()) == false)
                 {
                     varclsReturnFunc.AddMessage(new clsMessage("E", "999", "O teste de conexão falhou. Por favor, revise os parâmetros cadastrados para conexão."));

@@ -162,19 +162,25 @@ namespace Monitor.Tests
             TestCompany.Create(false);
             Channel varSender = NewChannel("EMAIL", "SENDER");
             varSender.Email_Protocol = "SMTP";
-            varSender.Email_ServerOut = "127.0.0.1";
+            varSender.Email_ServerOut = "localhost"; // the name in the certificate of its STARTTLS
             varSender.Email_PortOut = "25";
             varSender.Email_UserId = "monitor@localhost";
             varSender.Email_Password = "monitor";
             varSender.Email_MailBox = "monitor@localhost";
+            varSender.Email_TlsOut = "X";
 
             string varLocal = TempFolder();
+            DateTime varSendStart = DateTime.Now.AddSeconds(-1);
             foreach (string varFile in InboundFiles(varLocal))
             {
                 clsReturn varSent = Interface(varSender, "EMAIL-SAIDA").funcExecute(varFile, TestCompany.Cnpj);
                 Assert.False(varSent.HasError, varSent.FirstErrorMessage() + varSent.FirstclsMessage()?.TExpection);
             }
             System.Threading.Thread.Sleep(2000); // local delivery into the mailbox
+            // The outgoing TLS setting makes postfix take the mail over STARTTLS
+            string[] varDelivered = Directory.GetFiles("/home/monitor/Maildir/new").Where(f => File.GetLastWriteTime(f) >= varSendStart && File.ReadAllText(f).Contains("Docuplex - Arquivo XML")).ToArray();
+            Assert.NotEmpty(varDelivered);
+            Assert.All(varDelivered, f => Assert.Contains("with ESMTPS", File.ReadAllText(f)));
 
             Channel varReceiver = NewChannel("EMAIL", "RECEIV");
             varReceiver.Email_Protocol = pProtocol;
@@ -184,13 +190,18 @@ namespace Monitor.Tests
             varReceiver.Email_Password = "monitor";
             varReceiver.Email_MailBox = "INBOX";
             varReceiver.Email_ActionIn = "DELE";
+            // Through the configured proxy, which tunnels to the incoming server (the receiver has no outgoing one)
+            var varProxy = new ProxyTests.LoopbackProxy(Limilabs.Proxy.ProxyType.Http);
+            new clsDataConfig().funcInsert(new Configuration { ID = clsFingerPrint.Value(), ProxyAddress = "127.0.0.1", ProxyPort = varProxy.Port.ToString() });
             clsReturn varReturn = Interface(varReceiver, "EMAIL-ENTRADA").funcExecute(string.Empty, TestCompany.Cnpj);
             Assert.False(varReturn.HasError, varReturn.FirstErrorMessage() + varReturn.FirstclsMessage()?.TExpection);
+            Assert.Equal(1, varProxy.Connections);
             Assert.Equal("X", Doc(KeyNFeIn).HasXml);
             Assert.Equal("X", Doc(KeyCTe).HasXml);
 
             // The messages were deleted as the channel says
             Assert.Empty(new clsEmailFactory().funcGetClass(new clsDataConfig().funcGetItemByKey(), varReceiver, new clsTraceService()).funcGetMailList());
+            varProxy.Dispose();
             Directory.Delete(varLocal, true);
         }
 
