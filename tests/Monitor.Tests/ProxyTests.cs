@@ -102,6 +102,15 @@ namespace Monitor.Tests
         }
 
         [Fact]
+        public void Socks4RefusesADestinationWithoutAnIPv4Address()
+        {
+            // The request's address field holds 4 bytes; an IPv6 address does not fit in it
+            using (var proxy = new LoopbackProxy(ProxyType.Socks4))
+            using (var client = new ProxyFactory().CreateProxy(ProxyType.Socks4, "127.0.0.1", proxy.Port))
+                Assert.Contains("IPv4", Assert.Throws<ProxyException>(() => client.Connect("::1", 9)).Message);
+        }
+
+        [Fact]
         public void BeginConnectHandsTheSocketOverInEndConnect()
         {
             using (var echo = new EchoServer())
@@ -163,12 +172,13 @@ namespace Monitor.Tests
         /// <summary>
         /// Speaks the server side of one proxy protocol, then relays bytes to the destination.
         /// </summary>
-        private sealed class LoopbackProxy : IDisposable
+        internal sealed class LoopbackProxy : IDisposable
         {
             private readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
             private readonly ProxyType _type;
             public string User, Password, Greeting = "";
             public bool Refuse;
+            public int Connections;
             public int Port => ((IPEndPoint)_listener.LocalEndpoint).Port;
 
             public LoopbackProxy(ProxyType type)
@@ -182,6 +192,7 @@ namespace Monitor.Tests
                         while (true)
                         {
                             var client = _listener.AcceptTcpClient();
+                            Interlocked.Increment(ref Connections);
                             new Thread(() => Serve(client)) { IsBackground = true }.Start();
                         }
                     }

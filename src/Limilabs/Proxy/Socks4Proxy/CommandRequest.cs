@@ -1,7 +1,9 @@
 using System;
 using System.IO;
 using System.Net;
+using System.Net.Sockets;
 using System.Text;
+using Limilabs.Proxy.Exceptions;
 using Limilabs.Proxy.Socks4Proxy.Constants;
 
 namespace Limilabs.Proxy.Socks4Proxy
@@ -47,9 +49,13 @@ namespace Limilabs.Proxy.Socks4Proxy
 
             if (!IPAddress.TryParse(destinationHost, out ipAddr))
             {
-                // Names are resolved locally, and the first address returned is used.
-                ipAddr = Dns.GetHostEntry(destinationHost).AddressList[0];
+                // Names are resolved locally, and the first IPv4 address returned is used.
+                ipAddr = Array.Find(Dns.GetHostEntry(destinationHost).AddressList, a => a.AddressFamily == AddressFamily.InterNetwork);
             }
+
+            // The request has room for an IPv4 address only.
+            if (ipAddr == null || ipAddr.AddressFamily != AddressFamily.InterNetwork)
+                throw new ProxyException("SOCKS4 carries IPv4 addresses only; " + destinationHost + " has none.");
 
             return ipAddr.GetAddressBytes();
         }
