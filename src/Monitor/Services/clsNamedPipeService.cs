@@ -109,7 +109,7 @@ namespace Monitor.Services
 
             // Tratamento de Erro de Comunicação Geral
             if (clsFunction.Contains(varOtherUsername, "ERROR:COMM_FAILED", true) || clsFunction.Contains(varLaunchedViaStartup, "ERROR:COMM_FAILED", true))
-                return funcTryCloseAndNotifyError();
+                return await funcTryCloseAndNotifyError(pPipeName);
 
             varOtherUsername = funcGetOtherUsername(varOtherUsername);
             bool varIsLaunchedViaStartup = funcGetOtherLaunchedViaStartup(varLaunchedViaStartup);
@@ -130,7 +130,7 @@ namespace Monitor.Services
                 string varMaximizeResponse = funcSendCommand(pPipeName, MaximizeCommand);
                 
                 if (clsFunction.Contains(varMaximizeResponse, "ERROR:COMM_FAILED", true))
-                    return funcTryCloseAndNotifyError();
+                    return await funcTryCloseAndNotifyError(pPipeName);
 
                 return StartupResult.Exit;
             }
@@ -166,13 +166,25 @@ namespace Monitor.Services
         }
 
         /// <summary>
-        /// Tenta forçar o encerramento do outro usuário, mostrando erro se falhar.
+        /// Tenta forçar o encerramento do outro usuário, mostrando erro se falhar; encerrado, assume como a primeira instância.
         /// </summary>
-        private StartupResult funcTryCloseAndNotifyError()
+        private async Task<StartupResult> funcTryCloseAndNotifyError(string pPipeName)
         {
             StartupResult varResult = funcTryForceClose();
 
-            return varResult == StartupResult.Exit ? funcShowDatabaseLockedError() : varResult;
+            if (varResult == StartupResult.Exit)
+                return funcShowDatabaseLockedError();
+
+            try
+            {
+                if (!_mutex.WaitOne(TimeSpan.FromSeconds(30)))
+                    return funcShowMutexTimeoutError();
+            }
+            catch (AbandonedMutexException)
+            {
+            }
+
+            return await funcHandleFirstInstanceAsync(pPipeName);
         }
 
         /// <summary>
