@@ -68,8 +68,8 @@ namespace Monitor
         }
 
         /// <summary>
-        /// The model is stored in the result only after the feature list is built; if the config
-        /// read or the feature list fails, no model is returned.
+        /// The model is stored in the result after the feature list is built, with an empty list
+        /// when that fails; if the config read fails, no model is returned.
         /// </summary>
         public async Task<clsReturn> funcGetMetricsAsync()
         {
@@ -450,16 +450,12 @@ namespace Monitor
                 try
                 {
                     varMetricData.FeatureList = await funcGetFeatMetricListAsync();
-                    // Stored only when this block succeeds; on failure the list is reset but the
-                    // model never reaches the result.
-                    varclsReturnFunc.AddValue(new clsValue("Object", varMetricData));
                 }
                 catch
                 {
-                    // This empty list never reaches the caller, because the model is not stored on
-                    // this path.
                     varMetricData.FeatureList = new List<MetricModelItem>();
                 }
+                varclsReturnFunc.AddValue(new clsValue("Object", varMetricData));
             #endregion
             }
             catch (Exception ex)
