@@ -154,9 +154,8 @@ namespace Monitor
                 lvHeaderXml = lvElement;
 
                 funcAddNode(lvHeaderXml, "tpAmb", _WebService.WBSENV);
-                // The first two digits of the access key are the state code, so a key shorter than
-                // 2 characters throws here and is reported as error 999.
-                funcAddNode(lvHeaderXml, "cUFAutor", pEvent.Chave.Substring(0, 2));
+                // The author's state is the branch's own, as in the NSU queries.
+                funcAddNode(lvHeaderXml, "cUFAutor", _Filial.Estado);
                 // Documents of 11 characters or fewer are sent as CPF, longer ones as CNPJ.
                 if (_Filial.CNPJ.Length <= 11)
                     funcAddNode(lvHeaderXml, "CPF", _Filial.CNPJ);
