@@ -27,6 +27,7 @@ namespace Monitor
             clsTaskStatus varTaskStatus = new clsTaskStatus();
             clsDFeCodes varclsDFeCodes = new clsDFeCodes();
             clsDataConfig varclsDataConfig = new clsDataConfig();
+            bool varScanStarted = false;
 
             if (!varObjectsLoaded)
             {
@@ -143,10 +144,10 @@ namespace Monitor
                 varTaskStatus.Message02 = "Atenção : Os filtros de data da tela não influênciam esta busca";
                 funcSetTaskStatus(varTaskStatus);
 
-                // The flag is set only after every early return above, and it is cleared in
+                // The flag is set only after every early return above, and this call clears it in
                 // finally. The timers and this method check it, so a return placed after this
                 // point that skipped the finally would block every later scan.
-                varIsScanning = true;
+                varIsScanning = varScanStarted = true;
 
                 foreach (FilialView varFilialScan in varFilialList)
                 {
@@ -336,9 +337,10 @@ namespace Monitor
             }
             finally
             {
-                // Runs on every path, including returns made before the flag was set, where it is
-                // already false.
-                varIsScanning = false;
+                // Only the call that set the flag clears it: an early return leaves a running
+                // scan marked.
+                if (varScanStarted)
+                    varIsScanning = false;
             }
 
             return varclsReturnFunc;

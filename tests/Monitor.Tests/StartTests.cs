@@ -28,6 +28,13 @@ namespace Monitor.Tests
                     var varCompanies = (TreeView)varForm.Controls.Find("trvFilial", true).Single();
                     Assert.Equal("Todas as empresas", varCompanies.Nodes[0].Text);
 
+                    // A scan asked for while one runs leaves the running one marked
+                    FieldInfo varScanning = typeof(frmMonitor).GetField("varIsScanning", BindingFlags.Instance | BindingFlags.NonPublic);
+                    varScanning.SetValue(varForm, true);
+                    typeof(frmMonitor).GetMethod("funcScanDocsByUserAction", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(varForm, new object[] { null, false, false, false });
+                    Assert.True((bool)varScanning.GetValue(varForm));
+                    varScanning.SetValue(varForm, false);
+
                     // Closed to the tray, a click on its icon (Mono raises Click with a plain EventArgs) shows it again
                     varForm.Hide();
                     typeof(frmMonitor).GetMethod("notifyScan_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(varForm, new object[] { null, System.EventArgs.Empty });
