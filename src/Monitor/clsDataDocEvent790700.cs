@@ -20,8 +20,6 @@ namespace Monitor
                 var strWhere = $" Filial = '{pObjDocView.FiliaKey?.Replace("'", "''")}' and " +
                                $" Chave = '{pObjDocView.DocmtKey?.Replace("'", "''")}'";
 
-                // The same Filial and Chave filter is reused for the event query below, so
-                // Event790700 must have those columns.
                 var varReturnObjects = funcGetByFilter<Document>(strWhere, "", 0, 0).Result;
                 var varDocument_ = varReturnObjects.FirstOrDefault();
                 if (varDocument_ == null) { return varDocument; }
@@ -32,7 +30,9 @@ namespace Monitor
                 //Carregando na Event
                 if (!string.IsNullOrEmpty(pObjDocView.EventKey))
                 {
-                    var varReturnObjects2 = funcGetByFilter<Event790700>(strWhere, "", 0, 0).Result;
+                    // The event is matched by Chave, tpEvento and nSeqEvento; Event790700 has no Filial.
+                    var varReturnObjects2 = funcGetByFilter<Event790700>("Chave = @Chave and tpEvento = @tpEvento and nSeqEvento = @nSeqEvento", "", 0, 0,
+                        new { Chave = pObjDocView.DocmtKey, tpEvento = pObjDocView.EventKey, nSeqEvento = pObjDocView.SequcKey ?? string.Empty }).Result;
                     var varEvent790700 = varReturnObjects2.FirstOrDefault();
                     // A missing event still returns the document part.
                     if (varEvent790700 == null) { return varDocument; }
