@@ -96,7 +96,7 @@ namespace Monitor
 
                     if (_clsDFeCodes.IsEventCancel(_Event.tpEvento))
                         lvDoc.HasCancelEvent = "X";
-                    else if (lvDoc.cStat != "101")
+                    else if (lvDoc.HasCancelEvent != "X")
                         lvDoc.HasCancelEvent = "";
 
                     lvDoc.HasEvent = "X";

@@ -132,7 +132,7 @@ namespace Monitor
                     {
                         clsDocTemp.HasCancelEvent = "X";
                     }
-                    else
+                    else if (clsDocTemp.HasCancelEvent != "X")
                     {
                         clsDocTemp.HasCancelEvent = string.Empty;
                     }

@@ -105,7 +105,7 @@ namespace Monitor
                     // doc-cancel tests are separate checks and need not agree.
                     if (this._clsDFeCodes.IsEventCancel(varclsPorEvento.tpEvento) == true)
                         varclsPorDocumento.HasCancelEvent = "X";
-                    else
+                    else if (varclsPorDocumento.HasCancelEvent != "X")
                         varclsPorDocumento.HasCancelEvent = "";
 
                     varclsPorDocumento.HasEvent = "X";

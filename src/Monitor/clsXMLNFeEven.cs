@@ -139,11 +139,10 @@ namespace Monitor
                     //Trata a questão do documento que teve evento de cancelamento.
                     if (_clsDFeCodes.IsEventCancel(lclsEvent.tpEvento))
                     {
-                        // HasCancelEvent is recomputed from the current event and can be cleared
-                        // by a later one.
+                        // HasCancelEvent is set by a cancel event and kept for later events.
                         doc.HasCancelEvent = "X";
                     }
-                    else
+                    else if (doc.HasCancelEvent != "X")
                     {
                         doc.HasCancelEvent = "";
                     }

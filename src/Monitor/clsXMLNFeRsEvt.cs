@@ -142,11 +142,10 @@ namespace Monitor
                     //Trata a questão do documento que teve evento de cancelamento.
                     if (_clsDFeCodes.IsEventCancel(lclsEvent.tpEvento))
                     {
-                        // HasCancelEvent follows the current event type only, so a later
-                        // non-cancel event clears it again.
+                        // HasCancelEvent is set by a cancel event and kept for later events.
                         doc.HasCancelEvent = "X";
                     }
-                    else
+                    else if (doc.HasCancelEvent != "X")
                     {
                         doc.HasCancelEvent = "";
                     }

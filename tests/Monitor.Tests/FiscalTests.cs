@@ -66,6 +66,12 @@ namespace Monitor.Tests
             new clsXmlFactory().funcGetClass(varFilial, null, varCCe, false).funcSaveXmlObj(varCCe, null, string.Empty, true);
             Assert.Equal(new[] { "X", "101" }, new[] { Doc(KeyNFeOut).Canceled, Doc(KeyNFeOut).cStat });
             Assert.NotNull(new clsDataEvent().funcGetItemByChaveTpEvento(KeyNFeIn, "110110"));
+            // An event that cancels an earlier event stays marked when a later event comes
+            XmlDocument varEventCancel = clsXmlHandler.funcGetStr(File.ReadAllText(Path.Combine(TestCompany.DataFolder, "07-evento-nfe-cce.xml")).Replace("110110", "110001"));
+            new clsXmlFactory().funcGetClass(varFilial, null, varEventCancel, false).funcSaveXmlObj(varEventCancel, null, string.Empty, true);
+            Assert.Equal("X", Doc(KeyNFeIn).HasCancelEvent);
+            Import(varFilial, "07-evento-nfe-cce.xml");
+            Assert.Equal("X", Doc(KeyNFeIn).HasCancelEvent);
             Assert.NotNull(new clsDataEvent().funcGetItemByChaveTpEvento(KeyCTe, "610110"));
             Assert.Contains(new clsDataDocLink().funcGetListRefKey(KeyNFeIn), r => r.DocKey == KeyCTe);
             Assert.True(new clsXmlFactory().funcGetClass(varFilial, null, clsXmlHandler.funcGetFile(Path.Combine(TestCompany.DataFolder, "01-nfe-recebida.xml")), false).funcXmlExist(KeyNFeIn));
