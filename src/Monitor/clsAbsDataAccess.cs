@@ -386,8 +386,8 @@ namespace Monitor
         }
 
         /// <summary>
-        /// Returns 1 without inserting when the message says "CONSTRAINT FAILED" or "DUPLICATE", so
-        /// an insert that repeats a key counts as done.
+        /// Returns 1 without inserting when the message says "UNIQUE CONSTRAINT FAILED" or
+        /// "DUPLICATE", so an insert that repeats a key counts as done; any other failure throws.
         /// </summary>
         protected int funcInsertByObject(Type pObjType, object pObject)
         {
@@ -403,7 +403,7 @@ namespace Monitor
 
                 string varStrMsg = clsFunction.funcGetExceptionMessage(exSql).ToUpper();
 
-                if (varStrMsg.Contains("CONSTRAINT FAILED") || varStrMsg.Contains("DUPLICATE"))
+                if (varStrMsg.Contains("UNIQUE CONSTRAINT FAILED") || varStrMsg.Contains("DUPLICATE"))
                     return 1;
                 else
                     throw new Exception("Error in SQL Command " + varStrSQL, exSql);

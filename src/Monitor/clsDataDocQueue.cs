@@ -60,7 +60,7 @@ namespace Monitor
             }
         }
         /// <summary>
-        /// Rows are inserted one at a time. A row that fails for any reason other than a constraint
+        /// Rows are inserted one at a time. A row that fails for any reason other than a repeated key
         /// stops the loop, and the rows already inserted stay.
         /// </summary>
         public void funcInsertByRange(List<DocQueue> pDocQueueList)

@@ -69,6 +69,13 @@ namespace Monitor.Tests
             new clsDataEvent().funcInsert(new Event { Chave = "35200111222333000181550010000000011000000001", tpEvento = "210210", nSeqEvento = "1" });
             Assert.NotNull(new clsDataEvent().funcGetItemByKey("35200111222333000181550010000000011000000001", "210210", "1"));
             Assert.Equal(1, new clsDataEvent().funcGetTotalAsync("210210").Result);
+            // A row that breaks another rule than a repeated key is not written, and says so
+            Assert.ThrowsAny<Exception>(() => new clsDataEvent().funcInsert(new Event { Chave = "35200111222333000181550010000000011000000001", tpEvento = "210200" }));
+
+            // A document's export event is read by the event type and sequence asked for
+            foreach (string varType in new[] { "790700", "790701" })
+                new clsDataEvent790700().funcInsert(new Event790700 { Chave = "35200111222333000181550010000000011000000001", tpEvento = varType, nSeqEvento = "1", nDue = "26BR0001", nItem = "1", qItem = varType });
+            Assert.Equal("790701", new clsDataDocEvent790700().funcGetItemByKey(new ObjDocView { FiliaKey = "11222333000181", DocmtKey = "35200111222333000181550010000000011000000001", EventKey = "790701", SequcKey = "1" }).qItem);
 
             new clsDataChannel().funcInsert(new Channel { ID = "1", Description = "Pasta de entrada", TypeInt = "FOLDER" });
             Assert.Equal("Pasta de entrada", new clsDataChannel().funcGetItemByKey("1").Description);
