@@ -614,7 +614,7 @@ namespace Monitor
         }
 
         /// <summary>
-        /// File names of length 44 after removing "_DFeDist" are documents; others must read
+        /// File names of 44 characters before the extension, after removing "_DFeDist", are documents; others must read
         /// key-type-sequence.ext, e.g. "K-110111-1.xml" gives K, "110111" and "1". Any other form
         /// yields null.
         /// </summary>
@@ -624,10 +624,10 @@ namespace Monitor
             DocQueue clsDocQue = new DocQueue();
             try
             {               
-                if (pFileName.Length == 44)
+                if (System.IO.Path.GetFileNameWithoutExtension(pFileName).Length == 44)
                 {
                     clsDocQue.DcType = "DOC";
-                    clsDocQue.DcKey1 = pFileName;
+                    clsDocQue.DcKey1 = System.IO.Path.GetFileNameWithoutExtension(pFileName);
                 }
                 else
                 {

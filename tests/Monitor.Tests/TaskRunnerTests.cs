@@ -73,6 +73,25 @@ namespace Monitor.Tests
         }
 
         [Fact]
+        public void ReloadFromTheCompanyFolderQueuesTheXmlNamedByItsKey()
+        {
+            TestDatabase.Use("SQLLITE");
+            Filial varFilial = TestCompany.Create(false);
+            string varFolder = clsFunction.funcFixFilePath(new clsFileManager().funcGetFolderPath(varFilial.CNPJ, true));
+            File.Copy(Path.Combine(TestCompany.DataFolder, "01-nfe-recebida.xml"), Path.Combine(varFolder, KeyNFeIn + ".xml"), true);
+            new clsDataTaskAction().funcInsert(new TaskAction
+            {
+                Action = "LOAD_XML_002", DocType = "2018-09-05", DocKey = varFilial.CNPJ, Filial = varFilial.CNPJ,
+                NextRun = DateTime.Now.AddMinutes(-1).ToString("yyyy-MM-ddTHH:mm:sszzz"), Times = "3", NextAction = "FINISH",
+            });
+
+            Run();
+
+            Assert.Contains(new clsDataDocQueue().funcGetListByFilial(varFilial.CNPJ, 0, 0), r => r.DcType == "DOC" && r.DcKey1 == KeyNFeIn);
+            File.Delete(Path.Combine(varFolder, KeyNFeIn + ".xml"));
+        }
+
+        [Fact]
         public void FtpReceiverTaskImportsAllItsFiles()
         {
             TestDatabase.Use("SQLLITE");
