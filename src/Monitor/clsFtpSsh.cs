@@ -91,8 +91,7 @@ namespace Monitor
             try
             {
                 varFtpClient = funcGetConnection();
-                funcSendFile(varFtpClient, pFtpDirectory, pFilePath, pFilialId);
-                return true;
+                return !funcSendFile(varFtpClient, pFtpDirectory, pFilePath, pFilialId).HasError;
             }
             catch
             {
@@ -358,7 +357,7 @@ namespace Monitor
                 catch (Exception varError)
                 {
                     varclsTracer.funcTrace(varclsChannel, "Integração via Ftp", "--> Erro ao criar a pasta. " + varError.Message);
-                    return varclsReturn;
+                    throw;
                 }
             }
             try

@@ -96,7 +96,7 @@ namespace Monitor
                         if (!funcProcessFile("Ftp", filpath)) { continue; }
 
                         //Tira o arquivo do servidor Ftp de acordo com a Ação Pós desejada
-                        if (varclsChannel.Folder_ActionIn.Equals("DELE")) { objFtype.funcDeleteFile(varclsChannel.Ftp_FolderIn, file, pFilialId); }
+                        if (varclsChannel.Ftp_ActionIn.Equals("DELE")) { objFtype.funcDeleteFile(varclsChannel.Ftp_FolderIn, file, pFilialId); }
                         else { objFtype.funcMoveFile(varclsChannel.Ftp_FolderIn, file, "Processados"); }
 
                         //Elimina o arquivo da pasta Temporaria

@@ -47,8 +47,12 @@ namespace Monitor
 
                 varclsTracer.funcTrace(varclsChannel, "Integração via Ftp", "--> Enviando arquivo para transmissão");
                 // pFilialId goes to the upload, and the implementation may use it to build the
-                // remote path. A connection or upload failure ends up in the catch below.
-                objFtype.funcSendFile(varclsChannel.Ftp_FolderOut, pFilePath, pFilialId);
+                // remote path. A connection or upload failure ends up in the catch below; a remote
+                // path that could not be resolved is returned as false.
+                if (!objFtype.funcSendFile(varclsChannel.Ftp_FolderOut, pFilePath, pFilialId))
+                {
+                    objret.AddMessage(new clsMessage("E", "9999", "Erro na Integração via Ftp. Não foi possível definir o diretório de gravação."));
+                }
                 varclsTracer.funcTrace(varclsChannel, "Integração via Ftp", "--> Arquivo enviado para o Servidor FTP");
             }
             catch (Exception ex)

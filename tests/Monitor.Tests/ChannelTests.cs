@@ -20,7 +20,7 @@ namespace Monitor.Tests
             var varChannel = new Channel
             {
                 ID = Guid.NewGuid().ToString("N").Substring(0, 10), Description = pType + " " + pProposal, Proposal = pProposal, TypeInt = pType,
-                Folder_ActionIn = "DELE", Ftp_Server = "127.0.0.1", Ftp_UserId = "monitor", Ftp_Password = "monitor",
+                Folder_ActionIn = "DELE", Ftp_ActionIn = "DELE", Ftp_Server = "127.0.0.1", Ftp_UserId = "monitor", Ftp_Password = "monitor",
                 NFeDoc = "X", NFeDist = "X", NFeEvt = "X", CTeDoc = "X", CTeDocTom = "X", CTeDocTer = "X", CTeEvt = "X", DocIn = "X", DocOut = "X", ForAllCompanies = "X",
             };
             new clsDataChannel().funcInsert(varChannel);
@@ -136,6 +136,15 @@ namespace Monitor.Tests
             Assert.Equal("X", Doc(KeyNFeIn).HasXml);
 
             Assert.Empty(varFtp.funcGetFileList(pFolderIn).Where(f => f.EndsWith(".xml") || f.EndsWith(".zip")));
+            varFtp.funcDisconnect();
+
+            // The FTP tab's "move" is taken; a folder that the server's user may not write to fails it
+            Assert.False(Interface(varSender, "FTP-SAIDA").funcExecute(Path.Combine(varLocal, "nfe.xml"), TestCompany.Cnpj).HasError);
+            string varHomeIn = pFolderIn.StartsWith("/home/monitor") ? pFolderIn : "/home/monitor" + pFolderIn;
+            File.SetAttributes(varHomeIn, File.GetAttributes(varHomeIn) | FileAttributes.ReadOnly);
+            varReceiver.Ftp_ActionIn = "MOVE";
+            Assert.True(Interface(varReceiver, "FTP-ENTRADA").funcExecute(string.Empty, TestCompany.Cnpj).HasError);
+            Assert.Contains(varFtp.funcGetFileList(pFolderIn), f => f == "nfe.xml");
             varFtp.funcDisconnect();
 
             // Dynamic folder names on the server

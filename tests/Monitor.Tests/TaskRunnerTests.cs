@@ -99,7 +99,7 @@ namespace Monitor.Tests
             string varFolder = "/in-runner-" + Guid.NewGuid().ToString("N").Substring(0, 8);
             var varChannel = new Channel
             {
-                ID = "FTPIN", Description = "Entrada", Proposal = "RECEIV", TypeInt = "FTP", Folder_ActionIn = "DELE", Ftp_Protocol = "FTP", Ftp_Server = "127.0.0.1", Ftp_Port = "21",
+                ID = "FTPIN", Description = "Entrada", Proposal = "RECEIV", TypeInt = "FTP", Ftp_ActionIn = "DELE", Ftp_Protocol = "FTP", Ftp_Server = "127.0.0.1", Ftp_Port = "21",
                 Ftp_UserId = "monitor", Ftp_Password = "monitor", Ftp_FolderIn = varFolder + "/" + TestCompany.Cnpj,
                 NFeDoc = "X", NFeDist = "X", NFeEvt = "X", CTeDoc = "X", CTeDocTom = "X", CTeDocTer = "X", CTeEvt = "X", DocIn = "X", DocOut = "X", ForAllCompanies = "X",
             };
