@@ -110,8 +110,8 @@ namespace Monitor
         }
 
         /// <summary>
-        /// Returns true even when the folder could not be created or the move failed. Those errors
-        /// are only traced, because the private overload swallows them.
+        /// Returns true once the message is moved. When the folder cannot be created or the move
+        /// fails, the private overload traces the error and rethrows it.
         /// </summary>
         public bool funcMoveEmail(clsMailInfo pclsMailInfo, string pFolderDestination)
         {
@@ -220,7 +220,7 @@ namespace Monitor
                 catch (Exception e)
                 {
                     this.varclsTracer.funcTrace(this.varclsChannel, "Integração via Email", "--> Erro ao criar a pasta. "+e.Message);
-                    return varclsReturn;
+                    throw;
                 }
             }
 
@@ -229,8 +229,8 @@ namespace Monitor
 
                 this.varclsTracer.funcTrace(this.varclsChannel, "Integração via Email", "--> Movendo arquivo para pasta "+ varFolderDestionation);
 
-                // Convert.ToInt64 throws on a non-numeric Uid. That error is caught below and only
-                // logged.
+                // Convert.ToInt64 throws on a non-numeric Uid. That error is traced below and
+                // rethrown.
                 long uid = Convert.ToInt64(pclsMailInfo.Uid);
 
                 pEmailClient.MoveByUID(uid, varFolderDestionation);
@@ -241,7 +241,7 @@ namespace Monitor
             catch (Exception e)
             {
                 this.varclsTracer.funcTrace(this.varclsChannel, "Integração via Diretório", "--> Erro ao mover o Email. "+e.Message);
-                return varclsReturn;
+                throw;
             }
 
             return varclsReturn;
@@ -269,7 +269,7 @@ namespace Monitor
         }
 
         /// <summary>
-        /// Needs pclsMailInfo.Email to be set for the subject trace. Unlike the move, a delete
+        /// Needs pclsMailInfo.Email to be set for the subject trace. As with the move, a delete
         /// error is rethrown to the caller.
         /// </summary>
         private clsReturn funcDeleteEmail(Imap pEmailClient, clsMailInfo pclsMailInfo)

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 namespace Monitor
 {
     /// <summary>
-    /// Mail operations report success as a bool rather than throwing.
+    /// Mail operations return true when done; a failure is thrown to the caller.
     /// </summary>
     public interface intEmailType
     {
