@@ -111,7 +111,9 @@ namespace Monitor.Tests
         {
             TestDatabase.Use("SQLLITE");
             Directory.CreateDirectory(Folder);
-            foreach (string varFile in new[] { "cnh.pdf", "rg.png", "nova.jpg" })
+            // No image files: Mono's file dialog makes thumbnails of the images it lists on a thread that
+            // waits on the dialog while holding a lock that an Open clicked meanwhile waits for
+            foreach (string varFile in new[] { "cnh.pdf", "rg.pdf", "nova.pdf" })
                 File.WriteAllText(Path.Combine(Folder, varFile), "conteudo de " + varFile);
         }
 
@@ -134,13 +136,13 @@ namespace Monitor.Tests
                     On<frmDriverCreate>(f => true, f => Fill(f, "João da Silva", "12345678901", "31/12/2030"), "btnAnexo"),
                     Pick("cnh.pdf"),
                     On<frmDriverCreate>(f => Docs(f).Contains("cnh.pdf"), f => { }, "btnAnexo"),
-                    Pick("rg.png"),
-                    On<frmDriverCreate>(f => Docs(f).Contains("rg.png"), f => { }, "btConfirmar"),
+                    Pick("rg.pdf"),
+                    On<frmDriverCreate>(f => Docs(f).Contains("rg.pdf"), f => { }, "btConfirmar"),
                     Answer());
                 Assert.Equal("Operação Concluída: Motorista cadastrado com sucesso!", varShown.Single());
                 Driver varSaved = Wait(varDataDriver.funcGetItemByKeyAsync("12345678901"));
-                Assert.Equal(new[] { "João da Silva", "31/12/2030", "S", "cnh.pdf;rg.png;" }, new[] { varSaved.Nome, varSaved.DtCnhExpire, varSaved.IsAuthorized, varSaved.Anexo });
-                Assert.Equal("conteudo de rg.png", System.Text.Encoding.UTF8.GetString(varBinary.funcGet("rg.png").ToArray()));
+                Assert.Equal(new[] { "João da Silva", "31/12/2030", "S", "cnh.pdf;rg.pdf;" }, new[] { varSaved.Nome, varSaved.DtCnhExpire, varSaved.IsAuthorized, varSaved.Anexo });
+                Assert.Equal("conteudo de rg.pdf", System.Text.Encoding.UTF8.GetString(varBinary.funcGet("rg.pdf").ToArray()));
                 UiThread.Until(() => varList.Items.Count == 2);
                 Assert.Equal("123.456.789-01", varList.Items.Cast<ListViewItem>().Single(i => i.SubItems[1].Text == "João da Silva").SubItems[2].Text);
 
@@ -152,14 +154,14 @@ namespace Monitor.Tests
                 // Edit: new files replace the old ones once the user agrees
                 Check(varList, Row<Driver>(varList, r => r.CPF == "12345678901"));
                 varShown = Click(Tool(varManager, "btEditar").PerformClick,
-                    On<frmDriverCreate>(f => Docs(f).Contains("rg.png") && Find<MaskedTextBox>(f, "txCPF").ReadOnly, f => Find<TextBox>(f, "txNome").Text = "João Pedro", "btnAnexo"),
+                    On<frmDriverCreate>(f => Docs(f).Contains("rg.pdf") && Find<MaskedTextBox>(f, "txCPF").ReadOnly, f => Find<TextBox>(f, "txNome").Text = "João Pedro", "btnAnexo"),
                     Answer(DialogResult.Yes),
-                    Pick("nova.jpg"),
-                    On<frmDriverCreate>(f => Docs(f).Contains("nova.jpg"), f => { }, "btConfirmar"),
+                    Pick("nova.pdf"),
+                    On<frmDriverCreate>(f => Docs(f).Contains("nova.pdf"), f => { }, "btConfirmar"),
                     Answer());
                 Assert.Equal("Operação Concluída: Motorista atualizado com sucesso!", varShown.Last());
                 varSaved = Wait(varDataDriver.funcGetItemByKeyAsync("12345678901"));
-                Assert.Equal(new[] { "João Pedro", "nova.jpg;" }, new[] { varSaved.Nome, varSaved.Anexo });
+                Assert.Equal(new[] { "João Pedro", "nova.pdf;" }, new[] { varSaved.Nome, varSaved.Anexo });
                 Assert.False(varBinary.funcIsExist("cnh.pdf"));
 
                 // Read-only view: its files are written back to the profile's temporary folder
@@ -167,16 +169,16 @@ namespace Monitor.Tests
                 Check(varList, Row<Driver>(varList, r => r.CPF == "12345678901"));
                 Click(() => typeof(Control).GetMethod("OnDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(varList, new object[] { EventArgs.Empty }),
                     On<frmDriverCreate>(f => Find<Button>(f, "btnShowDocs").Visible && !Find<Button>(f, "btConfirmar").Enabled, f => Find<Button>(f, "btnShowDocs").PerformClick(), "btCancelar"));
-                string varTemp = Path.Combine(clsFunction.funcFixFilePath(new clsFileManager().funcGetFolderPath("Temp\\\\Motorista")), "12345678901_JoãoPedro_1_nova.jpg");
+                string varTemp = Path.Combine(clsFunction.funcFixFilePath(new clsFileManager().funcGetFolderPath("Temp\\\\Motorista")), "12345678901_JoãoPedro_1_nova.pdf");
                 UiThread.Until(() => File.Exists(varTemp));
-                Assert.Equal("conteudo de nova.jpg", File.ReadAllText(varTemp));
+                Assert.Equal("conteudo de nova.pdf", File.ReadAllText(varTemp));
 
                 // Delete: the driver a sub-process uses stays
                 Check(varList, varList.Objects.Cast<object>().ToArray());
                 varShown = Click(Tool(varManager, "btExcluir").PerformClick, Answer(DialogResult.Yes), Answer());
                 Assert.Equal("Operação Cancelada: O motorista ( (Maria Souza - 98765432100) ) não foi excluído, pois já está vinculado a um subprocesso.", varShown.Last());
                 Assert.Equal("Maria Souza", Wait(varDataDriver.funcGetListAsync()).Single().Nome);
-                Assert.False(varBinary.funcIsExist("nova.jpg"));
+                Assert.False(varBinary.funcIsExist("nova.pdf"));
                 UiThread.Until(() => varList.Items.Count == 1);
             }
         });
